@@ -1,0 +1,6 @@
+namespace Quantum {
+  using System.Runtime.CompilerServices;
+  using Core;
+  using Photon.Deterministic;
+  using Physics2D;
+}

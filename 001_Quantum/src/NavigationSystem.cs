@@ -1,0 +1,2481 @@
+using System;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using Photon.Deterministic;
+using Photon.Deterministic.Native;
+using Quantum.Core;
+using Quantum.Inspector;
+using Quantum.Task;
+using static Quantum.Radix;
+
+namespace Quantum
+{
+	/// <summary>
+	/// Contains all functions that work on the nav mesh or are of a navigational nature. Examples:
+	/// <list type="bullet">
+	/// <item><description>Static obstacle avoidance</description></item>
+	/// <item><description>Pathfinding</description></item>
+	/// </list>
+	/// </summary>
+	public partial class Navigation : IDisposable
+	{
+		/// <summary>
+		/// Entry allocation data for each agent.
+		/// </summary>
+		internal unsafe partial struct Entry
+		{
+			public enum AgentFlags : byte
+			{
+				PreUpdateSuccessful = 1 << 0,
+				WaypointReached = 1 << 1,
+				SearchFailed = 1 << 2,
+				UpdateThisTick = 1 << 3,
+				IsAvoidanceInternal = 1 << 4,
+				ShowDebugAvoidance = 1 << 5,
+				IsOnLink = 1 << 6,
+				Teleport = 1 << 7
+			}
+
+			public EntityRef Entity;
+
+			// Cached copy of transform and component pointers to remove access overhead.
+			public FPVector3 Position;
+			public FP Rotation;
+
+			public int EntryIndex;
+
+			public NavMeshPathfinder* PathfinderAgent;
+			public NavMeshAvoidanceAgent* AvoidanceAgent;
+			public NavMeshAvoidanceObstacle* AvoidanceObstacle;
+			public NavMeshSteeringAgent* SteeringAgent;
+			public Transform2D* Transform2D;
+			public Transform3D* Transform3D;
+			public PhysicsBody2D* PhysicsBody2D;
+			public PhysicsBody3D* PhysicsBody3D;
+			public CharacterController3D* KCC3D;
+
+
+			private byte _flags;
+			public NavMeshRegionMask RegionMask;
+			public FPVector3 CurrentWaypoint;
+			public int AvoidanceRadius;
+			public VelocityObstacle* VoStart;
+			public FPVector2 DesiredVelocity;
+			public FPVector2 DesiredDirection;
+			public FP DesiredSpeed;
+
+			public AgentFlags Flags
+			{
+				get => (AgentFlags)_flags;
+				set => _flags = (byte)value;
+			}
+		}
+
+		/// <summary>
+		/// A node that is part of a path to the destination
+		/// </summary>
+		public struct PathVertex
+		{
+			public int Index;
+			public FPVector3 Point;
+			public FPVector3 Normal;
+			public int Link;
+		}
+
+
+		/// <summary>
+		/// Determines whether the path search should finish faster but gives cruder results, or should give more precise results but take longer
+		/// </summary>
+		[Serializable]
+		public enum PathQuality : byte
+		{
+			Fast,
+			Good,
+			Best
+		}
+
+		/// <summary>
+		/// Determines which avoidance the agents use.
+		/// </summary>
+		[Serializable]
+		public enum AvoidanceType : byte
+		{
+			None = 0,
+
+			// use the good, old VO/RVO avoidance
+			Internal = 2
+		}
+
+		/// <summary>
+		/// Determines what quality/accuracy of avoidance agents perform.
+		/// </summary>
+		[Serializable]
+		public enum AvoidanceQuality : byte
+		{
+			Fast = 1,
+			Good = 3,
+			Best = 4
+		}
+
+		/// <summary>
+		/// What strategy the pathfinder uses to set the position of the agent.
+		/// </summary>
+		[Serializable]
+		public enum VerticalPositioningType : byte
+		{
+			None,
+			Navmesh,
+			Physics
+		}
+
+		/// <summary>
+		/// Determines which component is used to control `Agent.Position`.
+		/// </summary>
+		[Serializable]
+		public enum MovementType : byte
+		{
+			None,
+			Transform,
+			DynamicBody,
+			CharacterController3D,
+			Callback
+		}
+
+		[Flags]
+		[Serializable]
+		public enum WaypointFlag : byte
+		{
+			Target = 1 << 0,
+			LinkStart = 1 << 1,
+			LinkEnd = 1 << 2,
+			RepathWhenReached = 1 << 3
+		}
+
+		/// <summary>
+		/// Describes the strategy to expand RawPath when there are more nodes in the path than the capacity.
+		/// </summary>
+		[Serializable]
+		public enum RawPathAllocationStrategy : byte
+		{
+			/// <summary>
+			/// Prevents the RawPath's array allocation by setting the the RawPathSize unchangeable and failing the pathfinding if there are more nodes than the capacity.
+			/// </summary>
+			Fixed, 
+			/// <summary>
+			/// Expands the RawPath array when there are more nodes than the capacity, but allocates. 
+			/// </summary>
+			Allocating
+		}
+
+		/// <summary>
+		/// NavigationConfig of feature settings and default values.
+		/// </summary>
+		[Serializable]
+		public class Config
+		{
+			[Tooltip("The default navmesh agent config used by every agent that does not set an explicit one.")]
+			public AssetRefNavMeshAgentConfig DefaultNavMeshAgent;
+
+			[Tooltip("Enabled navigation callbacks and signals.\nCallbacks are always executed from the main thread.")]
+			public bool EnableNavigationCallbacks = false;
+
+			[Tooltip("Used in 3D to decide whether the actor and target are on the same height. Should be around the height of the character.")]
+			public FP HeightThresholdForWaypoints = 1;
+
+			[Tooltip("Used in 3D to quickly filter out agents on other height levels. Should be around the height of the character.")]
+			public FP HeightThresholdForAvoidance = 1;
+
+			[Tooltip("The default size of the raw path generated by the pathfinder. Default is 256.")]
+			public int RawPathSize = 256;
+
+			[Tooltip("Strategy to execute when paths are attempted with more nodes than RawPathSize. Fixed will fail pathfinding and Allocate will allocate more memory.")]
+			public RawPathAllocationStrategy RawPathAllocationStrategy = RawPathAllocationStrategy.Fixed;
+
+			[Header("Avoidance")]
+
+			[Tooltip("A global settings to remove all avoidance task scheduling to optimize the performance.")]
+			public bool EnableAvoidance = true;
+
+			[Tooltip("Defines the distance between two agents (minus their combined radius) used to determine if they are considering each other for further avoidance calculations (broad phase).")]
+			public FP AvoidanceRange = 2;
+			
+			[Tooltip("A global setting for the maximum number of avoidance candidates used by each agent. More candidates requires more memory and CPU time but can increase the quality.\nDefault is 64.")]
+			public int MaxAvoidanceCandidates = 64;
+
+			[Tooltip("The default factor non-moving velocity obstacles are truncated with.\nDefault is 1.1.")]
+			public FP VelocityObstacleTruncationFactor = FP._1 + FP._0_10;
+
+			public Config()
+			{
+			}
+		}
+
+		public class ThreadLocal
+		{
+			private Allocator _allocator;
+			public PathFinder PathFinder;
+			internal VelocityCandidate[] VelocityCandidates;
+			internal MailboxSet8 Mailbox;
+			internal FPVector2 LineOfSightHit;
+
+			internal Allocator Allocator => _allocator;
+
+			public ThreadLocal(Allocator allocator, int rawPathSize, RawPathAllocationStrategy rawPathAllocationStrategy)
+			{
+				_allocator = allocator;
+				PathFinder = new PathFinder(allocator, Constants.PathFinderSize, rawPathSize, rawPathAllocationStrategy);
+			}
+
+			/// <summary>
+			/// Ensures that the mailbox is allocated with the required capacity.
+			/// </summary>
+			public void AllocateMailboxBuffer(NavMesh navmesh)
+			{
+				var mailboxWanted = Math.Max(navmesh.BorderCount, navmesh.Triangles.Length);
+
+				if (Mailbox == null)
+				{
+					Mailbox = new MailboxSet8(mailboxWanted, _allocator);
+				}
+				else if (Mailbox.Capacity < mailboxWanted)
+				{
+					Mailbox.SetCapactiy(mailboxWanted, _allocator);
+				}
+				
+			}
+
+			public void Dispose()
+			{
+				if (PathFinder != null)
+				{
+					PathFinder.Dispose();
+					PathFinder = null;
+				}
+				
+				if (Mailbox != null)
+				{
+					Mailbox.Dispose(_allocator);
+					Mailbox = null;
+				}
+				
+				_allocator = null;
+			}
+		}
+
+		public static class Constants
+		{
+			public static int PathFinderSize = 1024;
+			
+			[Obsolete("Use SimulationConfig.Navigation.RawPathSize instead.")]
+			public static int RawPathSize = 256;
+			public static int ActiveVertexDefaultSize = 128;
+
+			public static int FunnelBufferSize = 128;
+			public static int MaxFunnelPathSize = 256;
+			
+			/// <summary>
+			/// The max size of the waypoints array per agent. 
+			/// </summary>
+			public static byte MaxWaypoints = 32;
+
+			/// <summary>
+			/// An agent will assume it has reached the target once this close.
+			/// </summary>
+			public static FP MinStoppingDistance = FP.EN3;
+			
+			// controls if the funneling normal is always calculated for, 
+			// or only when needed (2d avoidance)
+			public static bool GenerateFunnelPathNormals = false;
+		}
+
+
+		public struct FindPathResult
+		{
+			public Code Result;
+			public FPVector3 CorrectedStartPosition;
+			public FPVector3 CorrectedEndPosition;
+			private IPathFinderData _pathFinderData;
+
+			public static FindPathResult CreateSuccess(FPVector3 correctedStartPosition, FPVector3 correctedEndPosition)
+			{
+				return new FindPathResult
+				{
+					Result = Code.Success,
+					CorrectedStartPosition = correctedStartPosition,
+					CorrectedEndPosition = correctedEndPosition,
+					
+				};
+			}
+
+			public static FindPathResult CreateError(Code errorCode)
+			{
+				return new FindPathResult
+				{
+					Result = errorCode,
+					CorrectedStartPosition = FPVector3.Zero,
+					CorrectedEndPosition   = FPVector3.Zero,
+				};
+			}
+
+			public enum Code
+			{
+				Success,
+				InvalidStartPosition,
+				InvalidEndPosition,
+				NoPathFound,
+				PathTooLong,
+			}
+		}
+
+		private unsafe struct ActiveVertex
+		{
+			public int Slot;
+			public int Index;
+			public unsafe ActiveVertex* Parent;
+			public FPVector3 Pivot;
+			public long F, G, H;
+
+			public int PortalLeft;
+			public int PortalRight;
+			public int Link;
+
+			public override string ToString()
+			{
+				return Index.ToString();
+			}
+
+			public override int GetHashCode()
+			{
+				return Index;
+			}
+
+			public override bool Equals(object obj)
+			{
+				return ((ActiveVertex) obj).Index == Index;
+			}
+
+			public unsafe void Create(int index, FPVector3 pivot)
+			{
+				Slot = 0;
+				Index = index;
+				Link = -1;
+				PortalLeft = -1;
+				PortalRight = -1;
+				Pivot = pivot;
+				Parent = null;
+			}
+
+			public unsafe void Create(int index, FPVector3 pivot, int portalLeft, int portalRight, ActiveVertex* parent, PathQuality quality, int slot = 0)
+			{
+				Slot = slot;
+				Index = index;
+				Link = -1;
+				PortalLeft = -1;
+				PortalRight = -1;
+				Pivot = pivot;
+				Parent = parent;
+			}
+
+			internal static long Distance(FPVector3 a, FPVector3 b, PathQuality quality)
+			{
+				long dx = a.X.RawValue - b.X.RawValue;
+				long dy = a.Y.RawValue - b.Y.RawValue;
+				long dz = a.Z.RawValue - b.Z.RawValue;
+
+				// Best quality uses true Euclidean length. Lower qualities use the cheaper
+				// Manhattan sum, which overestimates diagonals. Example: dx=3, dz=4 gives 5 with
+				// Best and 7 otherwise.
+				if (quality >= PathQuality.Best)
+					return FPMath.SqrtRaw((dx * dx >> 16) + (dy * dy >> 16) + (dz * dz >> 16));
+				else
+				{
+					if (dx < 0) dx *= -1;
+					if (dy < 0) dy *= -1;
+					if (dz < 0) dz *= -1;
+					return dx + dy + dz;
+				}
+			}
+
+			internal static FPVector3 ClosestPointOnSegment(FPVector3 pt, FPVector3 v0, FPVector3 v1)
+			{
+				long x = v0.X.RawValue - v1.X.RawValue;
+				long z = v0.Z.RawValue - v1.Z.RawValue;
+
+				var length = (x * x >> 16) + (z * z >> 16);
+				// A degenerate segment, where both ends share X and Z, returns its first endpoint
+				// and avoids a division by zero.
+				if (length == 0)
+					return v0;
+
+				x = (pt.X.RawValue - v0.X.RawValue) * (v1.X.RawValue - v0.X.RawValue) >> 16;
+				z = (pt.Z.RawValue - v0.Z.RawValue) * (v1.Z.RawValue - v0.Z.RawValue) >> 16;
+				// d is the fixed-point projection parameter, clamped to [0, 1]. Example: pt at the
+				// segment midpoint gives d = 0.5 (raw 32768).
+				var d = Math.Max(0, Math.Min(FP._1.RawValue, ((x + z) << FP.FRACTIONAL_BITS) / length));
+
+				if (d == FP._1.RawValue)
+					return v1;
+
+				FPVector3 final;
+				final.X.RawValue = v0.X.RawValue + (d * (v1.X.RawValue - v0.X.RawValue) >> 16);
+				final.Y.RawValue = 0;
+				final.Z.RawValue = v0.Z.RawValue + (d * (v1.Z.RawValue - v0.Z.RawValue) >> 16);
+				return final;
+			}
+
+			public static bool LineIntersectsLine(FPVector3 p1, FPVector3 p2, FPVector3 q1, FPVector3 q2, out FPVector3 point)
+			{
+				point.X.RawValue = 0;
+				point.Y.RawValue = 0;
+				point.Z.RawValue = 0;
+
+				long p1x = p1.X.RawValue, p1y = p1.Z.RawValue, p2x = p2.X.RawValue, p2y = p2.Z.RawValue,
+					 q1x = q1.X.RawValue, q1y = q1.Z.RawValue, q2x = q2.X.RawValue, q2y = q2.Z.RawValue;
+
+				var r_x = p2x - p1x;
+				var r_y = p2y - p1y;
+				var s_x = q2x - q1x;
+				var s_y = q2y - q1y;
+
+				long qpx = q1x - p1x, qpy = q1y - p1y;
+
+				var rxs = ((r_x * s_y) >> 16) - ((r_y * s_x) >> 16);
+				var qpr = ((qpx * r_y) >> 16) - ((qpy * r_x) >> 16);
+
+				//parallel
+				if (rxs == 0 && qpr == 0)
+				{
+					return false;
+				}
+
+				if (rxs == 0 && qpr != 0)
+					return false;
+
+				// x and y are the fixed-point parameters along p and q. Only an intersection with
+				// both in [0, 1] lies on both segments.
+				var x = (((qpx * s_y) >> 16) - ((qpy * s_x) >> 16) << FP.FRACTIONAL_BITS) / rxs;
+				var y = (qpr << FP.FRACTIONAL_BITS) / rxs;
+
+				if (rxs != 0 && 0 <= x && x <= FP._1.RawValue && 0 <= y && y <= FP._1.RawValue)
+				{
+					point.X.RawValue = ((r_x * x) >> 16) + p1x;
+					point.Y.RawValue = 0;
+					point.Z.RawValue = ((r_y * x) >> 16) + p1y;
+					return true;
+				}
+
+				return false;
+			}
+		}
+
+		private unsafe class ActiveHeap
+		{
+			/// <summary>
+			/// Slot 0 of the heap is unused, so the element count is one less than _size.
+			/// </summary>
+			public int Size => _size - 1;
+			
+			private int _size;
+			private int _heapLength;
+			private unsafe ActiveVertex** _heap;
+			Allocator _allocator;
+			 
+
+			public unsafe ActiveHeap(Allocator allocator, int capacity = 1024)
+			{
+				_allocator = allocator;
+				_heapLength = capacity;
+				// The heap array is zero-filled, and Clear re-zeroes it. Stale pointers never
+				// survive between searches.
+				_heap = (ActiveVertex**) _allocator.AllocAndClear(sizeof(ActiveVertex*) * _heapLength);
+				_size = 1;
+			}
+
+			public unsafe void Clear()
+			{
+				_size = 1;
+				Utils.Clear(_heap, sizeof(ActiveVertex*) * _heapLength);
+			}
+
+			private unsafe void ExpandHeap()
+			{
+				// Capacity doubles, and existing entries are copied into the new block before the
+				// old one is freed.
+				var newHeap = (ActiveVertex**) _allocator.AllocAndClear(sizeof(ActiveVertex*) * (_heapLength * 2));
+				Utils.Copy(newHeap, _heap, sizeof(ActiveVertex*) * _heapLength);
+				_allocator.Free(_heap);
+
+				_heap = newHeap;
+				_heapLength *= 2;
+			}
+
+			public unsafe void Free()
+			{
+				if (_heap != (ActiveVertex**) 0)
+				{
+					_allocator.Free(_heap);
+					_heap = (ActiveVertex**) 0;
+				}
+			}
+		}
+
+		private struct FunnelNode
+		{
+			public FPVector3 Point;
+			public FPVector3 Normal;
+			public int RawPathIndex;
+		}
+
+		/// <summary>
+		/// Calculates a path between two spots using the specified NavMesh.
+		/// </summary>
+		public partial class PathFinder : IDisposable, IPathFinderData
+		{
+			public int PathSize => _funneledPathSize;
+			public PathVertex[] Path => _funnel;
+
+			private FunnelNode[] _funnelLeft = new FunnelNode[Constants.FunnelBufferSize];
+			private FunnelNode[] _funnelRight = new FunnelNode[Constants.FunnelBufferSize];
+			private int _funnelIndex = 0;
+			private PathVertex[] _funnel = new PathVertex[Constants.MaxFunnelPathSize];
+
+			private void Funnel(FPVector3 start, FPVector3 end, NavMeshRegionMask regionMask, bool calculateNormals)
+			{
+				// Fewer than two raw nodes leave the funnel untouched.
+				if (_rawPathSize < 2)
+					return;
+
+				//create _funnel from raw path
+				if (_rawPathSize == 2)
+				{
+					_funnel[0] = _rawPath[0];
+					_funnel[1] = _rawPath[1];
+					_funneledPathSize = _rawPathSize;
+					return;
+				}
+
+				// Entry 0 of both funnel sides is the start point. Later entries are the portal
+				// edges between consecutive raw triangles.
+				_funnelIndex = 0;
+				_funnelLeft[_funnelIndex].Point.X.RawValue = start.X.RawValue;
+				_funnelLeft[_funnelIndex].Point.Y.RawValue = start.Y.RawValue;
+				_funnelLeft[_funnelIndex].Point.Z.RawValue = start.Z.RawValue;
+				_funnelLeft[_funnelIndex].Normal.X.RawValue = 0;
+				_funnelLeft[_funnelIndex].Normal.Y.RawValue = 0;
+				_funnelLeft[_funnelIndex].Normal.Z.RawValue = 0;
+
+				_funnelRight[_funnelIndex].Point.X.RawValue = start.X.RawValue;
+				_funnelRight[_funnelIndex].Point.Y.RawValue = start.Y.RawValue;
+				_funnelRight[_funnelIndex].Point.Z.RawValue = start.Z.RawValue;
+				_funnelRight[_funnelIndex].Normal.X.RawValue = 0;
+				_funnelRight[_funnelIndex].Normal.Y.RawValue = 0;
+				_funnelRight[_funnelIndex].Normal.Z.RawValue = 0;
+				_funnelRight[_funnelIndex].RawPathIndex = 0;
+				_funnelIndex++;
+
+				for (int i = 1; i < _rawPathSize - 1; i++)
+				{
+					int n = i + 1;
+					var portals = _navmesh.Triangles[_rawPath[i].Index].Neighbors;
+					for (int k = 0; k < portals.Length; k++)
+					{
+						// A link node adds a degenerate portal, with both sides at the link point,
+						// so the funnel must pass through it.
+						if (_rawPath[i].Link >= 0)
+						{
+							// Both side buffers double together, keeping their indices aligned.
+							if (_funnelIndex + 1 >= _funnelLeft.Length)
+							{
+								System.Array.Resize(ref _funnelLeft, _funnelLeft.Length * 2);
+								System.Array.Resize(ref _funnelRight, _funnelRight.Length * 2);
+							}
+
+							_funnelLeft[_funnelIndex].Point.X.RawValue = _rawPath[i].Point.X.RawValue;
+							_funnelLeft[_funnelIndex].Point.Y.RawValue = _rawPath[i].Point.Y.RawValue;
+							_funnelLeft[_funnelIndex].Point.Z.RawValue = _rawPath[i].Point.Z.RawValue;
+							_funnelLeft[_funnelIndex].Normal.X.RawValue = 0;
+							_funnelLeft[_funnelIndex].Normal.Y.RawValue = 0;
+							_funnelLeft[_funnelIndex].Normal.Z.RawValue = 0;
+							_funnelLeft[_funnelIndex].RawPathIndex = i;
+
+							_funnelRight[_funnelIndex].Point.X.RawValue = _rawPath[i].Point.X.RawValue;
+							_funnelRight[_funnelIndex].Point.Y.RawValue = _rawPath[i].Point.Y.RawValue;
+							_funnelRight[_funnelIndex].Point.Z.RawValue = _rawPath[i].Point.Z.RawValue;
+							_funnelRight[_funnelIndex].Normal.X.RawValue = 0;
+							_funnelRight[_funnelIndex].Normal.Y.RawValue = 0;
+							_funnelRight[_funnelIndex].Normal.Z.RawValue = 0;
+							_funnelRight[_funnelIndex].RawPathIndex = i;
+							_funnelIndex++;
+
+							break;
+						}
+
+						if (portals[k].Neighbor == _rawPath[n].Index)
+						{
+							int lv = portals[k].LeftVertex;
+							int rv = portals[k].RightVertex;
+
+							if (_funnelIndex + 1 >= _funnelLeft.Length)
+							{
+								System.Array.Resize(ref _funnelLeft, _funnelLeft.Length * 2);
+								System.Array.Resize(ref _funnelRight, _funnelRight.Length * 2);
+							}
+
+							_funnelLeft[_funnelIndex].Point.X.RawValue = _navmesh.Vertices[lv].Point.X.RawValue;
+							_funnelLeft[_funnelIndex].Point.Y.RawValue = _navmesh.Vertices[lv].Point.Y.RawValue;
+							_funnelLeft[_funnelIndex].Point.Z.RawValue = _navmesh.Vertices[lv].Point.Z.RawValue;
+							_funnelLeft[_funnelIndex].RawPathIndex = i;
+
+							_funnelRight[_funnelIndex].Point.X.RawValue = _navmesh.Vertices[rv].Point.X.RawValue;
+							_funnelRight[_funnelIndex].Point.Y.RawValue = _navmesh.Vertices[rv].Point.Y.RawValue;
+							_funnelRight[_funnelIndex].Point.Z.RawValue = _navmesh.Vertices[rv].Point.Z.RawValue;
+							_funnelRight[_funnelIndex].RawPathIndex = i;
+
+							// if normals are going to be used, compute them here on the stack with the thread local region mask, this is not deterministic!
+							// they can be used to repair agent position after pathfinding
+							if (calculateNormals)
+							{
+								_funnelLeft[_funnelIndex].Normal = NavMeshVertex.CalculateNormal(lv, _navmesh, regionMask);
+								_funnelRight[_funnelIndex].Normal = NavMeshVertex.CalculateNormal(rv, _navmesh, regionMask);
+							}
+							else
+							{
+								_funnelLeft[_funnelIndex].Normal.X.RawValue = 0;
+								_funnelLeft[_funnelIndex].Normal.Y.RawValue = 0;
+								_funnelLeft[_funnelIndex].Normal.Z.RawValue = 0;
+
+								_funnelRight[_funnelIndex].Normal.X.RawValue = 0;
+								_funnelRight[_funnelIndex].Normal.Y.RawValue = 0;
+								_funnelRight[_funnelIndex].Normal.Z.RawValue = 0;
+							}
+
+							_funnelIndex++;
+
+							break;
+						}
+					}
+				}
+
+				// The last portal is the end point on both sides, which closes the funnel.
+				_funnelLeft[_funnelIndex].Point.X.RawValue = end.X.RawValue;
+				_funnelLeft[_funnelIndex].Point.Y.RawValue = end.Y.RawValue;
+				_funnelLeft[_funnelIndex].Point.Z.RawValue = end.Z.RawValue;
+				_funnelLeft[_funnelIndex].Normal.X.RawValue = 0;
+				_funnelLeft[_funnelIndex].Normal.Y.RawValue = 0;
+				_funnelLeft[_funnelIndex].Normal.Z.RawValue = 0;
+				_funnelLeft[_funnelIndex].RawPathIndex = _rawPathSize - 1;
+
+				_funnelRight[_funnelIndex].Point.X.RawValue = end.X.RawValue;
+				_funnelRight[_funnelIndex].Point.Y.RawValue = end.Y.RawValue;
+				_funnelRight[_funnelIndex].Point.Z.RawValue = end.Z.RawValue;
+				_funnelRight[_funnelIndex].Normal.X.RawValue = 0;
+				_funnelRight[_funnelIndex].Normal.Y.RawValue = 0;
+				_funnelRight[_funnelIndex].Normal.Z.RawValue = 0;
+				_funnelRight[_funnelIndex].Normal = FPVector3.Zero;
+				_funnelRight[_funnelIndex].RawPathIndex = _rawPathSize - 1;
+				_funnelIndex++;
+
+				int nextFunnelNode = 0;
+
+				// Add start point.
+				_funnel[nextFunnelNode++] = _rawPath[0];
+				FillFunneledPath(_funnelLeft[0].Point, ref nextFunnelNode);
+				// Removes consecutive duplicate points, which appear where the funnel emitted the
+				// same corner twice.
+				_funneledPathSize = CleanupFunnel(_funnel, _funneledPathSize);
+			}
+
+			internal static int CleanupFunnel(PathVertex[] funnel, int size)
+			{
+				// Remove useles points
+
+				int i = 1;
+				int n = size;
+				for (int j = 1; j < size; j++)
+				{
+					if (funnel[j].Point.X.RawValue != funnel[j - 1].Point.X.RawValue ||
+						funnel[j].Point.Y.RawValue != funnel[j - 1].Point.Y.RawValue ||
+						funnel[j].Point.Z.RawValue != funnel[j - 1].Point.Z.RawValue)
+					{
+						if (j != i)
+						{
+							funnel[i].Normal.X.RawValue = funnel[j].Normal.X.RawValue;
+							funnel[i].Normal.Y.RawValue = funnel[j].Normal.Y.RawValue;
+							funnel[i].Normal.Z.RawValue = funnel[j].Normal.Z.RawValue;
+
+							funnel[i].Point.X.RawValue = funnel[j].Point.X.RawValue;
+							funnel[i].Point.Y.RawValue = funnel[j].Point.Y.RawValue;
+							funnel[i].Point.Z.RawValue = funnel[j].Point.Z.RawValue;
+
+							funnel[i].Index = funnel[j].Index;
+							funnel[i].Link = funnel[j].Link;
+						}
+
+						i++;
+					}
+					else
+					{
+						// When a duplicate carries a link, its link and index move onto the kept
+						// point, so link information is not lost.
+						if (funnel[j].Link >= 0)
+						{
+							funnel[j - 1].Link = funnel[j].Link;
+							funnel[j - 1].Index = funnel[j].Index;
+						}
+
+						n--;
+					}
+				}
+
+				return n;
+			}
+
+			internal static long CalculateTriangleArea(ref FPVector3 a, ref FPVector3 b, ref FPVector3 c)
+			{
+				long abx = b.X.RawValue - a.X.RawValue;
+				long abz = b.Z.RawValue - a.Z.RawValue;
+				long acx = c.X.RawValue - a.X.RawValue;
+				long acz = c.Z.RawValue - a.Z.RawValue;
+				// Twice the signed XZ area of a, b, c. The sign tells which side of ab the point c
+				// lies on, and 0 means collinear.
+				return (acx * abz >> 16) - (abx * acz >> 16);
+			}
+
+			private void FillFunneledPath(FPVector3 apex, ref int nextFunnelNode, int startFunnelIndex = 0)
+			{
+				int leftHead = 0;
+				int rightHead = 0;
+
+				FPVector3 portalApex = apex;
+				FPVector3 portalLeft = _funnelLeft[startFunnelIndex].Point;
+				FPVector3 portalRight = _funnelRight[startFunnelIndex].Point;
+				int n = _funnelIndex;
+
+				// Output stops at MaxFunnelPathSize points, even if portals remain.
+				for (int i = 1; i < n && nextFunnelNode < Constants.MaxFunnelPathSize; ++i)
+				{
+					// Have we advanced beyond the last processed portal
+					if (leftHead >= i - 1 && rightHead >= i - 1)
+					{
+						// Restart funneling if moved onto a triangle link
+						if (_rawPath[_funnelRight[rightHead].RawPathIndex].Link >= 0)
+						{
+							_funnel[nextFunnelNode++] = _rawPath[_funnelRight[rightHead].RawPathIndex];
+
+							portalApex = portalLeft = portalRight = _funnelRight[rightHead].Point;
+							leftHead = rightHead = i;
+							continue;
+						}
+
+						if (_rawPath[_funnelLeft[leftHead].RawPathIndex].Link >= 0)
+						{
+							_funnel[nextFunnelNode++] = _rawPath[_funnelLeft[leftHead].RawPathIndex];
+							portalApex = portalRight = portalLeft =  _funnelLeft[leftHead].Point;
+							leftHead = rightHead = i;
+							continue;
+						}
+					}
+
+					FPVector3 left = _funnelLeft[i].Point;
+					FPVector3 right = _funnelRight[i].Point;
+
+					// The new right point tightens the funnel only if it does not widen it. If it
+					// crosses the left side, the left point becomes a corner.
+					if (CalculateTriangleArea(ref portalApex, ref portalRight, ref right) <= 0)
+					{
+						// if the apex is on the right, only update funnel when the point is less or if right == apex.
+						if (portalApex == portalRight || CalculateTriangleArea(ref portalApex, ref portalLeft, ref right) > 0)
+						{
+							portalRight = right;
+							rightHead = i;
+						}
+						else
+						{
+							_funnel[nextFunnelNode].Point.X.RawValue = portalLeft.X.RawValue;
+							_funnel[nextFunnelNode].Point.Y.RawValue = portalLeft.Y.RawValue;
+							_funnel[nextFunnelNode].Point.Z.RawValue = portalLeft.Z.RawValue;
+							_funnel[nextFunnelNode].Normal = _funnelLeft[leftHead].Normal;
+							_funnel[nextFunnelNode].Link = _rawPath[_funnelLeft[leftHead].RawPathIndex].Link;
+							_funnel[nextFunnelNode].Index = _rawPath[_funnelLeft[leftHead].RawPathIndex].Index;
+							nextFunnelNode++;
+
+							portalApex = portalLeft;
+							portalLeft = portalApex;
+							portalRight = portalApex;
+							rightHead = leftHead;
+							// Restarts from the new apex portal. The loop's ++i resumes at the
+							// next portal.
+							i = leftHead;
+							continue;
+						}
+					}
+
+					if (CalculateTriangleArea(ref portalApex, ref portalLeft, ref left) >= 0)
+					{
+						if (portalApex == portalLeft || CalculateTriangleArea(ref portalApex, ref portalRight, ref left) < 0)
+						{
+							portalLeft = left;
+							leftHead = i;
+						}
+						else
+						{
+							_funnel[nextFunnelNode].Point.X.RawValue = portalRight.X.RawValue;
+							_funnel[nextFunnelNode].Point.Y.RawValue = portalRight.Y.RawValue;
+							_funnel[nextFunnelNode].Point.Z.RawValue = portalRight.Z.RawValue;
+							_funnel[nextFunnelNode].Normal = _funnelRight[rightHead].Normal;
+							_funnel[nextFunnelNode].Link = _rawPath[_funnelRight[rightHead].RawPathIndex].Link;
+							_funnel[nextFunnelNode].Index = _rawPath[_funnelRight[rightHead].RawPathIndex].Index;
+							nextFunnelNode++;
+
+							portalApex = portalRight;
+							portalLeft = portalApex;
+							portalRight = portalApex;
+							leftHead = rightHead;
+							i = rightHead;
+							continue;
+						}
+					}
+				}
+
+				// The end node is appended only if space remains, so a capped path can lack its
+				// destination.
+				if (nextFunnelNode < Constants.MaxFunnelPathSize)
+				{
+					_funnel[nextFunnelNode++] = _rawPath[_rawPathSize - 1];
+				}
+				_funneledPathSize = nextFunnelNode;
+			}
+
+			private int _funneledPathSize;
+			private ActiveHeap _open;
+			private unsafe ActiveVertex** _active;
+			private int _activeSize;
+			private unsafe ActiveVertex** _verticesBlocks;
+			private int _verticesBlocksCount;
+			private int _verticesCount;
+			private unsafe byte* _closedSet;
+			private int _closedSetSize;
+			private int _rawPathSize;
+			private PathVertex[] _rawPath;
+			private readonly RawPathAllocationStrategy _rawPathAllocationStrategy;
+
+			private FPVector3 pos_start;
+			private FPVector3 pos_end;
+
+			// Triangle indexes of _start and end
+			private int tri_start;
+			private int tri_end;
+
+			private unsafe ActiveVertex* vertex_start;
+			private unsafe ActiveVertex* vertex_end;
+			private bool pop_end;
+			private bool find_done;
+
+			private NavMesh _navmesh;
+
+			private Allocator _allocator;
+
+			public unsafe PathFinder(Allocator allocator, int openNodesSize, int rawPathSize = 256, RawPathAllocationStrategy rawPathAllocationStrategy = RawPathAllocationStrategy.Fixed)
+			{
+				_allocator = allocator;
+				// One extra slot for the unused heap root, rounded up to a power of two. Example:
+				// 1024 nodes give a capacity of 2048.
+				_open = new ActiveHeap(allocator, FPMath.NextPowerOfTwo(openNodesSize + 1));
+
+				_verticesBlocksCount = 1;
+				_verticesBlocks = (ActiveVertex**) _allocator.AllocAndClear(sizeof(ActiveVertex*) * _verticesBlocksCount);
+				*_verticesBlocks = (ActiveVertex*) _allocator.AllocAndClear(sizeof(ActiveVertex) * Constants.ActiveVertexDefaultSize);
+				_verticesCount = 0;
+				_rawPath = new PathVertex[rawPathSize];
+				_rawPathAllocationStrategy = rawPathAllocationStrategy;
+				Resize(openNodesSize);
+			}
+
+			private unsafe void Resize(int size)
+			{
+				// Buffers only grow. A smaller navmesh keeps the larger existing allocation.
+				if (_activeSize < size)
+				{
+					if (_active != (ActiveVertex**)0)
+					{
+						_allocator.Free(_active);
+					}
+					_activeSize = size;
+					_active = (ActiveVertex**) _allocator.AllocAndClear( sizeof(ActiveVertex*) * _activeSize);
+				}
+
+				// The closed set is one bit per triangle. Example: 1000 triangles need (1000+7)>>3
+				// = 125 bytes.
+				var sizeClosed = (size + 7) >> 3;
+				if (_closedSetSize < sizeClosed)
+				{
+					if (_closedSet != (byte*)0)
+					{
+						_allocator.Free(_closedSet);
+					}
+					_closedSet = (byte*) _allocator.AllocAndClear(sizeClosed);
+					_closedSetSize = sizeClosed;
+				}
+			}
+
+			public void SetNavMesh(NavMesh navmesh)
+			{
+				// The same navmesh instance skips the resize entirely.
+				if (ReferenceEquals(_navmesh, navmesh))
+					return;
+
+				_navmesh = navmesh;
+				Resize(navmesh.Triangles.Length);
+			}
+
+			public unsafe void Dispose()
+			{
+				if (_verticesBlocks != (ActiveVertex**) 0)
+				{
+					for (int i = 0; i < _verticesBlocksCount; i++)
+					{
+						_allocator.Free(_verticesBlocks[i]);
+					}
+
+					_allocator.Free(_verticesBlocks);
+				}
+
+				if (_closedSet != (byte*) 0)
+				{
+					_allocator.Free(_closedSet);
+					_closedSet = (byte*) 0;
+					_closedSetSize = 0;
+				}
+
+				if (_active != (ActiveVertex**) 0)
+				{
+					_allocator.Free(_active);
+					_active = (ActiveVertex**) 0;
+					_activeSize = 0;
+				}
+
+				if (_open != null)
+				{
+					_open.Free();
+				}
+
+				_allocator = null;
+				_open = null;
+			}
+
+			public unsafe FindPathResult FindPath(FrameThreadSafe frame, FPVector3 start, FPVector3 end, bool automaticTargetCorrection, FP automaticTargetCorrectionRadius, NavMeshRegionMask regionMask, PathQuality quality = PathQuality.Good, NavMesh navmesh = null)
+			{
+				if (navmesh != null)
+				{
+					SetNavMesh(navmesh);
+				}
+
+				if (_navmesh == null)
+				{
+					throw new Exception("NavMesh is null: Either set a navmesh object on the PathFinder or pass it as a parameter into FindPath().");
+				}
+
+				if (automaticTargetCorrection == false)
+				{
+					// Without target correction the end must lie inside a triangle, because the
+					// search radius becomes zero.
+					automaticTargetCorrectionRadius.RawValue = 0;
+				}
+
+				var threadLocal = GetThreadLocal(frame);
+
+				_verticesCount = 0;
+
+				// Clamps start and end to the grid's half-extent minus one unit, converted to raw.
+				// Example: GridSizeX 100 with GridNodeSize 1 limits X to [-49, 49].
+				var bl = -(_navmesh.GridSizeX * _navmesh.GridNodeSize / 2 - 1) << FP.FRACTIONAL_BITS;
+				var tr = (_navmesh.GridSizeX * _navmesh.GridNodeSize / 2 - 1) << FP.FRACTIONAL_BITS;
+				var bl2 = -(_navmesh.GridSizeY * _navmesh.GridNodeSize / 2 - 1) << FP.FRACTIONAL_BITS;
+				var tr2 = (_navmesh.GridSizeY * _navmesh.GridNodeSize / 2 - 1) << FP.FRACTIONAL_BITS;
+
+				start.X.RawValue = FPMath.Clamp(start.X.RawValue, bl, tr);
+				start.Z.RawValue = FPMath.Clamp(start.Z.RawValue, bl2, tr2);
+				
+				end.X.RawValue = FPMath.Clamp(end.X.RawValue, bl, tr);
+				end.Z.RawValue = FPMath.Clamp(end.Z.RawValue, bl2, tr2);
+
+				pop_end = false;
+				find_done = false;
+				_rawPathSize = 0;
+				_funneledPathSize = 0;
+
+				_open.Clear();
+
+				FP maxDistance = new FP();
+				// The start search always uses a radius of at least 0.25, even when target
+				// correction is off.
+				maxDistance.RawValue = Math.Max(FP._0_25.RawValue, automaticTargetCorrectionRadius.RawValue);
+
+
+				if (!_navmesh.FindClosestTriangle(start, maxDistance, regionMask, out tri_start, out pos_start, threadLocal.Mailbox ))
+				{
+					return FindPathResult.CreateError(FindPathResult.Code.InvalidStartPosition);
+				}
+
+				if (_navmesh.FindClosestTriangle(end, automaticTargetCorrectionRadius, regionMask, out tri_end, out pos_end, threadLocal.Mailbox) == false)
+				{
+					return FindPathResult.CreateError(FindPathResult.Code.InvalidEndPosition);
+				}
+
+				vertex_end = GetNextActiveVertex(frame);
+				// Indices -2 and -1 mark the end and start vertices, which are not navmesh
+				// triangles.
+				vertex_end->Create(-2, pos_end);
+
+				vertex_start = GetNextActiveVertex(frame);
+				vertex_start->Create(-1, pos_start);
+
+				// Start and end in one triangle, or in direct sight of each other, give a
+				// two-point raw path without running the search.
+				if (tri_start == tri_end)
+				{
+					PathAdd(pos_start, vertex_start->Index);
+					PathAdd(pos_end, vertex_end->Index);
+				}
+				else if (_navmesh.LineOfSight(pos_start, pos_end, regionMask, tri_start, tri_end, true))
+				{
+					PathAdd(pos_start, vertex_start->Index);
+					PathAdd(pos_end, vertex_end->Index);
+				}
+				else
+				{
+					CreateOrUpdateVertex(tri_start, vertex_start, quality, frame, _navmesh);
+					find_done = false;
+				}
+
+
+				// A failed completion is reported as PathTooLong.
+				if (PathFindComplete(quality, regionMask, frame) == false)
+				{
+					return FindPathResult.CreateError(FindPathResult.Code.PathTooLong);
+				}
+
+				Funnel(pos_start, pos_end, regionMask, Constants.GenerateFunnelPathNormals);
+
+				// A funnel shorter than two points means no usable path was built.
+				if (PathSize > 1)
+				{
+					return FindPathResult.CreateSuccess(pos_start, pos_end);
+				}
+
+				return FindPathResult.CreateError(FindPathResult.Code.NoPathFound);
+			}
+
+			private bool PathAdd(FPVector3 point, int index)
+			{
+				if (_rawPathSize >= _rawPath.Length)
+				{
+					// With Fixed, a full raw path makes PathAdd return false. With Allocating, the
+					// array doubles.
+					switch (_rawPathAllocationStrategy)
+					{
+						case RawPathAllocationStrategy.Allocating:
+							System.Array.Resize(ref _rawPath, _rawPath.Length * 2);
+							break;
+						
+						case RawPathAllocationStrategy.Fixed:
+							return false;
+					}
+				}
+
+
+				_rawPath[_rawPathSize++] = new PathVertex()
+				{
+					Point = point,
+					Index = index,
+					Normal = default(FPVector3),
+					Link = -1
+				};
+
+				return true;
+			}
+
+			private unsafe ActiveVertex* GetActiveVertexFromIndex(int index)
+			{
+				Assert.Check(index < _verticesBlocksCount * Constants.ActiveVertexDefaultSize);
+				Assert.Check(index < _verticesCount);
+				Assert.Check(index >= 0);
+				// Active vertices live in blocks of ActiveVertexDefaultSize. Example: index 300
+				// with 128 per block is block 2, slot 44.
+				int bi = index / Constants.ActiveVertexDefaultSize;
+				int vi = index % Constants.ActiveVertexDefaultSize;
+				return *(_verticesBlocks + bi) + vi;
+			}
+		}
+		
+		public struct VelocityObstacle
+		{
+			public bool IsValid;
+			public FPVector2 Apex;
+			public FPVector2 Left;
+			public FPVector2 Right;
+			public FP TruncationLength;
+			internal unsafe VelocityObstacle* Next;
+
+			/// <summary>
+			/// A weight below 1 makes these candidates sort ahead of others with the same raw
+			/// correction.
+			/// </summary>
+			private const long CorrectionBiasCandidates0 = 39321L; // = 0.6f in FP
+
+			private static FPVector2 ZeroVector
+			{
+				[MethodImpl(MethodImplOptions.AggressiveInlining)]
+				get => default(FPVector2);
+			}
+
+			internal static unsafe void GetCandidates0(FPVector2 preferredVelocity, FP preferredSpeed, FP preferredDistanceSqr, int voIndex, VelocityObstacle* vo, ref int candidateIndex, VelocityCandidate[] candidates, int maxCandidates)
+			{
+				if (candidateIndex >= maxCandidates)
+					return;
+
+				long x = preferredVelocity.X.RawValue * vo->Apex.Y.RawValue >> 16;
+				long y = preferredVelocity.Y.RawValue * vo->Apex.X.RawValue >> 16;
+
+				long c = x - y;
+				// The sign of the cross product of the preferred velocity and the apex picks which
+				// VO edge to test.
+				if (c < 0)
+				{
+					x = preferredVelocity.X.RawValue * vo->Left.Y.RawValue >> 16;
+					y = preferredVelocity.Y.RawValue * vo->Left.X.RawValue >> 16;
+					long s = x - y;
+					if (s > 0)
+					{
+						FPVector2 far;
+						// The edge is extended 5 times the preferred speed from the apex, so it
+						// reaches past any reachable velocity.
+						far.X.RawValue = vo->Apex.X.RawValue + (vo->Left.X.RawValue * (preferredSpeed.RawValue * 5) >> 16);
+						far.Y.RawValue = vo->Apex.Y.RawValue + (vo->Left.Y.RawValue * (preferredSpeed.RawValue * 5) >> 16);
+						FPVector2 result0 = default;
+						if (FPCollision.LineIntersectsLine(ZeroVector, preferredVelocity, vo->Apex, far, ref result0))
+						{
+							if (candidateIndex < maxCandidates)
+							{
+								candidates[candidateIndex].Index1 = voIndex;
+								candidates[candidateIndex].Index2 = voIndex;
+								candidates[candidateIndex].Velocity.X.RawValue = result0.X.RawValue;
+								candidates[candidateIndex].Velocity.Y.RawValue = result0.Y.RawValue;
+								x = preferredVelocity.X.RawValue - result0.X.RawValue;
+								y = preferredVelocity.Y.RawValue - result0.Y.RawValue;
+								// Correction is the squared distance from the preferred velocity,
+								// scaled by 0.6. Example: a distance of 1 gives 0.6.
+								candidates[candidateIndex].Correction.RawValue = ((x * x >> 16) + (y * y >> 16)) * CorrectionBiasCandidates0 >> 16;
+								if (++candidateIndex >= maxCandidates) return;
+							}
+						}
+					}
+				}
+				else if (c > 0)
+				{
+					x = preferredVelocity.X.RawValue * vo->Right.Y.RawValue >> 16;
+					y = preferredVelocity.Y.RawValue * vo->Right.X.RawValue >> 16;
+					long s = x - y;
+					if (s < 0)
+					{
+						FPVector2 far;
+						far.X.RawValue = vo->Apex.X.RawValue + (vo->Right.X.RawValue * (preferredSpeed.RawValue * 5) >> 16);
+						far.Y.RawValue = vo->Apex.Y.RawValue + (vo->Right.Y.RawValue * (preferredSpeed.RawValue * 5) >> 16);
+						FPVector2 result1 = default;
+						if (FPCollision.LineIntersectsLine(ZeroVector, preferredVelocity, vo->Apex, far, ref result1))
+						{
+							if (candidateIndex < maxCandidates)
+							{
+								candidates[candidateIndex].Index1 = voIndex;
+								candidates[candidateIndex].Index2 = voIndex;
+								candidates[candidateIndex].Velocity.X.RawValue = result1.X.RawValue;
+								candidates[candidateIndex].Velocity.Y.RawValue = result1.Y.RawValue;
+								x = preferredVelocity.X.RawValue - result1.X.RawValue;
+								y = preferredVelocity.Y.RawValue - result1.Y.RawValue;
+								candidates[candidateIndex].Correction.RawValue = ((x * x >> 16) + (y * y >> 16)) * CorrectionBiasCandidates0 >> 16;
+								if (++candidateIndex >= maxCandidates) return;
+							}
+						}
+					}
+				}
+			}
+
+			internal static unsafe void GetCandidates1(FPVector2 preferredVelocity, FP preferredDistanceSqr, int voIndex, VelocityObstacle* vo, ref int candidateIndex, VelocityCandidate[] candidates, int maxCandidates)
+			{
+				if (candidateIndex >= maxCandidates)
+					return;
+
+				long x = preferredVelocity.X.RawValue - vo->Apex.X.RawValue;
+				long y = preferredVelocity.Y.RawValue - vo->Apex.Y.RawValue;
+
+				// right
+				long rx = vo->Right.X.RawValue * x >> 16;
+				long ry = vo->Right.Y.RawValue * y >> 16;
+				
+				// t is the projection of the preferred velocity onto the right edge, and z is its
+				// side. A positive t and a positive z put the point beyond the apex, outside that
+				// edge.
+				long t = rx + ry;
+
+				rx = vo->Right.X.RawValue * y >> 16;
+				ry = vo->Right.Y.RawValue * x >> 16;
+				long z = rx - ry;
+
+				if (t > 0 && z > 0)
+				{
+					rx = vo->Apex.X.RawValue + (t * vo->Right.X.RawValue >> 16);
+					ry = vo->Apex.Y.RawValue + (t * vo->Right.Y.RawValue >> 16);
+					long r = (rx * rx >> 16) + (ry * ry >> 16);
+					// The projected point is kept only if its speed squared is below
+					// preferredDistanceSqr.
+					if (r < preferredDistanceSqr.RawValue)
+					{
+						candidates[candidateIndex].Index1 = voIndex;
+						candidates[candidateIndex].Index2 = voIndex;
+						candidates[candidateIndex].Velocity.X.RawValue = rx;
+						candidates[candidateIndex].Velocity.Y.RawValue = ry;
+						rx = preferredVelocity.X.RawValue - rx;
+						ry = preferredVelocity.Y.RawValue - ry;
+						candidates[candidateIndex].Correction.RawValue = (rx * rx >> 16) + (ry * ry >> 16);
+						if (++candidateIndex >= maxCandidates) return;
+					}
+				}
+
+				// left
+				rx = vo->Left.X.RawValue * x >> 16;
+				ry = vo->Left.Y.RawValue * y >> 16;
+				t = rx + ry;
+
+				rx = vo->Left.X.RawValue * y >> 16;
+				ry = vo->Left.Y.RawValue * x >> 16;
+				z = rx - ry;
+				if (t > 0 && z < 0)
+				{
+					rx = vo->Apex.X.RawValue + (t * vo->Left.X.RawValue >> 16);
+					ry = vo->Apex.Y.RawValue + (t * vo->Left.Y.RawValue >> 16);
+					long r = (rx * rx >> 16) + (ry * ry >> 16);
+					if (r < preferredDistanceSqr.RawValue)
+					{
+						candidates[candidateIndex].Index1 = voIndex;
+						candidates[candidateIndex].Index2 = voIndex;
+						candidates[candidateIndex].Velocity.X.RawValue = rx;
+						candidates[candidateIndex].Velocity.Y.RawValue = ry;
+						rx = preferredVelocity.X.RawValue - rx;
+						ry = preferredVelocity.Y.RawValue - ry;
+						candidates[candidateIndex].Correction.RawValue = (rx * rx >> 16) + (ry * ry >> 16);
+						candidateIndex++;
+					}
+				}
+			}
+
+			internal static unsafe void GetCandidates2(FPVector2 preferredVelocity, FP preferredDistanceSqr, int voIndex, VelocityObstacle* vo, ref int candidateIndex, VelocityCandidate[] candidates, int maxCandidates)
+			{
+				if (candidateIndex >= maxCandidates)
+					return;
+
+				long r; // right distance
+
+				// right
+				long x = vo->Apex.X.RawValue * vo->Right.Y.RawValue >> 16;
+				long y = vo->Apex.Y.RawValue * vo->Right.X.RawValue >> 16;
+				long z = x - y;
+
+				// Intersects the edge line with the circle of radius sqrt(preferredDistanceSqr). z
+				// is the apex's perpendicular distance to the line, so a positive r means two
+				// crossings.
+				r = preferredDistanceSqr.RawValue - (z * z >> 16);
+				if (r > 0)
+				{
+					var sqrt = FPMath.SqrtRaw(r);
+
+					// 1st
+					x = vo->Apex.X.RawValue * vo->Right.X.RawValue >> 16;
+					y = vo->Apex.Y.RawValue * vo->Right.Y.RawValue >> 16;
+					// The crossings lie at t = -(apex·dir) ± sqrt(r). Only t >= 0 lies on the ray
+					// from the apex.
+					long tmp = -(x + y) + sqrt;
+					long fNeg = -(x + y) - sqrt;
+					if (tmp >= 0)
+					{
+						x = vo->Apex.X.RawValue + (tmp * vo->Right.X.RawValue >> 16);
+						y = vo->Apex.Y.RawValue + (tmp * vo->Right.Y.RawValue >> 16);
+						// Index1 -1 marks a candidate taken from the speed circle rather than from
+						// a pair of VOs.
+						candidates[candidateIndex].Index1 = -1;
+						candidates[candidateIndex].Index2 = voIndex;
+						candidates[candidateIndex].Velocity.X.RawValue = x;
+						candidates[candidateIndex].Velocity.Y.RawValue = y;
+						x = preferredVelocity.X.RawValue - x;
+						y = preferredVelocity.Y.RawValue - y;
+						candidates[candidateIndex].Correction.RawValue = (x * x >> 16) + (y * y >> 16);
+						if (++candidateIndex >= maxCandidates) return;
+					}
+
+					// 2nd
+					if (fNeg >= 0 && candidateIndex < maxCandidates)
+					{
+						x = vo->Apex.X.RawValue + (fNeg * vo->Right.X.RawValue >> 16);
+						y = vo->Apex.Y.RawValue + (fNeg * vo->Right.Y.RawValue >> 16);
+						candidates[candidateIndex].Index1 = -1;
+						candidates[candidateIndex].Index2 = voIndex;
+						candidates[candidateIndex].Velocity.X.RawValue = x;
+						candidates[candidateIndex].Velocity.Y.RawValue = y;
+						x = preferredVelocity.X.RawValue - x;
+						y = preferredVelocity.Y.RawValue - y;
+						candidates[candidateIndex].Correction.RawValue = (x * x >> 16) + (y * y >> 16);
+						if (++candidateIndex >= maxCandidates) return;
+					}
+				}
+
+
+				// left
+				x = vo->Apex.X.RawValue * vo->Left.Y.RawValue >> 16;
+				y = vo->Apex.Y.RawValue * vo->Left.X.RawValue >> 16;
+				z = x - y;
+
+				r = preferredDistanceSqr.RawValue - (z * z >> 16);
+				if (r > 0)
+				{
+					var sqrt = FPMath.SqrtRaw(r);
+
+					// 1st
+					x = vo->Apex.X.RawValue * vo->Left.X.RawValue >> 16;
+					y = vo->Apex.Y.RawValue * vo->Left.Y.RawValue >> 16;
+					long tmp = -(x + y) + sqrt;
+					long fNeg = -(x + y) - sqrt;
+					if (tmp >= 0)
+					{
+						x = vo->Apex.X.RawValue + (tmp * vo->Left.X.RawValue >> 16);
+						y = vo->Apex.Y.RawValue + (tmp * vo->Left.Y.RawValue >> 16);
+						candidates[candidateIndex].Index1 = -1;
+						candidates[candidateIndex].Index2 = voIndex;
+						candidates[candidateIndex].Velocity.X.RawValue = x;
+						candidates[candidateIndex].Velocity.Y.RawValue = y;
+						x = preferredVelocity.X.RawValue - x;
+						y = preferredVelocity.Y.RawValue - y;
+						candidates[candidateIndex].Correction.RawValue = (x * x >> 16) + (y * y >> 16);
+						if (++candidateIndex >= maxCandidates) return;
+					}
+					
+					// 2nd
+					if (fNeg >= 0 && candidateIndex < maxCandidates)
+					{
+						x = vo->Apex.X.RawValue + (fNeg * vo->Left.X.RawValue >> 16);
+						y = vo->Apex.Y.RawValue + (fNeg * vo->Left.Y.RawValue >> 16);						
+						candidates[candidateIndex].Index1 = -1;
+						candidates[candidateIndex].Index2 = voIndex;
+						candidates[candidateIndex].Velocity.X.RawValue = x;
+						candidates[candidateIndex].Velocity.Y.RawValue = y;
+						x = preferredVelocity.X.RawValue - x;
+						y = preferredVelocity.Y.RawValue - y;
+						candidates[candidateIndex].Correction.RawValue = (x * x >> 16) + (y * y >> 16);
+						candidateIndex++;
+					}
+				}
+			}
+
+			internal static unsafe void GetCandidates3(FPVector2 preferredVelocity, FP preferredDistanceSqr,
+				int vo1Index, VelocityObstacle* vo1, int vo2Index, VelocityObstacle* vo2,
+				ref int candidateIndex, VelocityCandidate[] candidates, int maxCandidates)
+			{
+				if (candidateIndex >= maxCandidates)
+					return;
+
+				FP tmp = FPVector2.Determinant(vo1->Right, vo2->Right);
+				// Near-parallel edges, with |det| <= 0.001, are skipped to avoid dividing by a
+				// tiny determinant.
+				if (tmp < -FP.EN3 || tmp > FP.EN3)
+				{
+					FP t0 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo2->Right) / tmp;
+					FP t1 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo1->Right) / tmp;
+
+					// Both parameters must be non-negative, so the crossing lies on both edge
+					// rays.
+					if (t0 >= FP._0 && t1 >= FP._0)
+					{
+						FPVector2 final = vo1->Apex + t0 * vo1->Right;
+						if (final.SqrMagnitude < preferredDistanceSqr)
+						{
+							candidates[candidateIndex].Index1 = vo1Index;
+							candidates[candidateIndex].Index2 = vo2Index;
+							candidates[candidateIndex].Correction = (preferredVelocity - final).SqrMagnitude;
+							candidates[candidateIndex].Velocity = final;
+							candidateIndex++;
+						}
+					}
+				}
+
+				if (candidateIndex >= maxCandidates)
+					return;
+
+				tmp = FPVector2.Determinant(vo1->Left, vo2->Right);
+				if (tmp < -FP.EN3 || tmp > FP.EN3)
+				{
+					FP t0 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo2->Right) / tmp;
+					FP t1 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo1->Left) / tmp;
+
+					if (t0 >= FP._0 && t1 >= FP._0)
+					{
+						FPVector2 final = vo1->Apex + t0 * vo1->Left;
+						if (final.SqrMagnitude < preferredDistanceSqr)
+						{
+							candidates[candidateIndex].Index1 = vo1Index;
+							candidates[candidateIndex].Index2 = vo2Index;
+							candidates[candidateIndex].Correction = (preferredVelocity - final).SqrMagnitude;
+							candidates[candidateIndex].Velocity = final;
+							candidateIndex++;
+						}
+					}
+				}
+
+				if (candidateIndex >= maxCandidates)
+					return;
+
+				tmp = FPVector2.Determinant(vo1->Right, vo2->Left);
+				if (tmp < -FP.EN3 || tmp > FP.EN3)
+				{
+					FP t0 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo2->Left) / tmp;
+					FP t1 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo1->Right) / tmp;
+
+					if (t0 >= FP._0 && t1 >= FP._0)
+					{
+						FPVector2 final = vo1->Apex + t0 * vo1->Right;
+						if (final.SqrMagnitude < preferredDistanceSqr)
+						{
+							candidates[candidateIndex].Index1 = vo1Index;
+							candidates[candidateIndex].Index2 = vo2Index;
+							candidates[candidateIndex].Correction = (preferredVelocity - final).SqrMagnitude;
+							candidates[candidateIndex].Velocity = final;
+							candidateIndex++;
+						}
+					}
+				}
+
+				if (candidateIndex >= maxCandidates)
+					return;
+
+				tmp = FPVector2.Determinant(vo1->Left, vo2->Left);
+				if (tmp < -FP.EN3 || tmp > FP.EN3)
+				{
+					FP t0 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo2->Left) / tmp;
+					FP t1 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo1->Left) / tmp;
+
+					if (t0 >= FP._0 && t1 >= FP._0)
+					{
+						FPVector2 final = vo1->Apex + t0 * vo1->Left;
+						if (final.SqrMagnitude < preferredDistanceSqr)
+						{
+							candidates[candidateIndex].Index1 = vo1Index;
+							candidates[candidateIndex].Index2 = vo2Index;
+							candidates[candidateIndex].Correction = (preferredVelocity - final).SqrMagnitude;
+							candidates[candidateIndex].Velocity = final;
+							candidateIndex++;
+						}
+					}
+				}
+			}
+
+			[Conditional("DEBUG")]
+			public void DrawDebug(ColorRGBA color, FPVector3 origin)
+			{
+				FP length = 10;
+				FPVector3 apex = origin + Apex.XOY;
+				FPVector3 left = Left.XOY;
+				FPVector3 right = Right.XOY;
+
+				// A non-positive truncation length draws the open cone. Otherwise the drawing
+				// starts at the truncation line.
+				if (TruncationLength <= 0)
+				{
+					Draw.Line(apex, apex + left * length, color);
+					Draw.Line(apex, apex + right * length, color);
+					Draw.Line(apex + left * length, apex + right * length, color);
+				}
+				else
+				{
+					FP rest = FPMath.Max(FP._1, length - TruncationLength);
+					Draw.Line(apex + left * TruncationLength, apex + left * (TruncationLength + rest), color);
+					Draw.Line(apex + right * TruncationLength, apex + right * (TruncationLength + rest), color);
+					Draw.Line(apex + left * TruncationLength, apex + right * TruncationLength, color);
+					Draw.Line(apex + left * (TruncationLength + rest), apex + right * (TruncationLength + rest), color);
+				}
+			}
+		}
+
+		public struct VelocityCandidate
+		{
+			public int Index1;
+			public int Index2;
+			public FP Correction;
+			public FPVector2 Velocity;
+		}
+
+		internal struct EntryPair
+		{
+			public unsafe Entry* A;
+			public unsafe Entry* B;
+			public VelocityObstacle VoA;
+			public VelocityObstacle VoB;
+			public int Index;
+		}
+
+		private unsafe partial class Updater : IDisposable
+		{
+			public const int DEFAULT_ENTRY_CAPACITY = 128;
+			public const int DEFAULT_ENDPOINT_CAPACITY = 256;
+			public const int DEFAULT_PAIR_CAPACITY = 1024;
+
+			private unsafe EndPoint* _radixEndPoint;
+			private unsafe EndPoint* _radixEndPointTemp;
+			private int _radixEndPointCount;
+			private int _radixEndPointCapacity;
+			private ActiveEndPointList _radixActiveEndPointList;
+			private unsafe int* _radixPref;
+			private unsafe int* _radixCount;
+			
+			internal FrameContext _context;
+			internal readonly ThreadLocal[] ThreadLocals;
+
+			private Navigation.Config _config;
+			private FP _deltaTime;
+			private INavigationCallbacks _navigationCallbacks;
+			
+			private unsafe Entry* _entries;
+			private int _entriesCount;
+			private int _entriesCapacity;
+
+			private unsafe EntryPair* _pairs;
+			private int _pairsCount;
+			private int _pairsCapacity;
+
+			private TaskDelegateHandle _taskCreateEntries;
+			private TaskDelegateHandle _taskPreUpdateAgent;
+			private TaskDelegateHandle _taskBroadphase;
+			private TaskDelegateHandle _taskCreateAvoidanceData;
+			private TaskDelegateHandle _taskIntegrateAvoidanceData;
+			private TaskDelegateHandle _taskUpdateAgent;
+			private TaskDelegateHandle _taskMoveAgentCallbacks;
+
+			private AtomicInt _createAvoidanceDataIndex;
+			private AtomicInt _preUpdateBuckets;
+			private AtomicInt _updateBuckets;
+
+			private unsafe void Task_CreateEntries(FrameThreadSafe f, int start, int count, void* arg)
+			{
+				CreateEntries(f, f.Context.Navigation._updater._config);
+				// The active list must hold up to one entry per agent, so it is resized after the
+				// entry count is known.
+				_radixActiveEndPointList.ResetAndEnsureCapacity(f.Context.Allocator, _entriesCount);
+			}
+
+			internal unsafe Updater(Navigation.Config config, FrameContext context)
+			{
+				_context = context;
+				_config = config;
+				
+				_entries = (Entry*) context.Allocator.AllocAndClear(sizeof(Entry) * DEFAULT_ENTRY_CAPACITY);
+				_entriesCapacity = DEFAULT_ENTRY_CAPACITY;
+
+				_pairs = (EntryPair*) context.Allocator.AllocAndClear(sizeof(EntryPair) * DEFAULT_PAIR_CAPACITY);
+				_pairsCapacity = DEFAULT_PAIR_CAPACITY;
+
+				_radixEndPoint = (EndPoint*) context.Allocator.AllocAndClear(sizeof(EndPoint) * DEFAULT_ENDPOINT_CAPACITY);
+				_radixEndPointTemp = (EndPoint*) context.Allocator.AllocAndClear(sizeof(EndPoint) * DEFAULT_ENDPOINT_CAPACITY);
+				_radixEndPointCapacity = DEFAULT_ENDPOINT_CAPACITY;
+				_radixActiveEndPointList.ResetAndEnsureCapacity(context.Allocator, DEFAULT_ENTRY_CAPACITY);
+
+				_radixPref = (int*) context.Allocator.AllocAndClear(DEFAULT_PAIR_CAPACITY);
+				_radixCount = (int*) context.Allocator.AllocAndClear(DEFAULT_PAIR_CAPACITY);
+
+
+				context.TaskContext.RegisterDelegate(Task_CreateEntries, "Navigation.CreateEntries", ref _taskCreateEntries);
+				context.TaskContext.RegisterDelegate(Task_PreUpdateAgents, "Navigation.PreUpdate", ref _taskPreUpdateAgent);
+				context.TaskContext.RegisterDelegate(Task_Broadphase, "Navigation.BroadPhase", ref _taskBroadphase);
+				context.TaskContext.RegisterDelegate(Task_CreateAvoidanceData, "Navigation.CreateAvoidanceData", ref _taskCreateAvoidanceData);
+				context.TaskContext.RegisterDelegate(Task_IntegrateAvoidanceData, "Navigation.IntegrateAvoidanceData", ref _taskIntegrateAvoidanceData);
+				context.TaskContext.RegisterDelegate(Task_UpdateAgents, "Navigation.AgentUpdate", ref _taskUpdateAgent);
+				context.TaskContext.RegisterDelegate(Task_MoveAgentCallbacks, "Navigation.MoveAgentCallbacks", ref _taskMoveAgentCallbacks);
+
+				// One ThreadLocal per task thread. GetThreadLocal indexes this array by f.Thread,
+				// so its length must match the thread count.
+				ThreadLocals = new ThreadLocal[_context.TaskContext.ThreadCount];
+				for (int i = 0; i < _context.TaskContext.ThreadCount; i++)
+				{
+					ThreadLocals[i] = new ThreadLocal(_context.Allocator, _config.RawPathSize, config.RawPathAllocationStrategy);
+				}
+			}
+
+			public unsafe void Dispose()
+			{
+				if (_radixCount != (int*) 0)
+				{
+					_context.Allocator.Free(_radixCount);
+					_radixCount = (int*) 0;
+				}
+
+				if (_radixPref != (int*) 0)
+				{
+					_context.Allocator.Free(_radixPref);
+					_radixPref = (int*) 0;
+				}
+
+				if (_radixEndPoint != (EndPoint*) 0)
+				{
+					_context.Allocator.Free(_radixEndPoint);
+					_radixEndPoint = (EndPoint*) 0;
+				}
+
+				if (_radixEndPointTemp != (EndPoint*) 0)
+				{
+					_context.Allocator.Free(_radixEndPointTemp);
+					_radixEndPointTemp = (EndPoint*) 0;
+				}
+
+				_radixActiveEndPointList.Free(_context.Allocator);
+				_radixActiveEndPointList = default;
+
+				for (int i = 0; i < ThreadLocals.Length; i++)
+				{
+					ThreadLocals[i]?.Dispose();
+					ThreadLocals[i] = null;
+				}
+
+
+
+				if (_entries != (Entry*) 0)
+				{
+					_context.Allocator.Free(_entries);
+					_entries = (Entry*) 0;
+				}
+
+				if (_pairs != (EntryPair*) 0)
+				{
+					_context.Allocator.Free(_pairs);
+					_pairs = (EntryPair*) 0;
+				}
+			}
+
+			public unsafe TaskHandle Update(FrameBase frame, FP deltaTime, INavigationCallbacks callbacks, TaskHandle taskHandle)
+			{
+				// Setup
+				_pairsCount = 0;
+				_entriesCount = 0;
+				_radixEndPointCount = 0;
+				_deltaTime = deltaTime;
+				// With callbacks disabled this stays null, and the move-callback stage below is
+				// never scheduled.
+				_navigationCallbacks = _config.EnableNavigationCallbacks ? callbacks : null;
+				// Work counters are reset every update, so the threaded stages start from index 0
+				// again.
+				_createAvoidanceDataIndex.Exchange(0);
+				_preUpdateBuckets.Exchange(0);
+				_updateBuckets.Exchange(0);
+				
+				var tc = frame.Context.TaskContext;
+				// Stage order matters. Entries must exist before pre-update, the broadphase reads
+				// pre-update results, and avoidance data must be integrated before the agent
+				// update consumes it. Single-threaded stages run on the main thread.
+				taskHandle = tc.AddMainThreadTask(_taskCreateEntries, null, taskHandle);
+				taskHandle = tc.AddThreadedTask(_taskPreUpdateAgent, null, taskHandle);
+				taskHandle = tc.AddMainThreadTask(_taskBroadphase, null, taskHandle);
+
+				if (_config.EnableAvoidance)
+				{
+					taskHandle = tc.AddThreadedTask(_taskCreateAvoidanceData, null, taskHandle);
+					taskHandle = tc.AddMainThreadTask(_taskIntegrateAvoidanceData, null, taskHandle);
+				}
+				
+				taskHandle = tc.AddThreadedTask(_taskUpdateAgent, null, taskHandle);
+				if (_navigationCallbacks != null)
+				{
+					taskHandle = tc.AddMainThreadTask(_taskMoveAgentCallbacks, null, taskHandle);
+				}
+
+				return taskHandle;
+			}
+
+			private unsafe EndPoint* GetNextRadixEndPoint(FrameBase frame)
+			{
+				if (_radixEndPointCount == _radixEndPointCapacity)
+				{
+					var newCapacity = _radixEndPointCapacity * 2;
+					_radixEndPoint = frame.Context.Allocator.ExpandArray(_radixEndPoint, _radixEndPointCapacity, newCapacity);
+					_radixEndPointCapacity = newCapacity;
+
+					// temp array can just be freed and realloced, no need to expand
+					frame.Context.Allocator.Free(_radixEndPointTemp);
+					_radixEndPointTemp = (EndPoint*) frame.Context.Allocator.AllocAndClear(sizeof(EndPoint) * _radixEndPointCapacity);
+				}
+
+				// _radixPref and _radixCount are re-initialized by the radix sort functions, no need to expend or clear
+
+				return _radixEndPoint + _radixEndPointCount++;
+			}
+
+			private static unsafe void Task_Broadphase(FrameThreadSafe f, int start, int count, void* arg)
+			{
+				var updater = f.Context.Navigation._updater;
+				WaypointReachedDetection(f, updater);
+				
+				if (updater._config.EnableAvoidance)
+				{
+					AvoidanceBroadphase(f, updater, updater._config);
+				}
+			}
+
+			private static unsafe void AvoidanceBroadphase(FrameBase f, Updater updater, Config navigationConfig)
+			{
+
+				SortEndPoints(updater._radixEndPoint, updater._radixEndPointTemp, updater._radixEndPointCount, updater._radixPref, updater._radixCount);
+
+				EndPoint* radixEndPoints = updater._radixEndPoint;
+				int radixEndPointCount = updater._radixEndPointCount;
+				Entry* entries = updater._entries;
+				ActiveEndPointList active = updater._radixActiveEndPointList;
+
+				for (int i = 0; i < radixEndPointCount; i++)
+				{
+					EndPoint* radixEndPoint = radixEndPoints + i;
+
+					// radix index is 31 bits, the top bit tells min and max endpoints apart
+
+					if ((radixEndPoint->Index & int.MinValue) == 0)
+					{
+						active.Remove(radixEndPoint->Index);
+					}
+					else
+					{
+						int index = radixEndPoint->Index & int.MaxValue;
+						Entry* entry = entries + index;
+
+						long value1 = entry->Position.Z.RawValue;
+						if (value1 > FP.UseableMax.RawValue) value1 = FP.UseableMax.RawValue;
+						else if (value1 < FP.UseableMin.RawValue) value1 = FP.UseableMin.RawValue;
+
+						// Shifts the clamped Z into the non-negative 31-bit range so every
+						// endpoint key sorts as an unsigned value. Example: a raw Z of -1073741823
+						// maps to 0.
+						value1 += 1073741823; // bias such that all is using all 31 bits
+
+						// The broadphase half-width is twice the agent's own radius plus
+						// AvoidanceRange. It is deliberately wider than the exact pair test
+						// further down, so no pair is missed here.
+						long preRadius = entry->AvoidanceRadius + entry->AvoidanceRadius + navigationConfig.AvoidanceRange.RawValue;
+
+						// if using 31 bits, will clamp this correctly
+						long min = value1 - preRadius;
+						long max = value1 + preRadius;
+
+						// we need to force min to slightly less than max in case length is tiny
+						if (min > (2147483646)) min = 2147483646;
+						else if (min < (0)) min = 0;
+
+						if (max > (2147483647)) max = 2147483647;
+						else if (max < (1)) max = 1;
+
+						// A zero-length interval would never satisfy the strict overlap test
+						// below, so it is widened by one raw unit.
+						if (min == max)
+							max = min + 1;
+
+						// go look though other endpoints, they're sorted by active index start position
+
+						for (int j = 0; j < active.Count; j++)
+						{
+							ActiveEndPoint otherActive = active.Items[j];
+
+							// Strict open-interval overlap on Z. Intervals that only touch at an
+							// end do not form a pair.
+							if (min < otherActive.Max && max > otherActive.Min)
+							{
+								Entry* otherEntry = entries + otherActive.Index;
+
+								// allowed unit to skip?
+
+								if (!entry->IsActive && !otherEntry->IsActive)
+									continue;
+
+								Entry.AgentFlags flags = entry->Flags;
+								Entry.AgentFlags otherFlags = otherEntry->Flags;
+
+								if ((flags & Entry.AgentFlags.UpdateThisTick ) == 0 &&
+									(otherFlags & Entry.AgentFlags.UpdateThisTick) == 0)
+								{
+									continue;
+								}
+
+								if ((flags & Entry.AgentFlags.IsOnLink) == Entry.AgentFlags.IsOnLink || 
+									(otherFlags & Entry.AgentFlags.IsOnLink) == Entry.AgentFlags.IsOnLink )
+								{
+									continue;
+								}
+
+								// filter by layer mask
+
+								if ((1 << otherEntry->AvoidanceLayer & entry->AvoidanceMask) == 0
+									&& (1 << entry->AvoidanceLayer & otherEntry->AvoidanceMask) == 0)
+								{
+									continue;
+								}
+
+								// VO intersection test
+								long radius = (entry->AvoidanceRadius + otherEntry->AvoidanceRadius);
+								long truncationDistance = radius + updater._config.AvoidanceRange.RawValue;
+								
+								long x = entry->Position.X.RawValue - otherEntry->Position.X.RawValue;
+								long y = entry->Position.Z.RawValue - otherEntry->Position.Z.RawValue;
+								long distanceSqr = (x * x >> 16) + (y * y >> 16);
+								// Compares squared distances in raw fixed point to avoid a square
+								// root. Example: radius 1 plus range 2 gives 3, so a pair 3.5
+								// apart (12.25 > 9) is skipped.
+								if (distanceSqr > ((truncationDistance * truncationDistance) >> 16))
+								{
+									continue;
+								}
+
+								EntryPair* pair = updater.GetNextPair(f);
+								pair->A = entry;
+								pair->B = otherEntry;
+							}
+						}
+
+						// Add entity to the list
+						active.Add(new ActiveEndPoint
+						{
+							Min = (int) min,
+							Max = (int) max,
+							Index = index
+						});
+					}
+				}
+			}
+
+			private static unsafe void Task_CreateAvoidanceData(FrameThreadSafe f, int start, int count, void* arg)
+			{
+				try
+				{
+					var updater = f.Context.Navigation._updater;
+					var config = updater._config;
+
+					long threshold = config.HeightThresholdForAvoidance.RawValue;
+					long truncationFactor = config.VelocityObstacleTruncationFactor.RawValue;
+					var flags = Entry.AgentFlags.IsAvoidanceInternal;
+					
+					while (true)
+					{
+						// IncrementPre hands each worker a unique pair index with no locking. A
+						// worker exits once the shared counter passes _pairsCount.
+						var next = updater._createAvoidanceDataIndex.IncrementPre() - 1;
+						if (next < updater._pairsCount)
+						{
+							EntryPair* pair = updater._pairs + next;
+
+							// Create avoidance data.
+							if ((pair->A->Flags & flags) == flags ||
+								(pair->B->Flags & flags) == flags)
+							{
+								long radius = pair->A->AvoidanceRadius + pair->B->AvoidanceRadius;
+								ComputeHRVO(f, pair->A, pair->B, radius, ref pair->VoA, ref pair->VoB, pair->A->DesiredVelocity, pair->B->DesiredVelocity, threshold, truncationFactor);
+							}
+						}
+
+						// exit
+						else
+						{
+							break;
+						}
+					}
+				}
+				catch(Exception ex)
+				{
+					Log.Exception(ex);
+				}
+			}
+		}
+
+
+		private Updater _updater;
+
+		private const long AngularSpeedInstantRotationThreshold = 13107200;
+		private const long Epsilon = 65; // (FP)0.001f
+
+		private const long FP_0_25 = 16384;
+		private const long FP_0_50 = 32768;
+		private const long FP_0_75 = 49152;
+
+		internal Navigation(Config config, FrameContext context)
+		{
+			_updater = new Updater(config, context);
+		}
+
+		/// <summary>
+		/// Disposes all runtime allocations.
+		/// </summary>
+		public void Dispose()
+		{
+			_updater?.Dispose();
+			_updater = null;
+		}
+
+
+		/// <summary>
+		/// Updates the navigation.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		public TaskHandle Update(FrameBase frame, FP deltaTime, INavigationCallbacks callbacks, TaskHandle handle)
+		{
+			return _updater.Update(frame, deltaTime, callbacks, handle);
+		}
+		
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		internal static ThreadLocal GetThreadLocal(FrameThreadSafe f)
+		{
+			return f.Context.Navigation._updater.ThreadLocals[f.Thread];
+		}
+
+		private static unsafe bool TryGetVerticalPositionRaw(FrameThreadSafe f,
+															 Entry* entry,
+															 VerticalPositioningType verticalPositioningType,
+															 FPVector3 position, long heightRaw, ref NavMesh navmesh,
+															 ref ThreadLocal threadLocal, out long result)
+		{
+			// Override height depending on vertical positioning method.
+			result = 0;
+			switch (verticalPositioningType)
+			{
+				case VerticalPositioningType.None:break;
+
+				case VerticalPositioningType.Navmesh:
+					{
+						// Get nav mesh data.
+						if (navmesh == null)
+						{
+							navmesh = f.FindAsset<NavMesh>(entry->PathfinderAgent->_navMeshID);
+						}
+
+						// Check whether allocation is needed.
+						if (threadLocal == null)
+						{
+							threadLocal = GetThreadLocal(f);
+							threadLocal.AllocateMailboxBuffer(navmesh);
+						}
+
+						// The navmesh probe searches within half the agent height.
+						FP searchHeight = FP.FromRaw(heightRaw >> 1);
+						if (navmesh.FindClosestTriangle(position, searchHeight, entry->RegionMask, out int slot,
+														out FPVector3 hit, threadLocal.Mailbox))
+						{
+							result = hit.Y.RawValue; return true;
+						}
+					}
+					break;
+
+				case VerticalPositioningType.Physics:
+					{
+						// Get physics data.
+						position.Y.RawValue += heightRaw;
+						var hit = f.Physics3D.Raycast(position, FPVector3.Down, FP._100, -1,
+													  QueryOptions.HitAll);
+						if (hit != null) { result = hit.Value.Point.Y.RawValue; return true; }
+					}
+					break;
+			}
+
+			return false;
+		}
+		
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static unsafe FPVector3 ToVector3(FPVector2 position, Transform2DVertical* transform2DVertical)
+		{
+			FPVector3 v;
+			v.X.RawValue = position.X.RawValue;
+			v.Y.RawValue = transform2DVertical->Position.RawValue;
+			v.Z.RawValue = position.Y.RawValue;
+			return v;
+		}
+
+		[MethodImpl(MethodImplOptions.AggressiveInlining)]
+		private static unsafe void ApplyToTransform(FPVector3        position,
+													Transform2D*     transform,
+													Transform2DVertical* transform2DVertical)
+		{
+			transform->Position.X.RawValue = position.X.RawValue;
+			transform2DVertical->Position.RawValue = position.Y.RawValue;
+			transform->Position.Y.RawValue = position.Z.RawValue;
+		}
+
+		private static unsafe bool PreUpdate(FrameThreadSafe f, Entry* entry, NavMeshAgentConfig config, NavMesh navmesh, FP deltaTime, long maxHeightDelta)
+		{
+			NavMeshPathfinder* pathfinderAgent = entry->PathfinderAgent;
+			
+			entry->CurrentWaypoint.X.RawValue = 0;
+			entry->CurrentWaypoint.Y.RawValue = 0;
+			entry->CurrentWaypoint.Z.RawValue = 0;
+			
+			// First create new path if never created one.
+			var threadLocal = GetThreadLocal(f);
+			threadLocal.AllocateMailboxBuffer(navmesh);
+			// A waypoint count of zero means no path yet. A failed search clears the agent, stops
+			// a dynamic body, and sets SearchFailed.
+			if (pathfinderAgent->_waypointCount == 0)
+			{
+				if (SearchPath(f, threadLocal.PathFinder, pathfinderAgent, entry, config, navmesh) == false)
+				{
+					pathfinderAgent->Clear(f, entry);
+					if (config.MovementType == MovementType.DynamicBody)
+					{
+						entry->ClearEntityPhysics();
+					}
+					
+					entry->Flags |= Entry.AgentFlags.SearchFailed;
+					return false;
+				}
+			}
+			
+			// Fetch current waypoint.
+			entry->CurrentWaypoint = pathfinderAgent->GetWaypoint(f, pathfinderAgent->_waypointIndex);
+
+			// Override waypoints in case of links.
+			var flags = pathfinderAgent->GetWaypointFlags(f, pathfinderAgent->_waypointIndex);
+			long delta_x = 0, delta_y = 0, delta_z = 0, sqrDistance = 0;
+			if ((flags & WaypointFlag.Target) == WaypointFlag.Target)
+			{
+				delta_x = pathfinderAgent->_internalTarget.X.RawValue - entry->Position.X.RawValue;
+				delta_y = pathfinderAgent->_internalTarget.Y.RawValue - entry->Position.Y.RawValue;
+				delta_z = pathfinderAgent->_internalTarget.Z.RawValue - entry->Position.Z.RawValue;
+
+				// Distance is horizontal unless the waypoint ends a link. There the height
+				// difference counts too.
+				sqrDistance = (delta_x * delta_x >> FP.FRACTIONAL_BITS) + (delta_z * delta_z >> FP.FRACTIONAL_BITS);
+				if ((flags & WaypointFlag.LinkEnd) == WaypointFlag.LinkEnd)
+				{
+					sqrDistance += ((delta_y * delta_y) >> 16);
+				}
+			}
+			else
+			{
+				delta_x = entry->CurrentWaypoint.X.RawValue - entry->Position.X.RawValue;
+				delta_y = entry->CurrentWaypoint.Y.RawValue - entry->Position.Y.RawValue;
+				delta_z = entry->CurrentWaypoint.Z.RawValue - entry->Position.Z.RawValue;
+
+				sqrDistance = (delta_x * delta_x >> FP.FRACTIONAL_BITS) + (delta_z * delta_z >> FP.FRACTIONAL_BITS);
+				if ((flags & WaypointFlag.LinkEnd) == WaypointFlag.LinkEnd)
+				{
+					sqrDistance += ((delta_y * delta_y) >> 16);
+				}
+
+				// Distance hysteresis to skip early if already far away.
+				long detectionDistance = pathfinderAgent->_waypointDetectionDistanceSqr.RawValue;
+				// A stored detection distance of zero falls back to the agent config's default,
+				// squared.
+				if (detectionDistance == 0)
+				{
+					detectionDistance = config.DefaultWaypointDetectionDistance.RawValue * config.DefaultWaypointDetectionDistance.RawValue >> FP.FRACTIONAL_BITS;
+				}
+
+				bool waypointReached = false;
+				if (pathfinderAgent->WaypointIndex < pathfinderAgent->_waypointCount )
+				{
+					// A waypoint counts as reached only when it is within both the height limit
+					// and the detection radius.
+					waypointReached = !(Math.Abs(delta_y) >= maxHeightDelta || sqrDistance > detectionDistance);
+
+					if (!waypointReached && config.EnableWaypointDetectionAxis)
+					{
+						// Axis detection runs only inside the axis extent. It then checks whether
+						// the agent has passed a line offset beyond the waypoint along the
+						// incoming direction.
+						if (sqrDistance <= config.WaypointDetectionAxisExtend.RawValue * config.WaypointDetectionAxisExtend.RawValue >> FP.FRACTIONAL_BITS)
+						{
+							FPVector3 prev = pathfinderAgent->GetWaypoint(f, pathfinderAgent->_waypointIndex - 1);
+							long detectionAxisX = prev.X.RawValue - entry->CurrentWaypoint.X.RawValue;
+							long detectionAxisZ = prev.Z.RawValue - entry->CurrentWaypoint.Z.RawValue;
+							long magnitude = (detectionAxisX * detectionAxisX >> FP.FRACTIONAL_BITS) + (detectionAxisZ * detectionAxisZ >> FP.FRACTIONAL_BITS);
+							if (magnitude > 0)
+							{
+								magnitude = FPMath.SqrtRaw(magnitude);
+								detectionAxisX = (detectionAxisX << FP.FRACTIONAL_BITS) / magnitude;
+								detectionAxisZ = (detectionAxisZ << FP.FRACTIONAL_BITS) / magnitude;
+
+								var end_x = entry->CurrentWaypoint.X.RawValue + (detectionAxisX * config.WaypointDetectionAxisOffset.RawValue >> FP.FRACTIONAL_BITS);
+								var end_z = entry->CurrentWaypoint.Z.RawValue + (detectionAxisZ * config.WaypointDetectionAxisOffset.RawValue >> FP.FRACTIONAL_BITS);
+
+								delta_x = ((entry->Position.X.RawValue - end_x) * (prev.X.RawValue - end_x)) >> FP.FRACTIONAL_BITS;
+								delta_z = ((entry->Position.Z.RawValue - end_z) * (prev.Z.RawValue - end_z)) >> FP.FRACTIONAL_BITS;
+
+								// A negative dot product means the agent and the previous waypoint
+								// lie on opposite sides of the offset point, so the agent has gone
+								// past it.
+								waypointReached = (delta_x + delta_z) < 0;
+							}
+						}
+					}
+				}
+					
+					
+				
+
+				if (waypointReached)
+				{
+					entry->Flags |= Entry.AgentFlags.WaypointReached;
+				}
+				else
+				{
+					entry->Flags &= ~Entry.AgentFlags.WaypointReached;
+				}
+			}
+
+			// Line of sight resolution.
+			if ((entry->Flags & Entry.AgentFlags.WaypointReached) == 0)
+			{
+				if ((entry->Flags & Entry.AgentFlags.UpdateThisTick) == Entry.AgentFlags.UpdateThisTick)
+				{
+					LineOfSightLogic(f, pathfinderAgent, entry, sqrDistance, config, navmesh, threadLocal);
+
+					// Repath on timeout.
+					if (config.MaxRepathTimeout.RawValue > 0)
+					{
+						pathfinderAgent->_ttl.RawValue += deltaTime.RawValue;
+						if (pathfinderAgent->_ttl.RawValue >= config.MaxRepathTimeout.RawValue)
+						{
+							if (pathfinderAgent->CurrentWaypointHasFlag(f, WaypointFlag.LinkEnd) == false)
+							{
+								pathfinderAgent->ResetWaypoints(f);
+							}
+						}
+					}
+				}
+			}
+			return true;
+		}
+
+		internal static unsafe void LineOfSightLogic(FrameBase f, NavMeshPathfinder* pathfinderAgent, Entry* entry, long sqrDistanceRaw, NavMeshAgentConfig config, NavMesh navmesh, ThreadLocal threadLocal)
+		{
+			// Look-ahead runs always with dynamic line of sight, otherwise only once the agent is
+			// within the configured range of its waypoint.
+			if (config.DynamicLineOfSight || sqrDistanceRaw < config.DynamicLineOfSightWaypointRange.RawValue * config.DynamicLineOfSightWaypointRange.RawValue >> FP.FRACTIONAL_BITS)
+			{
+				if (pathfinderAgent->_waypointIndex < pathfinderAgent->_waypointCount - 1)
+				{
+					FPVector3 next = pathfinderAgent->GetWaypoint(f, pathfinderAgent->_waypointIndex + 1);
+
+					// replace current waypoint with next waypoint if there is a clear path
+					if (navmesh.LineOfSight(entry->Position, next, entry->RegionMask, -1, -1, false))
+					{
+						pathfinderAgent->_waypointIndex++;
+						entry->CurrentWaypoint = next;
+						pathfinderAgent->_ttl.RawValue = 0;
+					}
+				}
+				else
+				{
+					// reduce path to start and destination only
+					// can only do it with at least 3 waypoints
+
+					if (pathfinderAgent->_waypointCount>2 && pathfinderAgent->CurrentWaypointHasFlag(f, WaypointFlag.Target))
+					{
+						if (navmesh.LineOfSight(entry->Position, pathfinderAgent->_internalTarget, entry->RegionMask, -1, -1, false))
+						{
+							entry->CurrentWaypoint = pathfinderAgent->_internalTarget;
+							pathfinderAgent->ResetWaypoints(f);
+							pathfinderAgent->AddWaypoint(f, entry->Position, (WaypointFlag)0, -1);
+							pathfinderAgent->AddWaypoint(f, pathfinderAgent->_internalTarget, WaypointFlag.Target, -1);
+
+							pathfinderAgent->_waypointIndex = 1;
+							pathfinderAgent->_ttl.RawValue = 0;
+						}
+
+					}
+
+				}
+			}
+		}
+
+		private static unsafe void UpdateDesiredVelocity(FrameBase f, Entry* entry)
+		{
+			// Setup direction to target.
+			FPVector2 targetVector = entry->CurrentWaypoint.XZ;
+
+			long deltaX = targetVector.X.RawValue - entry->Position.X.RawValue;
+			long deltaY = targetVector.Y.RawValue - entry->Position.Z.RawValue;
+
+			// Normalize direction vector.
+			long magnitude = (deltaX * deltaX >> FP.FRACTIONAL_BITS) + (deltaY * deltaY >> FP.FRACTIONAL_BITS);
+			magnitude = FPMath.SqrtRaw(magnitude);
+			// At zero distance the direction would divide by zero, so the steering agent's current
+			// velocity and speed are kept.
+			if (magnitude == 0)
+			{
+				entry->DesiredVelocity.X.RawValue = entry->SteeringAgent->Velocity.X.RawValue;
+				entry->DesiredVelocity.Y.RawValue = entry->SteeringAgent->Velocity.Y.RawValue;
+				entry->DesiredDirection           = entry->SteeringAgent->Velocity.Normalized;
+				entry->DesiredSpeed               = entry->SteeringAgent->CurrentSpeed;
+			}
+			else
+			{
+				entry->DesiredDirection.X.RawValue = (deltaX << FP.FRACTIONAL_BITS) / magnitude;
+				entry->DesiredDirection.Y.RawValue = (deltaY << FP.FRACTIONAL_BITS) / magnitude;
+
+				// Setup desired velocity.
+				entry->DesiredVelocity.X.RawValue = entry->DesiredDirection.X.RawValue * entry->SteeringAgent->MaxSpeed.RawValue >> FP.FRACTIONAL_BITS;
+				entry->DesiredVelocity.Y.RawValue = entry->DesiredDirection.Y.RawValue * entry->SteeringAgent->MaxSpeed.RawValue >> FP.FRACTIONAL_BITS;
+
+				entry->DesiredSpeed.RawValue = entry->SteeringAgent->MaxSpeed.RawValue;
+			}
+		}
+
+		private static unsafe bool SearchPath(FrameThreadSafe f, PathFinder pf, NavMeshPathfinder* pathfinderAgent, Entry* e, NavMeshAgentConfig config, NavMesh navmesh)
+		{
+			// Waypoints are cleared before the search, so a failed search leaves the agent with
+			// none.
+			pathfinderAgent->ResetWaypoints(f);
+
+			FindPathResult result = pf.FindPath(f, e->Position,
+							pathfinderAgent->_internalTarget,
+							config.AutomaticTargetCorrection,
+							config.AutomaticTargetCorrectionRadius,
+							e->RegionMask,
+							config.PathQuality,
+							navmesh);
+
+			if (result.Result == FindPathResult.Code.Success)
+			{
+				// The corrected end replaces the target, so later Target flag comparisons match
+				// the path's last point exactly.
+				pathfinderAgent->_internalTarget = result.CorrectedEndPosition;
+
+				// Create waypoints
+				int i = 0;
+				bool isOnLinkStart = false;
+				// Waypoints beyond the agent's capacity are dropped.
+				while (pathfinderAgent->_waypointCount < pathfinderAgent->_waypointCapacity && i < pf.PathSize)
+				{
+					// line of sight funneling, look ahead as long as there is a clear line of sight
+					if (config.LineOfSightFunneling && i > 0)
+					{
+						int j = i + 1;
+						while (j < pf.PathSize)
+						{
+							// the path finder has smoothing logic inside, so we call LoS without it
+							// in this case disabling the border check isn't as important since the PF will
+							// not fit the path to a border
+							if (navmesh.LineOfSight(pf.Path[i - 1].Point, pf.Path[j].Point, e->RegionMask, pf.Path[i - 1].Index, pf.Path[j].Index, false) == false)
+								break;
+							
+							++j;
+						}
+
+						// Jumps to the last point still visible from the previous point. The loop
+						// then adds it.
+						i = j - 1;
+					}
+
+					FPVector3 point = pf.Path[i].Point;
+					
+					// Check for flags
+					WaypointFlag newFlags = (WaypointFlag)0;
+					if (point.X.RawValue == pathfinderAgent->_internalTarget.X.RawValue &&
+						point.Y.RawValue == pathfinderAgent->_internalTarget.Y.RawValue &&
+						point.Z.RawValue == pathfinderAgent->_internalTarget.Z.RawValue)
+					{
+						newFlags = newFlags | WaypointFlag.Target;
+					}
+
+					if (pf.Path[i].Link >= 0)
+					{
+						if (isOnLinkStart)
+						{
+							newFlags = newFlags | WaypointFlag.LinkEnd;
+						}
+						else
+						{
+							newFlags = newFlags | WaypointFlag.LinkStart;
+						}
+
+						// Link points alternate between start and end. A non-link point resets the
+						// pairing.
+						isOnLinkStart = !isOnLinkStart;
+					}
+					else
+					{
+						isOnLinkStart = false;
+					}
+
+					pathfinderAgent->AddWaypoint(f, point, newFlags, pf.Path[i].Link);
+					i++;
+				}
+
+
+				// Index 1 skips waypoint 0, which is the start position.
+				pathfinderAgent->_waypointIndex = 1;
+				pathfinderAgent->_ttl = FP._0;
+				// A start corrected in X or Z flags Teleport, so the agent is moved onto the
+				// navmesh.
+				if (result.CorrectedStartPosition.X.RawValue != e->Position.X.RawValue ||
+					result.CorrectedStartPosition.Z.RawValue != e->Position.Z.RawValue)
+				{
+					e->Flags |= Entry.AgentFlags.Teleport;
+				}
+				else
+				{
+					e->Flags &= ~Entry.AgentFlags.Teleport;
+				}
+
+				return true;
+			}
+
+			return false;
+		}
+
+
+		/// <summary>
+		/// Quick sort. (Used to sort velocity candidates.)
+		/// Taken from http://en.wikipedia.org/wiki/Quicksort#Algorithm.
+		/// </summary>
+		private static void Quicksort(VelocityCandidate[] A, int lo, int hi)
+		{
+			if (lo < hi)
+			{
+				long p = A[hi].Correction.RawValue;
+				int i = lo;
+				for (int j = lo; j < hi; ++j)
+				{
+					if (A[j].Correction.RawValue < p)
+					{
+						int tmp0 = A[i].Index1;
+						int tmp1 = A[i].Index2;
+						long tmp2 = A[i].Correction.RawValue;
+						long tmp3 = A[i].Velocity.X.RawValue;
+						long tmp4 = A[i].Velocity.Y.RawValue;
+						A[i].Index1 = A[j].Index1;
+						A[i].Index2 = A[j].Index2;
+						A[i].Correction.RawValue = A[j].Correction.RawValue;
+						A[i].Velocity.X.RawValue = A[j].Velocity.X.RawValue;
+						A[i].Velocity.Y.RawValue = A[j].Velocity.Y.RawValue;
+						A[j].Index1 = tmp0;
+						A[j].Index2 = tmp1;
+						A[j].Correction.RawValue = tmp2;
+						A[j].Velocity.X.RawValue = tmp3;
+						A[j].Velocity.Y.RawValue = tmp4;
+						i++;
+					}
+				}
+
+				int tmp0_1 = A[i].Index1;
+				int tmp1_1 = A[i].Index2;
+				long tmp2_1 = A[i].Correction.RawValue;
+				long tmp3_1 = A[i].Velocity.X.RawValue;
+				long tmp4_1 = A[i].Velocity.Y.RawValue;
+				A[i].Index1 = A[hi].Index1;
+				A[i].Index2 = A[hi].Index2;
+				A[i].Correction.RawValue = A[hi].Correction.RawValue;
+				A[i].Velocity.X.RawValue = A[hi].Velocity.X.RawValue;
+				A[i].Velocity.Y.RawValue = A[hi].Velocity.Y.RawValue;
+				A[hi].Index1 = tmp0_1;
+				A[hi].Index2 = tmp1_1;
+				A[hi].Correction.RawValue = tmp2_1;
+				A[hi].Velocity.X.RawValue = tmp3_1;
+				A[hi].Velocity.Y.RawValue = tmp4_1;
+
+				Quicksort(A, lo, i - 1);
+				Quicksort(A, i + 1, hi);
+			}
+		}
+
+		private static unsafe FPVector2 RunAvoidanceOnAgent(FrameThreadSafe f, Entry* entry, NavMeshAgentConfig config, FP deltaTime, ref FP desiredSpeed)
+		{
+			desiredSpeed.RawValue = 0;
+
+			// A zero desired speed returns the direction unchanged and leaves the output speed at
+			// 0.
+			if (entry->DesiredSpeed.RawValue == 0) return entry->DesiredDirection;
+
+			desiredSpeed.RawValue = entry->DesiredSpeed.RawValue;
+
+			var waypoint = entry->CurrentWaypoint;
+			long x = entry->DesiredDirection.X.RawValue;
+			long y = entry->DesiredDirection.Y.RawValue;
+			switch (config.AvoidanceType)
+			{
+				case AvoidanceType.None:
+					return entry->DesiredDirection;
+
+				case AvoidanceType.Internal:
+
+					FPVector2 velocity = default;
+					FPVector2 desiredVelocity = entry->DesiredVelocity;
+					FP desiredSpeed2 = entry->DesiredSpeed;
+					if (CalculateAgentAvoidance(f, entry, config, deltaTime, desiredVelocity, desiredSpeed2, ref velocity))
+					{
+						if (config.ReduceAvoidanceAtWaypoints && config.ReduceAvoidanceFactor.RawValue > 0)
+						{
+							// Reduce the avoidance factor using the distance to the waypoint
+
+							// Calculate interpolation value.
+							var waypointTouchingThisTick_x = entry->Position.X.RawValue + (entry->DesiredVelocity.X.RawValue * deltaTime.RawValue >> FP.FRACTIONAL_BITS);
+							var waypointTouchingThisTick_y = entry->Position.Z.RawValue + (entry->DesiredVelocity.Y.RawValue * deltaTime.RawValue >> FP.FRACTIONAL_BITS);
+
+							// squared distance to the waypoint
+							var nx = waypointTouchingThisTick_x - waypoint.X.RawValue;
+							var ny = waypointTouchingThisTick_y - waypoint.Z.RawValue;
+							var mag = (nx * nx >> FP.FRACTIONAL_BITS) + (ny * ny >> FP.FRACTIONAL_BITS);
+
+							long radius = System.Math.Max(0, config.AvoidanceRadius.RawValue);
+							// The reduction zone is ReduceAvoidanceFactor times the agent's
+							// avoidance radius around the waypoint.
+							long measureDistance = config.ReduceAvoidanceFactor.RawValue * radius >> FP.FRACTIONAL_BITS;
+							if (mag < (measureDistance * measureDistance >> FP.FRACTIONAL_BITS))
+							{
+								// d is the squared ratio of the predicted squared distance to the
+								// zone size, clamped to [deltaTime, 1]. Example: half the zone
+								// gives d = 0.25, keeping a quarter of the avoidance change.
+								var d = (mag << FP.FRACTIONAL_BITS) / measureDistance;
+								d = d * d >> FP.FRACTIONAL_BITS;
+
+								if (d < deltaTime.RawValue) d = deltaTime.RawValue;
+								else if (d > (1 << FP.FRACTIONAL_BITS)) d = 65536;
+
+								// interpolate
+								velocity.X.RawValue = entry->DesiredVelocity.X.RawValue + (((velocity.X.RawValue - entry->DesiredVelocity.X.RawValue) * d) >> FP.FRACTIONAL_BITS);
+								velocity.Y.RawValue = entry->DesiredVelocity.Y.RawValue + (((velocity.Y.RawValue - entry->DesiredVelocity.Y.RawValue) * d) >> FP.FRACTIONAL_BITS);
+							}
+						}
+
+						// Normalize 
+						long tmp3 = (velocity.X.RawValue * velocity.X.RawValue >> FP.FRACTIONAL_BITS) + (velocity.Y.RawValue * velocity.Y.RawValue >> FP.FRACTIONAL_BITS);
+						tmp3 = FPMath.SqrtRaw(tmp3);
+
+						if (tmp3 > 0)
+						{
+							// results are already in normalized direction space
+							x = (velocity.X.RawValue << FP.FRACTIONAL_BITS) / tmp3;
+							y = (velocity.Y.RawValue << FP.FRACTIONAL_BITS) / tmp3;
+							// The output speed is the avoided velocity's length, capped at the
+							// desired speed.
+							desiredSpeed.RawValue = System.Math.Min(System.Math.Max(0, tmp3), desiredSpeed.RawValue);
+						}
+						else
+						{
+							// velocity zero
+							return entry->DesiredDirection;
+						}
+					}
+					else
+					{
+						// no velocity
+						return entry->DesiredDirection;
+					}
+
+					break;
+				default:
+					break;
+			}
+
+			FPVector2 v = default;
+			v.X.RawValue = x;
+			v.Y.RawValue = y;
+
+			return v;
+		}
+	}
+}

@@ -1,0 +1,18 @@
+namespace Quantum {
+  using System;
+  using System.Runtime.CompilerServices;
+  using System.Runtime.InteropServices;
+  using Photon.Deterministic;
+  using Core;
+  using Navigation;
+  using Physics2D;
+  using Physics3D;
+
+  /// <summary>
+  /// Index at offset 0 refers to a map entity.
+  /// </summary>
+  [StructLayout(LayoutKind.Explicit)]
+  public struct MapEntityLink : IComponent {
+    [FieldOffset(0)] public Int32 Index;
+  }
+}

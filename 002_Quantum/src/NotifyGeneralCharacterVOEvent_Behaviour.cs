@@ -1,0 +1,34 @@
+namespace Quantum {
+    using Quantum;
+    using Quantum.Inspector;
+    using System;
+    using Photon.Deterministic;
+
+    [Serializable]
+    public class NotifyGeneralCharacterVOEvent_Behaviour : StateBehaviour {
+        
+        public GameplayCharacterVOEvent CharacterVOEvent;
+        public GameplayAnnouncerVOEvent AnnouncerVOEvent;
+
+        protected override void OnEnter(Frame frame, CachedEntityData stateMachineOwner, CachedEntityData targetEntityData) {
+        }
+
+        protected override void OnExecute(Frame frame, CachedEntityData stateMachineOwner, CachedEntityData targetEntityData) {
+            // The character event is tied to the target entity, while the announcer event is
+            // global.
+            if (CharacterVOEvent != GameplayCharacterVOEvent.DontPlay) {
+                frame.Events.NotifyVOCharacterEvent(targetEntityData.Entity, CharacterVOEvent);
+            }
+
+            if (AnnouncerVOEvent != GameplayAnnouncerVOEvent.DontPlay) {
+                frame.Events.NotifyVOAnnouncerEvent(AnnouncerVOEvent);
+            }
+        }
+
+        protected override void OnExit(Frame frame, CachedEntityData stateMachineOwner, CachedEntityData targetEntityData) {
+        }
+
+        protected override void OnUpdate(Frame frame, CachedEntityData stateMachineOwner, CachedEntityData targetEntityData, int currentFrame) {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Quantum.Task;
+
+namespace Quantum;
+
+public class SystemSignalsOnly : SystemBase
+{
+	protected sealed override TaskHandle Schedule(Frame f, TaskHandle taskHandle)
+	{
+		return taskHandle;
+	}
+}
