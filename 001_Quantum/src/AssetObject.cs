@@ -1,7 +1,6 @@
 namespace Quantum {
   using System;
   using System.Runtime.CompilerServices;
-  using Photon.Deterministic.Native;
 
   /// <summary>
   /// Defines a base for Quantum assets that can be reference from the globals simulation configuration.
@@ -36,14 +35,14 @@ namespace Quantum {
     /// </summary>
     /// <param name="resourceManager">Resource manager instance</param>
     /// <param name="allocator"></param>
-    public virtual void Loaded(IResourceManager resourceManager, Allocator allocator) {}
+    public virtual void Loaded(IResourceManager resourceManager, Photon.Deterministic.Native.Allocator allocator) {}
 
     /// <summary>
     /// User defined asset disposed event, call from main thread only.
     /// </summary>
     /// <param name="resourceManager">Resource manager instance</param>
     /// <param name="allocator"></param>
-    public virtual void Disposed(IResourceManager resourceManager, Allocator allocator) { }
+    public virtual void Disposed(IResourceManager resourceManager, Photon.Deterministic.Native.Allocator allocator) { }
 
     /// <summary>
     /// True only when Path is neither null nor empty.

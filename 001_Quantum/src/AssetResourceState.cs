@@ -11,5 +11,13 @@ namespace Quantum {
     public const int LoadingDoneHandlingCallbacks = 4;
     public const int Loaded = 5;
     public const int Disposing = 6;
+    /// <summary>
+    /// Names ResourceManagerDynamic uses for the same states as AssetResource's STATE_ constants:
+    /// Unloaded 0, Loading 3, LoadComplete 5 (loaded, callbacks done), DisposePending 6.
+    /// </summary>
+    public const int Unloaded = NotLoaded;
+    public const int Loading = LoadingSync;
+    public const int LoadComplete = Loaded;
+    public const int DisposePending = Disposing;
   }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using Photon.Deterministic;
-using Photon.Deterministic.Native;
 
 namespace Quantum {
   using Core;

@@ -23,5 +23,35 @@ namespace Quantum {
     public Int32 ComponentCount;
     public fixed Int32 ComponentOffsets[MAX_COMPONENT_TYPES];
     public fixed Int32 ComponentTypes[MAX_COMPONENT_TYPES];
+
+    /// <summary>
+    /// Reads the layout of the filter struct T: an EntityRef field (EntityOffset is -1 without
+    /// one) and one pointer field per component type, in field order.
+    /// </summary>
+    public static ComponentFilterStructMeta Create<T>() where T : unmanaged {
+      ComponentFilterStructMeta meta = default;
+      meta.EntityOffset = -1;
+      foreach (var field in typeof(T).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)) {
+        var offset = System.Runtime.InteropServices.Marshal.OffsetOf(typeof(T), field.Name).ToInt32();
+        if (field.FieldType == typeof(EntityRef)) {
+          meta.EntityOffset = offset;
+        } else if (field.FieldType.IsPointer) {
+          if (meta.ComponentCount == MAX_COMPONENT_TYPES) {
+            throw new InvalidOperationException($"Filter struct {typeof(T).FullName} has more than {MAX_COMPONENT_TYPES} component pointers");
+          }
+          var id = ComponentTypeId.GetComponentIndex(field.FieldType.GetElementType());
+          meta.ComponentOffsets[meta.ComponentCount] = offset;
+          meta.ComponentTypes[meta.ComponentCount]   = id;
+          meta.ComponentCount++;
+          meta.Set.Add(id);
+        } else {
+          throw new InvalidOperationException($"Filter struct {typeof(T).FullName} field {field.Name} is neither an EntityRef nor a component pointer");
+        }
+      }
+      if (meta.ComponentCount == 0) {
+        throw new InvalidOperationException($"Filter struct {typeof(T).FullName} has no component pointer");
+      }
+      return meta;
+    }
   }
 }

@@ -68,6 +68,20 @@ namespace Quantum {
       _velocity.Y = 0;
     }
 
+    public static unsafe void Serialize(void* ptr, FrameSerializer serializer) {
+      var p = (NavMeshSteeringAgent*)ptr;
+      serializer.Stream.Serialize(&p->_maxSpeed._value);
+      serializer.Stream.Serialize(&p->_acceleration._value);
+      FPVector2.Serialize(&p->_velocity, serializer);
+    }
+
+    internal static unsafe void OnAdded(FrameBase f, EntityRef entity, void* component) {
+      // Takes the pathfinder's config for the values not set yet.
+      if (f.Unsafe.TryGetPointer<NavMeshPathfinder>(entity, out var pathfinder)) {
+        ((NavMeshSteeringAgent*)component)->SetConfig(f, f.FindAsset<NavMeshAgentConfig>(pathfinder->_configId), false);
+      }
+    }
+
     internal static unsafe void OnRemoved(FrameBase f, EntityRef entity, void* component) {
     }
   }
@@ -441,6 +455,27 @@ namespace Quantum {
 
       // The returned base has room for at least one entry at _listCount.
       return (PhysicsCommon.CollisionCallbackInfo*)f.TrackedHeap.Void(_listBufferPtr);
+    }
+    /// <summary>
+    /// Records a new contact with an entity, marked active for this step.
+    /// </summary>
+    internal void AddCollision(FrameBase f, EntityRef entity) {
+      var info = EnsureListCapacity(f) + _listCount++;
+      *info = default;
+      info->Entity   = entity;
+      info->IsActive = true;
+    }
+    /// <summary>
+    /// Records a new contact with a map static collider, keeping whether that collider is a trigger.
+    /// </summary>
+    internal void AddCollision(FrameBase f, AssetGuid mapGuid, Int32 staticColliderIndex, Boolean isStaticTrigger) {
+      var info = EnsureListCapacity(f) + _listCount++;
+      *info = default;
+      info->IsStatic            = true;
+      info->IsStaticTrigger     = isStaticTrigger;
+      info->StaticColliderIndex = staticColliderIndex;
+      info->MapGuid             = mapGuid;
+      info->IsActive            = true;
     }
     public Boolean IsCollidingWith(FrameBase f, EntityRef entity, out Int32 index) {
       if (_listCount > 0) {

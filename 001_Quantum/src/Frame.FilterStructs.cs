@@ -85,6 +85,28 @@ namespace Quantum {
       component0 = default;
       return false;
     }
+
+    /// <summary>
+    /// Gets the next entity and a pointer to its component in frame memory.
+    /// </summary>
+    public unsafe bool NextUnsafe(out EntityRef entity, out T0* component0) {
+      for (;;) {
+        while (_blockIndex < _blockCount) {
+          var index = _blockIndex++;
+          entity = _blockEntityHandles[index];
+          if (_registry.IsFilterMatch(entity, ref _with, ref _any, ref _without, _anySuccess, _withoutSuccess, _cullingSuccess)) {
+            component0 = (T0*)_blockComponentData + index;
+            return true;
+          }
+        }
+        if (_blockIterator.NextBlock(out _blockComponentData, out _blockEntityHandles, out _blockCount) == false) {
+          entity = default;
+          component0 = null;
+          return false;
+        }
+        _blockIndex = 0;
+      }
+    }
   }
 
 
@@ -145,6 +167,45 @@ namespace Quantum {
       _t0Id = ComponentTypeId<T0>.Id;
       _blockComponentData = null;
       _blockEntityHandles = null;
+    }
+
+    /// <summary>
+    /// Gets the next entity and copies of its components.
+    /// When no unfiltered entities are left, this method returns false.
+    /// </summary>
+    public unsafe bool Next(out EntityRef entity, out T0 component0, out T1 component1) {
+      if (NextUnsafe(out entity, out var component0Ptr, out var component1Ptr)) {
+        component0 = *component0Ptr;
+        component1 = *component1Ptr;
+        return true;
+      }
+
+      component0 = default;
+      component1 = default;
+      return false;
+    }
+
+    /// <summary>
+    /// Gets the next entity and pointers to its components in frame memory.
+    /// </summary>
+    public unsafe bool NextUnsafe(out EntityRef entity, out T0* component0, out T1* component1) {
+      for (;;) {
+        while (_blockIndex < _blockCount) {
+          entity = _blockEntityHandles[_blockIndex++];
+          if (_registry.IsFilterMatch(entity, ref _with, ref _any, ref _without, _anySuccess, _withoutSuccess, _cullingSuccess)) {
+            component0 = (T0*)_t0->GetDataPointerFastUnsafe(entity);
+            component1 = (T1*)_t1->GetDataPointerFastUnsafe(entity);
+            return true;
+          }
+        }
+        if (_blockIterator.NextBlock(out _blockComponentData, out _blockEntityHandles, out _blockCount) == false) {
+          entity = default;
+          component0 = null;
+          component1 = null;
+          return false;
+        }
+        _blockIndex = 0;
+      }
     }
   }
 
@@ -214,6 +275,49 @@ namespace Quantum {
       _t0Id = ComponentTypeId<T0>.Id;
       _blockComponentData = null;
       _blockEntityHandles = null;
+    }
+
+    /// <summary>
+    /// Gets the next entity and copies of its components.
+    /// When no unfiltered entities are left, this method returns false.
+    /// </summary>
+    public unsafe bool Next(out EntityRef entity, out T0 component0, out T1 component1, out T2 component2) {
+      if (NextUnsafe(out entity, out var component0Ptr, out var component1Ptr, out var component2Ptr)) {
+        component0 = *component0Ptr;
+        component1 = *component1Ptr;
+        component2 = *component2Ptr;
+        return true;
+      }
+
+      component0 = default;
+      component1 = default;
+      component2 = default;
+      return false;
+    }
+
+    /// <summary>
+    /// Gets the next entity and pointers to its components in frame memory.
+    /// </summary>
+    public unsafe bool NextUnsafe(out EntityRef entity, out T0* component0, out T1* component1, out T2* component2) {
+      for (;;) {
+        while (_blockIndex < _blockCount) {
+          entity = _blockEntityHandles[_blockIndex++];
+          if (_registry.IsFilterMatch(entity, ref _with, ref _any, ref _without, _anySuccess, _withoutSuccess, _cullingSuccess)) {
+            component0 = (T0*)_t0->GetDataPointerFastUnsafe(entity);
+            component1 = (T1*)_t1->GetDataPointerFastUnsafe(entity);
+            component2 = (T2*)_t2->GetDataPointerFastUnsafe(entity);
+            return true;
+          }
+        }
+        if (_blockIterator.NextBlock(out _blockComponentData, out _blockEntityHandles, out _blockCount) == false) {
+          entity = default;
+          component0 = null;
+          component1 = null;
+          component2 = null;
+          return false;
+        }
+        _blockIndex = 0;
+      }
     }
   }
   

@@ -4,21 +4,18 @@ namespace Quantum {
   using System.Runtime.CompilerServices;
 
   /// <summary>
-  /// Asset binary de serializer for one specific asset type.
+  /// Asset binary de serializer. DeserializeAssets reads count bytes starting at index within data.
   /// </summary>
   public interface IAssetSerializer {
-    /// <summary>Writes the serializable state to a binary <see cref="System.IO.BinaryWriter"/>.</summary>
-    /// <param name="asset"></param>
-    /// <param name="bw"><see cref="System.IO.BinaryWriter"/></param>
-    void SerializeAsset(AssetObject asset, System.IO.BinaryWriter bw);
-
+    Byte[] SerializeAssets(IEnumerable<AssetObject> assets);
+    String PrintAsset(AssetObject asset);
     /// <summary>
     /// Read the state from Binary Reader.
     /// </summary>
     /// <param name="data">Source.</param>
-    /// <param name="offset">Offset relative to the start of the data stream.</param>
-    /// <param name="length">Length in bytes.</param>
-    IEnumerable<AssetObject> DeserializeAssets(byte[] data, Int32 offset, Int32 length);
+    /// <param name="index">Offset relative to the start of the data stream.</param>
+    /// <param name="count">Length in bytes.</param>
+    IEnumerable<AssetObject> DeserializeAssets(Byte[] data, Int32 index, Int32 count);
   }
 
   /// <summary>

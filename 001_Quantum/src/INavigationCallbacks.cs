@@ -3,7 +3,7 @@ namespace Quantum {
   using System.Runtime.CompilerServices;
   using Core;
   using Photon.Deterministic;
-  using Navigation;
+  using static Navigation;
   using Physics2D;
 
   /// <summary>

@@ -47,6 +47,14 @@ namespace Quantum {
       }
     }
 
+    public static unsafe void Serialize(void* ptr, FrameSerializer serializer) {
+      var p = (NavMeshAvoidanceObstacle*)ptr;
+      serializer.Stream.Serialize(&p->_disabled);
+      serializer.Stream.Serialize(&p->_avoidanceLayer);
+      FP.Serialize(&p->_radius, serializer);
+      FPVector2.Serialize(&p->_velocity, serializer);
+    }
+
     internal unsafe static void OnAdded(Quantum.Core.FrameBase f, EntityRef entity, void* component) {
       // An entity may have the obstacle or the avoidance agent, never both. Adding the second one
       // fails the assertion.
@@ -238,6 +246,17 @@ namespace Quantum {
       }
     }
 
+    /// <summary>
+    /// Stops the agent: no path, no target, no steering velocity.
+    /// </summary>
+    internal unsafe void Clear(Quantum.Core.FrameBase f, Navigation.Entry* e) {
+      _active = 0;
+      ResetWaypoints(f);
+      if (e->SteeringAgent != null) {
+        e->SteeringAgent->Clear(f, e);
+      }
+    }
+
     internal void ResetWaypoints(Quantum.Core.FrameBase f) {
       _waypointIndex = 0;
       _waypointCount = 0;
@@ -344,6 +363,29 @@ namespace Quantum {
       Draw.Circle(agent->_internalTarget, navMesh.MinAgentRadius * FP._0_50, ColorRGBA.Red);
     }
 
+    public static unsafe void Serialize(void* ptr, FrameSerializer serializer) {
+      var p = (NavMeshPathfinder*)ptr;
+      serializer.Stream.Serialize(&p->_active);
+      serializer.Stream.Serialize(&p->_waypointIndex);
+      serializer.Stream.Serialize(&p->_waypointCount);
+      serializer.Stream.Serialize(&p->_waypointCapacity);
+      // The waypoint buffer as the raw bytes of its three packed arrays (see GetWaypoints).
+      if (serializer.PointerSerialize(&p->_waypoints, out var key)) {
+        var size = p->_waypointCapacity * (24 + sizeof(byte) + sizeof(short));
+        var data = (byte*)serializer.PointerResolve(key, size);
+        for (Int32 i = 0; i < size; ++i) {
+          serializer.Stream.Serialize(data + i);
+        }
+      }
+      FP.Serialize(&p->_waypointDetectionDistanceSqr, serializer);
+      FP.Serialize(&p->_ttl, serializer);
+      serializer.Stream.Serialize(&p->_configId.Value);
+      serializer.Stream.Serialize(&p->_navMeshID.Value);
+      serializer.Stream.Serialize((UInt64*)&p->RegionMask);
+      FPVector3.Serialize(&p->_inputTarget, serializer);
+      FPVector3.Serialize(&p->_internalTarget, serializer);
+    }
+
     internal unsafe static void OnAdded(Quantum.Core.FrameBase f, EntityRef entity, void* component) {
     }
 
@@ -415,6 +457,23 @@ namespace Quantum {
       }
       if ((_membersInitialized & 4) == 0 || overwrite) {
         AvoidanceMask = config.AvoidanceMask.BitMask;
+      }
+    }
+
+    public static unsafe void Serialize(void* ptr, FrameSerializer serializer) {
+      var p = (NavMeshAvoidanceAgent*)ptr;
+      serializer.Stream.Serialize(&p->_priority);
+      serializer.Stream.Serialize(&p->_avoidanceLayer);
+      serializer.Stream.Serialize(&p->_membersInitialized);
+      serializer.Stream.Serialize(&p->_avoidanceMask);
+      FPVector2.Serialize(&p->_desiredDirection, serializer);
+      FP.Serialize(&p->_desiredSpeed, serializer);
+    }
+
+    internal unsafe static void OnAdded(Quantum.Core.FrameBase f, EntityRef entity, void* component) {
+      // Takes the pathfinder's config for the values not set yet.
+      if (f.Unsafe.TryGetPointer<NavMeshPathfinder>(entity, out var pathfinder)) {
+        ((NavMeshAvoidanceAgent*)component)->SetConfig(f, f.FindAsset<NavMeshAgentConfig>(pathfinder->_configId), false);
       }
     }
 

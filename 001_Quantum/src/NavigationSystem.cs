@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Photon.Deterministic;
-using Photon.Deterministic.Native;
 using Quantum.Core;
 using Quantum.Inspector;
 using Quantum.Task;
@@ -101,6 +100,7 @@ namespace Quantum
 		public enum AvoidanceType : byte
 		{
 			None = 0,
+			Legacy = 1,
 
 			// use the good, old VO/RVO avoidance
 			Internal = 2
@@ -148,7 +148,8 @@ namespace Quantum
 			Target = 1 << 0,
 			LinkStart = 1 << 1,
 			LinkEnd = 1 << 2,
-			RepathWhenReached = 1 << 3
+			RepathWhenReached = 1 << 3,
+			Retarget = 1 << 4
 		}
 
 		/// <summary>
@@ -212,15 +213,15 @@ namespace Quantum
 
 		public class ThreadLocal
 		{
-			private Allocator _allocator;
+			private Native.Allocator _allocator;
 			public PathFinder PathFinder;
 			internal VelocityCandidate[] VelocityCandidates;
 			internal MailboxSet8 Mailbox;
 			internal FPVector2 LineOfSightHit;
 
-			internal Allocator Allocator => _allocator;
+			internal Native.Allocator Allocator => _allocator;
 
-			public ThreadLocal(Allocator allocator, int rawPathSize, RawPathAllocationStrategy rawPathAllocationStrategy)
+			public ThreadLocal(Native.Allocator allocator, int rawPathSize, RawPathAllocationStrategy rawPathAllocationStrategy)
 			{
 				_allocator = allocator;
 				PathFinder = new PathFinder(allocator, Constants.PathFinderSize, rawPathSize, rawPathAllocationStrategy);
@@ -478,10 +479,10 @@ namespace Quantum
 			private int _size;
 			private int _heapLength;
 			private unsafe ActiveVertex** _heap;
-			Allocator _allocator;
+			Native.Allocator _allocator;
 			 
 
-			public unsafe ActiveHeap(Allocator allocator, int capacity = 1024)
+			public unsafe ActiveHeap(Native.Allocator allocator, int capacity = 1024)
 			{
 				_allocator = allocator;
 				_heapLength = capacity;
@@ -494,7 +495,7 @@ namespace Quantum
 			public unsafe void Clear()
 			{
 				_size = 1;
-				Utils.Clear(_heap, sizeof(ActiveVertex*) * _heapLength);
+				Native.Utils.Clear(_heap, sizeof(ActiveVertex*) * _heapLength);
 			}
 
 			private unsafe void ExpandHeap()
@@ -502,11 +503,76 @@ namespace Quantum
 				// Capacity doubles, and existing entries are copied into the new block before the
 				// old one is freed.
 				var newHeap = (ActiveVertex**) _allocator.AllocAndClear(sizeof(ActiveVertex*) * (_heapLength * 2));
-				Utils.Copy(newHeap, _heap, sizeof(ActiveVertex*) * _heapLength);
+				Native.Utils.Copy(newHeap, _heap, sizeof(ActiveVertex*) * _heapLength);
 				_allocator.Free(_heap);
 
 				_heap = newHeap;
 				_heapLength *= 2;
+			}
+
+			public unsafe void Push(ActiveVertex* vertex)
+			{
+				if (_size >= _heapLength)
+					ExpandHeap();
+
+				vertex->Slot = _size++;
+				_heap[vertex->Slot] = vertex;
+				Update(vertex);
+			}
+
+			/// <summary>
+			/// Moves a vertex whose F went down towards the root.
+			/// </summary>
+			public unsafe void Update(ActiveVertex* vertex)
+			{
+				int slot = vertex->Slot;
+				while (slot > 1 && Less(vertex, _heap[slot >> 1]))
+				{
+					_heap[slot] = _heap[slot >> 1];
+					_heap[slot]->Slot = slot;
+					slot >>= 1;
+				}
+
+				_heap[slot] = vertex;
+				vertex->Slot = slot;
+			}
+
+			public unsafe ActiveVertex* Pop()
+			{
+				ActiveVertex* result = _heap[1];
+				ActiveVertex* last = _heap[--_size];
+				_heap[_size] = null;
+				result->Slot = 0;
+				if (_size == 1)
+					return result;
+
+				int slot = 1;
+				while (true)
+				{
+					int child = slot << 1;
+					if (child >= _size)
+						break;
+					if (child + 1 < _size && Less(_heap[child + 1], _heap[child]))
+						child++;
+					if (Less(_heap[child], last))
+					{
+						_heap[slot] = _heap[child];
+						_heap[slot]->Slot = slot;
+						slot = child;
+					}
+					else
+						break;
+				}
+
+				_heap[slot] = last;
+				last->Slot = slot;
+				return result;
+			}
+
+			// Lower F first, ties by triangle index, so the search order never depends on memory.
+			private static unsafe bool Less(ActiveVertex* a, ActiveVertex* b)
+			{
+				return a->F < b->F || (a->F == b->F && a->Index < b->Index);
 			}
 
 			public unsafe void Free()
@@ -873,9 +939,9 @@ namespace Quantum
 
 			private NavMesh _navmesh;
 
-			private Allocator _allocator;
+			private Native.Allocator _allocator;
 
-			public unsafe PathFinder(Allocator allocator, int openNodesSize, int rawPathSize = 256, RawPathAllocationStrategy rawPathAllocationStrategy = RawPathAllocationStrategy.Fixed)
+			public unsafe PathFinder(Native.Allocator allocator, int openNodesSize, int rawPathSize = 256, RawPathAllocationStrategy rawPathAllocationStrategy = RawPathAllocationStrategy.Fixed)
 			{
 				_allocator = allocator;
 				// One extra slot for the unused heap root, rounded up to a power of two. Example:
@@ -1536,7 +1602,7 @@ namespace Quantum
 			internal FrameContext _context;
 			internal readonly ThreadLocal[] ThreadLocals;
 
-			private Navigation.Config _config;
+			internal Navigation.Config _config;
 			private FP _deltaTime;
 			private INavigationCallbacks _navigationCallbacks;
 			

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using Photon.Deterministic;
-using Photon.Deterministic.Native;
 using Quantum.Core;
 
 namespace Quantum {

@@ -126,7 +126,7 @@ namespace Quantum
     public Boolean Enabled
     {
       [MethodImpl(MethodImplOptions.AggressiveInlining)]
-      get => Status != PhysicsBodyStatus.Disabled;
+      get => Status != PhysicsBodyStatus.None;
     }
 
     public Boolean IsSleeping

@@ -117,6 +117,31 @@ namespace Quantum
       return false;
     }
 
+    /// <summary>
+    /// Records an active contact with a dynamic entity.
+    /// </summary>
+    internal void AddCollision(FrameBase f, EntityRef entity)
+    {
+      var info = EnsureListCapacity(f) + _listCount++;
+      *info = default;
+      info->Entity = entity;
+      info->IsActive = true;
+    }
+
+    /// <summary>
+    /// Records an active contact with static collider <paramref name="staticColliderId"/> of the map.
+    /// </summary>
+    internal void AddCollision(FrameBase f, AssetGuid mapGuid, int staticColliderId, bool isTrigger)
+    {
+      var info = EnsureListCapacity(f) + _listCount++;
+      *info = default;
+      info->MapGuid = mapGuid;
+      info->StaticColliderIndex = staticColliderId;
+      info->IsStaticTrigger = isTrigger;
+      info->IsStatic = true;
+      info->IsActive = true;
+    }
+
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     internal void SetEntryIsActive(FrameBase f, int entryIdx, bool isActive)
     {

@@ -9,7 +9,7 @@ namespace Quantum {
   using Quantum.Inspector;
   using Photon.Deterministic;
   
-  public static class PhysicsCommon {
+  public static partial class PhysicsCommon {
     public static void RegisterInternalTypes(Action<Type, int> register) {
       // The field layout of CollisionCallbackInfo puts the flags in 4 bytes at offset 0, so the
       // enum must stay int-backed for the registered size of 16 to hold.
@@ -714,6 +714,31 @@ namespace Quantum {
           sortedCount += list->Count - list->CountUnsorted;
         }
         Assert.Check(sortedCount == targetCount);
+      }
+
+      /// <summary>
+      /// Makes room for listsCount lists of entriesPerList entries each; lists keep their buffers and
+      /// only their counts are reset.
+      /// </summary>
+      public unsafe void ResetAndEnsureCapacity(Native.Allocator allocator, int listsCount, int entriesPerList) {
+        if (Capacity < listsCount || Lists == null) {
+          if (Lists != null) {
+            for (int i = 0; i < Capacity; i++) {
+              Lists[i].Free(allocator);
+            }
+            allocator.Free(Lists);
+            allocator.Free(StabbingNumbers);
+          }
+          Capacity        = Utils.GetNextPowerOfTwo(Math.Max(1, listsCount));
+          Lists           = (ActiveEntryList*)allocator.AllocAndClear(sizeof(ActiveEntryList) * Capacity);
+          StabbingNumbers = (int*)allocator.AllocAndClear(sizeof(int) * Capacity);
+        }
+        for (int i = 0; i < Capacity; i++) {
+          Lists[i].ResetAndEnsureCapacity(allocator, Math.Max(1, entriesPerList));
+        }
+        Count          = 0;
+        EntriesCount   = 0;
+        EntriesPerList = entriesPerList;
       }
 
       public unsafe ActiveEntryList* GetNextEntryList(int stabbingNumber) {

@@ -41,21 +41,6 @@ namespace Quantum {
 }
 
 namespace Quantum {
-    public interface IMoonAssertContext {
-        void AssertIsMainThread();
-        void AssertIsSimThread();
-    }
-    public interface ISignal {
-        Int32 RuntimeIndex {
-            get;
-        }
-
-    }
-    public struct NavMeshAgentSteeringData {
-        public FPVector2 Waypoint;
-        public Navigation.WaypointFlag Flags;
-        public FPVector2 DesiredDirection;
-    }
     public unsafe class AssetDB {
         private class AssetDictionary<K, V> where K : IEquatable<K> where V : class {
         }

@@ -8,7 +8,7 @@ namespace Quantum {
   /// Read-only maps from guid and path to resources, filled by Init. The dictionaries are not
   /// synchronized, so they must not change while lookups run on other threads.
   /// </summary>
-  public abstract class ResourceManagerBase : IResourceManager {
+  public abstract partial class ResourceManagerBase : IResourceManager {
     protected readonly Dictionary<AssetGuid, AssetResource> _byGuid = new Dictionary<AssetGuid, AssetResource>();
     protected readonly Dictionary<String, AssetResource>    _byPath  = new Dictionary<String, AssetResource>();
 

@@ -4,7 +4,6 @@ namespace Quantum {
   using System.Collections.Generic;
   using System.Threading;
   using Photon.Deterministic;
-  using Photon.Deterministic.Native;
   using Quantum.Profiling;
 
   /// <summary>
@@ -17,7 +16,7 @@ namespace Quantum {
     /// </summary>
     Thread _creatorThread;
     IResourceLoader        _loader;
-    Allocator              _allocator;
+    Native.Allocator       _allocator;
     SynchonizedSet<AssetDB> _assetDBs = new SynchonizedSet<AssetDB>();
     /// <summary>
     /// Main-thread scratch stack that Pop drains the shared request list into. It is reused every
@@ -37,7 +36,7 @@ namespace Quantum {
     }
 
     /// <inheritdoc/>
-    public void Init(IEnumerable<AssetResource> resources, IResourceLoader loader, Allocator allocator) {
+    public void Init(IEnumerable<AssetResource> resources, IResourceLoader loader, Native.Allocator allocator) {
       // Requests left from a previous Init are dropped, so nothing queued before re-initialisation
       // is loaded or disposed.
       _resourcesToLoadList.Clear();
@@ -164,7 +163,7 @@ namespace Quantum {
     public override AssetObject LoadResource(AssetResource resource, bool mainThread) {
       // On the main thread the load happens synchronously, right away.
       if (mainThread) {
-        if (resource.TryTransition(AssetResourceState.Loading, mustBe: true)) {
+        if (resource.TryTransition(AssetResourceState.Loading, allowReentry: true)) {
           _loader.LoadResource(resource);
         } else {
           // expect to not be the case because already loaded
@@ -209,7 +208,7 @@ namespace Quantum {
       Assert.Check(resource.State.Value < AssetResourceState.LoadComplete);
       // Loaded is set before the asset is published and LoadComplete only after the Loaded hook.
       // Waiters at the spin loop therefore never get an asset whose hook has not run.
-      resource.State.Exchange(AssetResourceState.Loaded);
+      resource.State.Exchange(AssetResourceState.LoadingDoneHandlingCallbacks);
       // Volatile write, so a thread that later observes the state also sees the asset.
       Volatile.Write(ref resource.Asset, asset);
       

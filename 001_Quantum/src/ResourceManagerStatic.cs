@@ -3,7 +3,6 @@ using System.Linq;
 using Quantum.Task;
 using System.Threading;
 using System;
-using Photon.Deterministic.Native;
 
 namespace Quantum {
   /// <summary>
@@ -11,8 +10,8 @@ namespace Quantum {
   /// and DisposeAsset does nothing.
   /// </summary>
   public class ResourceManagerStatic : ResourceManagerBase {
-    Allocator _allocator;
-    public ResourceManagerStatic(IEnumerable<AssetObject> assets, Allocator allocator) {
+    Photon.Deterministic.Native.Allocator _allocator;
+    public ResourceManagerStatic(IEnumerable<AssetObject> assets, Photon.Deterministic.Native.Allocator allocator) {
       _allocator = allocator;
       Init(assets.Select(x => new AssetResource { Asset = x, Guid = x.Guid, Path = x.Path }));
     }

@@ -6,7 +6,6 @@ namespace Quantum {
   using Quantum.Inspector;
   using Quantum.Physics3D;
   using Quantum.Prototypes;
-  using Quantum.Prototypes.Validation;
   using Quantum.Task;
   using RuntimeInspector = Quantum.Inspector.DoNotDrawAttribute;
   using Quantum;

@@ -9,7 +9,6 @@ namespace Quantum {
   using Quantum.Physics2D;
   using Quantum.Physics3D;
   using Quantum.Prototypes;
-  using Quantum.Prototypes.Validation;
   using Quantum.Task;
   using RuntimeInspector = Quantum.Inspector.DoNotDrawAttribute;
   
@@ -314,6 +313,26 @@ namespace Quantum {
         var shapeMaxRadius = shape.BroadRadius.RawValue + offset;
         if (shapeMaxRadius > _broadRadius.RawValue) {
           _broadRadius.RawValue = shapeMaxRadius;
+        }
+      }
+
+      /// <summary>
+      /// Adds copies of every shape of the given compound; nested compounds are copied into new
+      /// persistent compounds of their own, so no buffer is shared with the source.
+      /// </summary>
+      public void CopyFrom(FrameBase f, ref Shape2D shape) {
+        Assert.Check(shape._type == Shape2DType.Compound);
+        if (shape.Compound.GetShapes(f, out var shapes, out var count)) {
+          for (int i = 0; i < count; i++) {
+            var child = shapes[i];
+            if (child._type == Shape2DType.Compound) {
+              var copy = CreatePersistentCompound();
+              copy.Compound.CopyFrom(f, ref child);
+              AddShape(f, ref copy);
+            } else {
+              AddShape(f, ref child);
+            }
+          }
         }
       }
 

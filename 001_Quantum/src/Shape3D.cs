@@ -382,6 +382,19 @@ namespace Quantum {
       }
 
       /// <summary>
+      /// Adds every child of the compound <paramref name="shape"/> to this compound, recomputing the
+      /// compound meta fields as each one is added.
+      /// </summary>
+      public void CopyFrom(FrameBase f, ref Shape3D shape) {
+        Assert.Check(shape._type == Shape3DType.Compound);
+        if (shape.Compound.GetShapes(f, out var shapes, out Int32 count)) {
+          for (var i = 0; i < count; ++i) {
+            AddShape(f, ref shapes[i]);
+          }
+        }
+      }
+
+      /// <summary>
       /// Frees the persistent shapes of this compound.<br/>
       /// </summary>
       /// <param name="f">A valid Frame instance.</param>

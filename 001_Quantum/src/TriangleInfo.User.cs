@@ -25,6 +25,8 @@ namespace Quantum
       _many = isMany ? 1 : 0;
     }
 
+    public Int32 Index => _index - 1;
+
     public bool Equals(TriangleReference other)
     {
       return _index == other._index && _many == other._many;
@@ -44,6 +46,11 @@ namespace Quantum
     public static bool operator == (TriangleReference a, TriangleReference b)
     {
       return a._index == b._index && a._many == b._many;
+    }
+
+    public static bool operator != (TriangleReference a, TriangleReference b)
+    {
+      return !(a == b);
     }
   }
 }

@@ -132,7 +132,7 @@ namespace Quantum {
       // Next links. Counts therefore start at 1, and the triangle capacity gets one extra slot.
       _cellsUsedCount  = 1;
       // A prime capacity spreads the hash % capacity bucket indices.
-      _cellsCapacity   = QCollectionsUtils.GetNextPrimeGreaterThanOrEqual(cellsCapacity);
+      _cellsCapacity   = (UInt32)QCollectionsUtils.GetNextPrimeGreaterThanOrEqual((int)cellsCapacity);
       
       _trisFreeHead    = 0;
       _trisUsedCount   = 1;
@@ -242,6 +242,170 @@ namespace Quantum {
     }
 
     /// <summary>
+    /// Removes a toggleable collider's triangles; disabling one that is not inserted does nothing.
+    /// </summary>
+    internal void DisableStaticCollider(Core.FrameBase f, Int32 index) {
+      if (f.Map.StaticColliders3D[index].StaticData.MutableMode == PhysicsCommon.StaticColliderMutableMode.Immutable)
+        throw new InvalidOperationException(string.Format("Can't enable or disable static collider at index {0} as it's marked as immutable", index));
+
+      if (_predicted || index >= _staticColliderReferencesCapacity || _staticColliderReferences[index] == default(TriangleReference)) {
+        return;
+      }
+
+      var it = _staticColliderReferences[index].Index;
+      while (it != 0) {
+        var next = _tris[it].Next;
+        RemoveInternal(it);
+        it = next;
+      }
+
+      _staticColliderReferences[index] = default;
+    }
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public TriangleCCW* GetTriangle(Int32 index) {
+      Assert.Check(index > 0 && index < _trisCapacity && _tris[index].Used == 1, index);
+      return &_tris[index].CCWTri;
+    }
+
+    internal void Dispose() {
+      if (_tris == null)
+        return;
+
+      for (UInt32 i = 0; i < _cellsCapacity; ++i) {
+        if (_cells[i].Triangles != null) {
+          _context.Allocator.Free(_cells[i].Triangles);
+        }
+      }
+
+      _context.Allocator.Free(_buckets);
+      _context.Allocator.Free(_cells);
+      _context.Allocator.Free(_tris);
+      _context.Allocator.Free(_staticColliderReferences);
+      _buckets = null;
+      _cells = null;
+      _tris = null;
+      _staticColliderReferences = null;
+      _staticColliderReferencesCapacity = 0;
+      _map = default;
+    }
+
+    /// <summary>
+    /// Stores the triangle in a free slot and lists it in every cell its bounds touch.
+    /// </summary>
+    private Tri* InsertInternal(ref TriangleCCW tri) {
+      Int32 index;
+      if (_trisFreeHead != 0) {
+        index = _trisFreeHead;
+        _trisFreeHead = _tris[index].Next;
+      } else {
+        if (_trisUsedCount == _trisCapacity) {
+          _tris = _context.Allocator.ExpandArray(_tris, _trisCapacity, _trisCapacity * 2);
+          _trisCapacity *= 2;
+        }
+        index = _trisUsedCount++;
+      }
+
+      Tri* ptr = _tris + index;
+      ptr->Used = 1;
+      ptr->Next = 0;
+      ptr->Index = index;
+      ptr->CCWTri = tri;
+
+      ToCell(tri.Min3(), out var minX, out var minY, out var minZ);
+      ToCell(tri.Max3(), out var maxX, out var maxY, out var maxZ);
+      for (var x = minX; x <= maxX; ++x) {
+        for (var y = minY; y <= maxY; ++y) {
+          for (var z = minZ; z <= maxZ; ++z) {
+            AddToCell(GetOrCreateCell(x, y, z), index);
+          }
+        }
+      }
+
+      // The first triangle sets the occupied bounds; later ones widen them.
+      if (index == 1 && _trisUsedCount == 2) {
+        _bounds = new CellBounds { MinX = minX, MaxX = maxX, MinY = minY, MaxY = maxY, MinZ = minZ, MaxZ = maxZ };
+      } else {
+        _bounds.MinX = Math.Min(_bounds.MinX, minX);
+        _bounds.MinY = Math.Min(_bounds.MinY, minY);
+        _bounds.MinZ = Math.Min(_bounds.MinZ, minZ);
+        _bounds.MaxX = Math.Max(_bounds.MaxX, maxX);
+        _bounds.MaxY = Math.Max(_bounds.MaxY, maxY);
+        _bounds.MaxZ = Math.Max(_bounds.MaxZ, maxZ);
+      }
+
+      return ptr;
+    }
+
+    private void RemoveInternal(Int32 index) {
+      Tri* ptr = _tris + index;
+      ToCell(ptr->CCWTri.Min3(), out var minX, out var minY, out var minZ);
+      ToCell(ptr->CCWTri.Max3(), out var maxX, out var maxY, out var maxZ);
+      for (var x = minX; x <= maxX; ++x) {
+        for (var y = minY; y <= maxY; ++y) {
+          for (var z = minZ; z <= maxZ; ++z) {
+            if (TryGetTriangles(x, y, z, out var list, out var count) == false)
+              continue;
+            for (var i = 0; i < count; ++i) {
+              if (list[i] == index) {
+                var cell = FindCell(x, y, z);
+                list[i] = list[--cell->TrianglesCount];
+                break;
+              }
+            }
+          }
+        }
+      }
+
+      ptr->Used = 0;
+      ptr->Next = _trisFreeHead;
+      _trisFreeHead = index;
+    }
+
+    private Cell* FindCell(Int32 x, Int32 y, Int32 z) {
+      var hash = CellHash(x, y, z);
+      for (var it = _buckets[hash % _cellsCapacity]; it != 0; it = _cells[it].Next) {
+        if (_cells[it].Hash == hash)
+          return _cells + it;
+      }
+      return null;
+    }
+
+    private Cell* GetOrCreateCell(Int32 x, Int32 y, Int32 z) {
+      var cell = FindCell(x, y, z);
+      if (cell != null)
+        return cell;
+
+      if (_cellsUsedCount == _cellsCapacity) {
+        ExpandCellsCapacity();
+      }
+
+      var hash = CellHash(x, y, z);
+      var index = _cellsUsedCount++;
+      cell = _cells + index;
+      *cell = default;
+      cell->Hash = hash;
+      var bucket = hash % _cellsCapacity;
+      cell->Next = _buckets[bucket];
+      _buckets[bucket] = index;
+      return cell;
+    }
+
+    private void AddToCell(Cell* cell, Int32 triangle) {
+      if (cell->TrianglesCount == cell->TrianglesCapacity) {
+        var capacity = Math.Max(4, cell->TrianglesCapacity * 2);
+        Assert.Check(capacity <= CELL_TRIANGLE_MAX);
+        if (cell->Triangles == null) {
+          cell->Triangles = (Int32*)_context.Allocator.AllocAndClear(sizeof(Int32) * capacity);
+        } else {
+          cell->Triangles = _context.Allocator.ExpandArray(cell->Triangles, cell->TrianglesCapacity, capacity);
+        }
+        cell->TrianglesCapacity = capacity;
+      }
+      cell->Triangles[cell->TrianglesCount++] = triangle;
+    }
+
+    /// <summary>
     /// Links the inserted triangles into one chain through Next, newest first, ending at index 0.
     /// The returned reference holds the head of that chain.
     /// </summary>
@@ -260,7 +424,7 @@ namespace Quantum {
     }
 
     private void ExpandCellsCapacity() {
-      var capacity = QCollectionsUtils.GetNextPrime(_cellsCapacity);
+      var capacity = (UInt32)QCollectionsUtils.GetNextPrime((int)_cellsCapacity);
       var buckets  = (UInt32*)_context.Allocator.AllocAndClear(4 * (int)capacity);
       var cells    = (Cell*)_context.Allocator.AllocAndClear(sizeof(Cell) * (int)capacity);
 

@@ -5,7 +5,7 @@ using Photon.Deterministic.Protocol;
 
 namespace Quantum {
 	using Core;
-	using Navigation;
+	using static Navigation;
 	using Physics3D;
 
 	/// <summary>

@@ -3,7 +3,7 @@ using System;
 namespace Quantum {
 	using Photon.Deterministic;
 	using Core;
-	using Navigation;
+	using static Navigation;
 	using Quantum.Inspector;
 
 	public static class AssetRefNavMeshAgentConfigExt {

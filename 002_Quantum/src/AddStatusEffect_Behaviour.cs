@@ -22,7 +22,7 @@ namespace Quantum
         [Quantum.Inspector.Header("Origin entity is taken from the entity that executes this behaviour, not the target entity, in other words from the state machine owner entity")]
         [Quantum.Inspector.Tooltip("Origin entity is taken from the entity that executes this behaviour, not the target entity, in other words from the state machine owner entity")]
         public BehaviourTargetEntity OriginEntity = BehaviourTargetEntity.Self;
-        [Quantum.Inspector.DrawIf("OriginEntity", (Int32)BehaviourTargetEntity.FromParameter, Quantum.Inspector.DrawIfCompareOperator.Equal, Quantum.Inspector.DrawIfHideType.Hide)]
+        [Quantum.Inspector.DrawIf("OriginEntity", (Int32)BehaviourTargetEntity.FindByIndex, Quantum.Inspector.DrawIfCompareOperator.Equal, Quantum.Inspector.DrawIfHideType.Hide)]
         public HashString OriginIndexParameterID;
 
         public HashString OriginId = new HashString("AddStatusEffect_Behaviour");

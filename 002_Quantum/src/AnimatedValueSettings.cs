@@ -33,5 +33,6 @@ namespace Quantum
     NegativeOnly,
     
     CustomVariable,
+    ForwardAndBackwards,
   }
 }

@@ -3,7 +3,7 @@ using Quantum.Collections;
 using Quantum.Core;
 using Quantum.Inspector;
 using Photon.Deterministic;
-using FramePrinter;
+using static Quantum.FramePrinter;
 
 namespace Quantum
 {

@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 using Quantum.Collections;
 using Quantum.Core;
 using Photon.Deterministic;
-using FramePrinter;
+using static Quantum.FramePrinter;
 
 namespace Quantum
 {

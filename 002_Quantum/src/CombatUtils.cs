@@ -189,12 +189,12 @@ namespace Quantum {
       return true;
     }
     /// <summary>
-    /// Seek on either side wins over Ignore. Otherwise both sides must be Any.
+    /// Seek on either side wins over Ignore. Otherwise both sides must be Neutral.
     /// </summary>
     static bool CanInteractBasedOnPolicy(CombatInteractionPolicy checkInteractionPolicy, CombatInteractionPolicy targetInteractionPolicy) {
       if (checkInteractionPolicy == CombatInteractionPolicy.Seek || targetInteractionPolicy == CombatInteractionPolicy.Seek) { return true; }
       if (checkInteractionPolicy == CombatInteractionPolicy.Ignore || targetInteractionPolicy == CombatInteractionPolicy.Ignore) { return false; }
-      if (checkInteractionPolicy == CombatInteractionPolicy.Any && targetInteractionPolicy == CombatInteractionPolicy.Any) { return true; }
+      if (checkInteractionPolicy == CombatInteractionPolicy.Neutral && targetInteractionPolicy == CombatInteractionPolicy.Neutral) { return true; }
       return false;
     }
     /// <summary>

@@ -1163,5 +1163,12 @@ namespace Quantum
         public static void Serialize(this Photon.Deterministic.IBitStream stream, ref Quantum.AssetRefStateMachineData value) {
             stream.Serialize(ref value.Id.Value);
         }
+        public static void Serialize(this Photon.Deterministic.IBitStream stream, ref Quantum.EntityRef value) {
+            stream.Serialize(ref value.Index);
+            stream.Serialize(ref value.Version);
+        }
+        public static void Serialize(this Photon.Deterministic.IBitStream stream, ref Quantum.PlayerRef value) {
+            stream.Serialize(ref value._index);
+        }
     }
 }

@@ -8,7 +8,7 @@ namespace Quantum
     /// Static helpers that wrap component lookups on a Frame. The pointers returned belong to that
     /// frame and are only meaningful while the component stays on the entity.
     /// </summary>
-    public class EntityUtils
+    public static class EntityUtils
     {
         //Core
         public static unsafe bool TryGetSpeedRunnersCharacter(Frame frame, EntityRef entity, out SpeedRunnersCharacter* speedRunnerCharacter)
@@ -381,7 +381,7 @@ namespace Quantum
 
             return false;
         }
-        public static unsafe bool TryGetTransform(Frame frame, EntityRef entity, out Transform2D* transform2D)
+        public static unsafe bool TryGetTransform(this Frame frame, EntityRef entity, out Transform2D* transform2D)
         {
             if (frame.Unsafe.TryGetPointer(entity, out transform2D))
                 return true;
@@ -461,7 +461,7 @@ namespace Quantum
 
             return false;
         }
-        public static unsafe bool TryGetStellarCharacter(Frame frame, EntityRef entity, out StellarCharacter* character)
+        public static unsafe bool TryGetStellarCharacter(this Frame frame, EntityRef entity, out StellarCharacter* character)
         {
             if (frame.Unsafe.TryGetPointer(entity, out character))
                 return true;
@@ -489,14 +489,14 @@ namespace Quantum
 
             return false;
         }
-        public static unsafe bool TryGetCustomAnimator(Frame frame, EntityRef entity, out CustomAnimator* customAnimator)
+        public static unsafe bool TryGetCustomAnimator(this Frame frame, EntityRef entity, out CustomAnimator* customAnimator)
         {
             if (frame.Unsafe.TryGetPointer(entity, out customAnimator))
                 return true;
 
             return false;
         }
-        public static unsafe bool TryGetSimpleLineRenderer(Frame frame, EntityRef entity, out SimpleLineRenderer* simpleLineRenderer)
+        public static unsafe bool TryGetSimpleLineRenderer(this Frame frame, EntityRef entity, out SimpleLineRenderer* simpleLineRenderer)
         {
             if (frame.Unsafe.TryGetPointer(entity, out simpleLineRenderer))
                 return true;
@@ -538,7 +538,7 @@ namespace Quantum
 
             return false;
         }
-        public static unsafe bool TryGetEdgeGrab(Frame frame, EntityRef entity, out EdgeGrab* edgeGrab)
+        public static unsafe bool TryGetEdgeGrab(this Frame frame, EntityRef entity, out EdgeGrab* edgeGrab)
         {
             if (frame.Unsafe.TryGetPointer(entity, out edgeGrab))
                 return true;
@@ -628,7 +628,7 @@ namespace Quantum
 
             return false;
         }
-        public static unsafe bool TryGetCombatCharge(Frame frame, EntityRef entity, out CombatCharge* combatCharge)
+        public static unsafe bool TryGetCombatCharge(this Frame frame, EntityRef entity, out CombatCharge* combatCharge)
         {
             if (frame.Unsafe.TryGetPointer(entity, out combatCharge))
                 return true;
@@ -753,7 +753,7 @@ namespace Quantum
         }
 
         //Status Effects
-        public static unsafe bool TryGetStatusEffectsHolder(Frame frame, EntityRef entity, out StatusEffectsHolder* statusEffectsHolder)
+        public static unsafe bool TryGetStatusEffectsHolder(this Frame frame, EntityRef entity, out StatusEffectsHolder* statusEffectsHolder)
         {
             if (frame.Unsafe.TryGetPointer(entity, out statusEffectsHolder))
                 return true;

@@ -19,6 +19,9 @@ namespace Quantum {
     [FieldOffset(4)]
     public QString64 ID;
 
+    public static void Serialize(void* ptr, FrameSerializer serializer) {
+      serializer.Stream.SerializeBuffer((byte*)ptr, sizeof(ExperienceEventData));
+    }
     /// <summary>
     /// Hash seeds differ per struct type so equal field values in different types hash apart.
     /// </summary>

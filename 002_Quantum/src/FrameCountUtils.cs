@@ -1,12 +1,12 @@
 using Photon.Deterministic;
 namespace Quantum {
-  public class FrameCountUtils {
+  public static class FrameCountUtils {
     public static FP FrameTime(Frame frame) {
       // Gives the number of update frames in this step. At normal time scale it is 1, so counters
       // move one unit per frame.
       return GameTimeManager.DeltaTime(frame) * frame.SessionConfig.UpdateFPS;
     }
-    public static FP UpdateFrameCounter(Frame frame, FP currentValue) {
+    public static FP UpdateFrameCounter(this Frame frame, FP currentValue) {
       return UpdateFrameCounter(frame, currentValue, 1);
     }
     public static FP UpdateFrameCounter(Frame frame, FP currentValue, FP speedMultiplier) {
@@ -18,12 +18,12 @@ namespace Quantum {
     public static FP UpdateFrameCountdown(Frame frame, FP currentValue, FP speedMultiplier) {
       return currentValue - FrameTime(frame) * speedMultiplier;
     }
-    public static bool IsFrameCounterComplete(FP currentFrame, FP target) {
+    public static bool IsFrameCounterComplete(this FP currentFrame, FP target) {
       // Both sides are rounded up to whole frames. For example, target 10 completes at current 9,
       // since ceil(9) >= ceil(9).
       return RoundFrame(currentFrame) >= RoundFrame(target - 1);
     }
-    public static bool IsFrameCountDownComplete(FP currentFrame) {
+    public static bool IsFrameCountDownComplete(this FP currentFrame) {
       // Rounding up means a value such as -0.5 counts as done, while 0.2 does not.
       return RoundFrame(currentFrame) <= RoundFrame(0);
     }
@@ -43,7 +43,7 @@ namespace Quantum {
       }
       return value;
     }
-    public static int RoundFrame(FP frame) {
+    public static int RoundFrame(this FP frame) {
       return FPMath.CeilToInt(frame);
     }
   }

@@ -16,6 +16,9 @@ namespace Quantum {
     [FieldOffset(8)]
     public QString64 OutputVariableID;
 
+    public static void Serialize(void* ptr, FrameSerializer serializer) {
+      serializer.Stream.SerializeBuffer((byte*)ptr, sizeof(GameEntityReference));
+    }
     public override int GetHashCode() {
       var hash = 311;
       hash = hash * 31 + Entity.GetHashCode();

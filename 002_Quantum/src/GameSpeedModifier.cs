@@ -22,7 +22,7 @@ namespace Quantum
     public bool AlterSimulation;
     public bool AlterEngine;
 
-    public GameSpeedModifier(HashString id, FP multiplier, bool alterSimulation, bool alterEngine)
+    public GameSpeedModifier(HashString id, FP multiplier, bool alterSimulation, bool alterEngine = false)
     {
       this.ID = id;
       this.Multiplier = multiplier;

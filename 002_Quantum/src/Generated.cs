@@ -35,6 +35,9 @@ namespace Quantum {
 		public FP FrameDelay;
 		[FieldOffset(16)]
 		public FP Frames;
+		public static unsafe void Serialize(void* ptr, FrameSerializer serializer) {
+			serializer.Stream.SerializeBuffer((Byte*)ptr, sizeof(ActionData));
+		}
 		/// <summary>
 		/// Fields are combined in a fixed order using a distinct seed per type; reordering them
 		/// changes the hash even when the values are the same.
@@ -63,6 +66,9 @@ namespace Quantum {
 		public Int32 Frame;
 		[FieldOffset(8)]
 		public FP Speed;
+		public static void Serialize(void* ptr, FrameSerializer serializer) {
+			serializer.Stream.SerializeBuffer((Byte*)ptr, sizeof(AnimationSpeedElement));
+		}
 		public override Int32 GetHashCode() {
 			unchecked { 
 				var hash = 251;
@@ -120,6 +126,9 @@ namespace Quantum {
 		[Quantum.Inspector.HideInInspectorAttribute]
 		[FieldOffset(8)]
 		public FPVector2 InitialPosition;
+		public static unsafe void Serialize(void* ptr, FrameSerializer serializer) {
+			serializer.Stream.SerializeBuffer((Byte*)ptr, sizeof(ChildEntity));
+		}
 		public override Int32 GetHashCode() {
 			unchecked { 
 				var hash = 263;
@@ -134,6 +143,9 @@ namespace Quantum {
 	public unsafe struct CustomSubAnimatorPlayableClipInfo {
 		[FieldOffset(0)]
 		public CustomAnimatorPlayableClipInfo ClipInfo;
+		public static void Serialize(void* ptr, FrameSerializer serializer) {
+			serializer.Stream.SerializeBuffer((Byte*)ptr, sizeof(CustomSubAnimatorPlayableClipInfo));
+		}
 		public override Int32 GetHashCode() {
 			unchecked { 
 				var hash = 271;

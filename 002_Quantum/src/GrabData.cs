@@ -15,18 +15,18 @@ namespace Quantum
 		public GrabJoint InPlaceGrabJoint = GrabJoint.GrabSlot;
 
 		/// <summary>
-		/// Used only when InPlaceGrabJoint is CustomJoint.
+		/// Used only when InPlaceGrabJoint is Custom.
 		/// </summary>
-		[DrawIf(nameof(InPlaceGrabJoint), (long)GrabJoint.CustomJoint)]
+		[DrawIf(nameof(InPlaceGrabJoint), (long)GrabJoint.Custom)]
 		public HashString InPlaceGrabJointID;
 
 		/// <summary>
-		/// Used only when InPlaceGrabJoint is CustomPosition, together with InPlaceGrabRotation.
+		/// Used only when InPlaceGrabJoint is ManualPosition, together with InPlaceGrabRotation.
 		/// </summary>
-		[DrawIf(nameof(InPlaceGrabJoint), (long)GrabJoint.CustomPosition)]
+		[DrawIf(nameof(InPlaceGrabJoint), (long)GrabJoint.ManualPosition)]
 		public FPVector3 InPlaceGrabPosition;
 
-		[DrawIf(nameof(InPlaceGrabJoint), (long)GrabJoint.CustomPosition)]
+		[DrawIf(nameof(InPlaceGrabJoint), (long)GrabJoint.ManualPosition)]
 		public FPVector3 InPlaceGrabRotation;
 
 		public bool GrabberIsOwner;
@@ -35,13 +35,13 @@ namespace Quantum
 
 		public bool BlockGrabberFromBeingGrabbed = true;
 
-		[DrawIf(nameof(CarryGrabJoint), (long)GrabJoint.CustomJoint)]
+		[DrawIf(nameof(CarryGrabJoint), (long)GrabJoint.Custom)]
 		public HashString CarryGrabJointID;
 
-		[DrawIf(nameof(CarryGrabJoint), (long)GrabJoint.CustomPosition)]
+		[DrawIf(nameof(CarryGrabJoint), (long)GrabJoint.ManualPosition)]
 		public FPVector3 CarryGrabPosition;
 
-		[DrawIf(nameof(CarryGrabJoint), (long)GrabJoint.CustomPosition)]
+		[DrawIf(nameof(CarryGrabJoint), (long)GrabJoint.ManualPosition)]
 		public FPVector3 CarryGrabRotation;
 
 		[Header("Grabbed Properties")]
@@ -52,7 +52,7 @@ namespace Quantum
 		/// <summary>
 		/// Shown only for carryable objects, since the other modes have no held action.
 		/// </summary>
-		[DrawIf(nameof(GrabMode), (long)GrabMode.Carryable)]
+		[DrawIf(nameof(GrabMode), (long)GrabMode.Carriable)]
 		public GrabbedAction GrabbedAction;
 
 		public bool CanBeGrabbed;
@@ -84,28 +84,28 @@ namespace Quantum
 		public HashString GrabbedHurtState;
 
 		[Header("Carriable Specific")]
-		[DrawIf(nameof(GrabMode), (long)GrabMode.Carryable)]
+		[DrawIf(nameof(GrabMode), (long)GrabMode.Carriable)]
 		public StateNotificationMode DroppedNotificationMode;
 		[DrawIf("DroppedNotificationMode", (long)StateNotificationMode.None, DrawIfCompareOperator.NotEqual)]
-		[DrawIf("GrabMode", (long)GrabMode.Carryable)]
+		[DrawIf("GrabMode", (long)GrabMode.Carriable)]
 		public HashString DroppedState;
 
-		[DrawIf(nameof(GrabMode), (long)GrabMode.Carryable)]
+		[DrawIf(nameof(GrabMode), (long)GrabMode.Carriable)]
 		public StateNotificationMode DroppedOnHurtNotificationMode;
 		[DrawIf("DroppedOnHurtNotificationMode", (long)StateNotificationMode.None, DrawIfCompareOperator.NotEqual)]
-		[DrawIf("GrabMode", (long)GrabMode.Carryable)]
+		[DrawIf("GrabMode", (long)GrabMode.Carriable)]
 		public HashString DroppedOnHurtState;
 
-		[DrawIf(nameof(GrabMode), (long)GrabMode.Carryable)]
+		[DrawIf(nameof(GrabMode), (long)GrabMode.Carriable)]
 		public StateNotificationMode ThrownNotificationMode;
 		[DrawIf("ThrownNotificationMode", (long)StateNotificationMode.None, DrawIfCompareOperator.NotEqual)]
-		[DrawIf("GrabMode", (long)GrabMode.Carryable)]
+		[DrawIf("GrabMode", (long)GrabMode.Carriable)]
 		public HashString ThrownState;
 
-		[DrawIf(nameof(GrabMode), (long)GrabMode.Carryable)]
+		[DrawIf(nameof(GrabMode), (long)GrabMode.Carriable)]
 		public StateNotificationMode UsedNotificationMode;
 		[DrawIf("UsedNotificationMode", (long)StateNotificationMode.None, DrawIfCompareOperator.NotEqual)]
-		[DrawIf("GrabMode", (long)GrabMode.Carryable)]
+		[DrawIf("GrabMode", (long)GrabMode.Carriable)]
 		public HashString UsedState;
 
 		/// <summary>

@@ -46,6 +46,9 @@ namespace Quantum {
       set => AttackDatasPtr = value.Ptr;
     }
 
+    public static void Serialize(void* ptr, FrameSerializer serializer) {
+      serializer.Stream.SerializeBuffer((byte*)ptr, sizeof(HitBox));
+    }
     public override int GetHashCode() {
       var hash = 313;
       hash = hash * 31 + Active.GetHashCode();
@@ -115,7 +118,7 @@ namespace Quantum {
     /// Returns true if hitbox is legacy or grab
     /// </summary>
     public bool IsDefault() {
-      return HitBoxType == HitBoxType.None || HitBoxType == HitBoxType.Grab || HitBoxType == HitBoxType.HitGrab;
+      return HitBoxType == HitBoxType.Default || HitBoxType == HitBoxType.Grab || HitBoxType == HitBoxType.HitGrab;
     }
     
     /// <summary>

@@ -16,6 +16,9 @@ namespace Quantum {
     [FieldOffset(8)]
     public EntityRef PlayerOwner;
 
+    public static void Serialize(void* ptr, FrameSerializer serializer) {
+      serializer.Stream.SerializeBuffer((byte*)ptr, sizeof(HitEvent));
+    }
     public override int GetHashCode() {
       var hash = 317;
       hash = hash * 31 + (int)HitType;

@@ -45,6 +45,9 @@ namespace Quantum {
     [FieldOffset(176)]
     public SimpleAABB RectArea;
 
+    public static void Serialize(void* ptr, FrameSerializer serializer) {
+      serializer.Stream.SerializeBuffer((byte*)ptr, sizeof(HurtBox));
+    }
     public override int GetHashCode() {
       var hash = 337;
       hash = hash * 31 + CacheGlobalOffsetA.GetHashCode();

@@ -63,5 +63,15 @@ namespace Quantum {
     public static void Write(FrameSerializer serializer, Input i) {
       Input.Serialize(&i, serializer);
     }
+
+    /// <summary>
+    /// The stick axes as one byte each, then the flags as an int.
+    /// </summary>
+    public static void Serialize(void* ptr, FrameSerializer serializer) {
+      var p = (Input*)ptr;
+      serializer.Stream.Serialize((byte*)&p->LeftStickX);
+      serializer.Stream.Serialize((byte*)&p->LeftStickY);
+      serializer.Stream.Serialize((int*)&p->InputFlag);
+    }
   }
 }

@@ -16,6 +16,9 @@ namespace Quantum {
     [FieldOffset(4)]
     public int FramesSinceButtonRelease;
 
+    public static void Serialize(void* ptr, FrameSerializer serializer) {
+      serializer.Stream.SerializeBuffer((byte*)ptr, sizeof(InputTimer));
+    }
     public override int GetHashCode() {
       var hash = 349;
       hash = hash * 31 + FramesSinceButtonPress.GetHashCode();

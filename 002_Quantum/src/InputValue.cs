@@ -27,6 +27,9 @@ namespace Quantum {
     [FieldOffset(12)]
     public QBoolean LeftStickYSpent;
 
+    public static void Serialize(void* ptr, FrameSerializer serializer) {
+      serializer.Stream.SerializeBuffer((byte*)ptr, sizeof(InputValue));
+    }
     public override int GetHashCode() {
       var hash = 353;
       hash = hash * 31 + (int)IgnoreFlag;

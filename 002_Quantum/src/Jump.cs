@@ -5,7 +5,7 @@ using Photon.Deterministic;
 using Quantum.Core;
 using Quantum.Collections;
 using Quantum.Inspector;
-using FramePrinter;
+using static Quantum.FramePrinter;
 
 namespace Quantum {
   /// <summary>

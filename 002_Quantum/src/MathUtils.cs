@@ -2,7 +2,7 @@ using Photon.Deterministic;
 namespace Quantum
 {
     // Class that contains useful math functions.
-    public class MathUtils
+    public static class MathUtils
     {
         #region Conversion Constants
 
@@ -132,7 +132,7 @@ namespace Quantum
         /// <param name="point">Point to convert.</param>
         /// <param name="ignoreScale">If set to true, the point will not get transformed inherit the transform scale.</param>
         /// <returns>Position of the object in world space.</returns>
-        public static unsafe FPVector2 LocalToWorldPoint(Frame frame, EntityRef entity, Transform2D* transform, FPVector2 point, bool ignoreScale = false)
+        public static unsafe FPVector2 LocalToWorldPoint(this Frame frame, EntityRef entity, Transform2D* transform, FPVector2 point, bool ignoreScale = false)
         {
             FPVector2 worldPoint = FPVector2.Zero;
             // Entities without a GameEntity get translation only. Rotation, scale and facing are
@@ -184,7 +184,7 @@ namespace Quantum
         /// Gets the normalized angle of angle.
         /// </summary>
         /// <param name="angle">Angle.</param>
-        public static FP NormalizedAngle(FP angle)
+        public static FP NormalizedAngle(this FP angle)
         {
             // The remainder can be negative, so 360 is added before the second modulo. This maps
             // any angle into [0, 360). For example, -30 becomes 330 and 725 becomes 5.

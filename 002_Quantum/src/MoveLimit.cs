@@ -38,6 +38,9 @@ namespace Quantum {
     [HideInInspector]
     public int UsesAvailable;
 
+    public static void Serialize(void* ptr, FrameSerializer serializer) {
+      serializer.Stream.SerializeBuffer((byte*)ptr, sizeof(MoveLimit));
+    }
     public override int GetHashCode() {
       var hash = 359;
       hash = hash * 31 + MaxUses.GetHashCode();

@@ -35,7 +35,7 @@ namespace Quantum {
         }
 
         // Moving the entity by minus the hook offset puts its hook point exactly on the edge.
-        frame.TeleportEntity(targetEntityData.Entity, edgePosition - edgeOffset, true);
+        PhysicsSystem.TeleportEntity(frame, targetEntityData.Entity, edgePosition - edgeOffset, true);
       }
     }
 

@@ -16,11 +16,11 @@ namespace Quantum {
         protected override void OnExecute(Frame frame, CachedEntityData stateMachineOwner, CachedEntityData targetEntityData) {
             // The character event is tied to the target entity, while the announcer event is
             // global.
-            if (CharacterVOEvent != GameplayCharacterVOEvent.DontPlay) {
+            if (CharacterVOEvent != GameplayCharacterVOEvent.None) {
                 frame.Events.NotifyVOCharacterEvent(targetEntityData.Entity, CharacterVOEvent);
             }
 
-            if (AnnouncerVOEvent != GameplayAnnouncerVOEvent.DontPlay) {
+            if (AnnouncerVOEvent != GameplayAnnouncerVOEvent.None) {
                 frame.Events.NotifyVOAnnouncerEvent(AnnouncerVOEvent);
             }
         }

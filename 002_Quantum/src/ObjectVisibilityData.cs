@@ -18,6 +18,9 @@ namespace Quantum {
     [FieldOffset(8)]
     public QBoolean Visibility;
 
+    public static void Serialize(void* ptr, FrameSerializer serializer) {
+      serializer.Stream.SerializeBuffer((byte*)ptr, sizeof(ObjectVisibilityData));
+    }
     public override int GetHashCode() {
       var hash = 367;
       hash = hash * 31 + ObjectIDHash.GetHashCode();

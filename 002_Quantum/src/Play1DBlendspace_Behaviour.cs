@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
 using Photon.Deterministic;
 using Quantum.Collections;
 using Quantum.Inspector;

@@ -5,10 +5,11 @@ namespace Quantum
   /// </summary>
   public enum PlayerStatEventType
   {
-    Reflect,
+    Deflected,
     Block,
     Taunt,
     Treasure,
-    Combo
+    Combo,
+    Grabbed
   }
 }

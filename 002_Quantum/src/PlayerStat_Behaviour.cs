@@ -12,7 +12,7 @@ namespace Quantum {
         /// <summary>
         /// hitType is drawn only when EventType is Grabbed, and OnExecute never reads it.
         /// </summary>
-        [DrawIf("EventType", PlayerStatEventType.Grabbed, DrawIfCompareOperator.Equal, DrawIfHideType.Hide)]
+        [DrawIf("EventType", (long)PlayerStatEventType.Grabbed, DrawIfCompareOperator.Equal, DrawIfHideType.Hide)]
         public HitType hitType;
 
         protected override void OnEnter(Frame frame, CachedEntityData stateMachineOwner, CachedEntityData targetEntityData) {

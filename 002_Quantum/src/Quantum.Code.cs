@@ -16,8 +16,6 @@ namespace Quantum {
   using String  = System.String;
   using Object  = System.Object;
   using FrameBase = Quantum.Core.FrameBase;
-  using ComponentSet = Quantum.Core.ComponentSet;
-  using Option = Quantum.Core.Option;
 
   /// <summary>
   /// Defines a SIZE bit set
@@ -249,6 +247,10 @@ namespace Quantum {
       return QString.CompareOrdinal(ref this, str.Bytes, str.ByteCount) == 0;
     }
 
+    public static void Serialize(void* ptr, FrameSerializer serializer) {
+      serializer.Stream.SerializeBuffer((Byte*)ptr, sizeof(QString128));
+    }
+
     /// <inheritdoc />
     public override int GetHashCode() {
       var value = 67;
@@ -315,6 +317,10 @@ namespace Quantum {
     /// <inheritdoc />
     public bool Equals(QString256 str) {
       return QString.CompareOrdinal(ref this, str.Bytes, str.ByteCount) == 0;
+    }
+
+    public static void Serialize(void* ptr, FrameSerializer serializer) {
+      serializer.Stream.SerializeBuffer((Byte*)ptr, sizeof(QString256));
     }
 
     /// <inheritdoc />
@@ -393,6 +399,10 @@ namespace Quantum {
       return QString.CompareOrdinal(ref this, str.Bytes, str.ByteCount) == 0;
     }
 
+    public static void Serialize(void* ptr, FrameSerializer serializer) {
+      serializer.Stream.SerializeBuffer((Byte*)ptr, sizeof(QString64));
+    }
+
     /// <inheritdoc />
     public override int GetHashCode() {
       var value = 73;
@@ -432,7 +442,7 @@ namespace Quantum {
     /// If the string is too long it will be cut off.
     public QStringUtf8_64(string str) {
       // Over-long input is cut off to 62 bytes of UTF-8.
-      QStringUtf8.ConstructFrom<QStringUtf8_64>(str, QStringUtf8_64.MaxByteCount, ref this);
+      QStringUtf8.ConstructFrom<QStringUtf8_64>(str, QStringUtf8_64.MaxByteCount, out this);
     }
 
     /// Returns the corresponding C# string.

@@ -16,14 +16,14 @@ namespace Quantum
       /// <summary>
       /// Frames is shown only while VolumeType.Value is less than 5.
       /// </summary>
-      [Quantum.Inspector.DrawIfAttribute("VolumeType.Value", 5, CompareOperator = Quantum.Inspector.DrawIfCompareOperator.Less, Hide = Quantum.Inspector.DrawIfHideType.Hide)]
+      [Quantum.Inspector.DrawIfAttribute("VolumeType.Value", 5, Quantum.Inspector.DrawIfCompareOperator.Less, Quantum.Inspector.DrawIfHideType.Hide)]
       public System.Int32 Frames;
       public System.Int32 FrameDelay;
       /// <summary>
       /// Temporary is shown only while VolumeType.Value is greater than 4, so for any type exactly
       /// one of Frames or Temporary is visible.
       /// </summary>
-      [Quantum.Inspector.DrawIfAttribute("VolumeType.Value", 4, CompareOperator = Quantum.Inspector.DrawIfCompareOperator.Greater, Hide = Quantum.Inspector.DrawIfHideType.Hide)]
+      [Quantum.Inspector.DrawIfAttribute("VolumeType.Value", 4, Quantum.Inspector.DrawIfCompareOperator.Greater, Quantum.Inspector.DrawIfHideType.Hide)]
       public Quantum.QBoolean Temporary;
       [Quantum.Inspector.HeaderAttribute("Difficulty")]
       public Quantum.Prototypes.Difficulties_Prototype VolumeDifficulty;
@@ -31,13 +31,13 @@ namespace Quantum
       /// The difficulty is a bit mask: bits 1, 2, 4 and 8 each reveal their own chance field, so a
       /// value of 5 shows both EasyChance and HardChance.
       /// </summary>
-      [Quantum.Inspector.DrawIfAttribute("VolumeDifficulty.Value", 1, CompareOperator = Quantum.Inspector.DrawIfCompareOperator.BitwiseAndNotEqualZero, Hide = Quantum.Inspector.DrawIfHideType.Hide)]
+      [Quantum.Inspector.DrawIfAttribute("VolumeDifficulty.Value", 1, Quantum.Inspector.DrawIfCompareOperator.BitwiseAndNotEqualZero, Quantum.Inspector.DrawIfHideType.Hide)]
       public System.Int32 EasyChance;
-      [Quantum.Inspector.DrawIfAttribute("VolumeDifficulty.Value", 2, CompareOperator = Quantum.Inspector.DrawIfCompareOperator.BitwiseAndNotEqualZero, Hide = Quantum.Inspector.DrawIfHideType.Hide)]
+      [Quantum.Inspector.DrawIfAttribute("VolumeDifficulty.Value", 2, Quantum.Inspector.DrawIfCompareOperator.BitwiseAndNotEqualZero, Quantum.Inspector.DrawIfHideType.Hide)]
       public System.Int32 NormalChance;
-      [Quantum.Inspector.DrawIfAttribute("VolumeDifficulty.Value", 4, CompareOperator = Quantum.Inspector.DrawIfCompareOperator.BitwiseAndNotEqualZero, Hide = Quantum.Inspector.DrawIfHideType.Hide)]
+      [Quantum.Inspector.DrawIfAttribute("VolumeDifficulty.Value", 4, Quantum.Inspector.DrawIfCompareOperator.BitwiseAndNotEqualZero, Quantum.Inspector.DrawIfHideType.Hide)]
       public System.Int32 HardChance;
-      [Quantum.Inspector.DrawIfAttribute("VolumeDifficulty.Value", 8, CompareOperator = Quantum.Inspector.DrawIfCompareOperator.BitwiseAndNotEqualZero, Hide = Quantum.Inspector.DrawIfHideType.Hide)]
+      [Quantum.Inspector.DrawIfAttribute("VolumeDifficulty.Value", 8, Quantum.Inspector.DrawIfCompareOperator.BitwiseAndNotEqualZero, Quantum.Inspector.DrawIfHideType.Hide)]
       public System.Int32 UnfairChance;
       /// <summary>
       /// Fields hidden in the inspector are still copied over by Materialize below.
@@ -47,13 +47,13 @@ namespace Quantum
       public Quantum.MapEntityId[] ConditionalEntities = new Quantum.MapEntityId[0];
       public Quantum.QBoolean ConditionalState;
       public Quantum.QBoolean NeedsBoost;
-      [Quantum.Inspector.DrawIfAttribute("NeedsBoost.Value", 1, CompareOperator = Quantum.Inspector.DrawIfCompareOperator.Equal, Hide = Quantum.Inspector.DrawIfHideType.Hide)]
+      [Quantum.Inspector.DrawIfAttribute("NeedsBoost.Value", 1, Quantum.Inspector.DrawIfCompareOperator.Equal, Quantum.Inspector.DrawIfHideType.Hide)]
       public System.Int32 BoostAmount;
       public Quantum.QBoolean NeedsItem;
-      [Quantum.Inspector.DrawIfAttribute("NeedsItem.Value", 1, CompareOperator = Quantum.Inspector.DrawIfCompareOperator.Equal, Hide = Quantum.Inspector.DrawIfHideType.Hide)]
+      [Quantum.Inspector.DrawIfAttribute("NeedsItem.Value", 1, Quantum.Inspector.DrawIfCompareOperator.Equal, Quantum.Inspector.DrawIfHideType.Hide)]
       public Quantum.QString64 ItemID;
       public Quantum.QBoolean Directional;
-      [Quantum.Inspector.DrawIfAttribute("Directional.Value", 1, CompareOperator = Quantum.Inspector.DrawIfCompareOperator.Equal, Hide = Quantum.Inspector.DrawIfHideType.Hide)]
+      [Quantum.Inspector.DrawIfAttribute("Directional.Value", 1, Quantum.Inspector.DrawIfCompareOperator.Equal, Quantum.Inspector.DrawIfHideType.Hide)]
       public Quantum.Prototypes.VolumeDirection_Prototype VolumeDirection;
       public override System.Boolean AddToEntity(Quantum.Core.FrameBase f, Quantum.EntityRef entity, in PrototypeMaterializationContext context)
       {

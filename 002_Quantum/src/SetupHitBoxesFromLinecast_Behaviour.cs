@@ -97,7 +97,7 @@ namespace Quantum {
       }
 
       // Perform linecast
-      LinecastHitInfo linecastHitInfo = frame.ComplexLinecast(targetEntityData.Entity, linecastOrigin, linecastEnd, linecastOrigin, layerMask);
+      LinecastHitInfo linecastHitInfo = PhysicsSystem.ComplexLinecast(frame, targetEntityData.Entity, linecastOrigin, linecastEnd, linecastOrigin, layerMask);
 
       // If the linecast hit anything, change the cast distance to the distance from the origin to the hit point
       if (linecastHitInfo.Hit.HasValue) {

@@ -8,6 +8,11 @@ namespace Quantum
     void OnCollision2D(Frame f, CollisionInfo2D info);
   }
 
+  public interface ISignalOnCollision3D
+  {
+    void OnCollision3D(Frame f, CollisionInfo3D info);
+  }
+
   public interface ISignalOnCollisionEnter2D
   {
     void OnCollisionEnter2D(Frame f, CollisionInfo2D info);
@@ -39,6 +44,11 @@ namespace Quantum
     void OnEntityPrototypeMaterialized(Frame f, EntityRef entity, EntityPrototypeRef prototypeRef);
   }
 
+  public interface ISignalOnMapChanged
+  {
+    void OnMapChanged(Frame f, AssetRefMap previousMap);
+  }
+
   public interface ISignalOnPlayerDataSet
   {
     void OnPlayerDataSet(Frame f, PlayerRef player);
@@ -47,6 +57,11 @@ namespace Quantum
   public interface ISignalOnTrigger2D
   {
     void OnTrigger2D(Frame f, TriggerInfo2D info);
+  }
+
+  public interface ISignalOnTrigger3D
+  {
+    void OnTrigger3D(Frame f, TriggerInfo3D info);
   }
 
   public interface ISignalOnTriggerEnter2D

@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 
 namespace Quantum {
   public static unsafe partial class StaticDelegates {
+    struct Tag { }
     /// <summary>
     /// Registry of the routines that write and read each data type in the frame state. Every field
     /// starts as null and stays null until Init has run. Invoking one of them before that throws a

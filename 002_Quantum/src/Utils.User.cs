@@ -36,7 +36,7 @@ namespace Quantum
     /// | Usage:
     /// string thing = Utils.ObjectToString<CameraShakeConfig>(cameraConfig);
     /// </summary>
-    public static string ObjectToString<T>(object data)
+    public static string ObjectToString<T>(T data)
     {
       // Logging does not stop execution, so a null argument still reaches data.GetType() below and
       // throws a NullReferenceException there.

@@ -9,26 +9,27 @@ namespace Quantum.Allocator {
     readonly Heap* _heap;
 
     internal HeapInterface(Heap* heap) {
+      _heap = heap;
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public void* Allocate(int size) {
-      return default;
+      return _heap->Allocate(size, default(DisabledHeapAllocTrackerStruct));
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public Ptr AllocatePtr(int size) {
-      return default;
+      return _heap->AllocatePtr(size, default(DisabledHeapAllocTrackerStruct));
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public void* AllocateAndClear(int size) {
-      return default;
+      return _heap->AllocateAndClear(size, default(DisabledHeapAllocTrackerStruct));
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public Ptr AllocateAndClearPtr(int size) {
-      return default;
+      return _heap->AllocateAndClearPtr(size, default(DisabledHeapAllocTrackerStruct));
     }
 
     /// <summary>
@@ -36,20 +37,22 @@ namespace Quantum.Allocator {
     /// </summary>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public T* ExpandArray<T>(T* buffer, int currentSize, int newSize) where T : unmanaged {
-      return default;
+      return _heap->ExpandArray(buffer, currentSize, newSize, default(DisabledHeapAllocTrackerStruct));
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public void* Expand(void* buffer, int currentSize, int newSize) {
-      return default;
+      return _heap->Expand(buffer, currentSize, newSize, default(DisabledHeapAllocTrackerStruct));
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public void Free(void* ptr) {
+      _heap->Free(ptr, default(DisabledHeapAllocTrackerStruct));
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public void Free(Ptr ptr) {
+      _heap->Free(ptr, default(DisabledHeapAllocTrackerStruct));
     }
 
     /// <summary>
@@ -58,41 +61,43 @@ namespace Quantum.Allocator {
     /// </summary>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public void* Allocate<T>(int size, T allocTracker) where T : IHeapAllocationTracker {
-      return default;
+      return _heap->Allocate(size, allocTracker);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public Ptr AllocatePtr<T>(int size, T allocTracker) where T : IHeapAllocationTracker {
-      return default;
+      return _heap->AllocatePtr(size, allocTracker);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public void* AllocateAndClear<T>(int size, T allocTracker) where T : IHeapAllocationTracker {
-      return default;
+      return _heap->AllocateAndClear(size, allocTracker);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public Ptr AllocateAndClearPtr<T>(int size, T allocTracker) where T : IHeapAllocationTracker {
-      return default;
+      return _heap->AllocateAndClearPtr(size, allocTracker);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public T* ExpandArray<T, TTracker>(T* buffer, int currentSize, int newSize, TTracker allocTracker) where T : unmanaged 
       where TTracker : IHeapAllocationTracker {
-      return default;
+      return _heap->ExpandArray(buffer, currentSize, newSize, allocTracker);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public void* Expand<T>(void* buffer, int currentSize, int newSize, T allocTracker) where T : IHeapAllocationTracker {
-      return default;
+      return _heap->Expand(buffer, currentSize, newSize, allocTracker);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public void Free<T>(void* ptr, T allocTracker) where T : IHeapAllocationTracker {
+      _heap->Free(ptr, allocTracker);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public void Free<T>(Ptr ptr, T allocTracker) where T : IHeapAllocationTracker {
+      _heap->Free(ptr, allocTracker);
     }
 
     /// <summary>
@@ -101,17 +106,17 @@ namespace Quantum.Allocator {
     /// </summary>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public Ptr Void(void* ptr) {
-      return default;
+      return _heap->Void(ptr);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public void* Void(Ptr p) {
-      return default;
+      return _heap->Void(p);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public TPtr* Void<TPtr>(Ptr p) where TPtr : unmanaged {
-      return default;
+      return _heap->Void<TPtr>(p);
     }
   }
 }

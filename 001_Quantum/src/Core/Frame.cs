@@ -99,6 +99,9 @@ namespace Quantum.Core {
         }
         return new ComponentFilterStruct<T>(_f, meta, without, any, offset, count);
       }
+      public ComponentGetter<T> ComponentGetter<T>() where T : unmanaged {
+        return new ComponentGetter<T>(ComponentFilterStructMeta.Create<T>());
+      }
       [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
       public T* GetPointer<T>(EntityRef entityRef) where T : unmanaged, IComponent {
         return _f.GetPointer<T>(entityRef);
@@ -769,6 +772,7 @@ namespace Quantum.Core {
 
     public void OnFrameSimulateBegin() {
       _trackedHeap.AssertTrackingFrameHeap(this);
+      Context.TempReset();
       FrameMetaData->FreeAllTrackedInternal(this);
       // Pending removes and destroys are committed before the culled bits are cleared at the start
       // of each step.

@@ -97,6 +97,13 @@ namespace Quantum.Inspector {
     }
   }
 
+  /// <summary>
+  /// Keeps the field out of the inspector drawing altogether.
+  /// </summary>
+  [AttributeUsageAttribute(AttributeTargets.Field, AllowMultiple = false)]
+  public class DoNotDrawAttribute : PropertyAttribute {
+  }
+
   [AttributeUsageAttribute(AttributeTargets.Field, AllowMultiple = false)]
   public class LayerAttribute : PropertyAttribute {
     public LayerAttribute() : base() {

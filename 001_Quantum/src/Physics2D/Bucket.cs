@@ -1,10 +1,10 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;
 using Photon.Deterministic;
-using Photon.Deterministic.Native;
 
 namespace Quantum.Physics2D
 {
+    using Allocator = Photon.Deterministic.Native.Allocator;
     internal unsafe struct Bucket
     {
         public int               Min;
@@ -112,6 +112,21 @@ namespace Quantum.Physics2D
             var trigger = TriggerManifoldsBuffer.GetNextEntry<ManifoldData2D>(allocator);
             trigger->IsTrigger = true;
             return trigger;
+        }
+
+        /// <summary>
+        /// Grows by doubling; earlier query manifold pointers are invalid afterwards.
+        /// </summary>
+        public QueryManifold* GetNextQueryManifold(Allocator allocator, out int index)
+        {
+            if (QueryManifoldsCount == QueryManifoldsCapacity)
+            {
+                QueryManifolds = allocator.ExpandArray(QueryManifolds, QueryManifoldsCapacity, QueryManifoldsCapacity * 2);
+                QueryManifoldsCapacity *= 2;
+            }
+            index = QueryManifoldsCount++;
+            QueryManifolds[index] = default;
+            return QueryManifolds + index;
         }
 
         /// <summary>

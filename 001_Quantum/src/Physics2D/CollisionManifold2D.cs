@@ -317,6 +317,21 @@ namespace Quantum.Physics2D {
       set => _constraintDataIdx = value;
     }
 
+    /// <summary>
+    /// Points past MAX_CONTACT_POINTS are dropped.
+    /// </summary>
+    [MethodImplAttribute(MethodImplOptions.AggressiveInlining)]
+    public static unsafe void AddContactPoint(CollisionManifold2D* m, ref FPVector2 point) {
+      if (m->_contactPointsCount < MAX_CONTACT_POINTS) {
+        ((FPVector2*)m->_contactPoints)[m->_contactPointsCount++] = point;
+      }
+    }
+
+    [MethodImplAttribute(MethodImplOptions.AggressiveInlining)]
+    public void ClearContactPoints() {
+      _contactPointsCount = 0;
+    }
+
     [MethodImplAttribute(MethodImplOptions.AggressiveInlining)]
     public unsafe void SetEntries(Scene2D* scene, int entryIdxA, int entryIdxB, bool updateCachedState = true) {
       _m.SetEntries(scene, entryIdxA, entryIdxB, updateCachedState);

@@ -343,7 +343,7 @@ namespace Quantum.Physics2D
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        static void ComputeEntryAabb(Shape2D* shape, NarrowData2D* narrow, IntAABB* aabb, bool optimizePolyAabb = false, PolygonCollider polyCollider = null)
+        internal static void ComputeEntryAabb(Shape2D* shape, NarrowData2D* narrow, IntAABB* aabb, bool optimizePolyAabb = false, PolygonCollider polyCollider = null)
         {
             var pos = narrow->Position;
             var sin = narrow->RotSin.RawValue;

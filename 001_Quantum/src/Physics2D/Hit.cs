@@ -92,6 +92,32 @@ namespace Quantum.Physics2D
       set => _isTrigger = (ushort)(value ? 1 : 0);
     }
 
+    /// <summary>
+    /// The hit entity, or EntityRef.None when a static collider was hit.
+    /// </summary>
+    public EntityRef Entity {
+      [MethodImpl(MethodImplOptions.AggressiveInlining)]
+      get => _staticColliderIndex < 0 ? _entity : EntityRef.None;
+    }
+
+    public bool IsStatic {
+      [MethodImpl(MethodImplOptions.AggressiveInlining)]
+      get => _staticColliderIndex >= 0;
+    }
+
+    /// <summary>
+    /// The static collider that was hit, when it belongs to the frame's current map.
+    /// </summary>
+    public bool TryGetStaticCollider(FrameBase frame, out MapStaticCollider2D staticCollider) {
+      var map = frame.Map;
+      if (_staticColliderIndex >= 0 && map != null && map.Guid == _mapGuid && map.StaticColliders2D != null && _staticColliderIndex < map.StaticColliders2D.Length) {
+        staticCollider = map.StaticColliders2D[_staticColliderIndex];
+        return true;
+      }
+      staticCollider = default;
+      return false;
+    }
+
     public override int GetHashCode() {
       Int32 hash = 17;
       hash = hash * 31 + _isTrigger.GetHashCode();

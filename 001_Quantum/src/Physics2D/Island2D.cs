@@ -1,9 +1,9 @@
 using System.Diagnostics;
-using Photon.Deterministic.Native;
 
 namespace Quantum.Physics2D
 {
     using System;
+    using Allocator = Photon.Deterministic.Native.Allocator;
 
     internal struct Island2D
     {

@@ -50,6 +50,26 @@ namespace Quantum.Physics2D {
         out Damper);
     }
 
+    /// <summary>
+    /// Spring and damper for an oscillation frequency (Hz) and damping ratio, from the pair's
+    /// effective mass: k = m * w^2 and c = 2 * m * ratio * w, with w = 2 * pi * frequency. A missing or
+    /// kinematic body adds no inverse mass.
+    /// </summary>
+    public static unsafe void ComputeStiffness(FP frequency, FP dampingRatio, PhysicsBody2D* jointBody, PhysicsBody2D* connectedBody, out FP spring, out FP damper) {
+      long inverseMass = 0;
+      if (jointBody != null && jointBody->IsKinematic == false) inverseMass += jointBody->_massInverseRawInt;
+      if (connectedBody != null && connectedBody->IsKinematic == false) inverseMass += connectedBody->_massInverseRawInt;
+      if (inverseMass <= 0) {
+        spring = default;
+        damper = default;
+        return;
+      }
+      var mass  = (1L << 32) / inverseMass;
+      var omega = FP.PiTimes2.RawValue * frequency.RawValue >> 16;
+      spring.RawValue = (mass * omega >> 16) * omega >> 16;
+      damper.RawValue = ((2 * mass * dampingRatio.RawValue) >> 16) * omega >> 16;
+    }
+
     public override int GetHashCode() {
       Int32 hash = 17;
       hash = hash * 31 + Anchor.GetHashCode();

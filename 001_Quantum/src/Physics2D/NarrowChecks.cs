@@ -8,6 +8,152 @@ namespace Quantum.Physics2D
     internal class NarrowChecks
     {
         /// <summary>
+        /// Dispatches a pair to the check for its two shape types, swapping the entries first when
+        /// the check expects them the other way around. A CCD pair that does not touch now is swept
+        /// over the step, and its time of impact is kept on the manifold.
+        /// </summary>
+        public static unsafe bool Check(FrameThreadSafe frame, Scene2D* scene, CollisionManifoldInfo2D* info, bool detailedManifold)
+        {
+            if (Dispatch(frame, scene, info, detailedManifold))
+            {
+                info->Manifold->TimeOfImpact = FP._0;
+                return true;
+            }
+
+            if (info->Manifold->UsesCcd == false)
+            {
+                return false;
+            }
+
+            var a = info->EntryA->CompoundRootIndex >= 0 ? info->EntryA->CompoundRoot : info->EntryA;
+            var b = info->EntryB->CompoundRootIndex >= 0 ? info->EntryB->CompoundRoot : info->EntryB;
+            var dt = scene->DeltaTime.RawValue;
+            var translationA = default(FPVector2);
+            var translationB = default(FPVector2);
+            if (a->HasDynamicBody)
+            {
+                translationA.X.RawValue = a->Body->Velocity.X.RawValue * dt >> 16;
+                translationA.Y.RawValue = a->Body->Velocity.Y.RawValue * dt >> 16;
+            }
+            if (b->HasDynamicBody)
+            {
+                translationB.X.RawValue = b->Body->Velocity.X.RawValue * dt >> 16;
+                translationB.Y.RawValue = b->Body->Velocity.Y.RawValue * dt >> 16;
+            }
+
+            if (Sweep(frame, info, translationA, translationB, scene->CachedSettings.CCDSettings.MaxTimeOfImpactIterations, out var toi, scene, detailedManifold))
+            {
+                info->Manifold->TimeOfImpact = toi;
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// For entries that are not part of the scene (query shapes): the entries are swapped by
+        /// pointer only.
+        /// </summary>
+        public static unsafe bool CheckUnindexed(FrameThreadSafe frame, CollisionManifoldInfo2D* info, bool detailedManifold)
+        {
+            return Dispatch(frame, null, info, detailedManifold);
+        }
+
+        static unsafe bool Dispatch(FrameThreadSafe frame, Scene2D* scene, CollisionManifoldInfo2D* info, bool detailedManifold)
+        {
+            var typeA = info->EntryA->Shape->_type;
+            var typeB = info->EntryB->Shape->_type;
+            // checks take the lower type first, except box against circle, which takes the box first
+            var swap = (typeA > typeB && !(typeA == Shape2DType.Box && typeB == Shape2DType.Circle)) || (typeA == Shape2DType.Circle && typeB == Shape2DType.Box);
+            if (swap)
+            {
+                if (scene != null)
+                {
+                    info->InvertEntries(scene);
+                }
+                else
+                {
+                    var t = info->EntryA;
+                    info->EntryA = info->EntryB;
+                    info->EntryB = t;
+                    info->Manifold->NormalInverted = !info->Manifold->NormalInverted;
+                }
+                var tt = typeA;
+                typeA = typeB;
+                typeB = tt;
+            }
+
+            switch (typeA)
+            {
+                case Shape2DType.Circle:
+                    switch (typeB)
+                    {
+                        case Shape2DType.Circle:  return CircleCircle.Check(info, detailedManifold);
+                        case Shape2DType.Polygon: return CirclePolygon.Check(frame, info, detailedManifold);
+                        case Shape2DType.Edge:    return CircleEdge.Check(info, detailedManifold);
+                    }
+                    break;
+                case Shape2DType.Polygon:
+                    switch (typeB)
+                    {
+                        case Shape2DType.Polygon:
+                        case Shape2DType.Box:     return PolygonPolygon.Check(frame, info, detailedManifold);
+                        case Shape2DType.Edge:    return PolygonEdge.Check(frame, info, detailedManifold);
+                    }
+                    break;
+                case Shape2DType.Box:
+                    switch (typeB)
+                    {
+                        case Shape2DType.Circle:  return BoxCircle.Check(info, detailedManifold);
+                        case Shape2DType.Box:     return BoxBox.Check(info, detailedManifold);
+                        case Shape2DType.Edge:    return BoxEdge.Check(info, detailedManifold);
+                    }
+                    break;
+                case Shape2DType.Edge:
+                    if (typeB == Shape2DType.Edge)
+                    {
+                        return EdgeEdge.Check(info, detailedManifold);
+                    }
+                    break;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Moves both entries along their translations in equal time steps and returns the first
+        /// fraction of the step, in [0, 1], at which they touch. The manifold then holds the
+        /// contact of that moment. Positions are restored afterwards.
+        /// </summary>
+        public static unsafe bool Sweep(FrameThreadSafe frame, CollisionManifoldInfo2D* info, FPVector2 translationA, FPVector2 translationB, int steps, out FP timeOfImpact, Scene2D* scene = null, bool detailedManifold = true)
+        {
+            steps = Math.Max(2, steps);
+            var entryA = info->EntryA;
+            var entryB = info->EntryB;
+            var startA = entryA->Narrow.Position;
+            var startB = entryB->Narrow.Position;
+            var found  = false;
+            timeOfImpact = FP._1;
+            for (var i = 0; i <= steps && found == false; i++)
+            {
+                var t = (long)i * FP._1.RawValue / steps;
+                entryA->Narrow.Position.X.RawValue = startA.X.RawValue + (translationA.X.RawValue * t >> 16);
+                entryA->Narrow.Position.Y.RawValue = startA.Y.RawValue + (translationA.Y.RawValue * t >> 16);
+                entryB->Narrow.Position.X.RawValue = startB.X.RawValue + (translationB.X.RawValue * t >> 16);
+                entryB->Narrow.Position.Y.RawValue = startB.Y.RawValue + (translationB.Y.RawValue * t >> 16);
+                var m = info->Manifold;
+                m->Penetration = default;
+                m->Normal = default;
+                m->ClearContactPoints();
+                if (Dispatch(frame, scene, info, detailedManifold))
+                {
+                    timeOfImpact.RawValue = t;
+                    found = true;
+                }
+            }
+            entryA->Narrow.Position = startA;
+            entryB->Narrow.Position = startB;
+            return found;
+        }
+        /// <summary>
         /// Clips the segment against the axis-aligned box [min, max] in the box's own frame, one
         /// slab side at a time, all in 16.16 raw fixed point. On a hit, normalizedDist is the entry
         /// parameter in [0, 1], contact is the entry point and normal is the outward normal of the
@@ -2176,6 +2322,129 @@ namespace Quantum.Physics2D
                     RotSin   = entry->Narrow.RotSin;
                     RotCos   = entry->Narrow.RotCos;
                 }
+            }
+
+            /// <summary>
+            /// Reference and incident face clipping: the face of least penetration picks the
+            /// reference polygon, and the incident face of the other is clipped against the
+            /// reference face's side planes. The normal points from A to B.
+            /// </summary>
+            public static unsafe bool Check(FrameThreadSafe frame, CollisionManifoldInfo2D* mInfo, bool detailedManifold)
+            {
+                var m = mInfo->Manifold;
+                var a = default(Polygon);
+                var b = default(Polygon);
+                a.Set(frame, mInfo->EntryA);
+                // a box view lives in per-thread scratch memory, so a second box needs its own copy
+                var scratch = stackalloc FPVector2[8];
+                if (mInfo->EntryA->Shape->_type == Shape2DType.Box)
+                {
+                    for (var i = 0; i < 4; i++)
+                    {
+                        scratch[i] = a.Vertices[i];
+                        scratch[i + 4] = a.Normals[i];
+                    }
+                    a.Vertices = scratch;
+                    a.Normals = scratch + 4;
+                }
+                b.Set(frame, mInfo->EntryB);
+
+                var dx = b.Position.X.RawValue - a.Position.X.RawValue;
+                var dy = b.Position.Y.RawValue - a.Position.Y.RawValue;
+                var rs = a.Radius.RawValue + b.Radius.RawValue;
+                if ((dx * dx >> 16) + (dy * dy >> 16) > (rs * rs >> 16))
+                {
+                    return false;
+                }
+
+                var penetrationA = FindAxisLeastPenetration(out var faceA, &a, &b);
+                if (penetrationA >= 0)
+                {
+                    return false;
+                }
+                var penetrationB = FindAxisLeastPenetration(out var faceB, &b, &a);
+                if (penetrationB >= 0)
+                {
+                    return false;
+                }
+
+                Polygon* refPoly;
+                Polygon* incPoly;
+                int referenceIndex;
+                bool flip;
+                // 0.95 and 0.01 bias towards A, so the reference face does not flicker
+                if (penetrationA >= ((penetrationB * 62259 >> 16) + (penetrationA * 655 >> 16)))
+                {
+                    refPoly = &a; incPoly = &b; referenceIndex = faceA; flip = false;
+                }
+                else
+                {
+                    refPoly = &b; incPoly = &a; referenceIndex = faceB; flip = true;
+                }
+
+                var incidentFace = stackalloc FPVector2[2];
+                FindIncidentFace(incidentFace, refPoly, incPoly, referenceIndex);
+
+                var v1 = refPoly->Vertices[referenceIndex];
+                referenceIndex = referenceIndex + 1 == refPoly->VerticesCount ? 0 : referenceIndex + 1;
+                var v2 = refPoly->Vertices[referenceIndex];
+                var w1 = default(FPVector2);
+                w1.X.RawValue = (v1.X.RawValue * refPoly->RotCos.RawValue >> 16) - (v1.Y.RawValue * refPoly->RotSin.RawValue >> 16) + refPoly->Position.X.RawValue;
+                w1.Y.RawValue = (v1.X.RawValue * refPoly->RotSin.RawValue >> 16) + (v1.Y.RawValue * refPoly->RotCos.RawValue >> 16) + refPoly->Position.Y.RawValue;
+                var w2 = default(FPVector2);
+                w2.X.RawValue = (v2.X.RawValue * refPoly->RotCos.RawValue >> 16) - (v2.Y.RawValue * refPoly->RotSin.RawValue >> 16) + refPoly->Position.X.RawValue;
+                w2.Y.RawValue = (v2.X.RawValue * refPoly->RotSin.RawValue >> 16) + (v2.Y.RawValue * refPoly->RotCos.RawValue >> 16) + refPoly->Position.Y.RawValue;
+
+                var side = default(FPVector2);
+                side.X.RawValue = w2.X.RawValue - w1.X.RawValue;
+                side.Y.RawValue = w2.Y.RawValue - w1.Y.RawValue;
+                side = FPVector2.Normalize(side);
+                var faceNormal = default(FPVector2);
+                faceNormal.X.RawValue = side.Y.RawValue;
+                faceNormal.Y.RawValue = -side.X.RawValue;
+
+                var negSide = default(FPVector2);
+                negSide.X.RawValue = -side.X.RawValue;
+                negSide.Y.RawValue = -side.Y.RawValue;
+                var negC = -((side.X.RawValue * w1.X.RawValue >> 16) + (side.Y.RawValue * w1.Y.RawValue >> 16));
+                if (Clip(ref negSide, negC, incidentFace) < 2)
+                {
+                    return false;
+                }
+                var posC = (side.X.RawValue * w2.X.RawValue >> 16) + (side.Y.RawValue * w2.Y.RawValue >> 16);
+                if (Clip(ref side, posC, incidentFace) < 2)
+                {
+                    return false;
+                }
+
+                var c = (faceNormal.X.RawValue * w1.X.RawValue >> 16) + (faceNormal.Y.RawValue * w1.Y.RawValue >> 16);
+                var s0 = (faceNormal.X.RawValue * incidentFace[0].X.RawValue >> 16) + (faceNormal.Y.RawValue * incidentFace[0].Y.RawValue >> 16) - c;
+                var s1 = (faceNormal.X.RawValue * incidentFace[1].X.RawValue >> 16) + (faceNormal.Y.RawValue * incidentFace[1].Y.RawValue >> 16) - c;
+                if (s0 > 0 && s1 > 0)
+                {
+                    return false;
+                }
+
+                if (detailedManifold)
+                {
+                    m->Normal = flip ? -faceNormal : faceNormal;
+                    long penetration = 0;
+                    var points = 0;
+                    if (s0 <= 0)
+                    {
+                        CollisionManifold2D.AddContactPoint(m, ref incidentFace[0]);
+                        penetration -= s0;
+                        points++;
+                    }
+                    if (s1 <= 0)
+                    {
+                        CollisionManifold2D.AddContactPoint(m, ref incidentFace[1]);
+                        penetration -= s1;
+                        points++;
+                    }
+                    m->Penetration.RawValue = penetration / points;
+                }
+                return true;
             }
 
             /// <summary>

@@ -3,7 +3,6 @@ using Quantum.Core;
 
 namespace Quantum.Physics2D
 {
-  [System.Reflection.DefaultMember("Item")]
   public unsafe struct HitCollection
   {
     internal enum Modes
@@ -25,6 +24,15 @@ namespace Quantum.Physics2D
             Assert.Check((uint)value <= _capacity);
             _count = value; 
         } 
+    }
+
+    public Hit this[int index] {
+      get {
+        if ((uint)index >= (uint)_count) {
+          throw new System.IndexOutOfRangeException($"Index: {index}, Count: {_count}");
+        }
+        return _hits[index];
+      }
     }
 
     public Hit* HitsBuffer

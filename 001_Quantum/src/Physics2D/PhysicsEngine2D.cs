@@ -56,6 +56,22 @@ namespace Quantum.Physics2D {
     }
 
     /// <summary>
+    /// An immediate linecast: the map's static colliders and every entity collider, in their
+    /// current state, sorted by distance along the line.
+    /// </summary>
+    internal unsafe HitCollection Linecast(FrameThreadSafe frame, FPVector2 start, FPVector2 end, int layerMask, QueryOptions options) {
+      var hits  = new HitCollection(Math.Max(1, _context._physicsConfig.DefaultHitCollectionItemsCapacity), HitCollection.Modes.Temp, _context);
+      var query = default(Query2D);
+      query.Type                       = PhysicsCommon.QueryType.Linecast;
+      query.Parameters.Linecast.Start  = start;
+      query.Parameters.Linecast.End    = end;
+      query.Options                    = options;
+      query.LayerMask                  = layerMask;
+      Scene2D.ResolveQuery(frame, _scene, &query, &hits);
+      return hits;
+    }
+
+    /// <summary>
     /// Can be called more than once: the pointer is nulled after freeing, so a second call does
     /// nothing.
     /// </summary>
@@ -133,6 +149,32 @@ namespace Quantum.Physics2D {
       public void Init(AssetRefMap mapRef) {
         // Init is skipped when there is no 2D engine, but SetCallbacks and Update still need one.
         _mainThread.Physics2D?.Init((FrameBase)_mainThread.Frame, mapRef);
+      }
+
+      /// <summary>
+      /// Initializes the scene on the frame's current map.
+      /// </summary>
+      public void Init() {
+        Init((AssetRefMap)((FrameBase)_mainThread.Frame).Map);
+      }
+
+      /// <summary>
+      /// The closest hit along the line from start to end, or null when nothing is hit.
+      /// </summary>
+      public Hit? Linecast(FPVector2 start, FPVector2 end, int layerMask = -1, QueryOptions options = QueryOptions.HitAll) {
+        var hits = _mainThread.Physics2D.Linecast(_mainThread.Frame, start, end, layerMask, options);
+        if (hits.Count == 0) {
+          return null;
+        }
+        return hits[0];
+      }
+
+      /// <summary>
+      /// Every hit along the line from start to end, closest first. The collection lives in the
+      /// frame's temporary memory.
+      /// </summary>
+      public HitCollection LinecastAll(FPVector2 start, FPVector2 end, int layerMask = -1, QueryOptions options = QueryOptions.HitAll) {
+        return _mainThread.Physics2D.Linecast(_mainThread.Frame, start, end, layerMask, options);
       }
 
       [MethodImpl(MethodImplOptions.AggressiveInlining)]

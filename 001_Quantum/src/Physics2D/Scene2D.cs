@@ -3,7 +3,6 @@ namespace Quantum.Physics2D {
   using System.Diagnostics;
   using System.Runtime.CompilerServices;
   using Photon.Deterministic;
-  using Quantum;
   using Quantum.Task;
   using Quantum.Collections;
   using Quantum.Inspector;

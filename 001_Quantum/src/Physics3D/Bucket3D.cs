@@ -2,11 +2,11 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using Photon.Deterministic;
-using Allocator = Photon.Deterministic.Native.Allocator;
 
 using static Photon.Deterministic.Native.BufferHelper;
 
 namespace Quantum.Physics3D {
+  using Allocator = Photon.Deterministic.Native.Allocator;
   
   /// <summary>
   /// Per-bucket broadphase and narrowphase lists. Every pointer buffer comes from the Allocator
@@ -191,6 +191,46 @@ namespace Quantum.Physics3D {
       Assert.Check(write + 1 < EndPointsStaticCapacity);
       EndPointsStatic[write] = min;
       EndPointsStatic[write + 1] = max;
+    }
+
+    #endregion
+
+    #region Step 6: Pairs (bucket-parallel)
+
+    /// <summary>
+    /// Slot 0 of every list is the null index, so counts start at 1 (see ResetBucketsAndTls).
+    /// A new slot is cleared; pointers taken before a growth are stale afterwards.
+    /// </summary>
+    public QueryManifold3D* GetNextQueryManifold(Allocator allocator, out Int32 index) {
+      if (QueryManifoldsCount == QueryManifoldsCapacity) {
+        QueryManifolds = allocator.ExpandArray(QueryManifolds, QueryManifoldsCapacity, QueryManifoldsCapacity * 2);
+        QueryManifoldsCapacity *= 2;
+      }
+      index = QueryManifoldsCount++;
+      QueryManifolds[index] = default;
+      return QueryManifolds + index;
+    }
+
+    public CollisionManifold3D* GetNextCollisionManifold(Allocator allocator, out Int32 index) {
+      return GetNext(allocator, ref CollisionManifolds, ref CollisionManifoldsCount, ref CollisionManifoldsCapacity, out index);
+    }
+
+    public CollisionManifold3D* GetNextMeshCollisionManifold(Allocator allocator, out Int32 index) {
+      return GetNext(allocator, ref MeshCollisionManifolds, ref MeshCollisionManifoldsCount, ref MeshCollisionManifoldsCapacity, out index);
+    }
+
+    public CollisionManifold3D* GetNextTriangleCollisionManifold(Allocator allocator, out Int32 index) {
+      return GetNext(allocator, ref TriangleCollisionManifolds, ref TriangleCollisionManifoldsCount, ref TriangleCollisionManifoldsCapacity, out index);
+    }
+
+    static CollisionManifold3D* GetNext(Allocator allocator, ref CollisionManifold3D* buffer, ref Int32 count, ref Int32 capacity, out Int32 index) {
+      if (count == capacity) {
+        buffer = allocator.ExpandArray(buffer, capacity, capacity * 2);
+        capacity *= 2;
+      }
+      index = count++;
+      buffer[index] = default;
+      return buffer + index;
     }
 
     #endregion

@@ -2,7 +2,6 @@ namespace Quantum.Physics3D {
   using System.Diagnostics.CodeAnalysis;
   using System.Runtime.InteropServices;
   using Photon.Deterministic;
-  using Pet = Quantum.Physics3D.Physics3D;
   
   /// <summary>
   /// Explicit offsets fix the byte layout; FP is 8 bytes and FPVector3 is 24, so Ra ends at 40

@@ -1,7 +1,7 @@
 namespace Quantum.Physics3D {
   using System.Diagnostics.CodeAnalysis;
   using Photon.Deterministic;
-  using static Native;
+  using static Photon.Deterministic.Native;
 
   /// <summary>
   /// Twelve edges, one per edge of a box, stored as fields so the struct keeps a fixed inline size.

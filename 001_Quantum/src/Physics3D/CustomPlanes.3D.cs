@@ -1,7 +1,7 @@
 namespace Quantum.Physics3D {
   using System.Diagnostics.CodeAnalysis;
   using Photon.Deterministic;
-  using static Native;
+  using static Photon.Deterministic.Native;
 
   /// <summary>
   /// Six planes, one per face of a box, stored inline as fixed fields.

@@ -1,7 +1,7 @@
 namespace Quantum.Physics3D {
   using System.Diagnostics.CodeAnalysis;
   using Photon.Deterministic;
-  using static Native;
+  using static Photon.Deterministic.Native;
 
   /// <summary>
   /// The three corner positions of a triangle, held inline.

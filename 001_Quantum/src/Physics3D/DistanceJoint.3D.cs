@@ -2,7 +2,6 @@ namespace Quantum.Physics3D {
   using System.Diagnostics.CodeAnalysis;
   using Photon.Deterministic;
   using System.Runtime.InteropServices;
-  using Pet = Quantum.Physics3D.Physics3D;
   
   /// <summary>
   /// Begins with the shared JointConstraint, which fills bytes 0 to 175, so the distance fields

@@ -2,7 +2,6 @@ namespace Quantum.Physics3D {
   using System.Diagnostics.CodeAnalysis;
   using System.Runtime.InteropServices;
   using Photon.Deterministic;
-  using Pet = Quantum.Physics3D.Physics3D;
 
   /// <summary>
   /// NextAdr links impulse records; Angular spans bytes 8 to 31 and Linear starts at 32.

@@ -113,6 +113,13 @@ namespace Quantum.Physics3D {
     internal Int64 SolverImpulsesAdr;
 
     /// <summary>
+    /// Sum of the impulses linked from SolverImpulsesAdr, gathered by the velocity solver before
+    /// it is applied to the body.
+    /// </summary>
+    public FPVector3 SolverLinearImpulse;
+    public FPVector3 SolverAngularImpulse;
+
+    /// <summary>
     /// Resolves the root pointer from the index. This must run after CompoundRootIndex is set, or
     /// the setter's check fails.
     /// </summary>
@@ -479,6 +486,11 @@ namespace Quantum.Physics3D {
       if (angVel.Z.RawValue < minAngularVel && angVel.Z.RawValue > -minAngularVel) {
         Body3D->AngularVelocity.Z.RawValue = 0;
       }
+    }
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static void ComputeAabb(Entry3D* entry) {
+      ComputeEntryAabb(entry->Shape, &entry->Narrow, &entry->AABB);
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -76,6 +76,20 @@ namespace Quantum.Physics3D {
       public unsafe fixed byte VertexPointers[4 * 8];
 
       public unsafe FP* Lambdas;
+
+      /// <summary>
+      /// Points the vertex and lambda slots at the simplex storage and empties the simplex.
+      /// </summary>
+      public static unsafe void ResetPointers(SimplexDataPointers3D* pointers, SimplexData3D* simplex) {
+        pointers->UsedCount = 0;
+        pointers->Data = simplex;
+        SimplexVertex3D** vertices = (SimplexVertex3D**)pointers->VertexPointers;
+        vertices[0] = &simplex->Vertex0;
+        vertices[1] = &simplex->Vertex1;
+        vertices[2] = &simplex->Vertex2;
+        vertices[3] = &simplex->Vertex3;
+        pointers->Lambdas = &simplex->Lambda0;
+      }
     }
 
     [StructLayout(LayoutKind.Explicit)]

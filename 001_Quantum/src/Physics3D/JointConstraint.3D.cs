@@ -3,7 +3,6 @@ namespace Quantum.Physics3D {
   using System.Runtime;
   using System.Runtime.InteropServices;
   using Photon.Deterministic;
-  using Pet = Quantum.Physics3D.Physics3D;
 
   /// <summary>
   /// Four 8-byte addresses, then six 24-byte vectors: 32 + 6 * 24 = 176 bytes, the offset where

@@ -9,6 +9,48 @@ namespace Quantum.Physics3D {
   /// </summary>
   internal class NarrowChecks {
     /// <summary>
+    /// Picks the test for the pair's shape types. Each test handles one ordering (sphere before
+    /// box before mesh); a pair in the other order is tested swapped and its normal flipped back,
+    /// so the normal always points from the manifold's A to its B.
+    /// </summary>
+    public static unsafe bool Check(FrameThreadSafe frame, Scene3D* scene, CollisionManifoldInfo3D* info, bool detailedManifold) {
+      var typeA = info->EntryA->Shape->_type;
+      var typeB = info->EntryB->Shape->_type;
+      if (typeA == Shape3DType.Terrain) typeA = Shape3DType.Mesh;
+      if (typeB == Shape3DType.Terrain) typeB = Shape3DType.Mesh;
+
+      if (typeA > typeB) {
+        var swapped = *info;
+        swapped.EntryA = info->EntryB;
+        swapped.EntryB = info->EntryA;
+        if (CheckOrdered(&swapped, typeB, typeA, detailedManifold) == false)
+          return false;
+        info->Manifold->Normal = -info->Manifold->Normal;
+        return true;
+      }
+
+      return CheckOrdered(info, typeA, typeB, detailedManifold);
+    }
+
+    static unsafe bool CheckOrdered(CollisionManifoldInfo3D* info, Shape3DType typeA, Shape3DType typeB, bool detailedManifold) {
+      switch (typeA) {
+        case Shape3DType.Sphere:
+          switch (typeB) {
+            case Shape3DType.Sphere: return SphereSphere.Check(info, detailedManifold);
+            case Shape3DType.Box:    return SphereBox.Check(info, detailedManifold);
+            case Shape3DType.Mesh:   return SphereTriangle.Check(info, detailedManifold, info->EntryB->UseSmoothSphereMeshCollision);
+          }
+          break;
+        case Shape3DType.Box:
+          switch (typeB) {
+            case Shape3DType.Box:  return BoxBox.Check(info, detailedManifold);
+            case Shape3DType.Mesh: return BoxTriangle.Check(info, detailedManifold);
+          }
+          break;
+      }
+      return false;
+    }
+    /// <summary>
     /// Box-box contact generation by clipping each box's edges against the other box's face planes,
     /// all done relative to box A's position.
     /// </summary>
@@ -32,6 +74,305 @@ namespace Quantum.Physics3D {
         get => FP.FromRaw(66846);
       }
       
+      public static unsafe bool Check(CollisionManifoldInfo3D* mInfo, bool detailedManifold) {
+        var m = mInfo->Manifold;
+        var boxEntryA = mInfo->EntryA;
+        var boxEntryB = mInfo->EntryB;
+        
+        var aLenghts = (*boxEntryA).Shape->Box.Extents;
+        var bLenghts = (*boxEntryB).Shape->Box.Extents;
+
+        var bestAxis = FPVector3.Zero;
+
+        RotationMatrix RAB;
+        RAB = default(RotationMatrix);
+        RotationMatrix AbsRAB;
+        AbsRAB = default(RotationMatrix);
+
+        var narrowDataA = (*boxEntryA).Narrow;
+        var narrowDataB = (*boxEntryB).Narrow;
+
+        RAB.e_0_0 = FPVector3.Dot(narrowDataA.RotatedRight, narrowDataB.RotatedRight);
+        RAB.e_0_1 = FPVector3.Dot(narrowDataA.RotatedRight, narrowDataB.RotatedUp);
+        RAB.e_0_2 = FPVector3.Dot(narrowDataA.RotatedRight, narrowDataB.RotatedForward);
+        RAB.e_1_0 = FPVector3.Dot(narrowDataA.RotatedUp, narrowDataB.RotatedRight);
+        RAB.e_1_1 = FPVector3.Dot(narrowDataA.RotatedUp, narrowDataB.RotatedUp);
+        RAB.e_1_2 = FPVector3.Dot(narrowDataA.RotatedUp, narrowDataB.RotatedForward);
+        RAB.e_2_0 = FPVector3.Dot(narrowDataA.RotatedForward, narrowDataB.RotatedRight);
+        RAB.e_2_1 = FPVector3.Dot(narrowDataA.RotatedForward, narrowDataB.RotatedUp);
+        RAB.e_2_2 = FPVector3.Dot(narrowDataA.RotatedForward, narrowDataB.RotatedForward);
+
+        // Adding epsilon keeps the projected extents slightly conservative. When edges are
+        // nearly parallel, their cross product is near zero and rounding could otherwise report
+        // a false separation.
+        AbsRAB.e_0_0 = FPMath.Abs(RAB.e_0_0) + FP.Epsilon;
+        AbsRAB.e_0_1 = FPMath.Abs(RAB.e_0_1) + FP.Epsilon;
+        AbsRAB.e_0_2 = FPMath.Abs(RAB.e_0_2) + FP.Epsilon;
+        AbsRAB.e_1_0 = FPMath.Abs(RAB.e_1_0) + FP.Epsilon;
+        AbsRAB.e_1_1 = FPMath.Abs(RAB.e_1_1) + FP.Epsilon;
+        AbsRAB.e_1_2 = FPMath.Abs(RAB.e_1_2) + FP.Epsilon;
+        AbsRAB.e_2_0 = FPMath.Abs(RAB.e_2_0) + FP.Epsilon;
+        AbsRAB.e_2_1 = FPMath.Abs(RAB.e_2_1) + FP.Epsilon;
+        AbsRAB.e_2_2 = FPMath.Abs(RAB.e_2_2) + FP.Epsilon;
+
+        var penetration = FP.MaxValue;
+        var currentPenetration = FP._0;
+
+        // The offset from A to B is expressed in A's local axes, so the three face axes of A
+        // below only need single components.
+        var translation = narrowDataB.Position - narrowDataA.Position;
+        var translatedTranslation = new FPVector3(FPVector3.Dot(translation, narrowDataA.RotatedRight), FPVector3.Dot(translation, narrowDataA.RotatedUp), FPVector3.Dot(translation, narrowDataA.RotatedForward));
+
+        FP aExtent = aLenghts.X;
+        // Projection radius of B onto A's right axis: the sum of B's extents weighted by the
+        // absolute cosine between the axes.
+        FP bExtent = bLenghts.X * AbsRAB.e_0_0 + bLenghts.Y * AbsRAB.e_0_1 + bLenghts.Z * AbsRAB.e_0_2;
+        // A positive overlap on every tested axis is required. Zero counts as separated, so
+        // boxes that only touch return false.
+        currentPenetration = aExtent + bExtent - FPMath.Abs(translatedTranslation.X);
+        if (currentPenetration <= FP._0) {
+          return false;
+        }
+        else if (detailedManifold && currentPenetration < penetration) {
+          penetration = currentPenetration;
+          bestAxis = narrowDataA.RotatedRight;
+        }
+
+        aExtent = aLenghts.Y;
+        bExtent = bLenghts.X * AbsRAB.e_1_0 + bLenghts.Y * AbsRAB.e_1_1 + bLenghts.Z * AbsRAB.e_1_2;
+        currentPenetration = aExtent + bExtent - FPMath.Abs(translatedTranslation.Y);
+        if (currentPenetration <= FP._0) {
+          return false;
+        }
+        else if (detailedManifold && currentPenetration < penetration) {
+          penetration = currentPenetration;
+          bestAxis = narrowDataA.RotatedUp;
+        }
+
+        aExtent = aLenghts.Z;
+        bExtent = bLenghts.X * AbsRAB.e_2_0 + bLenghts.Y * AbsRAB.e_2_1 + bLenghts.Z * AbsRAB.e_2_2;
+        currentPenetration = aExtent + bExtent - FPMath.Abs(translatedTranslation.Z);
+        if (currentPenetration <= FP._0) {
+          return false;
+        }
+        else if (detailedManifold && currentPenetration < penetration) {
+          penetration = currentPenetration;
+          bestAxis = narrowDataA.RotatedForward;
+        }
+
+        // Face axes of B. The A-to-B offset is projected using the transposed rotation (column
+        // entries of RAB).
+        aExtent = aLenghts.X * AbsRAB.e_0_0 + aLenghts.Y * AbsRAB.e_1_0 + aLenghts.Z * AbsRAB.e_2_0;
+        bExtent = bLenghts.X;
+        currentPenetration = aExtent + bExtent - FPMath.Abs(translatedTranslation.X * RAB.e_0_0 + translatedTranslation.Y * RAB.e_1_0 + translatedTranslation.Z * RAB.e_2_0);
+        if (currentPenetration <= FP._0) {
+          return false;
+        }
+        else if (detailedManifold && currentPenetration < penetration) {
+          penetration = currentPenetration;
+          bestAxis = narrowDataB.RotatedRight;
+        }
+
+        aExtent = aLenghts.X * AbsRAB.e_0_1 + aLenghts.Y * AbsRAB.e_1_1 + aLenghts.Z * AbsRAB.e_2_1;
+        bExtent = bLenghts.Y;
+        currentPenetration = aExtent + bExtent - FPMath.Abs(translatedTranslation.X * RAB.e_0_1 + translatedTranslation.Y * RAB.e_1_1 + translatedTranslation.Z * RAB.e_2_1);
+        if (currentPenetration <= FP._0) {
+          return false;
+        }
+        else if (detailedManifold && currentPenetration < penetration) {
+          penetration = currentPenetration;
+          bestAxis = narrowDataB.RotatedUp;
+        }
+
+        aExtent = aLenghts.X * AbsRAB.e_0_2 + aLenghts.Y * AbsRAB.e_1_2 + aLenghts.Z * AbsRAB.e_2_2;
+        bExtent = bLenghts.Z;
+        currentPenetration = aExtent + bExtent - FPMath.Abs(translatedTranslation.X * RAB.e_0_2 + translatedTranslation.Y * RAB.e_1_2 + translatedTranslation.Z * RAB.e_2_2);
+        if (currentPenetration <= FP._0) {
+          return false;
+        }
+        else if (detailedManifold && currentPenetration < penetration) {
+          penetration = currentPenetration;
+          bestAxis = narrowDataB.RotatedForward;
+        }
+
+        // Edge-cross-edge axes are only tested when the two edges are not close to parallel. For
+        // nearly parallel edges the cross product degenerates and its test would be unreliable.
+        if (AbsRAB.e_0_0 < allowedDotDiff) {
+          aExtent = aLenghts.Y * AbsRAB.e_2_0 + aLenghts.Z * AbsRAB.e_1_0;
+          bExtent = bLenghts.Y * AbsRAB.e_0_2 + bLenghts.Z * AbsRAB.e_0_1;
+          currentPenetration = aExtent + bExtent - FPMath.Abs(translatedTranslation.Z * RAB.e_1_0 - translatedTranslation.Y * RAB.e_2_0);
+          if (currentPenetration <= FP._0) {
+            return false;
+          }
+          else if (detailedManifold && currentPenetration < penetration) {
+            // The cross product is not normalized here. It is normalized once at the end, after
+            // the winning axis is known.
+            var axisA = FPVector3.Cross(narrowDataA.RotatedRight, narrowDataB.RotatedRight);
+            // A near-zero axis (squared length at or below 0.001) is not kept as the best axis.
+            // Its separation test above still applies.
+            if (axisA.SqrMagnitude > FP.EN3) {
+              bestAxis = axisA;
+              penetration = currentPenetration;
+            }
+          }
+        }
+
+        if (AbsRAB.e_0_1 < allowedDotDiff) {
+          aExtent = aLenghts.Y * AbsRAB.e_2_1 + aLenghts.Z * AbsRAB.e_1_1;
+          bExtent = bLenghts.X * AbsRAB.e_0_2 + bLenghts.Z * AbsRAB.e_0_0;
+          currentPenetration = aExtent + bExtent - FPMath.Abs(translatedTranslation.Z * RAB.e_1_1 - translatedTranslation.Y * RAB.e_2_1);
+          if (currentPenetration <= FP._0) {
+            return false;
+          }
+          else if (detailedManifold && currentPenetration < penetration) {
+            var axisA = FPVector3.Cross(narrowDataA.RotatedRight, narrowDataB.RotatedUp);
+            if (axisA.SqrMagnitude > FP.EN3) {
+              bestAxis = axisA;
+              penetration = currentPenetration;
+            }
+          }
+        }
+
+        if (AbsRAB.e_0_2 < allowedDotDiff) {
+          aExtent = aLenghts.Y * AbsRAB.e_2_2 + aLenghts.Z * AbsRAB.e_1_2;
+          bExtent = bLenghts.X * AbsRAB.e_0_1 + bLenghts.Y * AbsRAB.e_0_0;
+          currentPenetration = aExtent + bExtent - FPMath.Abs(translatedTranslation.Z * RAB.e_1_2 - translatedTranslation.Y * RAB.e_2_2);
+          if (currentPenetration <= FP._0) {
+            return false;
+          }
+          else if (detailedManifold && currentPenetration < penetration) {
+            var axisA = FPVector3.Cross(narrowDataA.RotatedRight, narrowDataB.RotatedForward);
+            if (axisA.SqrMagnitude > FP.EN3) {
+              bestAxis = axisA;
+              penetration = currentPenetration;
+            }
+          }
+        }
+
+        if (AbsRAB.e_1_0 < allowedDotDiff) {
+          aExtent = aLenghts.X * AbsRAB.e_2_0 + aLenghts.Z * AbsRAB.e_0_0;
+          bExtent = bLenghts.Y * AbsRAB.e_1_2 + bLenghts.Z * AbsRAB.e_1_1;
+          currentPenetration = aExtent + bExtent - FPMath.Abs(translatedTranslation.X * RAB.e_2_0 - translatedTranslation.Z * RAB.e_0_0);
+          if (currentPenetration <= FP._0) {
+            return false;
+          }
+          else if (detailedManifold && currentPenetration < penetration) {
+            var axisA = FPVector3.Cross(narrowDataA.RotatedUp, narrowDataB.RotatedRight);
+            if (axisA.SqrMagnitude > FP.EN3) {
+              bestAxis = axisA;
+              penetration = currentPenetration;
+            }
+          }
+        }
+
+        if (AbsRAB.e_1_1 < allowedDotDiff) {
+          aExtent = aLenghts.X * AbsRAB.e_2_1 + aLenghts.Z * AbsRAB.e_0_1;
+          bExtent = bLenghts.X * AbsRAB.e_1_2 + bLenghts.Z * AbsRAB.e_1_0;
+          currentPenetration = aExtent + bExtent - FPMath.Abs(translatedTranslation.X * RAB.e_2_1 - translatedTranslation.Z * RAB.e_0_1);
+          if (currentPenetration <= FP._0) {
+            return false;
+          }
+          else if (detailedManifold && currentPenetration < penetration) {
+            var axisA = FPVector3.Cross(narrowDataA.RotatedUp, narrowDataB.RotatedUp);
+            if (axisA.SqrMagnitude > FP.EN3) {
+              bestAxis = axisA;
+              penetration = currentPenetration;
+            }
+          }
+        }
+
+        if (AbsRAB.e_1_2 < allowedDotDiff) {
+          aExtent = aLenghts.X * AbsRAB.e_2_2 + aLenghts.Z * AbsRAB.e_0_2;
+          bExtent = bLenghts.X * AbsRAB.e_1_1 + bLenghts.Y * AbsRAB.e_1_0;
+          currentPenetration = aExtent + bExtent - FPMath.Abs(translatedTranslation.X * RAB.e_2_2 - translatedTranslation.Z * RAB.e_0_2);
+          if (currentPenetration <= FP._0) {
+            return false;
+          }
+          else if (detailedManifold && currentPenetration < penetration) {
+            var axisA = FPVector3.Cross(narrowDataA.RotatedUp, narrowDataB.RotatedForward);
+            if (axisA.SqrMagnitude > FP.EN3) {
+              bestAxis = axisA;
+              penetration = currentPenetration;
+            }
+          }
+        }
+
+        if (AbsRAB.e_2_0 < allowedDotDiff) {
+          aExtent = aLenghts.X * AbsRAB.e_1_0 + aLenghts.Y * AbsRAB.e_0_0;
+          bExtent = bLenghts.Y * AbsRAB.e_2_2 + bLenghts.Z * AbsRAB.e_2_1;
+          currentPenetration = aExtent + bExtent - FPMath.Abs(translatedTranslation.Y * RAB.e_0_0 - translatedTranslation.X * RAB.e_1_0);
+          if (currentPenetration <= FP._0) {
+            return false;
+          }
+          else if (detailedManifold && currentPenetration < penetration) {
+            var axisA = FPVector3.Cross(narrowDataA.RotatedForward, narrowDataB.RotatedRight);
+            if (axisA.SqrMagnitude > FP.EN3) {
+              bestAxis = axisA;
+              penetration = currentPenetration;
+            }
+          }
+        }
+
+        if (AbsRAB.e_2_1 < allowedDotDiff) {
+          aExtent = aLenghts.X * AbsRAB.e_1_1 + aLenghts.Y * AbsRAB.e_0_1;
+          bExtent = bLenghts.X * AbsRAB.e_2_2 + bLenghts.Z * AbsRAB.e_2_0;
+          currentPenetration = aExtent + bExtent - FPMath.Abs(translatedTranslation.Y * RAB.e_0_1 - translatedTranslation.X * RAB.e_1_1);
+          if (currentPenetration <= FP._0) {
+            return false;
+          }
+          else if (detailedManifold && currentPenetration < penetration) {
+            var axisA = FPVector3.Cross(narrowDataA.RotatedForward, narrowDataB.RotatedUp);
+            if (axisA.SqrMagnitude > FP.EN3) {
+              bestAxis = axisA;
+              penetration = currentPenetration;
+            }
+          }
+        }
+
+        if (AbsRAB.e_2_2 < allowedDotDiff) {
+          aExtent = aLenghts.X * AbsRAB.e_1_2 + aLenghts.Y * AbsRAB.e_0_2;
+          bExtent = bLenghts.X * AbsRAB.e_2_1 + bLenghts.Y * AbsRAB.e_2_0;
+          currentPenetration = aExtent + bExtent - FPMath.Abs(translatedTranslation.Y * RAB.e_0_2 - translatedTranslation.X * RAB.e_1_2);
+          if (currentPenetration <= FP._0) {
+            return false;
+          }
+          else if (detailedManifold && currentPenetration < penetration) {
+            var axisA = FPVector3.Cross(narrowDataA.RotatedForward, narrowDataB.RotatedForward);
+            if (axisA.SqrMagnitude > FP.EN3) {
+              bestAxis = axisA;
+              penetration = currentPenetration;
+            }
+          }
+        }
+
+        // Only B's planes and edges are shifted by the A-to-B offset. A's stay unshifted, so
+        // both sets share one frame relative to A's position.
+        var TranslatedNarrowDataBPlanes = GetPlanesBox(narrowDataB.BoxPlanesRotated, ref translation);
+        var TranslatedNarrowDataBEdges = GetEdgesBox(narrowDataB.BoxEdgesRotated, ref translation);
+        // Passing every separating-axis test is not enough. A collision is only reported if
+        // contact points are found.
+        GetContactPoints(ref narrowDataA.BoxPlanesRotated, ref TranslatedNarrowDataBPlanes, ref narrowDataA.BoxEdgesRotated, ref TranslatedNarrowDataBEdges,
+                         boxEntryA, boxEntryB, ref translation, m, detailedManifold);
+
+        // Zero contact points after the clipping and containment fallbacks means no collision is
+        // reported, even though no separating axis was found.
+        if ((*m).ContactPointsCount == 0) {
+          return false;
+        }
+
+        if (detailedManifold) {
+          // Flips the normal so it points from A toward B, whichever sign the chosen axis had.
+          if (FPVector3.Dot(translation, bestAxis) < FP._0) {
+            bestAxis = -bestAxis;
+          }
+
+          (*m).Penetration = penetration;
+          (*m).Normal = bestAxis.Normalized;
+        }
+
+        return true;
+      }
+
       /// <summary>
       /// The struct is passed by value, so only the returned copy is moved; the caller's edges stay
       /// as they were. All twelve edges must move together, or the box shape is broken.

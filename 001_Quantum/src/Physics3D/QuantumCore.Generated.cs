@@ -1,11 +1,11 @@
 using System;
 using Photon.Deterministic;
-using Photon.Deterministic.Native;
 using Quantum;
 using Quantum.Core;
 #pragma warning disable 1591
 
 namespace Quantum.Physics3D {
+  using Allocator = Photon.Deterministic.Native.Allocator;
   /// <summary>
   /// One collision island: the manifolds, entries and joint constraints that are solved together.
   /// Init must run before any Add call, and Dispose must be given the same allocator.
@@ -454,6 +454,32 @@ namespace Quantum.Physics3D {
       }
     }
     
+    /// <summary>
+    /// Points past MAX_CONTACT_POINTS are dropped; the first ones found are kept.
+    /// </summary>
+    public static void AddContactPoint(CollisionManifold3D* m, ref FPVector3 point) {
+      if (m->_contactPointsCount >= MAX_CONTACT_POINTS)
+        return;
+      ((FPVector3*)m->_contactPoints)[m->_contactPointsCount++] = point;
+    }
+    
+    public static FPVector3 GetContactPoint(CollisionManifold3D* m, Int32 index) {
+      Assert.Check((UInt32)index < (UInt32)m->_contactPointsCount, index, m->_contactPointsCount);
+      return ((FPVector3*)m->_contactPoints)[index];
+    }
+    
+    public static FPVector3 GetAverageContactPoint(CollisionManifold3D* m) {
+      Assert.Check(m->_contactPointsCount > 0);
+      FPVector3 sum = default;
+      for (Int32 i = 0; i < m->_contactPointsCount; ++i) {
+        sum += ((FPVector3*)m->_contactPoints)[i];
+      }
+      sum.X.RawValue /= m->_contactPointsCount;
+      sum.Y.RawValue /= m->_contactPointsCount;
+      sum.Z.RawValue /= m->_contactPointsCount;
+      return sum;
+    }
+    
     [System.Flags]
     public enum Flags : Int32 {
       Solved = 1,
@@ -743,6 +769,7 @@ namespace Quantum.Physics3D {
 }
 
 namespace Quantum.Physics3D {
+  using Allocator = Photon.Deterministic.Native.Allocator;
 
   internal struct IntAABB {
     public Int32 MinX;

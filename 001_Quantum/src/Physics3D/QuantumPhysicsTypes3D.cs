@@ -33,6 +33,8 @@ namespace Quantum.Physics3D {
 #endregion
 
 #region ../src/physics3d/csharp/Joints/JointConstraint3D.cs
+    internal interface IJointConstraint3D { }
+
     /// <summary>
     /// The unmanaged constraint permits T* pointers. The call order matches the 2D solver: init
     /// with dt, then velocity and position solves.

@@ -4,7 +4,7 @@ using System;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using PhysicsCommon;
+using static Quantum.PhysicsCommon;
 using Photon.Deterministic;
 using Quantum.Collections;
 using Quantum.Core;
@@ -1407,7 +1407,7 @@ internal unsafe partial struct Scene3D {
                     scene->_callbacksWereCalled = true;
                   }
                 } else if ((callbacksComp->Flags & CallbackFlags.OnDynamicCollisionExit) == CallbackFlags.OnDynamicCollisionExit) {
-                  if ((frame.TryGetPointer(info->Entity, out var body) && body->Status != 0 && (body->Config & PhysicsBody3D.ConfigFlags.IsKinematic) == 0) || frame.TryGetPointer(entry->Ref, out var body2) && body2->Status != 0 && (body2->Config & PhysicsBody3D.ConfigFlags.IsKinematic) == 0) {
+                  if ((frame.TryGetPointer(info->Entity, out PhysicsBody3D* body) && body->Status != 0 && (body->Config & PhysicsBody3D.ConfigFlags.IsKinematic) == 0) || frame.TryGetPointer(entry->Ref, out PhysicsBody3D* body2) && body2->Status != 0 && (body2->Config & PhysicsBody3D.ConfigFlags.IsKinematic) == 0) {
                     // If the other body is asleep the contact is kept as active and not removed,
                     // so sleeping does not count as separating.
                     if (body != default && body->IsSleeping) {

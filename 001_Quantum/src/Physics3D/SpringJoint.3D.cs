@@ -2,7 +2,6 @@ namespace Quantum.Physics3D {
   using System.Diagnostics.CodeAnalysis;
   using System.Runtime.InteropServices;
   using Photon.Deterministic;
-  using Pet = Quantum.Physics3D.Physics3D;
   
   /// <summary>
   /// Also starts with JointConstraint at 0, so its own fields begin at 176 as in

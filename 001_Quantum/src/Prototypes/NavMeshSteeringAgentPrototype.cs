@@ -22,6 +22,12 @@ namespace Quantum.Prototypes {
     public Boolean OverrideAcceleration;
     public FP MaxSpeed;
     public FP Acceleration;
+    public override Boolean AddToEntity(FrameBase f, EntityRef entity, in PrototypeMaterializationContext context) {
+      NavMeshSteeringAgent component = default;
+      PostMaterialize(f, ref component);
+      var addResult = f.Set(entity, component);
+      return addResult == SetResult.ComponentAdded;
+    }
     /// <summary>
     /// Only values whose override flag is set replace the agent's own values; the rest stay as they
     /// were.

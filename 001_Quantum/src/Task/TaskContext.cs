@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Photon.Deterministic;
-using Photon.Deterministic.Native;
 using Quantum;
 using Quantum.Collections;
 using Quantum.Core;
@@ -39,7 +38,7 @@ namespace Quantum.Task {
     FrameBase _frame;
     FrameContext _frameContext;
 
-    public unsafe TaskContext(Allocator allocator, DeterministicPlatformInfo platformInfo, ProfilerContext profilerContext, FrameContext frameContext) {
+    public unsafe TaskContext(Native.Allocator allocator, DeterministicPlatformInfo platformInfo, ProfilerContext profilerContext, FrameContext frameContext) {
       // Set main thread prio
       System.Threading.Thread.CurrentThread.Priority = System.Threading.ThreadPriority.Highest;
 

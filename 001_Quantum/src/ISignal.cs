@@ -1,0 +1,10 @@
+using System;
+
+namespace Quantum {
+    public interface ISignal {
+        Int32 RuntimeIndex {
+            get;
+        }
+
+    }
+}

@@ -1,0 +1,10 @@
+using Photon.Deterministic;
+using System;
+
+namespace Quantum {
+    public struct NavMeshAgentSteeringData {
+        public FPVector2 Waypoint;
+        public Navigation.WaypointFlag Flags;
+        public FPVector2 DesiredDirection;
+    }
+}
