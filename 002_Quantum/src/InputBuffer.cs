@@ -226,7 +226,7 @@ namespace Quantum {
       return false;
     }
 
-    internal Boolean IsDirectionJustPressed(InputDirection direction, Boolean invertX) {
+    internal Boolean IsDirectionJustPressed(InputDirection direction, Boolean invertX = false) {
       if (!Active) {
         return false;
       }

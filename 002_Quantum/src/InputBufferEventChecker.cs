@@ -146,51 +146,51 @@ namespace Quantum
           case ButtonState.NotPressed:
             // Like the button case, NotPressed is the negated hold check.
             return inputBuffer->WasDirectionHold(
-              inputDirection: direction,
+              direction: direction,
               deadzone: deadzone,
-              detection: detection,
+              detectionThreshold: detection,
               minAngle: minAngle,
               maxAngle: maxAngle,
               invertX: invertX,
               startFrame: startFrame,
-              bufferFrames: this.Frames) == false;
+              framesToCheck: this.Frames) == false;
 
           case ButtonState.JustPressed:
             return inputBuffer->WasDirectionJustPressed(
-              inputDirection: direction,
-              eventIndex: out eventIndex,
+              direction: direction,
+              outEventIndex: out eventIndex,
               deadzone: deadzone,
-              detection: detection,
+              detectionThreshold: detection,
               minAngle: minAngle,
               maxAngle: maxAngle,
               invertX: invertX,
               startFrame: startFrame,
-              bufferFrames: this.Frames,
+              framesToCheck: this.Frames,
               spendAction);
 
           case ButtonState.JustReleased:
             return inputBuffer->WasDirectionJustReleased(
-              inputDirection: direction,
-              eventIndex: out eventIndex,
+              direction: direction,
+              outEventIndex: out eventIndex,
               deadzone: deadzone,
-              detection: detection,
+              detectionThreshold: detection,
               minAngle: minAngle,
               maxAngle: maxAngle,
               invertX: invertX,
               startFrame: startFrame,
-              bufferFrames: this.Frames,
+              framesToCheck: this.Frames,
               spendAction);
 
           case ButtonState.Hold:
             return inputBuffer->WasDirectionHold(
-              inputDirection: direction,
+              direction: direction,
               deadzone: deadzone,
-              detection: detection,
+              detectionThreshold: detection,
               minAngle: minAngle,
               maxAngle: maxAngle,
               invertX: invertX,
               startFrame: startFrame,
-              bufferFrames: this.Frames);
+              framesToCheck: this.Frames);
         }
       }
 

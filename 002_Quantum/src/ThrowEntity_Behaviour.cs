@@ -60,26 +60,26 @@ namespace Quantum
               // Throw directions are local (Forward is +X); they are stored on the victim's Grab,
               // not on the thrower.
               grabbedComponent->ThrowDirection = new FPVector2(0, 1);
-              directionInfo = gameplayInputSettings.GenerateDirectionSettings(InputDirection.Up, flip: true, wasGrounded: isGrounded);
+              directionInfo = gameplayInputSettings.GenerateDirectionSettings(InputDirection.Up, flick: true, grounded: isGrounded);
               // Only a press buffered after StartFrame plus the buffer window counts, so input
               // held from before the throw state began does not make a strong throw.
-              if (targetEntityData.InputBuffer->WasDirectionJustPressed(InputDirection.Up, out framesSinceBuffered, directionInfo.Deadzone, directionInfo.Threshold, directionInfo.MinAngle, directionInfo.MaxAngle, shouldInvertDirection, requiredFrameInput: -1, minBufferFrame: StartFrame + directionInfo.BufferFrames))
+              if (targetEntityData.InputBuffer->WasDirectionJustPressed(InputDirection.Up, out framesSinceBuffered, directionInfo.Deadzone, directionInfo.Threshold, directionInfo.MinAngle, directionInfo.MaxAngle, shouldInvertDirection, startFrame: -1, framesToCheck: StartFrame + directionInfo.BufferFrames))
               {
                 grabbedComponent->StrongThrow = true;
               }
               break;
             case ThrowDirection.Down:
               grabbedComponent->ThrowDirection = new FPVector2(0, -1);
-              directionInfo = gameplayInputSettings.GenerateDirectionSettings(InputDirection.Down, flip: true, wasGrounded: isGrounded);
-              if (targetEntityData.InputBuffer->WasDirectionJustPressed(InputDirection.Down, out framesSinceBuffered, directionInfo.Deadzone, directionInfo.Threshold, directionInfo.MinAngle, directionInfo.MaxAngle, shouldInvertDirection, requiredFrameInput: -1, minBufferFrame: StartFrame + directionInfo.BufferFrames))
+              directionInfo = gameplayInputSettings.GenerateDirectionSettings(InputDirection.Down, flick: true, grounded: isGrounded);
+              if (targetEntityData.InputBuffer->WasDirectionJustPressed(InputDirection.Down, out framesSinceBuffered, directionInfo.Deadzone, directionInfo.Threshold, directionInfo.MinAngle, directionInfo.MaxAngle, shouldInvertDirection, startFrame: -1, framesToCheck: StartFrame + directionInfo.BufferFrames))
               {
                 grabbedComponent->StrongThrow = true;
               }
               break;
             case ThrowDirection.Forward:
               grabbedComponent->ThrowDirection = new FPVector2(1, 0);
-              directionInfo = gameplayInputSettings.GenerateDirectionSettings(InputDirection.Right, flip: true, wasGrounded: isGrounded);
-              if (targetEntityData.InputBuffer->WasDirectionJustPressed(InputDirection.Right, out framesSinceBuffered, directionInfo.Deadzone, directionInfo.Threshold, directionInfo.MinAngle, directionInfo.MaxAngle, shouldInvertDirection, requiredFrameInput: -1, minBufferFrame: StartFrame + directionInfo.BufferFrames))
+              directionInfo = gameplayInputSettings.GenerateDirectionSettings(InputDirection.Right, flick: true, grounded: isGrounded);
+              if (targetEntityData.InputBuffer->WasDirectionJustPressed(InputDirection.Right, out framesSinceBuffered, directionInfo.Deadzone, directionInfo.Threshold, directionInfo.MinAngle, directionInfo.MaxAngle, shouldInvertDirection, startFrame: -1, framesToCheck: StartFrame + directionInfo.BufferFrames))
               {
                 grabbedComponent->StrongThrow = true;
               }

@@ -28,6 +28,35 @@ namespace Quantum.Core {
     }
 
     /// <summary>
+    /// Adds or overwrites the container's components on the entity, in component type order.
+    /// With overwritten given (Set), components the prototype does not define are removed first and
+    /// overwritten receives the types the entity already had. True when any component was new.
+    /// </summary>
+    internal Boolean MaterializePrototypeInternal(EntityRef entity, EntityPrototypeContainer container, EntityPrototypeRef prototypeRef, EntityRef[] entities, ComponentSet* overwritten) {
+      container.EnsureIsSorted();
+      var components = container.Components;
+      if (overwritten != null) {
+        ComponentSet defined = default;
+        for (Int32 i = 0; i < components.Length; ++i) {
+          defined.Add(components[i].ComponentTypeId);
+        }
+        var mask = _componentMasks + entity.Index;
+        for (Int32 i = COMPONENT_START_INDEX; i < _componentBuffersLength; ++i) {
+          if (mask->IsSet(i) && defined.IsSet(i) == false) {
+            RemoveComponentIndexUnchecked(entity, i);
+          }
+        }
+        *overwritten = *mask;
+      }
+      var addedNew = false;
+      for (Int32 i = 0; i < components.Length; ++i) {
+        var context = new PrototypeMaterializationContext(entity, prototypeRef, container, i, entities);
+        addedNew |= components[i].AddToEntity(this, entity, in context);
+      }
+      return addedNew;
+    }
+
+    /// <summary>
     /// The entity test shared by the filters: it has every component of with, one of any (unless
     /// anySuccess), none of without (unless withoutSuccess) and is not culled (unless
     /// cullingSuccess).
