@@ -2,6 +2,8 @@ using Quantum;
 using Xunit;
 
 namespace Quantum.Tests {
+  using Assert = Xunit.Assert;
+
   public class ChecksumTests {
     static ulong ChecksumOf(params long[] values) {
       var stream = new FrameChecksumerBitStream();
