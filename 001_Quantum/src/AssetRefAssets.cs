@@ -80,6 +80,10 @@ namespace Quantum {
       return Value.GetHashCode();
     }
 
+    public static unsafe void Serialize(void* ptr, FrameSerializer serializer) {
+      serializer.Stream.Serialize(&((AssetGuid*)ptr)->Value);
+    }
+
     /// <summary>
     /// Standard override for == operator.
     /// </summary>

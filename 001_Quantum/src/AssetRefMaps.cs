@@ -179,7 +179,7 @@ namespace Quantum {
       if (StaticColliders3DTrianglesData.Id.IsValid) {
         // The asset is fetched while keeping it loaded, then disposed once read, unless it is
         // dynamic.
-        BinaryData binaryData = (BinaryData)resourceManager.GetAsset(StaticColliders3DTrianglesData.Id, keepDynamic: true);
+        BinaryData binaryData = (BinaryData)resourceManager.GetAsset(StaticColliders3DTrianglesData.Id, true);
         if (binaryData != null) {
           try {
             using (var stream = binaryData.CreateByteStream()) {
@@ -223,7 +223,7 @@ namespace Quantum {
       if (NavMeshLinks != null) {
         foreach (var pair in NavMeshLinks) {
           // A null or duplicate navmesh name makes Add throw.
-          var navMesh = (NavMesh)resourceManager.GetAsset(pair.Id, keepDynamic: true);
+          var navMesh = (NavMesh)resourceManager.GetAsset(pair.Id, true);
           NavMeshes.Add(navMesh.Name, navMesh);
         }
       }

@@ -6,7 +6,7 @@ namespace Quantum {
   using Photon.Deterministic;
   using Physics2D;
   using Physics3D;
-  using Navigation;
+  using static Navigation;
 
   /// <summary>
   /// Publish returns whether the callback was dispatched.

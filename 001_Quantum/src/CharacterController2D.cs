@@ -67,5 +67,15 @@ namespace Quantum {
       // component until SetConfig runs again.
       MaxSpeed = config.MaxSpeed;
     }
+
+    public static void Serialize(void* ptr, FrameSerializer serializer) {
+      var p = (CharacterController2D*)ptr;
+      serializer.Stream.Serialize(&p->_grounded);
+      serializer.Stream.Serialize(&p->_jumped);
+      serializer.Stream.Serialize(&p->_broadphaseQueryIndexPlusOne);
+      serializer.Stream.Serialize(&p->_config.Id.Value);
+      FP.Serialize(&p->MaxSpeed, serializer);
+      FPVector2.Serialize(&p->Velocity, serializer);
+    }
   }
 }

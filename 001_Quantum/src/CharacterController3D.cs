@@ -494,5 +494,15 @@ namespace Quantum {
 
       Jumped = false;
     }
+
+    public static void Serialize(void* ptr, FrameSerializer serializer) {
+      var p = (CharacterController3D*)ptr;
+      serializer.Stream.Serialize(&p->_grounded);
+      serializer.Stream.Serialize(&p->_jumped);
+      serializer.Stream.Serialize(&p->_broadphaseQueryIndexPlusOne);
+      serializer.Stream.Serialize(&p->_config.Id.Value);
+      FP.Serialize(&p->MaxSpeed, serializer);
+      FPVector3.Serialize(&p->Velocity, serializer);
+    }
   }
 }

@@ -28,7 +28,7 @@ namespace Quantum {
     /// True when every component of other is also in this set.
     /// </summary>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public Boolean IsSupersetOf(ComponentSet other) {
+    public Boolean IsSupersetOf(in ComponentSet other) {
       return (_set[0] & other._set[0]) == other._set[0]
           && (_set[1] & other._set[1]) == other._set[1]
           && (_set[2] & other._set[2]) == other._set[2]

@@ -361,6 +361,24 @@ namespace Quantum {
         SleepTime.RawValue = 0;
       }
     }
+    public static unsafe void Serialize(void* ptr, FrameSerializer serializer) {
+      var p = (PhysicsBody2D*)ptr;
+      serializer.Stream.Serialize((Byte*)&p->Config);
+      serializer.Stream.Serialize((Byte*)&p->Status);
+      serializer.Stream.Serialize(&p->_drag);
+      serializer.Stream.Serialize(&p->_angularDrag);
+      serializer.Stream.Serialize(&p->_massInverseRawInt);
+      serializer.Stream.Serialize(&p->_gravityScaleRawInt);
+      FP.Serialize(&p->InertiaInverse, serializer);
+      FP.Serialize(&p->AngularVelocity, serializer);
+      FP.Serialize(&p->_torque, serializer);
+      FP.Serialize(&p->SleepTime, serializer);
+      FP.Serialize(&p->LastRotation, serializer);
+      FPVector2.Serialize(&p->Velocity, serializer);
+      FPVector2.Serialize(&p->_force, serializer);
+      FPVector2.Serialize(&p->LastPosition, serializer);
+      FPVector2.Serialize(&p->CenterOfMass, serializer);
+    }
     internal static unsafe void OnAdded(FrameBase f, EntityRef entity, void* component) {
       PhysicsBody2D* body = (PhysicsBody2D*)component;
       // The center of mass is reset before inertia because the inertia factor is computed around
@@ -536,6 +554,36 @@ namespace Quantum {
         return _listBufferPtr;
       }
     }
+    public static unsafe void Serialize(void* ptr, FrameSerializer serializer) {
+      var p = (PhysicsCallbacks2D*)ptr;
+      serializer.Stream.Serialize((Int32*)&p->Flags);
+      serializer.Stream.Serialize(&p->_listCount);
+      serializer.Stream.Serialize(&p->_listCapacity);
+      // The whole buffer, as raw bytes of its entries.
+      if (serializer.PointerSerialize(&p->_listBufferPtr, out var key)) {
+        var size = sizeof(PhysicsCommon.CollisionCallbackInfo) * p->_listCapacity;
+        serializer.Stream.SerializeBuffer((Byte*)serializer.PointerResolve(key, size), size);
+      }
+    }
+    /// <summary>
+    /// The list starts empty: a value copied from another entity must not keep that entity's
+    /// buffer, which is freed when that entity's component is removed.
+    /// </summary>
+    internal static unsafe void OnAdded(FrameBase f, EntityRef entity, void* component) {
+      var callbacks = (PhysicsCallbacks2D*)component;
+      callbacks->_listBufferPtr = default;
+      callbacks->_listCount = 0;
+      callbacks->_listCapacity = 0;
+    }
+    internal static unsafe void OnRemoved(FrameBase f, EntityRef entity, void* component) {
+      var callbacks = (PhysicsCallbacks2D*)component;
+      if (callbacks->_listBufferPtr.Offset != 0) {
+        f.TrackedHeap.Free(callbacks->_listBufferPtr);
+        callbacks->_listBufferPtr = default;
+      }
+      callbacks->_listCount = 0;
+      callbacks->_listCapacity = 0;
+    }
   }
 }
 
@@ -598,6 +646,10 @@ namespace Quantum {
       get {
         return _disabled == 0;
       }
+      [MethodImpl(MethodImplOptions.AggressiveInlining)]
+      set {
+        _disabled = value ? (byte)0 : (byte)1;
+      }
     }
     public static PhysicsCollider2D Create(FrameBase f, Shape2D shape, PhysicsMaterial material = null, Boolean isTrigger = false, Int32 layer = (Int32)0) {
       var collider = new PhysicsCollider2D {
@@ -615,6 +667,14 @@ namespace Quantum {
       }
 
       return collider;
+    }
+    public static unsafe void Serialize(void* ptr, FrameSerializer serializer) {
+      var p = (PhysicsCollider2D*)ptr;
+      serializer.Stream.Serialize(&p->_isTrigger);
+      serializer.Stream.Serialize(&p->_disabled);
+      serializer.Stream.Serialize(&p->_layer);
+      serializer.Stream.Serialize(&p->_material.Id.Value);
+      Shape2D.Serialize(&p->Shape, serializer);
     }
     internal static unsafe void OnAdded(FrameBase f, EntityRef entity, void* component) {
       Assert.Check(f.Has<Transform2D>(entity), "Adding a PhysicsCollider2D to {0}, but the entity does not have a Transform2D.", entity);

@@ -40,7 +40,7 @@ namespace Quantum {
     public bool Equals(EntityPrototypeRef other) {
       // Two references are equal only when both the asset and the inner id match, so a prefab (-1)
       // and a map entity with the same asset differ.
-      return AssetRef.op_Equality(Asset, other.Asset) && InnerAssetId == other.InnerAssetId;
+      return Asset == other.Asset && InnerAssetId == other.InnerAssetId;
     }
     /// <inheritdoc cref="Equals(EntityPrototypeRef)"/>
     public override bool Equals(object obj) {

@@ -67,5 +67,11 @@ namespace Quantum {
       // is set and a "-" when it is clear.
       return String.Format(StringFormat,Index, Version & Int32.MaxValue, (Version & Int32.MinValue) == Int32.MinValue ? ActiveSign : InactiveSign);
     }
+
+    public static unsafe void Serialize(void* ptr, FrameSerializer serializer) {
+      var p = (EntityRef*)ptr;
+      serializer.Stream.Serialize(&p->Index);
+      serializer.Stream.Serialize(&p->Version);
+    }
   }
 }

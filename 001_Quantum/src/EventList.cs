@@ -22,6 +22,27 @@ namespace Quantum
     }
 
     /// <summary>
+    /// Appends the event at the tail, so events pop in the order they were added.
+    /// </summary>
+    public void Add(EventBase item) {
+      Assert.Check(item.List == null);
+      if (_head == null) {
+        item.Next = item;
+        item.Prev = item;
+        _head     = item;
+      } else {
+        var tail = _head.Prev;
+        tail.Next  = item;
+        item.Prev  = tail;
+        item.Next  = _head;
+        _head.Prev = item;
+      }
+      item.List = this;
+      _count++;
+      _version++;
+    }
+
+    /// <summary>
     /// Removes the event from the top of the list and returns it.
     /// </summary>
     public EventBase PopHead() {
@@ -91,6 +112,17 @@ namespace Quantum
     /// Freestanding reference to game/sim.
     /// </summary>
     public Photon.Deterministic.IDeterministicGame Game { get; set; }
+
+    protected EventBase(int id, EventFlags flags) {
+      Id     = id;
+      _flags = flags;
+    }
+
+    /// <summary>
+    /// The older form: an event for server and client, synced or not.
+    /// </summary>
+    protected EventBase(int id, bool synced) : this(id, (synced ? EventFlags.Synced : EventFlags.None) | EventFlags.Server | EventFlags.Client) {
+    }
 
     /// <summary>
     /// Is this event synced?

@@ -17,7 +17,6 @@ namespace Quantum {
   /// <summary>
   /// Pointer to a native array of structs on some heap.
   /// </summary>
-  [DefaultMember("Item")]
   public readonly unsafe struct FixedArray<T> : IEquatable<FixedArray<T>> where T : unmanaged {
     /// <summary>
     /// The pointer to the first item or null when uninitialized.
@@ -48,6 +47,11 @@ namespace Quantum {
       Stride = stride;
       Length = length;
     }
+
+    /// <summary>
+    /// The item by reference, with the same checks as <see cref="GetPointer"/>.
+    /// </summary>
+    public ref T this[Int32 index] => ref *GetPointer(index);
 
     /// <summary>
     /// Returns a untagged pointer to the array item.

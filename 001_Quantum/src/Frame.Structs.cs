@@ -270,6 +270,23 @@ namespace Quantum.Collections {
         throw new IndexOutOfRangeException();
       }
     }
+
+    /// <summary>
+    /// Steps to the next used entry; changing the dictionary during iteration is not supported.
+    /// </summary>
+    public bool MoveNext() {
+      if (_map != null) {
+        while (++_index < _map->_collection.UsedCount) {
+          var entry = QHashCollection.GetEntry(_heap, &_map->_collection, _index);
+          if (entry->Used != 0) {
+            _current = (byte*)entry;
+            return true;
+          }
+        }
+      }
+      _current = null;
+      return false;
+    }
   }
 
   public static unsafe class QDictionary {

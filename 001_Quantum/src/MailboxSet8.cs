@@ -54,7 +54,7 @@ namespace Quantum {
       // Stamps are bytes, so after key 255 they are all reset to 0 and the key restarts at 1. Key
       // 0 is never used for a search because it would match every cleared stamp.
       if (_key == byte.MaxValue) {
-        Utils.Clear(_set, _capacity);
+        Native.Utils.Clear(_set, _capacity);
         _key = 1;
       } else {
         _key++;

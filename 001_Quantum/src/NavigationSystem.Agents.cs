@@ -261,8 +261,8 @@ namespace Quantum
 
 					// The last cached waypoint that is not the target only bridges to a new path,
 					// which is searched from where the agent is next tick.
-					if (reset || agent->_waypointIndex >= agent->_waypointCount - 1 &&
-						(agent->GetWaypointFlags(f, agent->_waypointCount - 1) & WaypointFlag.Target) == 0)
+					if (reset || agent->_waypointIndex >= agent->_waypointCount - 1 && (agent->_waypointCount == 0 ||
+						(agent->GetWaypointFlags(f, agent->_waypointCount - 1) & WaypointFlag.Target) == 0))
 					{
 						agent->ResetWaypoints(f);
 					}
@@ -345,7 +345,7 @@ namespace Quantum
 			ThreadLocal threadLocal = null;
 
 			FPVector2 position = e->Position.XZ;
-			if ((e->Flags & Entry.AgentFlags.Teleport) != 0 && e->MovementType == MovementType.Transform)
+			if ((e->Flags & Entry.AgentFlags.Teleport) != 0 && e->MovementType == MovementType.Transform && agent->_waypointCount > 0)
 			{
 				// The path starts at the position corrected onto the navmesh.
 				position = agent->GetWaypoint(f, 0).XZ;
@@ -503,16 +503,16 @@ namespace Quantum
 			{
 				// Overlapping: every velocity towards the other is blocked, shared by both.
 				vo.Apex = (velocity + otherVelocity) * FP._0_50;
-				vo.Right = new FPVector2(-axis.Y, axis.X);
-				vo.Left = -vo.Right;
+				vo.Left = new FPVector2(-axis.Y, axis.X);
+				vo.Right = -vo.Left;
 				return vo;
 			}
 
-			// Right is the counter-clockwise edge, Left the clockwise one.
+			// Left is the counter-clockwise edge, Right the clockwise one.
 			FP sin = radius / distance;
 			FP cos = FPMath.Sqrt(FP._1 - sin * sin);
-			vo.Right = new FPVector2(axis.X * cos - axis.Y * sin, axis.X * sin + axis.Y * cos);
-			vo.Left = new FPVector2(axis.X * cos + axis.Y * sin, axis.Y * cos - axis.X * sin);
+			vo.Left = new FPVector2(axis.X * cos - axis.Y * sin, axis.X * sin + axis.Y * cos);
+			vo.Right = new FPVector2(axis.X * cos + axis.Y * sin, axis.Y * cos - axis.X * sin);
 
 			if (reciprocal == false)
 			{
@@ -527,13 +527,13 @@ namespace Quantum
 			FPVector2 relativeVelocity = velocity - otherVelocity;
 			if (FPVector2.Cross(axis, relativeVelocity).RawValue > 0)
 			{
-				FP s = FP._0_50 * FPVector2.Cross(relativeVelocity, vo.Right) / FPVector2.Cross(vo.Left, vo.Right);
-				vo.Apex = otherVelocity + vo.Left * s;
+				FP s = FP._0_50 * FPVector2.Cross(relativeVelocity, vo.Left) / FPVector2.Cross(vo.Right, vo.Left);
+				vo.Apex = otherVelocity + vo.Right * s;
 			}
 			else
 			{
-				FP s = FP._0_50 * FPVector2.Cross(relativeVelocity, vo.Left) / FPVector2.Cross(vo.Right, vo.Left);
-				vo.Apex = otherVelocity + vo.Right * s;
+				FP s = FP._0_50 * FPVector2.Cross(relativeVelocity, vo.Right) / FPVector2.Cross(vo.Left, vo.Right);
+				vo.Apex = otherVelocity + vo.Left * s;
 			}
 
 			return vo;
@@ -542,7 +542,7 @@ namespace Quantum
 		private static unsafe bool IsInside(VelocityObstacle* vo, FPVector2 velocity)
 		{
 			FPVector2 w = velocity - vo->Apex;
-			if (FPVector2.Cross(vo->Right, w).RawValue > 0 || FPVector2.Cross(vo->Left, w).RawValue < 0)
+			if (FPVector2.Cross(vo->Right, w).RawValue < 0 || FPVector2.Cross(vo->Left, w).RawValue > 0)
 				return false;
 
 			// A cone also needs the point in front of the apex (or the truncation line).

@@ -401,6 +401,29 @@ namespace Quantum
     }
 
     internal static unsafe void OnRemoved(FrameBase f, EntityRef entity, void* component) { }
+
+    public static unsafe void Serialize(void* ptr, FrameSerializer serializer)
+    {
+      var p = (PhysicsBody3D*)ptr;
+      serializer.Stream.Serialize((Byte*)&p->Config);
+      serializer.Stream.Serialize((Byte*)&p->RotationFreeze);
+      serializer.Stream.Serialize((Byte*)&p->Status);
+      serializer.Stream.Serialize(&p->_drag);
+      serializer.Stream.Serialize(&p->_angularDrag);
+      serializer.Stream.Serialize(&p->_sleepTimeRawInt);
+      serializer.Stream.Serialize(&p->_massInverseRawInt);
+      serializer.Stream.Serialize(&p->_gravityScaleRawInt);
+      // The four raw-int vectors and the raw-int quaternion, offsets 24 to 87, are 16 Int32 values.
+      var rawInts = (Int32*)&p->_inertiaTensorInverse;
+      for (Int32 i = 0; i < 16; ++i)
+      {
+        serializer.Stream.Serialize(rawInts + i);
+      }
+      FPVector3.Serialize(&p->_force, serializer);
+      FPVector3.Serialize(&p->_torque, serializer);
+      FPVector3.Serialize(&p->Velocity, serializer);
+      FPVector3.Serialize(&p->AngularVelocity, serializer);
+    }
   #endregion
   }
 }

@@ -170,5 +170,43 @@ namespace Quantum
     }
 
     public Ptr ListBufferPtr => _listBufferPtr;
+
+    public static void Serialize(void* ptr, FrameSerializer serializer)
+    {
+      var p = (PhysicsCallbacks3D*)ptr;
+      serializer.Stream.Serialize((Int32*)&p->Flags);
+      serializer.Stream.Serialize(&p->_listCount);
+      serializer.Stream.Serialize(&p->_listCapacity);
+      // The whole buffer, as raw bytes of its entries.
+      if (serializer.PointerSerialize(&p->_listBufferPtr, out var key))
+      {
+        var size = sizeof(CollisionCallbackInfo) * p->_listCapacity;
+        serializer.Stream.SerializeBuffer((Byte*)serializer.PointerResolve(key, size), size);
+      }
+    }
+
+    /// <summary>
+    /// The list starts empty: a value copied from another entity must not keep that entity's
+    /// buffer, which is freed when that entity's component is removed.
+    /// </summary>
+    internal static void OnAdded(FrameBase f, EntityRef entity, void* component)
+    {
+      var callbacks = (PhysicsCallbacks3D*)component;
+      callbacks->_listBufferPtr = default;
+      callbacks->_listCount = 0;
+      callbacks->_listCapacity = 0;
+    }
+
+    internal static void OnRemoved(FrameBase f, EntityRef entity, void* component)
+    {
+      var callbacks = (PhysicsCallbacks3D*)component;
+      if (callbacks->_listBufferPtr.Offset != 0)
+      {
+        f.TrackedHeap.Free(callbacks->_listBufferPtr);
+        callbacks->_listBufferPtr = default;
+      }
+      callbacks->_listCount = 0;
+      callbacks->_listCapacity = 0;
+    }
   }
 }

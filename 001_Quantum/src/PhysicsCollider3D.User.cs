@@ -100,6 +100,16 @@ namespace Quantum
     #endregion
 
     #region Internal Methods
+    public static unsafe void Serialize(void* ptr, FrameSerializer serializer)
+    {
+      var p = (PhysicsCollider3D*)ptr;
+      serializer.Stream.Serialize(&p->_isTrigger);
+      serializer.Stream.Serialize(&p->_disabled);
+      serializer.Stream.Serialize(&p->_layer);
+      serializer.Stream.Serialize(&p->_material.Id.Value);
+      Shape3D.Serialize(&p->Shape, serializer);
+    }
+
     internal static unsafe void OnAdded(FrameBase f, EntityRef entity, void* component)
     {
       Assert.Check(f.Has<Transform3D>(entity), "Adding a PhysicsCollider3D to {0}, but the entity does not have a Transform3D.", entity);

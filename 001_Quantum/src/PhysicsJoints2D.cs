@@ -78,6 +78,17 @@ namespace Quantum {
       return (Joint*)f.TrackedHeap.Void(_jointsBuffer);
     }
 
+    public static unsafe void Serialize(void* ptr, FrameSerializer serializer) {
+      var p = (PhysicsJoints2D*)ptr;
+      serializer.Stream.Serialize(&p->_count);
+      serializer.Stream.Serialize(&p->_capacity);
+      // The whole buffer, as raw bytes of its joints.
+      if (serializer.PointerSerialize(&p->_jointsBuffer, out var key)) {
+        var size = sizeof(Joint) * p->_capacity;
+        serializer.Stream.SerializeBuffer((Byte*)serializer.PointerResolve(key, size), size);
+      }
+    }
+
     internal static unsafe void OnAdded(FrameBase f, EntityRef entity, void* component) {
     }
 

@@ -90,6 +90,17 @@ namespace Quantum {
       return (Joint3D*)f.TrackedHeap.Void(_jointsBuffer);
     }
 
+    public static void Serialize(void* ptr, FrameSerializer serializer) {
+      var p = (PhysicsJoints3D*)ptr;
+      serializer.Stream.Serialize(&p->_count);
+      serializer.Stream.Serialize(&p->_capacity);
+      // The whole buffer, as raw bytes of its joints.
+      if (serializer.PointerSerialize(&p->_jointsBuffer, out var key)) {
+        var size = sizeof(Joint3D) * p->_capacity;
+        serializer.Stream.SerializeBuffer((Byte*)serializer.PointerResolve(key, size), size);
+      }
+    }
+
     // This method gets called by the ECS when the component is added
     internal static void OnAdded(FrameBase f, EntityRef entity, void* component) {
     }

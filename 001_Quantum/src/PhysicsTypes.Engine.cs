@@ -3,7 +3,7 @@ namespace Quantum {
   using System.Runtime.InteropServices;
   using Photon.Deterministic;
   using Core;
-  using Navigation;
+  using static Navigation;
   using Physics2D;
   using Physics3D;
 

@@ -4,7 +4,7 @@ namespace Quantum {
   using System.Runtime.InteropServices;
   using Photon.Deterministic;
   using Core;
-  using Navigation;
+  using static Navigation;
   using Physics2D;
   using Physics3D;
 
@@ -12,7 +12,11 @@ namespace Quantum {
   /// Index at offset 0 refers to a map entity.
   /// </summary>
   [StructLayout(LayoutKind.Explicit)]
-  public struct MapEntityLink : IComponent {
+  public unsafe struct MapEntityLink : IComponent {
     [FieldOffset(0)] public Int32 Index;
+
+    public static void Serialize(void* ptr, FrameSerializer serializer) {
+      serializer.Stream.Serialize(&((MapEntityLink*)ptr)->Index);
+    }
   }
 }

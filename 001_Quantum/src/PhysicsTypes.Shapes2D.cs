@@ -2,7 +2,7 @@ namespace Quantum {
   using System.Runtime.CompilerServices;
   using Photon.Deterministic;
   using Core;
-  using Navigation;
+  using static Navigation;
   using Physics2D;
   using Physics3D;
 }

@@ -4,7 +4,7 @@ namespace Quantum {
   using System.Runtime.InteropServices;
   using Photon.Deterministic;
   using Core;
-  using Navigation;
+  using static Navigation;
   using Physics2D;
   using Physics3D;
 
@@ -49,7 +49,11 @@ namespace Quantum {
   /// Current holds the view asset shown for the entity.
   /// </summary>
   [StructLayout(LayoutKind.Explicit)]
-  public struct View : IComponent {
+  public unsafe struct View : IComponent {
     [FieldOffset(0)]  public AssetRefEntityView Current;
+
+    public static void Serialize(void* ptr, FrameSerializer serializer) {
+      serializer.Stream.Serialize(&((View*)ptr)->Current.Id.Value);
+    }
   }
 }

@@ -1,7 +1,7 @@
 namespace Quantum {
   using Photon.Deterministic;
   using Core;
-  using Navigation;
+  using static Navigation;
   using Physics2D;
   using Physics3D;
 

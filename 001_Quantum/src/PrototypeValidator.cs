@@ -27,5 +27,52 @@ namespace Quantum {
         Log.Error("Map entity not found: {0} ({1})", link, context.EntityPrototypeRef);
       }
     }
+
+    /// <summary>
+    /// The number of items to copy into a fixed buffer of <paramref name="capacity"/>: the array
+    /// length, cut to the capacity with an error printed when the array is longer.
+    /// </summary>
+    public static int CheckLength<T>(T[] array, int capacity) {
+      var length = array?.Length ?? 0;
+      if (length > capacity) {
+        Log.Error("Array of {0} items does not fit in a buffer of {1}; the rest are skipped", length, capacity);
+        return capacity;
+      }
+      return length;
+    }
+
+    /// <summary>
+    /// Adds the entry; a duplicate key is not added and an error is printed instead of throwing.
+    /// </summary>
+    public static void AddToDictionary<K, V>(Collections.QDictionary<K, V> dictionary, K key, V value, in PrototypeMaterializationContext context) where K : unmanaged, System.IEquatable<K> where V : unmanaged {
+      if (dictionary.TryAdd(key, value) == false) {
+        Log.Error("Duplicate dictionary key {0} skipped ({1})", key, context.EntityPrototypeRef);
+      }
+    }
+
+    /// <summary>
+    /// Converts <paramref name="str"/> into a QString of <paramref name="size"/> bytes (the 2-byte
+    /// count included); a string too long is cut off and an error is printed.
+    /// </summary>
+    public static void AssignQString<T>(string str, int size, in PrototypeMaterializationContext context, out T result) where T : unmanaged, IQString {
+      if (QString.ConstructFromTruncated(str, size - sizeof(ushort), out result) == false) {
+        Log.Error("String '{0}' does not fit in {1} bytes and was cut off ({2})", str, size, context.EntityPrototypeRef);
+      }
+    }
+
+    /// <inheritdoc cref="AssignQString{T}(string, int, in PrototypeMaterializationContext, out T)"/>
+    public static void AssignQString<T>(string str, int size, PrototypeMaterializationContext context, ref T result) where T : unmanaged, IQString {
+      AssignQString(str, size, in context, out result);
+    }
+
+    /// <summary>
+    /// Converts <paramref name="str"/> into a QStringUtf8 of <paramref name="size"/> bytes (the
+    /// 2-byte count included); a string too long is cut off and an error is printed.
+    /// </summary>
+    public static void AssignQStringUtf8<T>(string str, int size, PrototypeMaterializationContext context, ref T result) where T : unmanaged, IQStringUtf8 {
+      if (QStringUtf8.ConstructFromTruncated(str, size - sizeof(ushort), out result) == false) {
+        Log.Error("String '{0}' does not fit in {1} bytes and was cut off ({2})", str, size, context.EntityPrototypeRef);
+      }
+    }
   }
 }

@@ -77,6 +77,34 @@ namespace Quantum {
       get { return _type; }
     }
 
+    /// <summary>
+    /// A compound writes its own fields and then its shapes; any other type writes LocalTransform
+    /// and its 32 bytes of per-type data as four 8-byte words.
+    /// </summary>
+    public static unsafe void Serialize(void* ptr, FrameSerializer serializer) {
+      var p = (Shape2D*)ptr;
+      serializer.Stream.Serialize((Byte*)&p->_type);
+      serializer.Stream.Serialize(&p->UserTag);
+      if (p->_type == Shape2DType.Compound) {
+        var c = &p->Compound;
+        FPVector2.Serialize(&c->_centroid, serializer);
+        FP.Serialize(&c->_area, serializer);
+        FP.Serialize(&c->_broadRadius, serializer);
+        serializer.Stream.Serialize(&c->_count);
+        serializer.Stream.Serialize(&c->_capacity);
+        serializer.Stream.Serialize(&c->_isPersistent);
+        if (serializer.PointerSerialize(&c->_shapesBuffer, out var key)) {
+          var shapes = (Shape2D*)serializer.PointerResolve(key, sizeof(Shape2D) * c->_capacity);
+          for (Int32 i = 0; i < c->_count; ++i) {
+            Serialize(shapes + i, serializer);
+          }
+        }
+      } else {
+        Transform2D.Serialize(&p->LocalTransform, serializer);
+        serializer.Stream.SerializeBuffer((UInt64*)&p->BroadRadius, 4);
+      }
+    }
+
     public static Shape2D CreateCircle(FP radius, FPVector2 posOffset = default) {
       return new Shape2D { 
         _type = Shape2DType.Circle, 

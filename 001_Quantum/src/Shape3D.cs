@@ -70,6 +70,34 @@ namespace Quantum {
     public Shape3DType Type => _type;
 
     /// <summary>
+    /// A compound writes its own fields and then its shapes (nested compounds recurse); any other
+    /// type writes LocalTransform and its 32 bytes of per-type data as four 8-byte words.
+    /// </summary>
+    public static void Serialize(void* ptr, FrameSerializer serializer) {
+      var p = (Shape3D*)ptr;
+      serializer.Stream.Serialize((Byte*)&p->_type);
+      serializer.Stream.Serialize(&p->UserTag);
+      if (p->_type == Shape3DType.Compound) {
+        var c = &p->Compound;
+        FPVector3.Serialize(&c->_centroid, serializer);
+        FP.Serialize(&c->_broadRadius, serializer);
+        FP.Serialize(&c->_volume, serializer);
+        serializer.Stream.Serialize(&c->_count);
+        serializer.Stream.Serialize(&c->_capacity);
+        serializer.Stream.Serialize(&c->_isPersistent);
+        if (serializer.PointerSerialize(&c->_shapesBuffer, out var key)) {
+          var shapes = (Shape3D*)serializer.PointerResolve(key, sizeof(Shape3D) * c->_capacity);
+          for (Int32 i = 0; i < c->_count; ++i) {
+            Serialize(shapes + i, serializer);
+          }
+        }
+      } else {
+        Transform3D.Serialize(&p->LocalTransform, serializer);
+        serializer.Stream.SerializeBuffer((UInt64*)&p->BroadRadius, 4);
+      }
+    }
+
+    /// <summary>
     /// Create a sphere shape with its radius and an offset position.
     /// </summary>
     /// <param name="radius">The radius of the sphere.</param>

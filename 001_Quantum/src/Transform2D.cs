@@ -24,6 +24,16 @@ namespace Quantum {
       return hashCode;
     }
 
+    /// <summary>
+    /// The local point rotated with the rotation and moved by the position.
+    /// </summary>
+    public FPVector2 TransformPoint(FPVector2 point) => FPVector2.Rotate(point, Rotation) + Position;
+
+    /// <summary>
+    /// The world point in local space: the inverse of <see cref="TransformPoint"/>.
+    /// </summary>
+    public FPVector2 InverseTransformPoint(FPVector2 point) => FPVector2.Rotate(point - Position, -Rotation);
+
     public static void Serialize(void* ptr, FrameSerializer serializer) {
       var p = (Transform2D*)ptr;
       FPVector2.Serialize(&p->Position, serializer);

@@ -18,5 +18,11 @@ namespace Quantum {
     public FP Position;
     [FieldOffset(8)]
     public FP Height;
+
+    public static void Serialize(void* ptr, FrameSerializer serializer) {
+      var p = (Transform2DVertical*)ptr;
+      FP.Serialize(&p->Position, serializer);
+      FP.Serialize(&p->Height, serializer);
+    }
   }
 }

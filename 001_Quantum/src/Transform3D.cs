@@ -60,6 +60,23 @@ namespace Quantum {
     }
 
     /// <summary>
+    /// The up (Y) axis rotated with the rotation.
+    /// </summary>
+    public FPVector3 Up => Rotation * FPVector3.Up;
+
+    /// <summary>
+    /// The right (X) axis rotated with the rotation.
+    /// </summary>
+    public FPVector3 Right => Rotation * FPVector3.Right;
+
+    /// <summary>
+    /// Rotates by the euler angles (degrees) around the local axes.
+    /// </summary>
+    public void Rotate(FPVector3 eulerAngles) {
+      Rotation = Rotation * FPQuaternion.Euler(eulerAngles);
+    }
+
+    /// <summary>
     /// Calculates a hash over all public <see cref="Transform3D"/> members.
     /// </summary>
     public override System.Int32 GetHashCode() {
@@ -67,6 +84,12 @@ namespace Quantum {
       hashCode = (hashCode * 31) + Position.GetHashCode();
       hashCode = (hashCode * 31) + Rotation.GetHashCode();
       return hashCode;
+    }
+
+    public static unsafe void Serialize(void* ptr, FrameSerializer serializer) {
+      var p = (Transform3D*)ptr;
+      FPVector3.Serialize(&p->Position, serializer);
+      FPQuaternion.Serialize(&p->Rotation, serializer);
     }
   }
 }

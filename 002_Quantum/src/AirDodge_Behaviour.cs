@@ -53,7 +53,7 @@ namespace Quantum
 #endif
       
       LinecastHitInfo linecast = PhysicsSystem.ComplexLinecast(frame, targetEntityData.Entity, start, end, 
-        start, layerMask, exitCollider: false);
+        start, layerMask, predictThinPlatformCorrection: false);
 
       if (linecast.Hit.HasValue)
       {

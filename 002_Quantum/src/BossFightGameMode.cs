@@ -186,7 +186,7 @@ namespace Quantum
       // Only deal damage if the player does not have any immunity active
       if (EntityUtils.TryGetCombat(frame, entity, out Combat* combat) && EntityUtils.TryGetCombatStamina(frame, entity, out CombatStamina* combatStamina) && combat->HasIntangibility() == false)
       {
-        combatStamina->UpdateStamina(frame, entity, combatStamina->Stamina - this.BlastzoneDamage, refreshUI: true);
+        combatStamina->UpdateStamina(frame, entity, combatStamina->Stamina - this.BlastzoneDamage, true);
       }
 
       // We should only delete entity when the player completely runs out of HP - HP managed in UI

@@ -1,7 +1,6 @@
 namespace Quantum
 {
   using Quantum;
-  using Collections = Quantum.Collections;
 
   /// <summary>
   /// Holds component pointers for one entity so systems look them up once per frame; a pointer

@@ -20,7 +20,7 @@ namespace Quantum {
 			}
 
 			EntityRef campaignModeManagerEntity = frame.Create();
-			frame.Set<CampaignRaceGameModeManager>(campaignModeManagerEntity);
+			frame.Add<CampaignRaceGameModeManager>(campaignModeManagerEntity);
 
 			return TryFindManager(frame, out campaignManager);
 		}

@@ -29,7 +29,7 @@ namespace Quantum {
                 }
 
                 SpeedRunnersSettingsData speedRunnersSettingsData = frame.SimulationConfig.GetSpeedRunnersSettingsData(frame);
-                int layerMask = PhysicsUtils.GetFloorLayerMask(frame, cut: true);
+                int layerMask = PhysicsUtils.GetFloorLayerMask(frame, ignoreThinPlatforms: true);
 
                 FPVector2 aboveWallCheckLinecastStart = MathUtils.LocalToWorldPoint(frame, targetEntityData.Entity, targetEntityData.Transform, speedRunnersSettingsData.AboveWallCheckLinecastStart);
                 FPVector2 aboveWallCheckLinecastEnd = aboveWallCheckLinecastStart + FPVector2.Right * targetEntityData.GameEntity->FacingDirection * speedRunnersSettingsData.AboveWallCheckLinecastDistance;

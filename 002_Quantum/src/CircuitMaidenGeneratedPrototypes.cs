@@ -51,7 +51,7 @@ namespace Quantum {
         Materialize((Quantum.Frame)f, ref component, in context);
         // Returns true only when Set reports the component was newly created; replacing an
         // existing component returns false.
-        return f.Set<ItemAutoTrigger>(entity, component) == SetResult.EntityCreated;
+        return f.Set<ItemAutoTrigger>(entity, component) == SetResult.ComponentAdded;
       }
       public void Materialize(Frame frame, ref global::Quantum.ItemAutoTrigger result, in PrototypeMaterializationContext context) {
         // A map entity id is only meaningful inside the map, so it is resolved to a live EntityRef
@@ -75,7 +75,7 @@ namespace Quantum {
       public override Boolean AddToEntity(Core.FrameBase f, EntityRef entity, in PrototypeMaterializationContext context) {
         ItemBox component = default;
         Materialize((Quantum.Frame)f, ref component, in context);
-        return f.Set<ItemBox>(entity, component) == SetResult.EntityCreated;
+        return f.Set<ItemBox>(entity, component) == SetResult.ComponentAdded;
       }
       public void Materialize(Frame frame, ref global::Quantum.ItemBox result, in PrototypeMaterializationContext context) {
         result.ForcedItem = this.ForcedItem;
@@ -113,7 +113,7 @@ namespace Quantum {
       public override Boolean AddToEntity(Core.FrameBase f, EntityRef entity, in PrototypeMaterializationContext context) {
         Jump component = default;
         Materialize((Quantum.Frame)f, ref component, in context);
-        return f.Set<Jump>(entity, component) == SetResult.EntityCreated;
+        return f.Set<Jump>(entity, component) == SetResult.ComponentAdded;
       }
       public void Materialize(Frame frame, ref global::Quantum.Jump result, in PrototypeMaterializationContext context) {
         result.ActiveJump = this.ActiveJump;
@@ -141,7 +141,7 @@ namespace Quantum {
       public override Boolean AddToEntity(Core.FrameBase f, EntityRef entity, in PrototypeMaterializationContext context) {
         KinematicBody component = default;
         Materialize((Quantum.Frame)f, ref component, in context);
-        return f.Set<KinematicBody>(entity, component) == SetResult.EntityCreated;
+        return f.Set<KinematicBody>(entity, component) == SetResult.ComponentAdded;
       }
       public void Materialize(Frame frame, ref global::Quantum.KinematicBody result, in PrototypeMaterializationContext context) {
         result.Active = this.Active;
@@ -158,7 +158,7 @@ namespace Quantum {
       public override Boolean AddToEntity(Core.FrameBase f, EntityRef entity, in PrototypeMaterializationContext context) {
         Laser component = default;
         Materialize((Quantum.Frame)f, ref component, in context);
-        return f.Set<Laser>(entity, component) == SetResult.EntityCreated;
+        return f.Set<Laser>(entity, component) == SetResult.ComponentAdded;
       }
       public void Materialize(Frame frame, ref global::Quantum.Laser result, in PrototypeMaterializationContext context) {
         result.InitialRotation = this.InitialRotation;
@@ -175,7 +175,7 @@ namespace Quantum {
       public override Boolean AddToEntity(Core.FrameBase f, EntityRef entity, in PrototypeMaterializationContext context) {
         LayoutManager component = default;
         Materialize((Quantum.Frame)f, ref component, in context);
-        return f.Set<LayoutManager>(entity, component) == SetResult.EntityCreated;
+        return f.Set<LayoutManager>(entity, component) == SetResult.ComponentAdded;
       }
       public void Materialize(Frame frame, ref global::Quantum.LayoutManager result, in PrototypeMaterializationContext context) {
         // An empty array leaves the collection as a default handle, so no frame list is allocated;
@@ -205,7 +205,7 @@ namespace Quantum {
       public override Boolean AddToEntity(Core.FrameBase f, EntityRef entity, in PrototypeMaterializationContext context) {
         MatchTimer component = default;
         Materialize((Quantum.Frame)f, ref component, in context);
-        return f.Set<MatchTimer>(entity, component) == SetResult.EntityCreated;
+        return f.Set<MatchTimer>(entity, component) == SetResult.ComponentAdded;
       }
       public void Materialize(Frame frame, ref global::Quantum.MatchTimer result, in PrototypeMaterializationContext context) {
         result.Active = this.Active;
@@ -226,7 +226,7 @@ namespace Quantum {
       public override Boolean AddToEntity(Core.FrameBase f, EntityRef entity, in PrototypeMaterializationContext context) {
         MechanicTutorialGameModeManager component = default;
         Materialize((Quantum.Frame)f, ref component, in context);
-        return f.Set<MechanicTutorialGameModeManager>(entity, component) == SetResult.EntityCreated;
+        return f.Set<MechanicTutorialGameModeManager>(entity, component) == SetResult.ComponentAdded;
       }
       public void Materialize(Frame frame, ref global::Quantum.MechanicTutorialGameModeManager result, in PrototypeMaterializationContext context) {
         // With no goals, Goals stays a default handle and no list is allocated in the frame.
@@ -265,7 +265,7 @@ namespace Quantum {
       public override Boolean AddToEntity(Core.FrameBase f, EntityRef entity, in PrototypeMaterializationContext context) {
         MechanicTutorialGoalTrigger component = default;
         Materialize((Quantum.Frame)f, ref component, in context);
-        return f.Set<MechanicTutorialGoalTrigger>(entity, component) == SetResult.EntityCreated;
+        return f.Set<MechanicTutorialGoalTrigger>(entity, component) == SetResult.ComponentAdded;
       }
       public void Materialize(Frame frame, ref global::Quantum.MechanicTutorialGoalTrigger result, in PrototypeMaterializationContext context) {
         result.GoalID = this.GoalID;
@@ -289,7 +289,7 @@ namespace Quantum {
       public override Boolean AddToEntity(Core.FrameBase f, EntityRef entity, in PrototypeMaterializationContext context) {
         Movable component = default;
         Materialize((Quantum.Frame)f, ref component, in context);
-        return f.Set<Movable>(entity, component) == SetResult.EntityCreated;
+        return f.Set<Movable>(entity, component) == SetResult.ComponentAdded;
       }
       public void Materialize(Frame frame, ref global::Quantum.Movable result, in PrototypeMaterializationContext context) {
         result.PreviousPosition = this.PreviousPosition;
@@ -336,7 +336,7 @@ namespace Quantum {
       public override Boolean AddToEntity(Core.FrameBase f, EntityRef entity, in PrototypeMaterializationContext context) {
         MovesetLimiter component = default;
         Materialize((Quantum.Frame)f, ref component, in context);
-        return f.Set<MovesetLimiter>(entity, component) == SetResult.EntityCreated;
+        return f.Set<MovesetLimiter>(entity, component) == SetResult.ComponentAdded;
       }
       public void Materialize(Frame frame, ref global::Quantum.MovesetLimiter result, in PrototypeMaterializationContext context) {
         // No entries leaves AvailableMoves as a default handle; no dictionary is allocated.
@@ -371,7 +371,7 @@ namespace Quantum {
       public override Boolean AddToEntity(Core.FrameBase f, EntityRef entity, in PrototypeMaterializationContext context) {
         NonDeterministicAnimation component = default;
         Materialize((Quantum.Frame)f, ref component, in context);
-        return f.Set<NonDeterministicAnimation>(entity, component) == SetResult.EntityCreated;
+        return f.Set<NonDeterministicAnimation>(entity, component) == SetResult.ComponentAdded;
       }
       public void Materialize(Frame frame, ref global::Quantum.NonDeterministicAnimation result, in PrototypeMaterializationContext context) {
         // The string is stored in a fixed 128-byte QString; the inspector caps input at 126
@@ -404,7 +404,7 @@ namespace Quantum {
       public override Boolean AddToEntity(Core.FrameBase f, EntityRef entity, in PrototypeMaterializationContext context) {
         ParentObject component = default;
         Materialize((Quantum.Frame)f, ref component, in context);
-        return f.Set<ParentObject>(entity, component) == SetResult.EntityCreated;
+        return f.Set<ParentObject>(entity, component) == SetResult.ComponentAdded;
       }
       public void Materialize(Frame frame, ref global::Quantum.ParentObject result, in PrototypeMaterializationContext context) {
         if (this.ChildEntities.Length == 0) {
@@ -436,7 +436,7 @@ namespace Quantum {
       public override Boolean AddToEntity(Core.FrameBase f, EntityRef entity, in PrototypeMaterializationContext context) {
         PartnersManager component = default;
         Materialize((Quantum.Frame)f, ref component, in context);
-        return f.Set<PartnersManager>(entity, component) == SetResult.EntityCreated;
+        return f.Set<PartnersManager>(entity, component) == SetResult.ComponentAdded;
       }
       public void Materialize(Frame frame, ref global::Quantum.PartnersManager result, in PrototypeMaterializationContext context) {
         // With no character entities, the list handle stays default and nothing is allocated.
@@ -473,7 +473,7 @@ namespace Quantum {
       public override Boolean AddToEntity(Core.FrameBase f, EntityRef entity, in PrototypeMaterializationContext context) {
         PersistentEntity component = default;
         Materialize((Quantum.Frame)f, ref component, in context);
-        return f.Set<PersistentEntity>(entity, component) == SetResult.EntityCreated;
+        return f.Set<PersistentEntity>(entity, component) == SetResult.ComponentAdded;
       }
       public void Materialize(Frame frame, ref global::Quantum.PersistentEntity result, in PrototypeMaterializationContext context) {
       }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Photon.Deterministic;
+using Quantum.Collections;
 
 namespace Quantum {
   /// <summary>

@@ -86,7 +86,7 @@ namespace Quantum {
     public static unsafe void ExecuteSimpleAttack(Frame frame, int attackDataHash, EntityRef instigatorEntity, EntityRef victimEntity) {
       CombatEntity instigator = CombatEntity.Create(frame, instigatorEntity);
       CombatEntity victim = CombatEntity.Create(frame, victimEntity);
-      if (frame.TryFindAsset((AssetRef<CombatData>)instigator.CombatData, out CombatData combatData)
+      if (instigator.CombatData is CombatData combatData
       && combatData.TryGetAttackData(frame, attackDataHash, out AttackData attackData)) {
         CombatSettingsData combatSettingsData = frame.SimulationConfig.GetCombatSettingsData(frame);
         GameEntityType instigatorType = GameEntityType.None;
@@ -95,7 +95,7 @@ namespace Quantum {
         }
         if (CanEntitiesInteract(frame, instigator, victim, out bool hittingOwner, out bool hitFromOwner, out bool sameTeam, out int facingDirection)) {
           HitResult hitResult = new HitResult(instigatorType, instigator, victim, null, null, attackDataHash, hittingOwner, hitFromOwner,
-                                              sameTeam, facingDirection);
+                                              sameTeam, facingDirection, FP._0);
           HitInfo hitInfo = attackData.GenerateHitInfo(frame, combatSettingsData, hitResult);
           // The instigator's OnHit runs before the victim's OnHurt.
           instigator.Combat->OnHit(frame, combatSettingsData, instigator.CombatData, hitInfo);

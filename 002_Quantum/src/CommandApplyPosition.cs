@@ -25,7 +25,7 @@ namespace Quantum
       var v = new FPVector2(Velocity.X, Velocity.Y);
       if (EntityUtils.TryGetTransform(frame, EntityRef, out Transform2D* transform) && transform->Position != p)
       {
-        PhysicsSystem.TeleportEntity(frame, EntityRef, position: p, teleportStates: true);
+        PhysicsSystem.TeleportEntity(frame, EntityRef, p, true);
       }
 
       if (EntityUtils.TryGetPhysicsBody(frame, EntityRef, out PhysicsBody* body))

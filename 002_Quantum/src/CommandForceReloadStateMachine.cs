@@ -1,6 +1,5 @@
 namespace Quantum
 {
-  using Collections = Quantum.Collections;
   using System.Collections.Generic;
   using Photon.Deterministic;
 

@@ -49,7 +49,7 @@ namespace Quantum
       start = linecastOrigin;
       end = new FPVector2(linecastOrigin.X + LinecastLength.GetValue(frame, targetEntityData), linecastOrigin.Y);
       LinecastHitInfo linecast = PhysicsSystem.ComplexLinecast(frame, targetEntityData.Entity, start, end, 
-        linecastOrigin, layerMask, exitCollider: false);
+        linecastOrigin, layerMask, predictThinPlatformCorrection: false);
       
 #if DEBUG
       if (frame.RuntimeConfig.IsEditor)
@@ -74,7 +74,7 @@ namespace Quantum
       {
         end = new FPVector2(linecastOrigin.X - LinecastLength.GetValue(frame, targetEntityData), linecastOrigin.Y);
         linecast = PhysicsSystem.ComplexLinecast(frame, targetEntityData.Entity, start, end, 
-          linecastOrigin, layerMask, exitCollider: false);
+          linecastOrigin, layerMask, predictThinPlatformCorrection: false);
       
 #if DEBUG
         if (frame.RuntimeConfig.IsEditor)

@@ -107,7 +107,7 @@ namespace Quantum
                 }
                 endlessManager->HasDialogue = hasDialogue;
 
-                CampaignUtils.PlayCampaignDialogue(frame, this, hasDialogue, DialogueSpeedModifier);
+                SpeedRunners.Classes.CampaignUtils.PlayCampaignDialogue(frame, this, hasDialogue, DialogueSpeedModifier);
             }
         }
 

@@ -408,7 +408,7 @@ namespace Quantum
 									// Spending removes it from the buffer, so a later check in the
 									// same frame won't see it again.
 									if(InputPrerequisites.Length == 0) {
-										if(a.ActionType == InputBufferActionType.Action) {
+										if(a.ActionType == InputBufferEventChecker.InputActionTypes.Button) {
 											targetEntity.InputBuffer->SpendAction(a.Button, innerBufferIndex);
 										} else {
 											targetEntity.InputBuffer->SpendDirection(a.Direction, innerBufferIndex);
@@ -435,7 +435,7 @@ namespace Quantum
 								// Reached when the loop finishes without returning. This happens
 								// in All mode when every prerequisite matched, and in the other
 								// modes when none did. The main input is spent either way.
-								if (a.ActionType == InputBufferActionType.Action) {
+								if (a.ActionType == InputBufferEventChecker.InputActionTypes.Button) {
 									targetEntity.InputBuffer->SpendAction(a.Button, innerBufferIndex);
 								} else {
 									targetEntity.InputBuffer->SpendDirection(a.Direction, innerBufferIndex);

@@ -72,7 +72,6 @@ namespace Quantum {
       FramePrinter.EnsurePrimitiveNotStripped<HitBoxType>();
       FramePrinter.EnsurePrimitiveNotStripped<HitType>();
       FramePrinter.EnsurePrimitiveNotStripped<InitialWaitTimerState>();
-      FramePrinter.EnsurePrimitiveNotStripped<InputButtons>();
       FramePrinter.EnsurePrimitiveNotStripped<InputDirection>();
       FramePrinter.EnsurePrimitiveNotStripped<InputFlag>();
       FramePrinter.EnsurePrimitiveNotStripped<ItemButtonUseMode>();

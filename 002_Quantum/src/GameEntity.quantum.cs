@@ -168,7 +168,7 @@ namespace Quantum {
     /// Sets defaults for a fresh entity: visible, facing right (+1), no rotation, unit scale. The
     /// pivot comes from the data asset, and ID is the hash of the entity name.
     /// </summary>
-    public void Initialize(GameEntityData gameEntityData, EntityRef entity, GameEntityType entityType, SpeedRunnersEditor.HashString entityName) {
+    public void Initialize(GameEntityData gameEntityData, EntityRef entity, GameEntityType entityType, HashString entityName) {
       EntityType = entityType;
       ID = entityName.Hash;
       Entity = entity;

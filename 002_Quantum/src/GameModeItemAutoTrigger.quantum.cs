@@ -5,7 +5,6 @@ namespace Quantum {
   using Photon.Deterministic;
   using System;
   using System.Collections.Generic;
-  using SpeedRunnersEditor;
 
   [StructLayout(LayoutKind.Explicit)]
   public struct GameModeItemAutoTrigger : Quantum.IComponent {

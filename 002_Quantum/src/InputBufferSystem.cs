@@ -1,4 +1,5 @@
 namespace Quantum {
+  using Photon.Deterministic;
   public unsafe class InputBufferSystem : SystemMainThread {
     public override void Update(Frame frame) {
       if (Utils.SystemsEnabled(frame) == false) {

@@ -10,8 +10,8 @@ namespace Quantum
   [System.Serializable]
   public unsafe class JumpAnticipation_Behaviour : StateBehaviour
   {
-    public ChangeStateEvent JumpState = new ChangeStateEvent("Ground Jump", default);
-    public ChangeStateEvent JumpBackState = new ChangeStateEvent("Ground Jump Back", default);
+    public ChangeStateEvent JumpState = new ChangeStateEvent(new HashString("Ground Jump"), default);
+    public ChangeStateEvent JumpBackState = new ChangeStateEvent(new HashString("Ground Jump Back"), default);
     public InputFlag JumpButton;
 
     protected override void OnEnter(Frame frame, CachedEntityData stateMachineOwner, CachedEntityData targetEntityData)

@@ -34,7 +34,7 @@ namespace Quantum
             if (EntityUtils.TryGetLaser(frame, targetEntityData.Entity, out var laser))
             {
                 // CCW maps to -1, so the angle decreases each frame for that direction.
-                int rotationDir = laser->RotationDirection == RotationDirection.CCW ? -1 : 1;
+                int rotationDir = laser->RotationDirection == LaserDirection.Left ? -1 : 1;
                 // RotationSpeed is multiplied by frame time and added to a radian angle, e.g. 57 *
                 // 1/60 adds about 0.95 per frame.
                 targetEntityData.GameEntity->Rotation = MathUtils.NormalizedAngle(targetEntityData.GameEntity->Rotation + rotationDir * RotationSpeed * GameTimeManager.DeltaTime(frame));

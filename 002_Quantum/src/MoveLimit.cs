@@ -7,7 +7,6 @@ namespace Quantum {
   using Quantum.Inspector;
   using Photon.Analyzer;
   using Quantum.Core;
-  using StableHash;
   /// <summary>
   /// Use limit for a move; UsesAvailable counts down from MaxUses at runtime.
   /// </summary>

@@ -829,7 +829,7 @@ namespace Quantum
         // position and the snap point. This lets it find the floor or ledge height anywhere in
         // that span.
         var linecastStart = linecastEnd - new FPVector2(0, FPMath.Abs(currentPosition.Y - this.InitialWallSnapPoint.Y));
-        var linecast = PhysicsSystem.ComplexLinecast(frame, this.Entity, linecastEnd, linecastStart, linecastEnd, mask, fromMaster: false);
+        var linecast = PhysicsSystem.ComplexLinecast(frame, this.Entity, linecastEnd, linecastStart, linecastEnd, mask, predictThinPlatformCorrection: false);
 
         if (linecast.Hit.HasValue)
         {
@@ -1024,7 +1024,7 @@ namespace Quantum
         {
           // FloorRotationSpeed is a rate per unit of time, so it is multiplied by the frame's
           // delta time.
-          gameEntity->RootRotation = MathUtils.MoveTowardsAngle(gameEntity->RootRotation, angle, this.RuntimePhysics.FloorRotationSpeed * frame.DeltaTime());
+          gameEntity->RootRotation = MathUtils.MoveTowardsAngle(gameEntity->RootRotation, angle, this.RuntimePhysics.FloorRotationSpeed * frame.DeltaTime);
         }
       }
       else

@@ -102,7 +102,7 @@ namespace Quantum
   /// </summary>
   public enum PhysicsColliderVariable
   {
-    Active,
+    Enabled,
   }
 
   public enum KinematicBodyVariable

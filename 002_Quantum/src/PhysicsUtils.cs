@@ -223,7 +223,7 @@ namespace Quantum
 
         public static unsafe bool TryGetPhysicsMaterial(Frame frame, EntityRef entity, out AssetRefPhysicsMaterial physicsMaterial)
         {
-            physicsMaterial = null;
+            physicsMaterial = default;
             if (EntityUtils.TryGetPhysicsCollider(frame, entity, out PhysicsCollider2D* physicsCollider))
             {
                 physicsMaterial = physicsCollider->Material;
@@ -308,10 +308,10 @@ namespace Quantum
         {
             switch (combineFunction)
             {
-                case PhysicsCombineFunction.Maximum:
+                case PhysicsCombineFunction.Max:
                     return FPMath.Max(physicsValueA, physicsValueB);
 
-                case PhysicsCombineFunction.Minimum:
+                case PhysicsCombineFunction.Min:
                     return FPMath.Min(physicsValueA, physicsValueB);
 
                 case PhysicsCombineFunction.Average:

@@ -387,6 +387,8 @@ namespace Quantum {
     public const Int32 SIZE = 8;
     public const Int32 ALIGNMENT = 8;
     [System.Runtime.InteropServices.FieldOffset(0)] public AssetGuid Id;
+    public static Boolean operator ==(AssetRefStateMachineData a, AssetRefStateMachineData b) => a.Id == b.Id;
+    public static Boolean operator !=(AssetRefStateMachineData a, AssetRefStateMachineData b) => a.Id != b.Id;
     public override String ToString() {
       return AssetRef.ToString(Id);
     }
@@ -421,6 +423,9 @@ namespace Quantum {
     public const Int32 SIZE = 8;
     public const Int32 ALIGNMENT = 8;
     [System.Runtime.InteropServices.FieldOffset(0)] public AssetGuid Id;
+    public static implicit operator AssetRefStatusEffectBase(StatusEffectBase value) {
+      return value == null ? default(AssetRefStatusEffectBase) : new AssetRefStatusEffectBase { Id = value.Guid };
+    }
     public override String ToString() {
       return AssetRef.ToString(Id);
     }

@@ -399,6 +399,9 @@ namespace Quantum {
       return QString.CompareOrdinal(ref this, str.Bytes, str.ByteCount) == 0;
     }
 
+    /// The number of UTF16 characters.
+    public Int32 Length => ByteCount / sizeof(char);
+
     public static void Serialize(void* ptr, FrameSerializer serializer) {
       serializer.Stream.SerializeBuffer((Byte*)ptr, sizeof(QString64));
     }

@@ -168,6 +168,13 @@ namespace Quantum {
     TakingHit,
   }
 
+  public enum TransformVariable : int {
+    PositionX,
+    PositionY,
+    Rotation,
+    RotationDegrees,
+  }
+
   public enum TriggerVariable : int {
     Trigger_Active,
   }

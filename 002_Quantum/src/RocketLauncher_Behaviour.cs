@@ -104,7 +104,7 @@ namespace Quantum
           GameEntityData rocketEntityData;
           if (frame.TryFindAsset(RocketGameEntity, out rocketEntityData))
           {
-            var rocket = SpawnUtils.SpawnEntity(frame, rocketEntityData, targetEntityData.GameEntity, SpawnPosition);
+            var rocket = SpawnUtils.SpawnEntity(frame, rocketEntityData, targetEntityData.GameEntity, SpawnPosition, true, 0);
             Rocket* rocketData;
             if (EntityUtils.TryGetRocket(frame, rocket, out rocketData))
             {

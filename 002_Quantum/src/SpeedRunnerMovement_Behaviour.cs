@@ -296,7 +296,7 @@ namespace Quantum
                     // exactly onto the step target.
                     if (!frameCountIsFinished)
                     {
-                        PhysicsSystem.TeleportEntity(frame, targetEntityData.Entity, speedRunnerCharacter->SteppingTargetPosition, forceIntegrateTransform: true);
+                        PhysicsSystem.TeleportEntity(frame, targetEntityData.Entity, speedRunnerCharacter->SteppingTargetPosition, true);
                     }
 
                     // Leaves the ledge with a fixed 5-unit forward speed and no vertical speed.
@@ -322,7 +322,7 @@ namespace Quantum
                 {
                     if (speedRunnerCharacter->IsBoostActive == false)
                     {
-                        frame.Events.PlaySFX(speedRunnersSettingsData.BoostSFX_ID, targetEntityData.Transform->Position, looped: true, followEntity: targetEntityData.Entity);
+                        frame.Events.PlaySFX(speedRunnersSettingsData.BoostSFX_ID, targetEntityData.Transform->Position, UpdateSoundPosition: true, EntityRef: targetEntityData.Entity);
                     }
 
                     speedRunnerCharacter->AddBoost(frame, -speedRunnersSettingsData.BoostDepletionRate * delta);

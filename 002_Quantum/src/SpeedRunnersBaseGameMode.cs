@@ -589,7 +589,7 @@ namespace Quantum
             FPVector2 playerEndPoint = centerSpawnPoint - new FPVector2(0, 10);
             
             // One-way platforms are left out so the spawn lands on solid floor only.
-            int layerMask = PhysicsUtils.GetFloorLayerMask(frame, addOneWayPlatforms: false);
+            int layerMask = PhysicsUtils.GetFloorLayerMask(frame, ignoreThinPlatforms: true);
             LinecastHitInfo hitInfo = PhysicsSystem.ComplexLinecast(frame, EntityRef.None, centerSpawnPoint, playerEndPoint, centerSpawnPoint, layerMask, false);
             if (hitInfo.Hit.HasValue)
             {

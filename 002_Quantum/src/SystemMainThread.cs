@@ -33,7 +33,7 @@ public abstract class SystemMainThread : SystemBase
 	private unsafe void TaskCallback(FrameThreadSafe frame, int start, int count, void* arg)
 	{
 		Update((Frame)(FrameBase)frame);
-		if (((FrameBase)frame).CommitCommandsMode == CommitCommandsModes.NextTask)
+		if (((FrameBase)frame).CommitCommandsMode == CommitCommandsModes.InBetweenSystems)
 		{
 			((FrameBase)frame).Unsafe.CommitAllCommands();
 		}

@@ -264,7 +264,6 @@ namespace Quantum {
       Register(typeof(InitialWaitTimerState), 4);
       Register(typeof(Input), 8);
       Register(typeof(InputBuffer), 2072);
-      Register(typeof(InputButtons), 4);
       Register(typeof(InputDirection), 4);
       Register(typeof(InputFlag), 4);
       Register(typeof(InputTimer), 8);
@@ -345,7 +344,6 @@ namespace Quantum {
       Register(typeof(RoomMember), 8);
       Register(typeof(RunningDirection), 4);
       Register(typeof(RuntimeECBOffset), 16);
-      Register(typeof(RuntimeEscapeRoomGoal), 8);
       Register(typeof(RuntimeGameSpeedModifier), 24);
       Register(typeof(RuntimeMechanicTutorialGoal), 8);
       Register(typeof(RuntimePhysics), 240);

@@ -1,6 +1,6 @@
 namespace Quantum.Collections {
   /// <summary>
-  /// Collection helpers; the generated code imports it with <c>using static</c>.
+  /// Collection helpers the generated code imports with <c>using static</c>; none of them is called yet.
   /// </summary>
   public static class QuantumCollectionUtils {
   }

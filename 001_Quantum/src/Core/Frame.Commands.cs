@@ -75,6 +75,25 @@ namespace Quantum.Core {
       return cullingSuccess || IsCulled(entity) == false;
     }
 
+    /// <summary>
+    /// Creates an entity from the prototype asset the reference points at.
+    /// </summary>
+    public EntityRef Create(AssetRefEntityPrototype prototype) {
+      return Create(FindAsset<EntityPrototype>(prototype.Id));
+    }
+
+    /// <summary>
+    /// Fills result (cleared first) with every existing entity, in slot order.
+    /// </summary>
+    public void GetAllEntityRefs(System.Collections.Generic.List<EntityRef> result) {
+      result.Clear();
+      for (Int32 i = 0; i < _usedCount; ++i) {
+        if ((_info[i].Ref.Version & EntityInfo.ACTIVE_BIT) != 0) {
+          result.Add(_info[i].Ref);
+        }
+      }
+    }
+
     public T Get<T>(EntityRef entityRef) where T : unmanaged, IComponent {
       return *GetPointer<T>(entityRef);
     }

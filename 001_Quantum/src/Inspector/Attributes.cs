@@ -24,6 +24,8 @@ namespace Quantum.Inspector {
       this.MinLength = minLength;
       this.MaxLength = maxLength;
     }
+    public ArrayLengthAttribute(int length) : this(length, length) {
+    }
   }
 
   /// <summary>
@@ -64,11 +66,19 @@ namespace Quantum.Inspector {
     /// mismatch makes it read-only instead of hiding it.
     /// </summary>
     public DrawIfAttribute(string fieldName, long value,
-      DrawIfCompareOperator compare = DrawIfCompareOperator.Equal, DrawIfHideType hide = DrawIfHideType.ReadOnly) : base() {
+      DrawIfCompareOperator compareOperator = DrawIfCompareOperator.Equal, DrawIfHideType hideType = DrawIfHideType.ReadOnly) : base() {
       FieldName = fieldName;
       Value = value;
-      Hide = hide;
-      Compare = compare;
+      Hide = hideType;
+      Compare = compareOperator;
+    }
+
+    /// <summary>
+    /// A bool field is compared as 0 or 1.
+    /// </summary>
+    public DrawIfAttribute(string fieldName, bool value,
+      DrawIfCompareOperator compareOperator = DrawIfCompareOperator.Equal, DrawIfHideType drawHideType = DrawIfHideType.ReadOnly)
+      : this(fieldName, value ? 1L : 0L, compareOperator, drawHideType) {
     }
   }
 

@@ -4,7 +4,9 @@ namespace Quantum.Inspector {
   /// </summary>
   public enum DrawIfHideType {
     ReadOnly = 2,
-    Hide = 3
+    Hide = 3,
+    DontDraw = 4,
+    Inline = 5
   }
 
   public enum DrawIfCompareOperator {

@@ -160,8 +160,8 @@ namespace Quantum.Prototypes {
         }
 
         joint = Physics2D.SpringJoint.CreateJoint(
-          stiffness: stiffness,
-          damping: damping,
+          spring: stiffness,
+          damper: damping,
           distance: Distance,
           connectedEntity: connectedEntityRef,
           anchor: Anchor,

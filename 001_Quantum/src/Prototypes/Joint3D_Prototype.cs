@@ -144,8 +144,8 @@ namespace Quantum.Prototypes {
         }
 
         joint = Physics3D.SpringJoint3D.CreateJoint(
-          stiffness: stiffness,
-          damping: damping,
+          spring: stiffness,
+          damper: damping,
           distance: Distance,
           connectedEntity: connectedEntityRef,
           anchor: Anchor,

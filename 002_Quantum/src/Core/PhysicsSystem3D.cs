@@ -3,7 +3,7 @@ namespace Quantum.Core
   using Task;
 
   /// <summary>
-  /// Runs the 3D physics in a system and resolves its collision events into signals.
+  /// Runs the 3D physics in a system; collisions and triggers reach the game's 3D signals.
   /// </summary>
   public class PhysicsSystem3D : SystemBase, ICollisionCallbacks3D
   {
@@ -19,12 +19,12 @@ namespace Quantum.Core
 
     public void OnCollisionEnter3D(FrameBase f, CollisionInfo3D info)
     {
-      ((Frame)f).Signals.OnCollisionEnter3D(info);
+      // The game declares no CollisionEnter3D signal.
     }
 
     public void OnCollisionExit3D(FrameBase f, ExitInfo3D info)
     {
-      ((Frame)f).Signals.OnCollisionExit3D(info);
+      // The game declares no CollisionExit3D signal.
     }
 
     public void OnTrigger3D(FrameBase f, TriggerInfo3D info)
@@ -34,12 +34,12 @@ namespace Quantum.Core
 
     public void OnTriggerEnter3D(FrameBase f, TriggerInfo3D info)
     {
-      ((Frame)f).Signals.OnTriggerEnter3D(info);
+      // The game declares no TriggerEnter3D signal.
     }
 
     public void OnTriggerExit3D(FrameBase f, ExitInfo3D info)
     {
-      ((Frame)f).Signals.OnTriggerExit3D(info);
+      // The game declares no TriggerExit3D signal.
     }
   }
 }

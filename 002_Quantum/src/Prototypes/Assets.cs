@@ -125,6 +125,14 @@ namespace Quantum.Prototypes {
     public InputTimer_Prototype[] InputButtonTimers = new InputTimer_Prototype[6];
     [ArrayLength(4)]
     public InputTimer_Prototype[] InputDirectionTimers = new InputTimer_Prototype[4];
+    public unsafe void Materialize(Frame frame, ref ButtonTimersContainer result, in PrototypeMaterializationContext context) {
+      for (Int32 i = 0; i < InputButtonTimers.Length; ++i) {
+        InputButtonTimers[i]?.Materialize(frame, ref *result.InputButtonTimers.GetPointer(i), in context);
+      }
+      for (Int32 i = 0; i < InputDirectionTimers.Length; ++i) {
+        InputDirectionTimers[i]?.Materialize(frame, ref *result.InputDirectionTimers.GetPointer(i), in context);
+      }
+    }
   }
 }
 namespace Quantum.Prototypes {
@@ -212,7 +220,7 @@ namespace Quantum.Prototypes {
       } else {
         // The list is allocated on the frame heap with capacity equal to the editor array length;
         // each materialization of this prototype allocates a new list owned by this component.
-        var list = frame.AllocateList(out result.ViewerIndexes, ViewerIndexes.Length);
+        var list = frame.AllocateList(out Quantum.Collections.QListPtr<Int32> __ViewerIndexes, ViewerIndexes.Length); result.ViewerIndexes = __ViewerIndexes;
         for (int i = 0; i < ViewerIndexes.Length; ++i) {
           var element = (Int32)default;
           // Each editor index is copied as a plain integer with no range check against the number
@@ -331,7 +339,7 @@ namespace Quantum.Prototypes {
       } else {
         // Checkpoint order is kept as entered in the editor, since each map entity is resolved and
         // appended in array order.
-        var list = frame.AllocateList(out result.CheckpointList, CheckpointList.Length);
+        var list = frame.AllocateList(out Quantum.Collections.QListPtr<EntityRef> __CheckpointList, CheckpointList.Length); result.CheckpointList = __CheckpointList;
         for (int i = 0; i < CheckpointList.Length; ++i) {
           var element = (EntityRef)default;
           // Each MapEntityId is resolved through the materialization context into the EntityRef of
@@ -353,7 +361,7 @@ namespace Quantum.Prototypes {
       if (Ranking.Length == 0) {
         result.Ranking = default;
       } else {
-        var list = frame.AllocateList(out result.Ranking, Ranking.Length);
+        var list = frame.AllocateList(out Quantum.Collections.QListPtr<EntityRef> __Ranking, Ranking.Length); result.Ranking = __Ranking;
         for (int i = 0; i < Ranking.Length; ++i) {
           var element = (EntityRef)default;
           PrototypeValidator.FindMapEntity(this.Ranking[i], in context, out element);
@@ -456,7 +464,7 @@ namespace Quantum.Prototypes {
       } else {
         // SpawnAreasUsed becomes a hash set, so duplicate indexes entered in the editor collapse
         // into one entry; for example, an array of 2, 2, 5 yields a set of two elements.
-        var list = frame.AllocateHashSet(out result.SpawnAreasUsed, SpawnAreasUsed.Length);
+        var list = frame.AllocateHashSet(out Quantum.Collections.QHashSetPtr<int> __SpawnAreasUsed, SpawnAreasUsed.Length); result.SpawnAreasUsed = __SpawnAreasUsed;
         for (int i = 0; i < SpawnAreasUsed.Length; ++i) {
           var element = (Int32)default;
           element = (Int32)this.SpawnAreasUsed[i];

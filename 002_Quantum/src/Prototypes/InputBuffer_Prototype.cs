@@ -43,14 +43,27 @@ namespace Quantum.Prototypes {
     public AssetRefInputCheck_Behaviour CurrentInputCheckbehaviour;
     [Inspector.HideInInspector]
     public ButtonTimersContainer_Prototype ButtonTimersContainer;
-    /// <summary>
-    /// Materialize is not in this file. The class is partial, so the method comes from the other
-    /// part of the class.
-    /// </summary>
     public override Boolean AddToEntity(FrameBase f, EntityRef entity, in PrototypeMaterializationContext context) {
       var instance = new InputBuffer();
       Materialize((Frame)f, ref instance, in context);
       return f.Set(entity, instance) == SetResult.ComponentAdded;
+    }
+    public void Materialize(Frame frame, ref InputBuffer result, in PrototypeMaterializationContext context) {
+      PrototypeValidator.FindMapEntity(Entity, context, out result.Entity);
+      result.Active = Active;
+      result.LastHistoryElementIndex = LastHistoryElementIndex;
+      for (Int32 i = 0; i < BufferHistory.Length; ++i) {
+        BufferHistory[i]?.Materialize(frame, ref *result.BufferHistory.GetPointer(i), in context);
+      }
+      result.BufferHistorySize = BufferHistorySize;
+      result.PreviousInput = PreviousInput;
+      result.PreviousLeftStickX = PreviousLeftStickX;
+      result.PreviousLeftStickY = PreviousLeftStickY;
+      result.CurrentInput = CurrentInput;
+      result.CurrentLeftStickX = CurrentLeftStickX;
+      result.CurrentLeftStickY = CurrentLeftStickY;
+      result.CurrentInputCheckbehaviour = CurrentInputCheckbehaviour;
+      ButtonTimersContainer?.Materialize(frame, ref result.ButtonTimersContainer, in context);
     }
     public override void Dispatch(ComponentPrototypeVisitorBase visitor) {
       ((ComponentPrototypeVisitor)visitor).Visit(this);

@@ -655,7 +655,7 @@ namespace Quantum.Prototypes
         // The list is allocated on the frame with capacity equal to the template length, so it
         // lives in deterministic frame memory and each entity that gets this component receives
         // its own list rather than sharing one.
-        var __list = frame.AllocateList(out result.ActionData, this.ActionData.Length);
+        var __list = frame.AllocateList(out Quantum.Collections.QListPtr<ActionData> __ActionData, this.ActionData.Length); result.ActionData = __ActionData;
         for (int i = 0; i < this.ActionData.Length; ++i)
         {
           // Each element starts from default so that fields the element template does not set are

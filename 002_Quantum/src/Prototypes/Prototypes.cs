@@ -68,7 +68,7 @@ namespace Quantum.Prototypes {
       result.EdgeSide = (Quantum.EdgeSide)this.EdgeSide;
       // GrabbedEntity is hidden from the inspector, so it normally stays unset in authored data;
       // FindMapEntity resolves it against the entities of the loading map through the context.
-      PrototypeValidator.FindMapEntity(this.GrabbedEntity, context, ref result.GrabbedEntity);
+      PrototypeValidator.FindMapEntity(this.GrabbedEntity, context, out result.GrabbedEntity);
     }
     public override void Dispatch(ComponentPrototypeVisitorBase visitor) {
       ((ComponentPrototypeVisitor)(Object)visitor).Visit(this);
@@ -84,7 +84,7 @@ namespace Quantum.Prototypes {
     public void Materialize(Frame frame, ref Quantum.StageEntity result, in PrototypeMaterializationContext context) {
       // Map entity ids only resolve inside the map being loaded, so this struct must be
       // materialized with that map's context.
-      PrototypeValidator.FindMapEntity(this.Entity, context, ref result.Entity);
+      PrototypeValidator.FindMapEntity(this.Entity, context, out result.Entity);
       // 128 here matches the QString128 target; the inspector caps the designer string at 126
       // bytes, two under this limit.
       PrototypeValidator.AssignQString(this.Id, 128, context, ref result.Id);
@@ -134,7 +134,7 @@ namespace Quantum.Prototypes {
       } else {
         // Capacity is sized to the prototype array so the Add loop below fills it without growing;
         // element order matches the designer order.
-        QList< Quantum.SFXToExecute > list = frame.AllocateList(out result.EventIDList, this.EventIDList.Length);
+        QList< Quantum.SFXToExecute > list = frame.AllocateList(out QListPtr<SFXToExecute> __EventIDList, this.EventIDList.Length); result.EventIDList = __EventIDList;
         for (Int32 i = 0; i < this.EventIDList.Length; ++i) {
           Quantum.SFXToExecute map = default;
           this.EventIDList[i].Materialize(frame, ref map, context);
@@ -230,13 +230,13 @@ namespace Quantum.Prototypes {
       // The byte limit passed here must match the QString size of the target field; the inspector
       // attribute allows two fewer bytes than this figure.
       PrototypeValidator.AssignQString(this.CurrentStateName, 64, context, ref result.CurrentStateName);
-      PrototypeValidator.FindMapEntity(this.Entity, context, ref result.Entity);
+      PrototypeValidator.FindMapEntity(this.Entity, context, out result.Entity);
       if (this.ExecutedBehaviours.Length == 0) {
         result.ExecutedBehaviours = default;
       } else {
         // Duplicate GUIDs in the designer array collapse into one entry here, so the set can end
         // up smaller than the capacity it was allocated with.
-        QHashSet< Quantum.AssetGuid > set = frame.AllocateHashSet(out result.ExecutedBehaviours, (Int32)(this.ExecutedBehaviours.Length));
+        QHashSet< Quantum.AssetGuid > set = frame.AllocateHashSet(out QHashSetPtr<AssetGuid> __ExecutedBehaviours, (Int32)(this.ExecutedBehaviours.Length)); result.ExecutedBehaviours = __ExecutedBehaviours;
         for (Int32 i = 0; i < this.ExecutedBehaviours.Length; ++i) {
           Quantum.AssetGuid map = default;
           map = this.ExecutedBehaviours[i];
@@ -246,7 +246,7 @@ namespace Quantum.Prototypes {
       if (this.FinishedBehaviours.Length == 0) {
         result.FinishedBehaviours = default;
       } else {
-        QHashSet< Quantum.AssetGuid > set = frame.AllocateHashSet(out result.FinishedBehaviours, (Int32)(this.FinishedBehaviours.Length));
+        QHashSet< Quantum.AssetGuid > set = frame.AllocateHashSet(out QHashSetPtr<AssetGuid> __FinishedBehaviours, (Int32)(this.FinishedBehaviours.Length)); result.FinishedBehaviours = __FinishedBehaviours;
         for (Int32 i = 0; i < this.FinishedBehaviours.Length; ++i) {
           Quantum.AssetGuid map = default;
           map = this.FinishedBehaviours[i];
@@ -260,7 +260,7 @@ namespace Quantum.Prototypes {
       if (this.ScheduledBehaviours.Length == 0) {
         result.ScheduledBehaviours = default;
       } else {
-        QList< Quantum.ScheduledBehaviour > list = frame.AllocateList(out result.ScheduledBehaviours, (Int32)(this.ScheduledBehaviours.Length));
+        QList< Quantum.ScheduledBehaviour > list = frame.AllocateList(out QListPtr<ScheduledBehaviour> __ScheduledBehaviours, (Int32)(this.ScheduledBehaviours.Length)); result.ScheduledBehaviours = __ScheduledBehaviours;
         for (Int32 i = 0; i < this.ScheduledBehaviours.Length; ++i) {
           Quantum.ScheduledBehaviour map = default;
           this.ScheduledBehaviours[i].Materialize(frame, ref map, context);
@@ -278,7 +278,7 @@ namespace Quantum.Prototypes {
       if (this.UpdateExtraGroups.Length == 0) {
         result.UpdateExtraGroups = default;
       } else {
-        QList< Int32 > list = frame.AllocateList(out result.UpdateExtraGroups, (Int32)(this.UpdateExtraGroups.Length));
+        QList< Int32 > list = frame.AllocateList(out QListPtr<Int32> __UpdateExtraGroups, (Int32)(this.UpdateExtraGroups.Length)); result.UpdateExtraGroups = __UpdateExtraGroups;
         for (Int32 i = 0; i < this.UpdateExtraGroups.Length; ++i) {
           Int32 map = default;
           map = this.UpdateExtraGroups[i];
@@ -290,7 +290,7 @@ namespace Quantum.Prototypes {
       } else {
         // The dictionary is sized to the entry count; duplicate keys that are rejected leave it
         // with fewer entries than that capacity.
-        QDictionary< Quantum.QString128, Photon.Deterministic.FP > dictionary = frame.AllocateDictionary(out result.Values, (Int32)(this.Values.Length));
+        QDictionary< Quantum.QString128, Photon.Deterministic.FP > dictionary = frame.AllocateDictionary(out QDictionaryPtr<QString128, FP> __Values, (Int32)(this.Values.Length)); result.Values = __Values;
         for (Int32 i = 0; i < this.Values.Length; ++i) {
           Quantum.QString128 key = default;
           Photon.Deterministic.FP value = default;
@@ -394,7 +394,7 @@ namespace Quantum.Prototypes {
       if (this.ActiveStatusEffects.Length == 0) {
         result.ActiveStatusEffects = default;
       } else {
-        QList< Quantum.RuntimeStatusEffect > list = frame.AllocateList(out result.ActiveStatusEffects, this.ActiveStatusEffects.Length);
+        QList< Quantum.RuntimeStatusEffect > list = frame.AllocateList(out QListPtr<RuntimeStatusEffect> __ActiveStatusEffects, this.ActiveStatusEffects.Length); result.ActiveStatusEffects = __ActiveStatusEffects;
         for (Int32 i = 0; i < this.ActiveStatusEffects.Length; ++i) {
           Quantum.RuntimeStatusEffect map = default;
           this.ActiveStatusEffects[i].Materialize(frame, ref map, context);
@@ -403,7 +403,7 @@ namespace Quantum.Prototypes {
       }
       // The owning entity is resolved after the effect list is built; neither step reads the
       // other, so the order is free.
-      PrototypeValidator.FindMapEntity(this.Entity, context, ref result.Entity);
+      PrototypeValidator.FindMapEntity(this.Entity, context, out result.Entity);
     }
     public override void Dispatch(ComponentPrototypeVisitorBase visitor) {
       ((ComponentPrototypeVisitor)(Object)visitor).Visit(this);
@@ -437,7 +437,7 @@ namespace Quantum.Prototypes {
       if (this.DamageModifiers.Length == 0) {
         result.DamageModifiers = default;
       } else {
-        QList< Quantum.StatusEffectAttributeModifier > list = frame.AllocateList(out result.DamageModifiers, this.DamageModifiers.Length);
+        QList< Quantum.StatusEffectAttributeModifier > list = frame.AllocateList(out QListPtr<StatusEffectAttributeModifier> __DamageModifiers, this.DamageModifiers.Length); result.DamageModifiers = __DamageModifiers;
         for (Int32 i = 0; i < this.DamageModifiers.Length; ++i) {
           Quantum.StatusEffectAttributeModifier map = default;
           // Modifiers keep designer order in the list, which matters if operations are applied in
@@ -446,12 +446,12 @@ namespace Quantum.Prototypes {
           list.Add(map);
         }
       }
-      PrototypeValidator.FindMapEntity(this.Entity, context, ref result.Entity);
+      PrototypeValidator.FindMapEntity(this.Entity, context, out result.Entity);
       this.KnockbackAttribute.Materialize(frame, ref result.KnockbackAttribute, context);
       if (this.KnockbackModifiers.Length == 0) {
         result.KnockbackModifiers = default;
       } else {
-        QList< Quantum.StatusEffectAttributeModifier > list = frame.AllocateList(out result.KnockbackModifiers, this.KnockbackModifiers.Length);
+        QList< Quantum.StatusEffectAttributeModifier > list = frame.AllocateList(out QListPtr<StatusEffectAttributeModifier> __KnockbackModifiers, this.KnockbackModifiers.Length); result.KnockbackModifiers = __KnockbackModifiers;
         for (Int32 i = 0; i < this.KnockbackModifiers.Length; ++i) {
           Quantum.StatusEffectAttributeModifier map = default;
           this.KnockbackModifiers[i].Materialize(frame, ref map, context);
@@ -463,7 +463,7 @@ namespace Quantum.Prototypes {
       if (this.ScaleModifiers.Length == 0) {
         result.ScaleModifiers = default;
       } else {
-        QList< Quantum.StatusEffectAttributeModifier > list = frame.AllocateList(out result.ScaleModifiers, this.ScaleModifiers.Length);
+        QList< Quantum.StatusEffectAttributeModifier > list = frame.AllocateList(out QListPtr<StatusEffectAttributeModifier> __ScaleModifiers, this.ScaleModifiers.Length); result.ScaleModifiers = __ScaleModifiers;
         for (Int32 i = 0; i < this.ScaleModifiers.Length; ++i) {
           Quantum.StatusEffectAttributeModifier map = default;
           this.ScaleModifiers[i].Materialize(frame, ref map, context);
@@ -500,7 +500,7 @@ namespace Quantum.Prototypes {
     public void Materialize(Frame frame, ref Quantum.StellarCharacter result, in PrototypeMaterializationContext context) {
       result.Active = this.Active;
       result.CharacterID = this.CharacterID;
-      PrototypeValidator.FindMapEntity(this.Entity, context, ref result.Entity);
+      PrototypeValidator.FindMapEntity(this.Entity, context, out result.Entity);
       // Nickname is stored as UTF-8 while PlayerID below is stored as Unicode, so the same 64 byte
       // limit holds a different number of characters for each.
       PrototypeValidator.AssignQStringUtf8(this.Nickname, 64, context, ref result.Nickname);
@@ -530,7 +530,7 @@ namespace Quantum.Prototypes {
     public void Materialize(Frame frame, ref Quantum.StellarNPC result, in PrototypeMaterializationContext context) {
       result.Active = this.Active;
       result.Difficulty = this.Difficulty;
-      PrototypeValidator.FindMapEntity(this.Entity, context, ref result.Entity);
+      PrototypeValidator.FindMapEntity(this.Entity, context, out result.Entity);
     }
     public override void Dispatch(ComponentPrototypeVisitorBase visitor) {
       ((ComponentPrototypeVisitor)(Object)visitor).Visit(this);
@@ -549,7 +549,7 @@ namespace Quantum.Prototypes {
     public void Materialize(Frame frame, ref Quantum.SuperBoostVolume result, in PrototypeMaterializationContext context) {
       // As with the other enum casts, Direction keeps its numeric value across the conversion.
       result.Direction = (Quantum.SuperBoostDirection)this.Direction;
-      PrototypeValidator.FindMapEntity(this.Entity, context, ref result.Entity);
+      PrototypeValidator.FindMapEntity(this.Entity, context, out result.Entity);
     }
     public override void Dispatch(ComponentPrototypeVisitorBase visitor) {
       ((ComponentPrototypeVisitor)(Object)visitor).Visit(this);

@@ -53,7 +53,7 @@ namespace Quantum.Prototypes {
       if (this.PolygonVertices.Length > 0) {
         // Frame-allocated list sized to the vertex count. Vertex order is kept, which matters for
         // polygon winding.
-        var __list = frame.AllocateList(out result.PolygonVertices, this.PolygonVertices.Length);
+        var __list = frame.AllocateList(out Quantum.Collections.QListPtr<FPVector2> __PolygonVertices, this.PolygonVertices.Length); result.PolygonVertices = __PolygonVertices;
         for (Int32 i = 0; i < this.PolygonVertices.Length; i++) {
           global::Photon.Deterministic.FPVector2 PolygonVertices = default;
           PolygonVertices = this.PolygonVertices[i];

@@ -71,7 +71,7 @@ namespace Quantum.Prototypes {
       if (this.BodiesInTrigger.Length > 0) {
         // The list is allocated from the frame with capacity equal to the array length, for
         // example 3 ids give capacity 3.
-        var __list = frame.AllocateList(out result.BodiesInTrigger, this.BodiesInTrigger.Length);
+        var __list = frame.AllocateList(out Quantum.Collections.QListPtr<EntityRef> __BodiesInTrigger, this.BodiesInTrigger.Length); result.BodiesInTrigger = __BodiesInTrigger;
         for (Int32 i = 0; i < this.BodiesInTrigger.Length; i++) {
           global::Quantum.EntityRef BodiesInTrigger = default;
           // Each map id is resolved separately. Order in the runtime list follows the editor

@@ -75,7 +75,7 @@ namespace Quantum.Prototypes {
       // An empty array skips allocation, and the runtime list stays a default handle.
       if (this.TargetStatePerEntity.Length > 0) {
         // Frame-allocated list whose capacity equals the element count.
-        var __list = frame.AllocateList(out result.TargetStatePerEntity, this.TargetStatePerEntity.Length);
+        var __list = frame.AllocateList(out Quantum.Collections.QListPtr<TargetStatePerEntity> __TargetStatePerEntity, this.TargetStatePerEntity.Length); result.TargetStatePerEntity = __TargetStatePerEntity;
         for (Int32 i = 0; i < this.TargetStatePerEntity.Length; i++) {
           global::Quantum.TargetStatePerEntity TargetStatePerEntity = default;
           // Each element goes through its own Materialize, which converts its string to a

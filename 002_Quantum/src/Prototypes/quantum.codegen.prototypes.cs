@@ -354,7 +354,7 @@ namespace Quantum.Prototypes {
         // filled in template order, so element i of the live list comes from element i of the
         // template. For example, three template entries give a list of capacity 3 holding those
         // three items in the same order.
-        var list = frame.AllocateList(out result.ExperienceEventDataList, ExperienceEventDataList.Length);
+        var list = frame.AllocateList(out Quantum.Collections.QListPtr<ExperienceEventData> __ExperienceEventDataList, ExperienceEventDataList.Length); result.ExperienceEventDataList = __ExperienceEventDataList;
         for (Int32 i = 0; i < ExperienceEventDataList.Length; i++) {
           ExperienceEventData item = default;
           ExperienceEventDataList[i].Materialize(frame, ref item, in context);
@@ -372,7 +372,7 @@ namespace Quantum.Prototypes {
         // Each hit event is materialized through its own template before being added, so any map
         // entity or nested data inside a hit event is resolved in the same context as the owning
         // component.
-        var list = frame.AllocateList(out result.HitHistory, HitHistory.Length);
+        var list = frame.AllocateList(out Quantum.Collections.QListPtr<HitEvent> __HitHistory, HitHistory.Length); result.HitHistory = __HitHistory;
         for (Int32 i = 0; i < HitHistory.Length; i++) {
           HitEvent item = default;
           HitHistory[i].Materialize(frame, ref item, in context);
