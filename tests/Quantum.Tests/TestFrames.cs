@@ -1,0 +1,41 @@
+using System;
+using System.Collections.Generic;
+using Photon.Deterministic;
+using Quantum;
+using Quantum.Core;
+
+namespace Quantum.Tests {
+  /// <summary>
+  /// Builds frames the way QuantumGame does, on an asset database made in code; disposing frees
+  /// the frame and its context.
+  /// </summary>
+  public sealed class TestFrame : IDisposable {
+    public readonly Frame            Frame;
+    public readonly FrameContextUser Context;
+
+    public TestFrame(IEnumerable<AssetObject> assets = null, SystemBase[] systems = null, Action<SimulationConfig> configure = null, Int32 cores = 1) {
+      var config = new SimulationConfig { Guid = new AssetGuid(1) };
+      configure?.Invoke(config);
+      var all = new List<AssetObject> { config };
+      if (assets != null) {
+        all.AddRange(assets);
+      }
+      Frame.InitStatic();
+      var db = new AssetDB(new ResourceManagerStatic(all, new Native.HeapAllocator()));
+      Context = new FrameContextUser(new FrameContext.Args {
+        AssetDB          = db,
+        SimulationConfig = config,
+        PlatformInfo     = new DeterministicPlatformInfo { CoreCount = cores },
+      });
+      var runtime = new RuntimeConfig { Seed = 7, SimulationConfig = new AssetRefSimulationConfig { Id = config.Guid } };
+      Frame = new Frame(Context, systems ?? new SystemBase[0], new DeterministicSessionConfig(), runtime, config, FP._1 / 60);
+      Frame.Number = 1;
+      Frame.IsVerified = true;
+    }
+
+    public void Dispose() {
+      Frame.Free();
+      Context.Dispose();
+    }
+  }
+}
