@@ -151,7 +151,7 @@ namespace Quantum {
     }
 
     public DeterministicCommand GetPlayerCommand(PlayerRef player) {
-      return GetPlayerCommand((Int32)player);
+      return base.GetPlayerCommand((Int32)player);
     }
 
     public RuntimePlayer GetPlayerData(PlayerRef player) {
