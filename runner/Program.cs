@@ -283,7 +283,11 @@ namespace Quantum.Runner {
         }
         var velocity = frame.Unsafe.TryGetPointer(entity, out PhysicsBody* body) ? " vel=" + body->GlobalVelocity : "";
         var stats    = frame.Unsafe.TryGetPointer(entity, out PlayerStats* playerStats) ? " roundsWon=" + playerStats->RoundsWon : "";
-        Console.WriteLine($"t={tick} {character->PlayerRef} {entity} pos={transform->Position}{velocity} state={state}{stats}");
+        var runner   = frame.Unsafe.TryGetPointer(entity, out SpeedRunnersCharacter* speedRunner) ? $" rank={speedRunner->Rank} alive={speedRunner->Alive} laps={speedRunner->Laps} visible={frame.Get<GameEntity>(entity).Visible}" : "";
+        Console.WriteLine($"t={tick} {character->PlayerRef} {entity} pos={transform->Position}{velocity} state={state}{stats}{runner}");
+      }
+      if (CameraManager.TryFind(frame, out var camera) && Blastzone.TryFind(frame, out var blastzone)) {
+        Console.WriteLine($"t={tick} camera {Text(camera->CameraRect)} blastzone {(blastzone->TriggerEnabled ? "on" : "off")} {{TopLeft={blastzone->TopLeft} BottomRight={blastzone->BottomRight}}}");
       }
     }
 

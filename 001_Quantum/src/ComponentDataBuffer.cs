@@ -75,8 +75,12 @@ namespace Quantum {
       Assert.Check(_sparse != null);
       Assert.Check(_sparseCapacity == oldCapacity);
 
-      // copy old data. all new capacity will filled with 0
-      Native.Utils.Copy(newBuffer, oldBuffer, 2 * oldCapacity);
+      // copy old data. all new capacity will filled with 0 (the row may lie on stale sparse data
+      // when the frame grows again within its reserved size)
+      Native.Utils.Copy(newBuffer, oldBuffer, 2 * Math.Min(oldCapacity, newCapacity));
+      if (newCapacity > oldCapacity) {
+        Native.Utils.Clear(newBuffer + oldCapacity, 2 * (newCapacity - oldCapacity));
+      }
       _sparse = newBuffer;
       _sparseCapacity = newCapacity;
     }

@@ -355,9 +355,10 @@ namespace Quantum
 			FPVector2 direction = RunAvoidanceOnAgent(f, e, config, deltaTime, ref speed);
 
 			bool toTarget = agent->CurrentWaypointHasFlag(f, WaypointFlag.Target);
+			FP distance = default;
 			if (toTarget)
 			{
-				FP distance = (agent->_internalTarget.XZ - position).Magnitude;
+				distance = (agent->_internalTarget.XZ - position).Magnitude;
 				if (config.AutoBraking && config.AutoBrakingDistance.RawValue > 0 && distance < config.AutoBrakingDistance)
 				{
 					speed = speed * distance / config.AutoBrakingDistance;
@@ -369,7 +370,9 @@ namespace Quantum
 
 			FPVector2 moveDirection = direction;
 			FP rotation = e->Rotation;
-			if (config.AngularSpeed.RawValue > 0 && (direction.X.RawValue != 0 || direction.Y.RawValue != 0))
+			// Callback agents are turned by the game (their rotation is never written here), so
+			// they get the direction unturned.
+			if (config.AngularSpeed.RawValue > 0 && e->MovementType != MovementType.Callback && (direction.X.RawValue != 0 || direction.Y.RawValue != 0))
 			{
 				FP wanted = FPMath.Atan2(direction.X, direction.Y);
 				if (config.AngularSpeed.RawValue >= AngularSpeedInstantRotationThreshold)
@@ -392,8 +395,13 @@ namespace Quantum
 			FP changeLength = change.Magnitude;
 			FP maxChange = steering->Acceleration * deltaTime;
 			velocity = changeLength <= maxChange ? velocity + change : velocity + change * (maxChange / changeLength);
+			// Braking is bounded by the acceleration too, so the step is cut at the target.
+			if (toTarget && velocity.Magnitude > distance / deltaTime)
+				velocity = velocity.Normalized * (distance / deltaTime);
 			steering->_velocity = velocity;
 			e->DesiredDirection = moveDirection;
+			// A waypoint within this tick's step counts as reached at the start of the next tick.
+			agent->_waypointDetectionDistanceSqr = (velocity * deltaTime).SqrMagnitude;
 
 			FPVector2 newPosition = position + velocity * deltaTime;
 			switch (e->MovementType)

@@ -1,5 +1,10 @@
 namespace Quantum {
   using System;
+  using System.Collections.Generic;
+  using System.Reflection;
+  using System.Runtime.CompilerServices;
+  using System.Runtime.InteropServices;
+  using Quantum.Collections;
   using Quantum.Core;
 
   public unsafe partial class Frame {
@@ -154,11 +159,74 @@ namespace Quantum {
     }
 
     /// <summary>
-    /// Serializes a component that has no Serialize of its own as its raw bytes (heap collections
-    /// by their handle).
+    /// Serializes a component that has no Serialize of its own as its raw bytes, except that each
+    /// frame-heap collection it holds goes through the pointer serializer, which writes the
+    /// collection's contents (checksums see them, and reading allocates them in this frame).
     /// </summary>
     static void SerializeRaw<T>(void* ptr, FrameSerializer serializer) where T : unmanaged {
-      serializer.Stream.SerializeBuffer((Byte*)ptr, sizeof(T));
+      Collections<T>.Serialize(ptr, serializer);
+    }
+
+    static class Collections<T> where T : unmanaged {
+      public static readonly FrameSerializer.Delegate Serialize = StructSerializer(typeof(T), sizeof(T));
+    }
+
+    /// <summary>
+    /// Raw bytes between the collection handles, each handle serialized with its contents. A
+    /// collection is a Ptr field named after its QListPtr, QHashSetPtr or QDictionaryPtr property
+    /// plus "Ptr"; structs nested in the type are searched too.
+    /// </summary>
+    static FrameSerializer.Delegate StructSerializer(Type type, Int32 size) {
+      var handles = new SortedList<Int32, FrameSerializer.Delegate>();
+      FindCollections(type, 0, handles);
+      if (handles.Count == 0) {
+        return (p, s) => s.Stream.SerializeBuffer((Byte*)p, size);
+      }
+      return (p, s) => {
+        var done = 0;
+        foreach (var handle in handles) {
+          s.Stream.SerializeBuffer((Byte*)p + done, handle.Key - done);
+          handle.Value((Byte*)p + handle.Key, s);
+          done = handle.Key + Ptr.SIZE;
+        }
+        s.Stream.SerializeBuffer((Byte*)p + done, size - done);
+      };
+    }
+
+    static void FindCollections(Type type, Int32 offset, SortedList<Int32, FrameSerializer.Delegate> handles) {
+      const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+      foreach (var field in type.GetFields(flags)) {
+        var fieldType = field.FieldType;
+        if (fieldType.IsPrimitive || fieldType.IsEnum || fieldType.IsPointer || fieldType.IsValueType == false) {
+          continue;
+        }
+        var at = offset + (field.GetCustomAttribute<FieldOffsetAttribute>()?.Value ?? (Int32)Marshal.OffsetOf(type, field.Name));
+        var collection = fieldType != typeof(Ptr) ? fieldType : field.Name.EndsWith("Ptr") ? type.GetProperty(field.Name.Substring(0, field.Name.Length - 3), flags)?.PropertyType : null;
+        var kind = collection != null && collection.IsGenericType ? collection.GetGenericTypeDefinition() : null;
+        var name = kind == typeof(QListPtr<>) ? nameof(ListSerializer) : kind == typeof(QHashSetPtr<>) ? nameof(HashSetSerializer) : kind == typeof(QDictionaryPtr<,>) ? nameof(DictionarySerializer) : null;
+        if (name != null) {
+          var make = typeof(Frame).GetMethod(name, BindingFlags.Static | BindingFlags.NonPublic).MakeGenericMethod(collection.GetGenericArguments());
+          handles.Add(at, (FrameSerializer.Delegate)make.Invoke(null, null));
+        } else if (fieldType != typeof(Ptr) && field.GetCustomAttribute<FixedBufferAttribute>() == null) {
+          FindCollections(fieldType, at, handles);
+        }
+      }
+    }
+
+    static FrameSerializer.Delegate ListSerializer<TItem>() where TItem : unmanaged {
+      var item = StructSerializer(typeof(TItem), sizeof(TItem));
+      return (p, s) => QListInternal.Serialize((Ptr*)p, s, sizeof(TItem), item);
+    }
+
+    static FrameSerializer.Delegate HashSetSerializer<TItem>() where TItem : unmanaged {
+      var item = StructSerializer(typeof(TItem), sizeof(TItem));
+      return (p, s) => QHashCollection.Serialize<TItem>((Ptr*)p, s, item);
+    }
+
+    static FrameSerializer.Delegate DictionarySerializer<K, V>() where K : unmanaged where V : unmanaged {
+      var key = StructSerializer(typeof(K), sizeof(K));
+      var value = StructSerializer(typeof(V), sizeof(V));
+      return (p, s) => QDictionaryInternal.Serialize((Ptr*)p, s, sizeof(K), sizeof(V), key, value);
     }
   }
 }

@@ -780,12 +780,16 @@ namespace Quantum.Core {
         CommitAllCommands();
       }
       ClearCulledState();
+      Context.Physics2D.OnFrameSimulationBegin(this);
+      Context.Physics3D.OnFrameSimulationBegin(this);
     }
 
     public void OnFrameSimulateEnd() {
       if (CommitCommandsMode == CommitCommandsModes.OnFrameSimulationEnd) {
         CommitAllCommands();
       }
+      Context.Physics2D.OnFrameSimulationEnd();
+      Context.Physics3D.OnFrameSimulationEnd();
     }
 
     public AddResult Add<T>(EntityRef entity) where T : unmanaged, IComponent {

@@ -945,7 +945,10 @@ namespace Quantum.Physics2D {
     }
 
     /// <summary>
-    /// A body below both sleep tolerances accumulates rest time; any motion resets it.
+    /// A body that stays within both sleep tolerances of its last reference pose accumulates rest
+    /// time; drifting out of a tolerance resets it and moves that part of the pose forward. The
+    /// pose, not the velocity, is compared: after the step a resting body still holds the second
+    /// half of the gravity step in its velocity.
     /// </summary>
     static void Task_SleepDetectionEntries(FrameThreadSafe frame, int start, int count, void* arg) {
       var scene    = (Scene2D*)arg;
@@ -957,9 +960,18 @@ namespace Quantum.Physics2D {
       while (NextChunk(&scene->_taskData.IndexerSleepDetection, scene->_solverEntriesCount, out var s, out var e)) {
         for (int i = s; i < e; i++) {
           var body = scene->_solverEntries[i]->Body;
-          var resting = (body->Config & PhysicsBody2D.ConfigFlags.IsAllowedToSleep) != 0 &&
-                        body->Velocity.SqrMagnitude.RawValue < linear && Math.Abs(body->AngularVelocity.RawValue) < angular;
-          body->SleepTime.RawValue = resting ? body->SleepTime.RawValue + scene->_deltaTime.RawValue : 0;
+          var t    = scene->_solverEntries[i]->Transform2D;
+          var dx   = body->LastPosition.X.RawValue - t->Position.X.RawValue;
+          var dy   = body->LastPosition.Y.RawValue - t->Position.Y.RawValue;
+          var still   = (dx * dx >> 16) + (dy * dy >> 16) < linear;
+          var unTurned = Math.Abs(body->LastRotation.RawValue - t->Rotation.RawValue) < angular;
+          if ((body->Config & PhysicsBody2D.ConfigFlags.IsAllowedToSleep) != 0 && still && unTurned) {
+            body->SleepTime.RawValue += scene->_deltaTime.RawValue;
+            continue;
+          }
+          body->SleepTime.RawValue = 0;
+          if (still == false) body->LastPosition = t->Position;
+          if (unTurned == false) body->LastRotation = t->Rotation;
         }
       }
     }

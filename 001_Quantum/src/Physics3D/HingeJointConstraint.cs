@@ -30,7 +30,7 @@ namespace Quantum.Physics3D
     [FieldOffset(352)] public FPMatrix3x3       JacobianTranslation;    // linear jacobian
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    private static void ComputeRotationJacobianInverse(ref FPMatrix2x2 jacobian, out FPMatrix2x2 result) {
+    internal static void ComputeRotationJacobianInverse(ref FPMatrix2x2 jacobian, out FPMatrix2x2 result) {
       // A determinant with a raw value inside (-65, 65) is recomputed from the full raw products,
       // kept unshifted, so its low bits are not lost and its reciprocal does not overflow.
       FP det = jacobian.Determinant;
@@ -60,7 +60,7 @@ namespace Quantum.Physics3D
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    private static void ComputeTranslationJacobianInverse(ref FPMatrix3x3 jacobian, out FPMatrix3x3 result) {
+    internal static void ComputeTranslationJacobianInverse(ref FPMatrix3x3 jacobian, out FPMatrix3x3 result) {
       int shift = 16;
       // Cofactors of the first row, each product rescaled to fixed point before subtracting; they
       // are reused for the first column of the inverse.
@@ -116,7 +116,7 @@ namespace Quantum.Physics3D
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    private FPVector3 GetOrthogonalAxisNormalized(FPVector3 v) {
+    internal FPVector3 GetOrthogonalAxisNormalized(FPVector3 v) {
       // Crossing with Up works unless v is parallel to Up, in which case the cross product is
       // zero.
       FPVector3 cross = FPVector3.Cross(v, FPVector3.Up);

@@ -131,7 +131,86 @@ internal unsafe partial struct Scene3D {
         cst->SpringJointCst.Gamma = denominator.RawValue > 0 ? FP._1 / denominator : FP._0;
         cst->SpringJointCst.Bias = (length - joint->SpringJoint.Distance) * dt * spring * cst->SpringJointCst.Gamma;
       }
+      if (joint->Type == JointType3D.HingeJoint && useRotation) {
+        InitHinge(cst, a, b, joint);
+      }
     }
+  }
+
+  private static FPVector3 HingeAxisOfA(Entry3D* a, Joint3D* joint) {
+    return a->Transform3D->Rotation * (FPVector3)joint->HingeJoint._jointAxisLocalRawInt;
+  }
+
+  private static FPVector3 InertiaInverseTimes(Entry3D* entry, FPVector3 v) {
+    if (entry == null || entry->HasDynamicBody == false)
+      return default;
+    FPMatrix3x3 m = entry->WorldInertiaTensorInverse;
+    return new FPVector3(m.M00 * v.X + m.M01 * v.Y + m.M02 * v.Z, m.M10 * v.X + m.M11 * v.Y + m.M12 * v.Z, m.M20 * v.X + m.M21 * v.Y + m.M22 * v.Z);
+  }
+
+  /// <summary>
+  /// Velocity change of the point at r of an entry per unit impulse along dir.
+  /// </summary>
+  private static FPVector3 PointResponse(Entry3D* entry, FPVector3 r, FPVector3 dir) {
+    if (entry == null || entry->HasDynamicBody == false)
+      return default;
+    return dir * FP.FromRaw(entry->Body3D->_massInverseRawInt) + FPVector3.Cross(InertiaInverseTimes(entry, FPVector3.Cross(r, dir)), r);
+  }
+
+  /// <summary>
+  /// A hinge keeps its anchors together on all three axes, and keeps A's axis along the connected
+  /// axis: the two directions orthogonal to the connected axis must stay orthogonal to A's axis,
+  /// which locks every turn but the one about it.
+  /// </summary>
+  private static void InitHinge(ConstraintData* cst, Entry3D* a, Entry3D* b, Joint3D* joint) {
+    ref HingeJointConstraint h = ref cst->HingeJointCst;
+    FPVector3 cx = PointResponse(a, cst->JointCst.Ra, FPVector3.Right) + PointResponse(b, cst->JointCst.Rb, FPVector3.Right);
+    FPVector3 cy = PointResponse(a, cst->JointCst.Ra, FPVector3.Up) + PointResponse(b, cst->JointCst.Rb, FPVector3.Up);
+    FPVector3 cz = PointResponse(a, cst->JointCst.Ra, FPVector3.Forward) + PointResponse(b, cst->JointCst.Rb, FPVector3.Forward);
+    var translation = new FPMatrix3x3 {
+      M00 = cx.X, M01 = cy.X, M02 = cz.X,
+      M10 = cx.Y, M11 = cy.Y, M12 = cz.Y,
+      M20 = cx.Z, M21 = cy.Z, M22 = cz.Z,
+    };
+    HingeJointConstraint.ComputeTranslationJacobianInverse(ref translation, out h.JacobianTranslation);
+
+    FPVector3 connected = (FPVector3)joint->HingeJoint._connectedAxisRawInt;
+    h.ConnectedAxisWorld = b != null ? b->Transform3D->Rotation * connected : connected;
+    FPVector3 axis = HingeAxisOfA(a, joint);
+    FPVector3 b1 = h.GetOrthogonalAxisNormalized(h.ConnectedAxisWorld);
+    FPVector3 b2 = FPVector3.Cross(h.ConnectedAxisWorld, b1);
+    h.ConnectedOrthoCrossHinge1 = FPVector3.Cross(axis, b1);
+    h.ConnectedOrthoCrossHinge2 = FPVector3.Cross(axis, b2);
+    FPVector3 w1 = InertiaInverseTimes(a, h.ConnectedOrthoCrossHinge1) + InertiaInverseTimes(b, h.ConnectedOrthoCrossHinge1);
+    FPVector3 w2 = InertiaInverseTimes(a, h.ConnectedOrthoCrossHinge2) + InertiaInverseTimes(b, h.ConnectedOrthoCrossHinge2);
+    var k = new FPMatrix2x2 {
+      M00 = FPVector3.Dot(h.ConnectedOrthoCrossHinge1, w1), M01 = FPVector3.Dot(h.ConnectedOrthoCrossHinge1, w2),
+      M10 = FPVector3.Dot(h.ConnectedOrthoCrossHinge2, w1), M11 = FPVector3.Dot(h.ConnectedOrthoCrossHinge2, w2),
+    };
+    HingeJointConstraint.ComputeRotationJacobianInverse(ref k, out h.JacobianRotation);
+  }
+
+  private static void SolveHinge(Scene3D* scene, ConstraintData* cst, Entry3D* a, Entry3D* b, Joint3D* joint) {
+    ref HingeJointConstraint h = ref cst->HingeJointCst;
+    FPVector3 v = (b != null ? PointVelocity(b, cst->JointCst.Rb, true) : default) - PointVelocity(a, cst->JointCst.Ra, true);
+    FPMatrix3x3 m = h.JacobianTranslation;
+    FPVector3 p = -new FPVector3(m.M00 * v.X + m.M01 * v.Y + m.M02 * v.Z, m.M10 * v.X + m.M11 * v.Y + m.M12 * v.Z, m.M20 * v.X + m.M21 * v.Y + m.M22 * v.Z);
+    if (a->HasDynamicBody) ApplyImpulse(a, -p, FPVector3.Cross(cst->JointCst.Ra, -p));
+    if (b != null && b->HasDynamicBody) ApplyImpulse(b, p, FPVector3.Cross(cst->JointCst.Rb, p));
+
+    FPVector3 axis = HingeAxisOfA(a, joint);
+    FPVector3 b1 = h.GetOrthogonalAxisNormalized(h.ConnectedAxisWorld);
+    FPVector3 b2 = FPVector3.Cross(h.ConnectedAxisWorld, b1);
+    FPVector3 relative = (a->HasDynamicBody ? a->Body3D->AngularVelocity : default) - (b != null && b->HasDynamicBody ? b->Body3D->AngularVelocity : default);
+    // The angle error is fed back like the penetration correction.
+    FP bias = scene->CachedSettings.PenetrationCorrection / scene->_deltaTime;
+    FP c1 = FPVector3.Dot(relative, h.ConnectedOrthoCrossHinge1) + FPVector3.Dot(axis, b1) * bias;
+    FP c2 = FPVector3.Dot(relative, h.ConnectedOrthoCrossHinge2) + FPVector3.Dot(axis, b2) * bias;
+    FP l1 = -(h.JacobianRotation.M00 * c1 + h.JacobianRotation.M01 * c2);
+    FP l2 = -(h.JacobianRotation.M10 * c1 + h.JacobianRotation.M11 * c2);
+    FPVector3 impulse = h.ConnectedOrthoCrossHinge1 * l1 + h.ConnectedOrthoCrossHinge2 * l2;
+    if (a->HasDynamicBody) ApplyImpulse(a, default, impulse);
+    if (b != null && b->HasDynamicBody) ApplyImpulse(b, default, -impulse);
   }
 
   /// <summary>
@@ -150,6 +229,11 @@ internal unsafe partial struct Scene3D {
     FP vn = FPVector3.Dot(relative, n);
     FP k = cst->SpringJointCst.ActiveMassInverse;
     FP lambda;
+
+    if (joint->Type == JointType3D.HingeJoint && useRotation) {
+      SolveHinge(scene, cst, a, b, joint);
+      return;
+    }
 
     if (joint->Type == JointType3D.SpringJoint) {
       lambda = -(vn + cst->SpringJointCst.Bias) / (k + cst->SpringJointCst.Gamma);
