@@ -151,7 +151,8 @@ namespace Quantum {
       }
 
       public override Object ReadJson(JsonReader reader, Type objectType, Object existingValue, JsonSerializer serializer) {
-        return new HashString((String)reader.Value);
+        // null is what an unset HashString (Value null, Hash 0) is written as; it reads back unset.
+        return reader.Value == null ? default(HashString) : new HashString((String)reader.Value);
       }
     }
 

@@ -286,7 +286,8 @@ internal unsafe partial struct Scene3D {
 
   /// <summary>
   /// Jacobi step: every contact point computes its impulse from the velocities at the start of the
-  /// iteration. The aggregate tasks then merge them per manifold and per entry.
+  /// iteration (the linear part of several points at their average point). The aggregate tasks
+  /// then merge them per manifold and per entry.
   /// </summary>
   private static void Task_CollisionSolverCompute(FrameThreadSafe frame, int start, int count, void* indexer) {
     Scene3D* scene = frame.Context.Physics3D._scene3D;
@@ -303,14 +304,23 @@ internal unsafe partial struct Scene3D {
       Entry3D* a = m->GetEntryA(scene);
       Entry3D* b = m->GetEntryB(scene);
       bool solved = true;
-      for (int p = 0; p < m->ContactPointsCount; ++p) {
+      // As in AccumulateImpulses, several contacts take their linear impulse from the extra
+      // constraint at the average contact point; each point only gives its angular part. A
+      // point's own impulse is weakened by its lever arm, so their average stops too little.
+      int points = m->ContactPointsCount;
+      FPVector3 linear = default;
+      if (points > 1) {
+        FPVector3 average = CollisionManifold3D.GetAverageContactPoint(m);
+        ComputeContactImpulse(data + m->ConstraintDataIndex + points, m, a, b, ref average, useRotation, out linear);
+      }
+      for (int p = 0; p < points; ++p) {
         ConstraintData* cst = data + m->ConstraintDataIndex + p;
         FPVector3 cp = CollisionManifold3D.GetContactPoint(m, p);
         if (ComputeContactImpulse(cst, m, a, b, ref cp, useRotation, out FPVector3 impulse)) {
           solved = false;
           cst->WasSolved = false;
-          cst->ImpulsesB.Linear = impulse;
-          cst->ImpulsesA.Linear = -impulse;
+          cst->ImpulsesB.Linear = points > 1 ? linear : impulse;
+          cst->ImpulsesA.Linear = -cst->ImpulsesB.Linear;
           cst->ImpulsesB.Angular = useRotation ? FPVector3.Cross(cst->CollisionCst.Rb, impulse) : default;
           cst->ImpulsesA.Angular = useRotation ? FPVector3.Cross(cst->CollisionCst.Ra, -impulse) : default;
         } else {
