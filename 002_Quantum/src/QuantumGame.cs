@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Photon.Deterministic;
 using Quantum.Core;
@@ -54,7 +53,6 @@ namespace Quantum {
     FrameContextUser               _context;
     SystemBase[]                   _systems;
     DeterministicCommandSerializer _commandSerializer;
-    readonly Byte[]                _inputBytes = new Byte[Input.SIZE];
 
     readonly CallbackPollInput        _callbackPollInput;
     readonly CallbackGameStarted      _callbackGameStarted;
