@@ -214,6 +214,28 @@ namespace Quantum.Tests {
       Assert.InRange(D(w.Pos(b).Z), -0.01, 0.01);
     }
 
+    [Fact]
+    public void HingeMotorTurnsAtItsSpeedAndStopsAtItsAngleLimit() {
+      using var w = new World(new MapStaticCollider3D[0]);
+      var pivot = new FPVector3(0, 5, 0);
+      var a = w.Body(pivot, Shape3D.CreateSphere(FP._0_50));
+      // The motor turns the world side at 90 deg/s relative to the body, so the body turns the
+      // other way about Z, until the relative angle reaches its 60 degree upper limit.
+      var hinge = HingeJoint3D.CreateJoint(w.F, a, FPVector3.Forward, -FP.Pi, 60 * FP.Deg2Rad, 90 * FP.Deg2Rad, default, default, FPVector3.Zero, pivot);
+      w.F.Add(a, new PhysicsJoints3D());
+      w.F.Unsafe.GetPointer<PhysicsJoints3D>(a)->AddJoint(w.F, ref hinge);
+      Double Turn() { var q = w.F.Get<Transform3D>(a).Rotation; return -2 * Math.Atan2(D(q.Z), D(q.W)) * 180 / Math.PI; }
+
+      w.Step(20);
+      var seconds = 20 * D(w.F.DeltaTime);
+      Assert.InRange(-D(w.F.Get<PhysicsBody3D>(a).AngularVelocity.Z) * 180 / Math.PI, 88, 92);
+      Assert.InRange(Turn(), 90 * seconds - 3, 90 * seconds + 3);
+      w.Step(60);
+      Assert.InRange(Turn(), 58, 62);
+      Assert.InRange(D(w.F.Get<PhysicsBody3D>(a).AngularVelocity.Magnitude), 0, 0.05);
+      Assert.InRange(D((w.Pos(a) - pivot).Magnitude), 0, 0.05);
+    }
+
     sealed class SignalCounter : SystemBase, ISignalOnCollision3D, ISignalOnTrigger3D {
       public Int32 Collisions, Triggers;
       protected override TaskHandle Schedule(Frame f, TaskHandle taskHandle) => taskHandle;

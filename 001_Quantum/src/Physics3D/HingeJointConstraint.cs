@@ -133,7 +133,7 @@ namespace Quantum.Physics3D
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    private unsafe FP ComputeCurrentHingeRelAngle(HingeJoint3D* hingeJoint, FPQuaternion rotJoint, FPQuaternion rotConnectedAnchor) {
+    internal unsafe FP ComputeCurrentHingeRelAngle(HingeJoint3D* hingeJoint, FPQuaternion rotJoint, FPQuaternion rotConnectedAnchor) {
       // Rotation of the connected anchor relative to the joint, measured from the rest orientation
       // stored inverted in _relRotRefInv.
       FPQuaternion relRot = rotConnectedAnchor * rotJoint.Inverted * (FPQuaternion)hingeJoint->_relRotRefInv;

@@ -132,7 +132,7 @@ internal unsafe partial struct Scene3D {
         cst->SpringJointCst.Bias = (length - joint->SpringJoint.Distance) * dt * spring * cst->SpringJointCst.Gamma;
       }
       if (joint->Type == JointType3D.HingeJoint && useRotation) {
-        InitHinge(cst, a, b, joint);
+        InitHinge(scene, cst, a, b, joint);
       }
     }
   }
@@ -162,7 +162,7 @@ internal unsafe partial struct Scene3D {
   /// axis: the two directions orthogonal to the connected axis must stay orthogonal to A's axis,
   /// which locks every turn but the one about it.
   /// </summary>
-  private static void InitHinge(ConstraintData* cst, Entry3D* a, Entry3D* b, Joint3D* joint) {
+  private static void InitHinge(Scene3D* scene, ConstraintData* cst, Entry3D* a, Entry3D* b, Joint3D* joint) {
     ref HingeJointConstraint h = ref cst->HingeJointCst;
     FPVector3 cx = PointResponse(a, cst->JointCst.Ra, FPVector3.Right) + PointResponse(b, cst->JointCst.Rb, FPVector3.Right);
     FPVector3 cy = PointResponse(a, cst->JointCst.Ra, FPVector3.Up) + PointResponse(b, cst->JointCst.Rb, FPVector3.Up);
@@ -188,6 +188,34 @@ internal unsafe partial struct Scene3D {
       M10 = FPVector3.Dot(h.ConnectedOrthoCrossHinge2, w1), M11 = FPVector3.Dot(h.ConnectedOrthoCrossHinge2, w2),
     };
     HingeJointConstraint.ComputeRotationJacobianInverse(ref k, out h.JacobianRotation);
+
+    // Motor and limits act on the turn of B relative to A about A's axis, as in the 2D hinge.
+    h.HingeAxisWorld = axis;
+    FP inertia = FPVector3.Dot(axis, InertiaInverseTimes(a, axis) + InertiaInverseTimes(b, axis));
+    h.ActiveInertiaInv = inertia.RawValue > 0 ? FP._1 / inertia : FP._0;
+    h.SolveMotor = joint->HingeJoint._useMotor;
+    h.SolveAngleLimits = joint->HingeJoint._useAngleLimits;
+    h.MaxMotorImpulse = joint->HingeJoint.MaxMotorTorque * scene->_deltaTime;
+    h.AccMotorImpulse = FP._0;
+    if (h.SolveAngleLimits != 0) {
+      FP angle = h.ComputeCurrentHingeRelAngle(&joint->HingeJoint, a->Transform3D->Rotation, b != null ? b->Transform3D->Rotation : FPQuaternion.Identity);
+      FP bias = scene->CachedSettings.PenetrationCorrection / scene->_deltaTime;
+      // Past a limit the turn may only head back, and the overshoot is fed back.
+      h.LowerAngVelBounds = angle <= joint->HingeJoint.LowerLimitRad ? (joint->HingeJoint.LowerLimitRad - angle) * bias : FP.UseableMin;
+      h.UpperAngVelBounds = angle >= joint->HingeJoint.UpperLimitRad ? (joint->HingeJoint.UpperLimitRad - angle) * bias : FP.UseableMax;
+    }
+  }
+
+  private static FP HingeTurnRate(Entry3D* a, Entry3D* b, FPVector3 axis) {
+    FPVector3 w = (b != null && b->HasDynamicBody ? b->Body3D->AngularVelocity : default) - (a->HasDynamicBody ? a->Body3D->AngularVelocity : default);
+    return FPVector3.Dot(w, axis);
+  }
+
+  private static void ApplyHingeTurn(Entry3D* a, Entry3D* b, FPVector3 axis, FP lambda) {
+    if (lambda.RawValue == 0)
+      return;
+    if (a->HasDynamicBody) ApplyImpulse(a, default, axis * -lambda);
+    if (b != null && b->HasDynamicBody) ApplyImpulse(b, default, axis * lambda);
   }
 
   private static void SolveHinge(Scene3D* scene, ConstraintData* cst, Entry3D* a, Entry3D* b, Joint3D* joint) {
@@ -211,6 +239,19 @@ internal unsafe partial struct Scene3D {
     FPVector3 impulse = h.ConnectedOrthoCrossHinge1 * l1 + h.ConnectedOrthoCrossHinge2 * l2;
     if (a->HasDynamicBody) ApplyImpulse(a, default, impulse);
     if (b != null && b->HasDynamicBody) ApplyImpulse(b, default, -impulse);
+
+    // Sequential impulses about the axis: the motor's accumulated impulse stays within its max
+    // torque, then a limit removes the turn rate that leaves its bounds.
+    if (h.SolveMotor != 0) {
+      FP old = h.AccMotorImpulse;
+      h.AccMotorImpulse = FPMath.Clamp(old + (joint->HingeJoint.MotorSpeed - HingeTurnRate(a, b, h.HingeAxisWorld)) * h.ActiveInertiaInv, -h.MaxMotorImpulse, h.MaxMotorImpulse);
+      ApplyHingeTurn(a, b, h.HingeAxisWorld, h.AccMotorImpulse - old);
+    }
+    if (h.SolveAngleLimits != 0) {
+      FP rate = HingeTurnRate(a, b, h.HingeAxisWorld);
+      if (rate > h.UpperAngVelBounds) ApplyHingeTurn(a, b, h.HingeAxisWorld, (h.UpperAngVelBounds - rate) * h.ActiveInertiaInv);
+      else if (rate < h.LowerAngVelBounds) ApplyHingeTurn(a, b, h.HingeAxisWorld, (h.LowerAngVelBounds - rate) * h.ActiveInertiaInv);
+    }
   }
 
   /// <summary>
