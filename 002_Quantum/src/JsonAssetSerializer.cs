@@ -13,8 +13,9 @@ namespace Quantum {
   /// Asset, replay and checksum serializer on Newtonsoft.Json. Public instance fields are stored (no
   /// properties). FP is written as the shortest decimal that reads back to the same raw value, ids
   /// and single-field structs (AssetGuid, AssetRef*, MapEntityId, ...) as their one value, HashString
-  /// as its text, enums by name, user assets as nested objects. A field whose runtime type differs
-  /// from its declared type carries a "$type" name. Numbers are read as decimals, never as floats.
+  /// and QString* as their text, enums by name, user assets as nested objects. A field whose runtime
+  /// type differs from its declared type carries a "$type" name. Numbers are read as decimals, never
+  /// as floats.
   /// </summary>
   public class JsonAssetSerializer : JsonAssetSerializerBase {
 
@@ -25,7 +26,7 @@ namespace Quantum {
       FloatParseHandling = FloatParseHandling.Decimal,
       DateParseHandling = DateParseHandling.None,
       Formatting = Formatting.Indented,
-      Converters = { new FPConverter(), new HashStringConverter(), new QBooleanConverter(), new UserAssetConverter(), new StringEnumConverter(), new SingleFieldStructConverter() },
+      Converters = { new FPConverter(), new HashStringConverter(), new QBooleanConverter(), new QStringConverter(), new UserAssetConverter(), new StringEnumConverter(), new SingleFieldStructConverter() },
     };
 
     protected override Object FromJson(String json, Type type) {
@@ -165,6 +166,18 @@ namespace Quantum {
 
       public override Object ReadJson(JsonReader reader, Type objectType, Object existingValue, JsonSerializer serializer) {
         return new QBoolean { Value = reader.Value is Boolean b ? (b ? 1 : 0) : Convert.ToInt32(reader.Value) };
+      }
+    }
+
+    class QStringConverter : JsonConverter {
+      public override Boolean CanConvert(Type objectType) => objectType.IsValueType && (typeof(IQString).IsAssignableFrom(objectType) || typeof(IQStringUtf8).IsAssignableFrom(objectType));
+
+      public override void WriteJson(JsonWriter writer, Object value, JsonSerializer serializer) {
+        writer.WriteValue(value.ToString());
+      }
+
+      public override Object ReadJson(JsonReader reader, Type objectType, Object existingValue, JsonSerializer serializer) {
+        return reader.Value == null ? Activator.CreateInstance(objectType) : Activator.CreateInstance(objectType, (String)reader.Value);
       }
     }
 
