@@ -38,9 +38,9 @@ namespace Photon.Deterministic {
 
   public class DeterministicPlatformInfo {
     /// <summary>
-    /// Worker threads the simulation may use.
+    /// Worker threads the simulation may use: this machine's cores, at most the 32 task threads the profiler holds.
     /// </summary>
-    public Int32 CoreCount = 1;
+    public Int32 CoreCount = Math.Min(Environment.ProcessorCount, 32);
   }
 
   /// <summary>
