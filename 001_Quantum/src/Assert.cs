@@ -54,12 +54,6 @@ namespace Quantum {
       }
     }
 
-    public static void Always(Boolean condition, String format, params Object[] args) {
-      if (!condition) {
-        Fail(Format(format, args));
-      }
-    }
-
     public static void Always(Boolean condition, params Object[] args) {
       if (!condition) {
         Fail("Assertion failed: " + String.Join(", ", args));

@@ -14,16 +14,8 @@ namespace Quantum {
       LineHandler?.Invoke(start, end, color);
     }
 
-    public static void Line(FPVector2 start, FPVector2 end, ColorRGBA color) {
-      LineHandler?.Invoke(start.XOY, end.XOY, color);
-    }
-
     public static void Circle(FPVector3 position, FP radius, ColorRGBA color) {
       CircleHandler?.Invoke(position, radius, color);
-    }
-
-    public static void Circle(FPVector2 position, FP radius, ColorRGBA color) {
-      CircleHandler?.Invoke(position.XOY, radius, color);
     }
   }
 }

@@ -119,12 +119,6 @@ namespace Quantum
     }
 
     /// <summary>
-    /// The older form: an event for server and client, synced or not.
-    /// </summary>
-    protected EventBase(int id, bool synced) : this(id, (synced ? EventFlags.Synced : EventFlags.None) | EventFlags.Server | EventFlags.Client) {
-    }
-
-    /// <summary>
     /// Is this event synced?
     /// </summary>
     public bool Synced {

@@ -278,24 +278,6 @@ namespace Quantum {
     }
 
     /// <summary>
-    /// Gets the next entity and copies of its components.
-    /// When no unfiltered entities are left, this method returns false.
-    /// </summary>
-    public unsafe bool Next(out EntityRef entity, out T0 component0, out T1 component1, out T2 component2) {
-      if (NextUnsafe(out entity, out var component0Ptr, out var component1Ptr, out var component2Ptr)) {
-        component0 = *component0Ptr;
-        component1 = *component1Ptr;
-        component2 = *component2Ptr;
-        return true;
-      }
-
-      component0 = default;
-      component1 = default;
-      component2 = default;
-      return false;
-    }
-
-    /// <summary>
     /// Gets the next entity and pointers to its components in frame memory.
     /// </summary>
     public unsafe bool NextUnsafe(out EntityRef entity, out T0* component0, out T1* component1, out T2* component2) {

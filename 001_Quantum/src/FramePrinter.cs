@@ -170,11 +170,6 @@ namespace Quantum {
     public class PrintIfAttribute : Attribute {
       public enum CompareOperator {
         Equal,
-        NotEqual,
-        Less,
-        LessOrEqual,
-        GreaterOrEqual,
-        Greater,
       }
 
       public readonly String FieldName;

@@ -6,24 +6,12 @@ namespace Quantum {
   /// error.
   /// </summary>
   public static class Log {
-    public static void Info(Object message) {
-      Console.Out.WriteLine(message);
-    }
-
     public static void Info(String format, params Object[] args) {
       Console.Out.WriteLine(Format(format, args));
     }
 
-    public static void Warn(Object message) {
-      Console.Error.WriteLine("WARN: " + message);
-    }
-
     public static void Warn(String format, params Object[] args) {
       Console.Error.WriteLine("WARN: " + Format(format, args));
-    }
-
-    public static void Error(Object message) {
-      Console.Error.WriteLine("ERROR: " + message);
     }
 
     public static void Error(String format, params Object[] args) {

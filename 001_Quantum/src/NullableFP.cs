@@ -44,21 +44,6 @@ namespace Quantum {
     public Int64 _hasValue;
     [FieldOffset(8)]
     public FPVector2 _value;
-
-    public Boolean HasValue => _hasValue != 0;
-
-    public FPVector2 Value {
-      get {
-        if (_hasValue == 0) {
-          throw new NullReferenceException();
-        }
-        return _value;
-      }
-    }
-
-    public FPVector2 ValueOrDefault(FPVector2 defaultValue = default) => _hasValue != 0 ? _value : defaultValue;
-
-    public static implicit operator NullableFPVector2(FPVector2 value) => new NullableFPVector2 { _hasValue = 1, _value = value };
   }
 
   /// <summary>
@@ -84,10 +69,6 @@ namespace Quantum {
         return _value;
       }
     }
-
-    public FPVector3 ValueOrDefault(FPVector3 defaultValue = default) => _hasValue != 0 ? _value : defaultValue;
-
-    public static implicit operator NullableFPVector3(FPVector3 value) => new NullableFPVector3 { _hasValue = 1, _value = value };
   }
 
   /// <summary>
@@ -103,15 +84,6 @@ namespace Quantum {
     public Int64 _value;
 
     public Boolean HasValue => _value > 0;
-
-    public FP Value {
-      get {
-        if (_value <= 0) {
-          throw new NullReferenceException();
-        }
-        return FP.FromRaw(_value - 1);
-      }
-    }
 
     public FP ValueOrDefault(FP defaultValue = default) => _value > 0 ? FP.FromRaw(_value - 1) : defaultValue;
 

@@ -13,8 +13,6 @@ namespace Quantum {
       int    _capacity;
       int    _count;
 
-      public int Count => _count;
-
       public static UnsafeHashMap* Allocate(Native.Allocator allocator, int capacity) {
         var map = (UnsafeHashMap*)allocator.AllocAndClear(sizeof(UnsafeHashMap));
         map->Alloc(allocator, Utils.GetNextPowerOfTwo(capacity < 8 ? 8 : capacity));

@@ -28,9 +28,5 @@ namespace Quantum {
     public override Boolean Equals(Object obj) => obj is PlayerRef other && Equals(other);
     public override Int32 GetHashCode() => _index;
     public override String ToString() => IsValid ? $"[Player: {_index - 1}]" : "[Player: None]";
-
-    public static unsafe void Serialize(void* ptr, FrameSerializer serializer) {
-      serializer.Stream.Serialize(&((PlayerRef*)ptr)->_index);
-    }
   }
 }

@@ -29,19 +29,6 @@ namespace Quantum {
     }
 
     /// <summary>
-    /// The number of items to copy into a fixed buffer of <paramref name="capacity"/>: the array
-    /// length, cut to the capacity with an error printed when the array is longer.
-    /// </summary>
-    public static int CheckLength<T>(T[] array, int capacity) {
-      var length = array?.Length ?? 0;
-      if (length > capacity) {
-        Log.Error("Array of {0} items does not fit in a buffer of {1}; the rest are skipped", length, capacity);
-        return capacity;
-      }
-      return length;
-    }
-
-    /// <summary>
     /// Adds the entry; a duplicate key is not added and an error is printed instead of throwing.
     /// </summary>
     public static void AddToDictionary<K, V>(Collections.QDictionary<K, V> dictionary, K key, V value, in PrototypeMaterializationContext context) where K : unmanaged, System.IEquatable<K> where V : unmanaged {

@@ -206,8 +206,9 @@ namespace Quantum {
     void AssetLoaded(IResourceLoader loader, AssetResource resource, AssetObject asset) {
       Assert.Always(asset != null);
       Assert.Check(resource.State.Value < AssetResourceState.LoadComplete);
-      // Loaded is set before the asset is published and LoadComplete only after the Loaded hook.
-      // Waiters at the spin loop therefore never get an asset whose hook has not run.
+      // LoadingDoneHandlingCallbacks is set before the asset is published and LoadComplete only
+      // after the Loaded hook. Waiters at the spin loop therefore never get an asset whose hook has
+      // not run.
       resource.State.Exchange(AssetResourceState.LoadingDoneHandlingCallbacks);
       // Volatile write, so a thread that later observes the state also sees the asset.
       Volatile.Write(ref resource.Asset, asset);

@@ -70,13 +70,6 @@ namespace Quantum {
     public FPVector3 Right => Rotation * FPVector3.Right;
 
     /// <summary>
-    /// Rotates by the euler angles (degrees) around the local axes.
-    /// </summary>
-    public void Rotate(FPVector3 eulerAngles) {
-      Rotation = Rotation * FPQuaternion.Euler(eulerAngles);
-    }
-
-    /// <summary>
     /// Calculates a hash over all public <see cref="Transform3D"/> members.
     /// </summary>
     public override System.Int32 GetHashCode() {

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using Photon.Deterministic;
 using Quantum.Collections;
-using Quantum.Core;
 
 namespace Quantum {
   /// <summary>

@@ -5,7 +5,6 @@ namespace Quantum {
   using System.Runtime.CompilerServices;
   using System.Runtime.InteropServices;
   using Quantum.Collections;
-  using Quantum.Core;
 
   public unsafe partial class Frame {
     /// <summary>

@@ -1,7 +1,5 @@
 namespace Quantum {
   using System;
-  using Photon.Deterministic;
-  using Core;
 
   /// <summary>
   /// Typed reference to a ItemsData asset.
@@ -34,8 +32,6 @@ namespace Quantum {
 }
 namespace Quantum {
   using System;
-  using Photon.Deterministic;
-  using Core;
 
   /// <summary>
   /// Typed reference to a JumpSettingsData asset.
@@ -68,8 +64,6 @@ namespace Quantum {
 }
 namespace Quantum {
   using System;
-  using Photon.Deterministic;
-  using Core;
 
   /// <summary>
   /// Typed reference to a MovesetLimiterData asset.
@@ -102,8 +96,6 @@ namespace Quantum {
 }
 namespace Quantum {
   using System;
-  using Photon.Deterministic;
-  using Core;
 
   /// <summary>
   /// Typed reference to a NPCSettingsData asset.
@@ -136,8 +128,6 @@ namespace Quantum {
 }
 namespace Quantum {
   using System;
-  using Photon.Deterministic;
-  using Core;
 
   /// <summary>
   /// Typed reference to a PhysicsData asset.
@@ -170,8 +160,6 @@ namespace Quantum {
 }
 namespace Quantum {
   using System;
-  using Photon.Deterministic;
-  using Core;
 
   /// <summary>
   /// Typed reference to a PickupItemUsageData asset.
@@ -204,8 +192,6 @@ namespace Quantum {
 }
 namespace Quantum {
   using System;
-  using Photon.Deterministic;
-  using Core;
 
   /// <summary>
   /// Typed reference to a PlayerSettings asset.
@@ -238,8 +224,6 @@ namespace Quantum {
 }
 namespace Quantum {
   using System;
-  using Photon.Deterministic;
-  using Core;
 
   /// <summary>
   /// Typed reference to a RoomConfig asset.
@@ -272,8 +256,6 @@ namespace Quantum {
 }
 namespace Quantum {
   using System;
-  using Photon.Deterministic;
-  using Core;
 
   /// <summary>
   /// Typed reference to a SpeedRunnersSettingsData asset.
@@ -306,8 +288,6 @@ namespace Quantum {
 }
 namespace Quantum {
   using System;
-  using Photon.Deterministic;
-  using Core;
 
   /// <summary>
   /// Typed reference to a State asset.
@@ -340,8 +320,6 @@ namespace Quantum {
 }
 namespace Quantum {
   using System;
-  using Photon.Deterministic;
-  using Core;
 
   /// <summary>
   /// Typed reference to a StateBehaviour asset.
@@ -374,8 +352,6 @@ namespace Quantum {
 }
 namespace Quantum {
   using System;
-  using Photon.Deterministic;
-  using Core;
 
   /// <summary>
   /// Typed reference to a StateMachineData asset.
@@ -410,8 +386,6 @@ namespace Quantum {
 }
 namespace Quantum {
   using System;
-  using Photon.Deterministic;
-  using Core;
 
   /// <summary>
   /// Typed reference to a StatusEffectBase asset.
@@ -447,8 +421,6 @@ namespace Quantum {
 }
 namespace Quantum {
   using System;
-  using Photon.Deterministic;
-  using Core;
 
   /// <summary>
   /// Typed reference to a StatusEffectsData asset.
@@ -481,8 +453,6 @@ namespace Quantum {
 }
 namespace Quantum {
   using System;
-  using Photon.Deterministic;
-  using Core;
 
   /// <summary>
   /// Typed reference to a TransformKeyFramesData asset.

@@ -53,10 +53,6 @@ namespace Photon.Deterministic {
       set { Writing = !value; }
     }
 
-    /// <summary>
-    /// Position in bits.
-    /// </summary>
-    public Int32 Position => _ptr;
     public Int32 BytesRequired => (_length + 7) >> 3;
 
     /// <summary>
@@ -157,7 +153,6 @@ namespace Photon.Deterministic {
 
     public void Serialize(ref Boolean value) => value = Condition(value);
     public void Serialize(ref Byte value) => value = (Byte)Bits(value, 8);
-    public void Serialize(ref SByte value) => value = (SByte)(Byte)Bits((Byte)value, 8);
     public void Serialize(ref Int16 value) => value = (Int16)(UInt16)Bits((UInt16)value, 16);
     public void Serialize(ref UInt16 value) => value = (UInt16)Bits(value, 16);
     public void Serialize(ref Int32 value) => value = (Int32)(UInt32)Bits((UInt32)value, 32);
@@ -168,11 +163,6 @@ namespace Photon.Deterministic {
     public void Serialize(ref FPVector2 value) {
       Serialize(ref value.X.RawValue);
       Serialize(ref value.Y.RawValue);
-    }
-    public void Serialize(ref FPVector3 value) {
-      Serialize(ref value.X.RawValue);
-      Serialize(ref value.Y.RawValue);
-      Serialize(ref value.Z.RawValue);
     }
     public void Serialize(ref String value) {
       if (Writing) {

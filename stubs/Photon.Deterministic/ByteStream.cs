@@ -58,10 +58,6 @@ namespace Photon.Deterministic {
       return FP.FromRaw(_reader.ReadInt64());
     }
 
-    public FPVector2 Serialize(Boolean write, FPVector2 value) {
-      return new FPVector2(Serialize(write, value.X), Serialize(write, value.Y));
-    }
-
     public FPVector3 Serialize(Boolean write, FPVector3 value) {
       return new FPVector3(Serialize(write, value.X), Serialize(write, value.Y), Serialize(write, value.Z));
     }
@@ -117,7 +113,6 @@ namespace Photon.Deterministic {
   public static class ByteStreamExtension {
     public static Int32 Serialize(this ByteStream stream, Boolean write, Int32 value) => stream.Serialize(write, value);
     public static FP Serialize(this ByteStream stream, Boolean write, FP value) => stream.Serialize(write, value);
-    public static FPVector2 Serialize(this ByteStream stream, Boolean write, FPVector2 value) => stream.Serialize(write, value);
     public static FPVector3 Serialize(this ByteStream stream, Boolean write, FPVector3 value) => stream.Serialize(write, value);
   }
 }

@@ -44,10 +44,6 @@ namespace Photon.Deterministic {
       return player >= 0 && player < _inputs.Length ? _inputs[player] : default;
     }
 
-    public DeterministicInputFlags GetPlayerInputFlags(Int32 player) {
-      return GetRawInput(player).Flags;
-    }
-
     /// <summary>
     /// The game decodes a player's rpc bytes and hands the command in here.
     /// </summary>

@@ -51,7 +51,6 @@ namespace Photon.Deterministic {
     /// The current frame: verified, and the one the view shows.
     /// </summary>
     public DeterministicFrame         Frame         => _frame;
-    public Int32                      FrameNumber   => _frame.Number;
     /// <summary>
     /// The checksum of the latest checksummed frame (see ChecksumInterval) and that frame's number.
     /// </summary>

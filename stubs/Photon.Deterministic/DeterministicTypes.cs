@@ -9,7 +9,6 @@ namespace Photon.Deterministic {
     /// The input carries a command (rpc bytes).
     /// </summary>
     Command          = 1 << 0,
-    PlayerNotPresent = 1 << 1,
   }
 
   public enum DeterministicFrameSerializeMode {

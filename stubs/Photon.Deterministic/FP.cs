@@ -14,8 +14,8 @@ namespace Photon.Deterministic {
 
     static FP R(long raw) => new FP { RawValue = raw };
     public static readonly FP _0 = R(0), _1 = R(RAW_ONE), _2 = R(2 * RAW_ONE), _3 = R(3 * RAW_ONE), _4 = R(4 * RAW_ONE),
-      _5 = R(5 * RAW_ONE), _6 = R(6 * RAW_ONE), _9 = R(9 * RAW_ONE), _10 = R(10 * RAW_ONE), _100 = R(100 * RAW_ONE), _1000 = R(1000 * RAW_ONE);
-    public static readonly FP _0_01 = R(655), _0_02 = R(1311), _0_03 = R(1966), _0_04 = R(2621), _0_05 = R(3277), _0_10 = R(6554),
+      _5 = R(5 * RAW_ONE), _6 = R(6 * RAW_ONE), _10 = R(10 * RAW_ONE), _100 = R(100 * RAW_ONE), _1000 = R(1000 * RAW_ONE);
+    public static readonly FP _0_01 = R(655), _0_02 = R(1311), _0_05 = R(3277), _0_10 = R(6554),
       _0_20 = R(13107), _0_25 = R(16384), _0_33 = R(21627), _0_50 = R(32768), _0_75 = R(49152), _1_20 = R(78643), _1_50 = R(98304);
     public static readonly FP EN1 = R(6554), EN2 = R(655), EN3 = R(66), EN4 = R(7), Epsilon = R(1);
     public static readonly FP MaxValue = R(long.MaxValue), MinValue = R(long.MinValue);

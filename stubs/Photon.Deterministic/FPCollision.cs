@@ -3,34 +3,6 @@ using System;
 
 namespace Photon.Deterministic {
   public static class FPCollision {
-    public static bool CircleIntersectsCircle(FPVector2 centerA, FP radiusA, FPVector2 centerB, FP radiusB) {
-      FP r = radiusA + radiusB;
-      return (centerA - centerB).SqrMagnitude <= r * r;
-    }
-
-    public static bool CircleIntersectsAABB(FPVector2 center, FP radius, FPVector2 min, FPVector2 max) {
-      var closest = FPVector2.Clamp(center, min, max);
-      return (center - closest).SqrMagnitude <= radius * radius;
-    }
-
-    /// <summary>
-    /// Circle against a convex counter-clockwise polygon. sin and cos rotate the world into the
-    /// polygon's local space (the inverse of its rotation); normals[i] belongs to edge i -> i+1.
-    /// </summary>
-    public static bool CircleIntersectsPolygon(FPVector2 center, FP radius, FPVector2 polygonPosition, FP sin, FP cos, FPVector2[] vertices, FPVector2[] normals) {
-      var c = FPVector2.Rotate(center - polygonPosition, sin, cos);
-      FP maxSep = FP.MinValue;
-      int face = 0;
-      for (int i = 0; i < vertices.Length; ++i) {
-        FP sep = FPVector2.Dot(normals[i], c - vertices[i]);
-        if (sep > radius) return false;
-        if (sep > maxSep) { maxSep = sep; face = i; }
-      }
-      if (maxSep.RawValue <= 0) return true;
-      var p = ClosestPointOnSegment(c, vertices[face], vertices[(face + 1) % vertices.Length]);
-      return (c - p).SqrMagnitude <= radius * radius;
-    }
-
     public static FPVector2 ClosestPointOnSegment(FPVector2 point, FPVector2 a, FPVector2 b) {
       var ab = b - a;
       FP len2 = ab.SqrMagnitude;
@@ -82,10 +54,6 @@ namespace Photon.Deterministic {
     /// <summary>Whether the segment (isSegment) or the infinite line through p1 and p2 touches the circle.</summary>
     public static bool LineIntersectsCircle(FPVector2 p1, FPVector2 p2, FPVector2 center, FP radius, bool isSegment) {
       return LineIntersectsCircle(p1, p2, center, radius, out _, out _, isSegment);
-    }
-
-    public static bool LineIntersectsCircle(FPVector2 p1, FPVector2 p2, FPVector2 center, FP radius, out FPVector2 point) {
-      return LineIntersectsCircle(p1, p2, center, radius, out point, out _, true);
     }
 
     /// <summary>

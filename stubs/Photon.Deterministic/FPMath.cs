@@ -4,8 +4,6 @@ using System;
 
 namespace Photon.Deterministic {
   public static class FPMath {
-    public const int FRACTIONAL_BITS = FP.FRACTIONAL_BITS;
-
     const long ONE30 = 1L << 30;
     const long PI30 = 3373259426L, HALF_PI30 = 1686629713L, TWO_PI30 = 6746518852L, PI_OVER_6_30 = 562209904L;
     const long TAN_PI_OVER_12_30 = 287705880L, SQRT3_30 = 1859775393L;
@@ -231,10 +229,6 @@ namespace Photon.Deterministic {
     public static FP Min(FP a, FP b, FP c) => Min(Min(a, b), c);
     public static FP Max(FP a, FP b, FP c) => Max(Max(a, b), c);
     public static FP Min(FP a, FP b, FP c, FP d) => Min(Min(a, b), Min(c, d));
-
-    public static void MinMax(FP a, FP b, out FP min, out FP max) {
-      if (a.RawValue <= b.RawValue) { min = a; max = b; } else { min = b; max = a; }
-    }
 
     /// <summary>Smallest power of two not below v (1 for v below 1).</summary>
     public static int NextPowerOfTwo(int v) {

@@ -52,7 +52,6 @@ namespace Photon.Deterministic {
     }
 
     public static FP Distance(FPVector3 a, FPVector3 b) => (a - b).Magnitude;
-    public static FP DistanceSquared(FPVector3 a, FPVector3 b) => (a - b).SqrMagnitude;
     public static FPVector3 Lerp(FPVector3 a, FPVector3 b, FP t) => a + (b - a) * FPMath.Clamp01(t);
     public static FPVector3 Min(FPVector3 a, FPVector3 b) => new FPVector3(FPMath.Min(a.X, b.X), FPMath.Min(a.Y, b.Y), FPMath.Min(a.Z, b.Z));
     public static FPVector3 Max(FPVector3 a, FPVector3 b) => new FPVector3(FPMath.Max(a.X, b.X), FPMath.Max(a.Y, b.Y), FPMath.Max(a.Z, b.Z));

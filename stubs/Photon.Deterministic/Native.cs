@@ -59,13 +59,6 @@ namespace Photon.Deterministic {
     public sealed class HeapAllocator : Allocator {
       readonly HashSet<IntPtr> _live = new HashSet<IntPtr>();
 
-      /// <summary>
-      /// Blocks allocated and not yet freed.
-      /// </summary>
-      public Int32 LiveCount {
-        get { lock (_live) { return _live.Count; } }
-      }
-
       public override void* Alloc(Int32 count, Int32 alignment) {
         var ptr = NativeMemory.AlignedAlloc((nuint)Math.Max(count, 1), (nuint)alignment);
         lock (_live) {

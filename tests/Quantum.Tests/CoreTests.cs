@@ -14,21 +14,6 @@ namespace Quantum.Tests {
   using Assert = Xunit.Assert;
 
   public unsafe class CoreTests {
-    /// <summary>
-    /// One simulation step the way QuantumGame.OnSimulate runs it.
-    /// </summary>
-    static void Step(Frame f, params SystemBase[] systems) {
-      var tasks = f.Context.TaskContext;
-      f.OnFrameSimulateBegin();
-      tasks.BeginFrame(f);
-      var handle = tasks.AddRootTask();
-      foreach (var system in systems) {
-        handle = system.OnSchedule(f, handle);
-      }
-      tasks.EndFrame();
-      f.OnFrameSimulateEnd();
-    }
-
     // collections on the frame heap
 
     [Fact]
@@ -138,6 +123,12 @@ namespace Quantum.Tests {
       fb.Unsafe.CommitAllCommands();
       Assert.Equal(fa.CalculateChecksum(), fb.CalculateChecksum());
 
+      // the checksum follows the order of the data: two entities' positions swapped change it
+      var p1 = fb.Unsafe.GetPointer<Transform2D>(entities[1]);
+      var p2 = fb.Unsafe.GetPointer<Transform2D>(entities[2]);
+      (p1->Position, p2->Position) = (p2->Position, p1->Position);
+      Assert.NotEqual(fa.CalculateChecksum(), fb.CalculateChecksum());
+      (p1->Position, p2->Position) = (p2->Position, p1->Position);
       fb.Unsafe.GetPointer<Transform2D>(entities[20])->Position.X += FP._1;
       Assert.NotEqual(fa.CalculateChecksum(), fb.CalculateChecksum());
 
@@ -299,7 +290,7 @@ namespace Quantum.Tests {
       var systems = new SystemBase[] { new CullingSystem2D(), new CullingSystem3D() };
 
       f.IsVerified = false;
-      Step(f, systems);
+      t.Step(systems);
       Assert.False(f.IsCulled(near2D));
       Assert.True(f.IsCulled(far2D));
       Assert.False(f.IsCulled(near3D));
@@ -311,13 +302,13 @@ namespace Quantum.Tests {
       Assert.False(visible.Next(out _, out _));
 
       f.IsVerified = true;
-      Step(f, systems);
+      t.Step(systems);
       Assert.False(f.IsCulled(far2D));
       Assert.False(f.IsCulled(far3D));
 
       f.IsVerified = false;
       f.Context.Culling.ClearPredictionArea();
-      Step(f, systems);
+      t.Step(systems);
       Assert.False(f.IsCulled(far2D));
       Assert.False(f.IsCulled(far3D));
     }

@@ -26,8 +26,8 @@ namespace Quantum.Tests {
     }
 
     /// <summary>
-    /// A frame on a map of static 2D colliders, stepped as QuantumGame.OnSimulate steps it (less the
-    /// internal SimulationEnd) with the game's PhysicsSystem2D.
+    /// A frame on a map of static 2D colliders, stepped as QuantumGame.OnSimulate steps it with the
+    /// game's PhysicsSystem2D.
     /// </summary>
     sealed class World : IDisposable {
       public readonly TestFrame T;
@@ -65,20 +65,7 @@ namespace Quantum.Tests {
         return e;
       }
 
-      public void Step(Int32 frames) {
-        var tasks = T.Context.TaskContext;
-        for (Int32 n = 0; n < frames; ++n) {
-          F.OnFrameSimulateBegin();
-          tasks.BeginFrame(F);
-          var handle = tasks.AddRootTask();
-          foreach (var system in _systems) {
-            handle = system.OnSchedule(F, handle);
-          }
-          tasks.EndFrame();
-          F.OnFrameSimulateEnd();
-          F.Number++;
-        }
-      }
+      public void Step(Int32 frames) => T.Step(_systems, frames);
 
       public FPVector2 Pos(EntityRef e) => F.Get<Transform2D>(e).Position;
       public PhysicsBody2D* Body(EntityRef e) => F.Unsafe.GetPointer<PhysicsBody2D>(e);

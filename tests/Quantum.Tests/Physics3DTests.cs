@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Photon.Deterministic;
 using Quantum;
 using Quantum.Core;
@@ -14,8 +13,6 @@ namespace Quantum.Tests {
   using Assert = Xunit.Assert;
 
   public unsafe class Physics3DTests {
-    static readonly MethodInfo SimulationEnd = typeof(TaskContext).GetMethod("SimulationEnd", BindingFlags.Instance | BindingFlags.NonPublic);
-
     // A map with static colliders (and static mesh triangles, keyed by their collider index) and a
     // frame on it whose layers all collide; the 3D physics system runs each step.
     sealed class World : IDisposable {
@@ -37,22 +34,7 @@ namespace Quantum.Tests {
         }
       }
 
-      // One simulated frame, scheduled as QuantumGame.OnSimulate does it.
-      public void Step(Int32 frames = 1) {
-        var tasks = F.Context.TaskContext;
-        for (Int32 i = 0; i < frames; ++i) {
-          F.OnFrameSimulateBegin();
-          tasks.BeginFrame(F);
-          var handle = tasks.AddRootTask();
-          foreach (var system in Systems) {
-            handle = system.OnSchedule(F, handle);
-          }
-          tasks.EndFrame();
-          F.OnFrameSimulateEnd();
-          SimulationEnd.Invoke(tasks, null);
-          F.Number++;
-        }
-      }
+      public void Step(Int32 frames = 1) => T.Step(Systems, frames);
 
       public EntityRef Body(FPVector3 position, Shape3D shape, Boolean dynamic = true, Int32 layer = 0) {
         var e = F.Create();

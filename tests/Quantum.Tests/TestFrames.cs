@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Photon.Deterministic;
 using Quantum;
 using Quantum.Core;
+using Quantum.Task;
 
 namespace Quantum.Tests {
   /// <summary>
@@ -10,6 +12,8 @@ namespace Quantum.Tests {
   /// the frame and its context.
   /// </summary>
   public sealed class TestFrame : IDisposable {
+    static readonly MethodInfo SimulationEnd = typeof(TaskContext).GetMethod("SimulationEnd", BindingFlags.Instance | BindingFlags.NonPublic);
+
     public readonly Frame            Frame;
     public readonly FrameContextUser Context;
 
@@ -31,6 +35,26 @@ namespace Quantum.Tests {
       Frame = new Frame(Context, systems ?? new SystemBase[0], new DeterministicSessionConfig(), runtime, config, FP._1 / 60);
       Frame.Number = 1;
       Frame.IsVerified = true;
+    }
+
+    /// <summary>
+    /// Simulates frames with the given systems the way QuantumGame.OnSimulate does, each with the
+    /// next frame number.
+    /// </summary>
+    public void Step(SystemBase[] systems, Int32 frames = 1) {
+      var tasks = Context.TaskContext;
+      for (Int32 i = 0; i < frames; ++i) {
+        Frame.OnFrameSimulateBegin();
+        tasks.BeginFrame(Frame);
+        var handle = tasks.AddRootTask();
+        foreach (var system in systems) {
+          handle = system.OnSchedule(Frame, handle);
+        }
+        tasks.EndFrame();
+        Frame.OnFrameSimulateEnd();
+        SimulationEnd.Invoke(tasks, null);
+        Frame.Number++;
+      }
     }
 
     public void Dispose() {

@@ -24,8 +24,6 @@ namespace Quantum.Allocator {
     fixed Int32 _freeHeads[CLASS_COUNT];
 
     public struct Stats {
-      public Int32 TotalBytes;
-      public Int32 ReservedBytes;
       public Int32 UsedBytes;
       public Int32 AllocationCount;
     }
@@ -102,26 +100,8 @@ namespace Quantum.Allocator {
       }
     }
 
-    /// <summary>
-    /// Makes to an exact copy of from; both must have the same capacity.
-    /// </summary>
-    public static void Copy(Heap* to, Heap* from) {
-      if (to->_capacity != from->_capacity) {
-        throw new InvalidOperationException($"Heap capacity mismatch: {to->_capacity} != {from->_capacity}");
-      }
-      Native.Utils.Copy(to->_memory, from->_memory, from->_top);
-      to->_top             = from->_top;
-      to->_usedBytes       = from->_usedBytes;
-      to->_allocationCount = from->_allocationCount;
-      for (Int32 i = 0; i < CLASS_COUNT; ++i) {
-        to->_freeHeads[i] = from->_freeHeads[i];
-      }
-    }
-
     public static Stats GetStats(Heap* heap) {
       return new Stats {
-        TotalBytes      = heap->_capacity,
-        ReservedBytes   = heap->_top,
         UsedBytes       = heap->_usedBytes,
         AllocationCount = heap->_allocationCount,
       };

@@ -10,8 +10,6 @@ namespace Quantum.Collections {
 
     public Int32 Count => _map->_collection.Count;
 
-    public Int32 Capacity => _map->_collection.Entries.Length;
-
     /// <summary>
     /// Reading a missing key throws; writing adds the key or overwrites its value.
     /// </summary>

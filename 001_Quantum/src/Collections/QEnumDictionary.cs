@@ -46,7 +46,7 @@ namespace Quantum.Collections {
     }
 
     public Boolean ContainsKey(K key) {
-      return Find(key, Hash(key)) != null;
+      return QHashCollection.Find(_heap, &_map->_collection, key, Hash(key)) != null;
     }
 
     public void Clear() {
@@ -67,7 +67,7 @@ namespace Quantum.Collections {
     /// move the storage.
     /// </summary>
     public Boolean TryGetValuePointer(K key, out V* val) {
-      var entry = Find(key, Hash(key));
+      var entry = QHashCollection.Find(_heap, &_map->_collection, key, Hash(key));
       val = entry == null ? null : (V*)GetValue(entry);
       return entry != null;
     }
@@ -81,7 +81,7 @@ namespace Quantum.Collections {
 
     public Boolean TryAdd(K key, V value) {
       var hash = Hash(key);
-      if (Find(key, hash) != null) {
+      if (QHashCollection.Find(_heap, &_map->_collection, key, hash) != null) {
         return false;
       }
       var entry = QHashCollection.Add(_heap, &_map->_collection, key, hash);
@@ -90,28 +90,7 @@ namespace Quantum.Collections {
     }
 
     public Boolean Remove(K key) {
-      var collection = &_map->_collection;
-      if (collection->Buckets.Offset == 0) {
-        return false;
-      }
-      var hash = Hash(key);
-      var link  = _heap.Void<Int32>(collection->Buckets) + (hash % (UInt32)collection->BucketsCount);
-      var index = *link - 1;
-      while (index >= 0) {
-        var entry = QHashCollection.GetEntry(_heap, collection, index);
-        if (entry->Hash == hash && EqualityComparer<K>.Default.Equals(*(K*)QHashCollection.GetKey(collection, entry), key)) {
-          *link = entry->Next;
-          entry->Used     = 0;
-          entry->Next     = 0;
-          entry->NextFree = collection->FreeHead;
-          collection->FreeHead = index + 1;
-          collection->FreeCount++;
-          return true;
-        }
-        link  = &entry->Next;
-        index = entry->Next - 1;
-      }
-      return false;
+      return QHashCollection.Remove(_heap, &_map->_collection, key, Hash(key));
     }
 
     public QDictionaryIterator<K, V> GetEnumerator() {
@@ -168,22 +147,6 @@ namespace Quantum.Collections {
     /// </summary>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     static UInt32 Hash(K key) => (UInt32)EqualityComparer<K>.Default.GetHashCode(key);
-
-    QHashCollection.Entry* Find(K key, UInt32 hash) {
-      var collection = &_map->_collection;
-      if (collection->Buckets.Offset == 0) {
-        return null;
-      }
-      var index = _heap.Void<Int32>(collection->Buckets)[hash % (UInt32)collection->BucketsCount] - 1;
-      while (index >= 0) {
-        var entry = QHashCollection.GetEntry(_heap, collection, index);
-        if (entry->Hash == hash && EqualityComparer<K>.Default.Equals(*(K*)QHashCollection.GetKey(collection, entry), key)) {
-          return entry;
-        }
-        index = entry->Next - 1;
-      }
-      return null;
-    }
 
     /// <summary>
     /// Lets this dictionary be passed wherever a QDictionaryPtr of the same key and value types is

@@ -1,5 +1,6 @@
 namespace Quantum.Collections {
   using System;
+  using System.Collections.Generic;
   using System.Runtime.CompilerServices;
   using System.Runtime.InteropServices;
   using Allocator;
@@ -88,7 +89,10 @@ namespace Quantum.Collections {
       return (Byte*)entry + collection->KeyOffset;
     }
 
-    public static Entry* Find<T, THeap>(THeap heap, QHashCollection* collection, T value, UInt32 hash) where T : unmanaged, IEquatable<T> where THeap : IFrameHeap {
+    /// <summary>
+    /// Keys are compared with EqualityComparer, so enum keys (no IEquatable) work too.
+    /// </summary>
+    public static Entry* Find<T, THeap>(THeap heap, QHashCollection* collection, T value, UInt32 hash) where T : unmanaged where THeap : IFrameHeap {
       if (collection->Buckets.Offset == 0) {
         return null;
       }
@@ -96,7 +100,7 @@ namespace Quantum.Collections {
       var index   = buckets[hash % (UInt32)collection->BucketsCount] - 1;
       while (index >= 0) {
         var entry = GetEntry(heap, collection, index);
-        if (entry->Hash == hash && ((T*)GetKey(collection, entry))->Equals(value)) {
+        if (entry->Hash == hash && EqualityComparer<T>.Default.Equals(*(T*)GetKey(collection, entry), value)) {
           return entry;
         }
         index = entry->Next - 1;
@@ -142,7 +146,7 @@ namespace Quantum.Collections {
       return entry;
     }
 
-    public static Boolean Remove<T, THeap>(THeap heap, QHashCollection* collection, T value, UInt32 hash) where T : unmanaged, IEquatable<T> where THeap : IFrameHeap {
+    public static Boolean Remove<T, THeap>(THeap heap, QHashCollection* collection, T value, UInt32 hash) where T : unmanaged where THeap : IFrameHeap {
       if (collection->Buckets.Offset == 0) {
         return false;
       }
@@ -150,7 +154,7 @@ namespace Quantum.Collections {
       var index = *link - 1;
       while (index >= 0) {
         var entry = GetEntry(heap, collection, index);
-        if (entry->Hash == hash && ((T*)GetKey(collection, entry))->Equals(value)) {
+        if (entry->Hash == hash && EqualityComparer<T>.Default.Equals(*(T*)GetKey(collection, entry), value)) {
           *link = entry->Next;
           entry->Used     = 0;
           entry->Next     = 0;

@@ -55,11 +55,6 @@ namespace Quantum.Collections {
       return list;
     }
 
-    public static void Free<THeap>(THeap heap, QListInternal* list) where THeap : IFrameHeap {
-      heap.Free(list->_items.Ptr);
-      heap.Free(list);
-    }
-
     /// <summary>
     /// Replaces the item buffer with one of the given capacity, keeping the first items that fit.
     /// </summary>

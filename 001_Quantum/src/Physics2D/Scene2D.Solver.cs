@@ -4,7 +4,6 @@ namespace Quantum.Physics2D {
   using Photon.Deterministic;
   using Quantum.Task;
   using Core = Quantum.Core;
-  using Native = Photon.Deterministic.Native;
   using static Quantum.PhysicsCommon;
 
   unsafe partial struct Scene2D {

@@ -202,13 +202,7 @@ namespace Quantum.Physics3D {
     /// A new slot is cleared; pointers taken before a growth are stale afterwards.
     /// </summary>
     public QueryManifold3D* GetNextQueryManifold(Allocator allocator, out Int32 index) {
-      if (QueryManifoldsCount == QueryManifoldsCapacity) {
-        QueryManifolds = allocator.ExpandArray(QueryManifolds, QueryManifoldsCapacity, QueryManifoldsCapacity * 2);
-        QueryManifoldsCapacity *= 2;
-      }
-      index = QueryManifoldsCount++;
-      QueryManifolds[index] = default;
-      return QueryManifolds + index;
+      return GetNext(allocator, ref QueryManifolds, ref QueryManifoldsCount, ref QueryManifoldsCapacity, out index);
     }
 
     public CollisionManifold3D* GetNextCollisionManifold(Allocator allocator, out Int32 index) {
@@ -223,7 +217,7 @@ namespace Quantum.Physics3D {
       return GetNext(allocator, ref TriangleCollisionManifolds, ref TriangleCollisionManifoldsCount, ref TriangleCollisionManifoldsCapacity, out index);
     }
 
-    static CollisionManifold3D* GetNext(Allocator allocator, ref CollisionManifold3D* buffer, ref Int32 count, ref Int32 capacity, out Int32 index) {
+    static T* GetNext<T>(Allocator allocator, ref T* buffer, ref Int32 count, ref Int32 capacity, out Int32 index) where T : unmanaged {
       if (count == capacity) {
         buffer = allocator.ExpandArray(buffer, capacity, capacity * 2);
         capacity *= 2;

@@ -1,10 +1,8 @@
 namespace Quantum.Physics3D;
 
-using System;
 using Photon.Deterministic;
 using Quantum.Core;
 using Quantum.Task;
-using static Quantum.PhysicsCommon;
 using Native = Photon.Deterministic.Native;
 
 /// <summary>
@@ -116,8 +114,7 @@ internal unsafe partial struct Scene3D {
       FPVector3 direction = length.RawValue > 0 ? delta / length : FPVector3.Up;
 
       cst->SpringJointCst.Direction = direction;
-      long k = (a->HasDynamicBody ? a->Body3D->_massInverseRawInt + (useRotation ? ComputePerceivedMassRaw(a, ref cst->JointCst.Ra, ref direction) : 0) : 0)
-             + (b != null && b->HasDynamicBody ? b->Body3D->_massInverseRawInt + (useRotation ? ComputePerceivedMassRaw(b, ref cst->JointCst.Rb, ref direction) : 0) : 0);
+      long k = EffectiveMassInverseRaw(a, b, ref cst->JointCst.Ra, ref cst->JointCst.Rb, ref direction, useRotation);
       cst->SpringJointCst.ActiveMassInverse.RawValue = k;
       cst->IgnoreVelocitySolver = k <= 0;
 
@@ -144,7 +141,10 @@ internal unsafe partial struct Scene3D {
   private static FPVector3 InertiaInverseTimes(Entry3D* entry, FPVector3 v) {
     if (entry == null || entry->HasDynamicBody == false)
       return default;
-    FPMatrix3x3 m = entry->WorldInertiaTensorInverse;
+    return Multiply(entry->WorldInertiaTensorInverse, v);
+  }
+
+  private static FPVector3 Multiply(FPMatrix3x3 m, FPVector3 v) {
     return new FPVector3(m.M00 * v.X + m.M01 * v.Y + m.M02 * v.Z, m.M10 * v.X + m.M11 * v.Y + m.M12 * v.Z, m.M20 * v.X + m.M21 * v.Y + m.M22 * v.Z);
   }
 
@@ -221,8 +221,7 @@ internal unsafe partial struct Scene3D {
   private static void SolveHinge(Scene3D* scene, ConstraintData* cst, Entry3D* a, Entry3D* b, Joint3D* joint) {
     ref HingeJointConstraint h = ref cst->HingeJointCst;
     FPVector3 v = (b != null ? PointVelocity(b, cst->JointCst.Rb, true) : default) - PointVelocity(a, cst->JointCst.Ra, true);
-    FPMatrix3x3 m = h.JacobianTranslation;
-    FPVector3 p = -new FPVector3(m.M00 * v.X + m.M01 * v.Y + m.M02 * v.Z, m.M10 * v.X + m.M11 * v.Y + m.M12 * v.Z, m.M20 * v.X + m.M21 * v.Y + m.M22 * v.Z);
+    FPVector3 p = -Multiply(h.JacobianTranslation, v);
     if (a->HasDynamicBody) ApplyImpulse(a, -p, FPVector3.Cross(cst->JointCst.Ra, -p));
     if (b != null && b->HasDynamicBody) ApplyImpulse(b, p, FPVector3.Cross(cst->JointCst.Rb, p));
 

@@ -5,7 +5,6 @@ using Photon.Deterministic;
 using Quantum.Core;
 using Quantum.Task;
 using static Quantum.PhysicsCommon;
-using Native = Photon.Deterministic.Native;
 
 /// <summary>
 /// Immediate queries. They read the colliders from the frame's components (not from the last

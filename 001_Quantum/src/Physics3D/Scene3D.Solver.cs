@@ -1,11 +1,9 @@
 namespace Quantum.Physics3D;
 
 using System;
-using System.Threading;
 using Photon.Deterministic;
 using Quantum.Core;
 using Quantum.Task;
-using static Quantum.PhysicsCommon;
 using Native = Photon.Deterministic.Native;
 
 /// <summary>
@@ -32,7 +30,7 @@ internal unsafe partial struct Scene3D {
       k += a->Body3D->_massInverseRawInt;
       if (useRotation) k += ComputePerceivedMassRaw(a, ref ra, ref dir);
     }
-    if (b->HasDynamicBody) {
+    if (b != null && b->HasDynamicBody) {
       k += b->Body3D->_massInverseRawInt;
       if (useRotation) k += ComputePerceivedMassRaw(b, ref rb, ref dir);
     }

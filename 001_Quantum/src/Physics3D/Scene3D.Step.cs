@@ -4,7 +4,6 @@ using System;
 using System.Threading;
 using Photon.Deterministic;
 using Quantum.Core;
-using Quantum.Task;
 using static Quantum.PhysicsCommon;
 using Native = Photon.Deterministic.Native;
 
@@ -326,12 +325,7 @@ internal unsafe partial struct Scene3D {
 
       if ((scene->CachedSettings._flags & PhysicsSceneSettings.PhysicsSceneSettingsFlags.UseAngularVelocity) != 0 && body->Torque != default) {
         body->GetWorldInertiaTensorInverse(entry->Transform3D->Rotation, out FPMatrix3x3 inertia);
-        FPVector3 torque = body->Torque;
-        FPVector3 change = new FPVector3(
-          inertia.M00 * torque.X + inertia.M01 * torque.Y + inertia.M02 * torque.Z,
-          inertia.M10 * torque.X + inertia.M11 * torque.Y + inertia.M12 * torque.Z,
-          inertia.M20 * torque.X + inertia.M21 * torque.Y + inertia.M22 * torque.Z);
-        body->AngularVelocity += change * dt;
+        body->AngularVelocity += Multiply(inertia, body->Torque) * dt;
       }
 
       body->ClearForce();

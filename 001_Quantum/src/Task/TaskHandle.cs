@@ -9,8 +9,6 @@ namespace Quantum.Task {
       _task = task;
     }
 
-    public bool IsValid => _task != null;
-
     /// <summary>
     /// This task will not start before the dependency is done. An invalid dependency adds nothing,
     /// so a task left without any is reported by TaskContext.EndFrame and skipped.
