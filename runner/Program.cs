@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using Photon.Deterministic;
 
 namespace Quantum.Runner {
@@ -18,7 +19,9 @@ namespace Quantum.Runner {
       "              [--character <CharacterID>] [--spawn <SpawnPointID>] [--every <n>] [--assets <dir>]\n" +
       "              [--record <replay.json>] [--checksums <checksums.json>]\n" +
       "       runner --playback <replay.json> [--verify <checksums.json>] [--every <n>] [--assets <dir>]\n" +
-      "  input script lines: <fromTick> <toTick> <player|*> <stickX> <stickY> [Jump|Slide|GrappleHook|UsePickup|Boost|Taunt ...]";
+      "  input script lines: <fromTick> <toTick> <player|*> <stickX> <stickY> [Jump|Slide|GrappleHook|UsePickup|Boost|Taunt ...]\n" +
+      "                      <tick> <player> <CommandName> [Field=Value ...]  (any registered command; dotted fields for a field's\n" +
+      "                      fields; values: numbers, true/false, enum names, x,y, E.00033.001, asset paths, text; a *Hash int takes a name)";
 
     static readonly String[] Keys = { "mode", "players", "frames", "input", "seed", "rounds", "character", "spawn", "every", "record", "checksums", "playback", "verify", "assets" };
 
@@ -38,6 +41,11 @@ namespace Quantum.Runner {
       public Int32 From, To, Player;
       public SByte X, Y;
       public InputFlag Flags;
+    }
+
+    struct CommandLine {
+      public Int32 Tick, Player;
+      public DeterministicCommand Command;
     }
 
     static Int32 Main(String[] args) {
@@ -63,6 +71,7 @@ namespace Quantum.Runner {
       Int32 every, players, frames, seed, rounds;
       var mode       = default(HashString);
       var script     = new List<ScriptLine>();
+      var commands   = new List<CommandLine>();
       var serializer = new Serializer();
       ReplayFile   replay   = null;
       ChecksumFile expected = null;
@@ -76,9 +85,6 @@ namespace Quantum.Runner {
           mode = GameModeID.GetAllGameModes().FirstOrDefault(m => String.Equals(m.Value, modeName, StringComparison.OrdinalIgnoreCase));
           if (mode.Value == null) {
             throw new ArgumentException("--mode " + modeName + " (one of " + String.Join(", ", GameModeID.GetAllGameModes().Select(m => m.Value)) + ")");
-          }
-          if (opts.TryGetValue("input", out var inputPath)) {
-            script = ReadScript(inputPath, players);
           }
         } else {
           replay = serializer.DeserializeReplay(File.ReadAllBytes(opts["playback"]));
@@ -113,6 +119,14 @@ namespace Quantum.Runner {
           DefaultSpawnPointID    = opts.GetValueOrDefault("spawn", map.MapEntities.SelectMany(e => e.Components).OfType<Prototypes.SpawnPoint_Prototype>().FirstOrDefault(s => s.Order == 0)?.ID),
           MatchRules             = new MatchRules { GameMode = mode, RoundsAmount = rounds, MatchTimer = 60, KnockDownsDelay = 5 },
         };
+        if (opts.TryGetValue("input", out var inputPath)) {
+          try {
+            var factories = DeterministicCommandSetup.GetCommandFactories(runtimeConfig, simulationConfig);
+            script = ReadScript(inputPath, players, commands, factories, assets);
+          } catch (Exception e) when (e is ArgumentException || e is IOException || e is UnauthorizedAccessException) {
+            return Fail(e.Message);
+          }
+        }
       }
 
       var callbacks = new Dispatcher();
@@ -215,6 +229,9 @@ namespace Quantum.Runner {
           if (tick <= start.Count + 1 && tick >= 2) {
             start[tick - 2]();
           }
+          foreach (var line in commands.Where(c => c.Tick == tick)) {
+            game.SendCommand(line.Player, line.Command);
+          }
           if (tick % every == 0 || tick == frames) {
             PrintCharacters(frame, tick);
           }
@@ -247,13 +264,31 @@ namespace Quantum.Runner {
       return 2;
     }
 
-    static List<ScriptLine> ReadScript(String path, Int32 players) {
+    static List<ScriptLine> ReadScript(String path, Int32 players, List<CommandLine> commands, IDeterministicCommandFactory[] factories, List<AssetObject> assets) {
       var lines  = new List<ScriptLine>();
       var number = 0;
       foreach (var raw in File.ReadAllLines(path)) {
         ++number;
         var parts = raw.Split('#')[0].Split((Char[])null, StringSplitOptions.RemoveEmptyEntries);
         if (parts.Length == 0) {
+          continue;
+        }
+        if (parts.Length >= 3 && parts[2] != "*" && !Int32.TryParse(parts[2], out _)) {
+          var command = new CommandLine();
+          var factory = factories.FirstOrDefault(f => f.CommandType.Name == parts[2]);
+          if (factory == null || !Int32.TryParse(parts[0], out command.Tick) || !Int32.TryParse(parts[1], out command.Player) || command.Player < 0 || command.Player >= players) {
+            throw new ArgumentException($"{path}:{number}: {raw.Trim()}");
+          }
+          command.Command = factory.GetCommandInstance();
+          for (Int32 i = 3; i < parts.Length; ++i) {
+            var pair = parts[i].Split('=', 2);
+            try {
+              SetField(command.Command, pair[0].Split('.'), 0, pair.Length == 2 ? pair[1] : throw new FormatException(), assets);
+            } catch (Exception e) when (e is FormatException || e is OverflowException || e is ArgumentException) {
+              throw new ArgumentException($"{path}:{number}: {parts[i]} in {raw.Trim()}");
+            }
+          }
+          commands.Add(command);
           continue;
         }
         var line = new ScriptLine { Player = -1 };
@@ -271,6 +306,63 @@ namespace Quantum.Runner {
         lines.Add(line);
       }
       return lines;
+    }
+
+    /// <summary>
+    /// Sets the field at the dotted path below obj (a missing class instance on the way is made)
+    /// and returns obj, so a struct on the way is set back into its parent.
+    /// </summary>
+    static Object SetField(Object obj, String[] names, Int32 index, String text, List<AssetObject> assets) {
+      var field = obj.GetType().GetField(names[index], BindingFlags.Public | BindingFlags.Instance) ?? throw new ArgumentException(names[index]);
+      field.SetValue(obj, index + 1 < names.Length
+        ? SetField(field.GetValue(obj) ?? Activator.CreateInstance(field.FieldType), names, index + 1, text, assets)
+        : Parse(field.FieldType, field.Name, text, assets));
+      return obj;
+    }
+
+    static Object Parse(Type type, String name, String text, List<AssetObject> assets) {
+      var culture = CultureInfo.InvariantCulture;
+      if (type == typeof(Int32)) {
+        return name.EndsWith("Hash") && !Int32.TryParse(text, NumberStyles.Integer, culture, out _) ? new HashString(text).Hash : Int32.Parse(text, culture);
+      }
+      if (type == typeof(Int64)) {
+        return Int64.Parse(text, culture);
+      }
+      if (type == typeof(Boolean)) {
+        return Boolean.Parse(text);
+      }
+      if (type == typeof(String)) {
+        return text;
+      }
+      if (type == typeof(HashString)) {
+        return new HashString(text);
+      }
+      if (type == typeof(PlayerRef)) {
+        return (PlayerRef)Int32.Parse(text, culture);
+      }
+      if (type.IsEnum) {
+        return Enum.Parse(type, text, true);
+      }
+      if (type == typeof(FP)) {
+        return FP.FromRaw((Int64)Math.Round(Decimal.Parse(text, NumberStyles.Float, culture) * FP.RAW_ONE));
+      }
+      if (type == typeof(FPVector2)) {
+        var xy = text.Split(',');
+        return xy.Length == 2 ? new FPVector2((FP)Parse(typeof(FP), name, xy[0], assets), (FP)Parse(typeof(FP), name, xy[1], assets)) : throw new FormatException();
+      }
+      if (type == typeof(EntityRef)) {
+        // As EntityRef prints it: E.<index>.<version>, with a trailing "-" when the active flag is clear.
+        var match = Regex.Match(text, @"^E\.(\d+)\.(\d+)(-?)$");
+        return match.Success ? new EntityRef { Index = Int32.Parse(match.Groups[1].Value, culture), Version = Int32.Parse(match.Groups[2].Value, culture) | (match.Groups[3].Value == "-" ? 0 : Int32.MinValue) } : throw new FormatException();
+      }
+      var id = type.GetField("Id");
+      if (id != null && id.FieldType == typeof(AssetGuid)) {
+        var asset = assets.FirstOrDefault(a => a.Path == text) ?? throw new ArgumentException(text);
+        var assetRef = Activator.CreateInstance(type);
+        id.SetValue(assetRef, asset.Guid);
+        return assetRef;
+      }
+      throw new ArgumentException(type.Name);
     }
 
     static void PrintCharacters(Frame frame, Int32 tick) {

@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+using System.Reflection;
+
+namespace Quantum.Tests {
+  /// <summary>
+  /// Runs the runner's Main in-process, from the repository root, and returns what it printed; runs
+  /// are serialized since they share the console.
+  /// </summary>
+  public static class RunnerTests {
+    static readonly Object Gate = new Object();
+
+    public static String Run(params String[] args) {
+      var dir = AppContext.BaseDirectory;
+      while (!File.Exists(Path.Combine(dir, "Quantum.sln"))) {
+        dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar)) ?? throw new DirectoryNotFoundException("Quantum.sln");
+      }
+      var main = Assembly.Load("Quantum.Runner").GetType("Quantum.Runner.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
+      lock (Gate) {
+        var output = new StringWriter();
+        var (stdout, stderr, cwd) = (Console.Out, Console.Error, Directory.GetCurrentDirectory());
+        try {
+          Console.SetOut(output);
+          Console.SetError(output);
+          Directory.SetCurrentDirectory(dir);
+          var status = (Int32)main.Invoke(null, new Object[] { args });
+          return output + "exit " + status + Environment.NewLine;
+        } finally {
+          Console.SetOut(stdout);
+          Console.SetError(stderr);
+          Directory.SetCurrentDirectory(cwd);
+        }
+      }
+    }
+  }
+}
