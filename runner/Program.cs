@@ -376,7 +376,12 @@ namespace Quantum.Runner {
         var velocity = frame.Unsafe.TryGetPointer(entity, out PhysicsBody* body) ? " vel=" + body->GlobalVelocity : "";
         var stats    = frame.Unsafe.TryGetPointer(entity, out PlayerStats* playerStats) ? " roundsWon=" + playerStats->RoundsWon : "";
         var runner   = frame.Unsafe.TryGetPointer(entity, out SpeedRunnersCharacter* speedRunner) ? $" rank={speedRunner->Rank} alive={speedRunner->Alive} laps={speedRunner->Laps} visible={frame.Get<GameEntity>(entity).Visible}" : "";
-        Console.WriteLine($"t={tick} {character->PlayerRef} {entity} pos={transform->Position}{velocity} state={state}{stats}{runner}");
+        // Body and root (ground) rotation when turned, and the clip the animator weighs most.
+        var turned   = frame.Get<GameEntity>(entity);
+        var rotation = (turned.Rotation != 0 ? " rot=" + turned.Rotation : "") + (turned.RootRotation != 0 ? " rootRot=" + turned.RootRotation : "");
+        var clip     = frame.Unsafe.TryGetPointer(entity, out CustomAnimator* animator) && frame.TryFindAsset<AnimationsPoolData>(animator->AnimationsPool.Id, out var pool)
+          ? pool.ClipsDataRefs.Select(c => frame.FindAsset<AnimationClipData>(c.Id)).FirstOrDefault(c => c.ClipIndex == animator->HighestWeightClipIndex) : null;
+        Console.WriteLine($"t={tick} {character->PlayerRef} {entity} pos={transform->Position}{velocity} state={state}{stats}{runner}{rotation}{(clip != null ? " anim=" + clip.ClipName.Value : "")}");
       }
       // Spawned objects the view draws: projectiles, hazards, treasures.
       var objects = frame.Filter<GameEntity, Transform2D>();
