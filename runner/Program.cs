@@ -375,6 +375,13 @@ namespace Quantum.Runner {
         }
         var velocity = frame.Unsafe.TryGetPointer(entity, out PhysicsBody* body) ? " vel=" + body->GlobalVelocity : "";
         var stats    = frame.Unsafe.TryGetPointer(entity, out PlayerStats* playerStats) ? " roundsWon=" + playerStats->RoundsWon : "";
+        // Experience events counted so far (e.g. by PlayerStat_Behaviour) and the hit lag freezing the character now.
+        if (playerStats != null && frame.TryResolveList(playerStats->ExperienceEventDataList, out var events)) {
+          for (Int32 i = 0; i < events.Count; ++i) {
+            stats += events[i].Count > 0 ? $" {events[i].ID}={events[i].Count}" : "";
+          }
+        }
+        stats += frame.Unsafe.TryGetPointer(entity, out Combat* combat) && combat->HitLagFrames > 0 ? " hitlag=" + combat->HitLagFrames : "";
         var runner   = frame.Unsafe.TryGetPointer(entity, out SpeedRunnersCharacter* speedRunner) ? $" rank={speedRunner->Rank} alive={speedRunner->Alive} laps={speedRunner->Laps} visible={frame.Get<GameEntity>(entity).Visible}" : "";
         Console.WriteLine($"t={tick} {character->PlayerRef} {entity} pos={transform->Position}{velocity} state={state}{stats}{runner}");
       }

@@ -47,6 +47,16 @@ namespace Quantum
         out values.Damage, 
         out values.BlockDamage);
       
+      // Apply Lerp if charge attack
+      CombatCharge* charge;
+      if (EntityUtils.TryGetCombatCharge(frame, hitResult.Instigator.Entity, out charge))
+      {
+        if (charge->UseChargeMultiplier && combatSettingsData.TryGetAttackMultiplier(charge->ChargeAttackMultiplierID, out AttackDataValues chargeValues))
+        {
+          values.CombineWithLerp(chargeValues, charge->ChargeAttackPower);
+        }
+      }
+      
       FP knockback;
       if (values.FixedKnockback == FP._0)
       {
@@ -64,16 +74,6 @@ namespace Quantum
         knockback = values.FixedKnockback;
       }
 
-      // Apply Lerp if charge attack
-      CombatCharge* charge;
-      if (EntityUtils.TryGetCombatCharge(frame, hitResult.Instigator.Entity, out charge))
-      {
-        if (charge->UseChargeMultiplier && combatSettingsData.TryGetAttackMultiplier(charge->ChargeAttackMultiplierID, out AttackDataValues chargeValues))
-        {
-          values.CombineWithLerp(chargeValues, charge->ChargeAttackPower);
-        }
-      }
-      
       if (attackData.UntechableIfGrounded)
       {
         if (hitResult.Victim.Grab != null && hitResult.Victim.Grab->GrabState == GrabState.Grabbed)
