@@ -375,8 +375,9 @@ namespace Quantum.Runner {
         }
         var velocity = frame.Unsafe.TryGetPointer(entity, out PhysicsBody* body) ? " vel=" + body->GlobalVelocity : "";
         var stats    = frame.Unsafe.TryGetPointer(entity, out PlayerStats* playerStats) ? " roundsWon=" + playerStats->RoundsWon : "";
-        var runner   = frame.Unsafe.TryGetPointer(entity, out SpeedRunnersCharacter* speedRunner) ? $" rank={speedRunner->Rank} alive={speedRunner->Alive} laps={speedRunner->Laps} visible={frame.Get<GameEntity>(entity).Visible}" : "";
-        Console.WriteLine($"t={tick} {character->PlayerRef} {entity} pos={transform->Position}{velocity} state={state}{stats}{runner}");
+        var runner   = frame.Unsafe.TryGetPointer(entity, out SpeedRunnersCharacter* speedRunner) ? $" rank={speedRunner->Rank} alive={speedRunner->Alive} laps={speedRunner->Laps} visible={frame.Get<GameEntity>(entity).Visible}{(speedRunner->FlyModeEnabled ? " fly=True" : "")}" : "";
+        var focus    = frame.Unsafe.TryGetPointer(entity, out CameraTarget* cameraTarget) ? " focus=" + cameraTarget->FocusRect.Center : "";
+        Console.WriteLine($"t={tick} {character->PlayerRef} {entity} pos={transform->Position}{velocity} state={state}{stats}{runner}{focus}");
       }
       // Spawned objects the view draws: projectiles, hazards, treasures.
       var objects = frame.Filter<GameEntity, Transform2D>();
