@@ -375,13 +375,21 @@ namespace Quantum.Runner {
         }
         var velocity = frame.Unsafe.TryGetPointer(entity, out PhysicsBody* body) ? " vel=" + body->GlobalVelocity : "";
         var stats    = frame.Unsafe.TryGetPointer(entity, out PlayerStats* playerStats) ? " roundsWon=" + playerStats->RoundsWon : "";
-        var runner   = frame.Unsafe.TryGetPointer(entity, out SpeedRunnersCharacter* speedRunner) ? $" rank={speedRunner->Rank} alive={speedRunner->Alive} laps={speedRunner->Laps} visible={frame.Get<GameEntity>(entity).Visible}" : "";
+        // Experience events counted so far (e.g. by PlayerStat_Behaviour) and the hit lag freezing the character now.
+        if (playerStats != null && frame.TryResolveList(playerStats->ExperienceEventDataList, out var events)) {
+          for (Int32 i = 0; i < events.Count; ++i) {
+            stats += events[i].Count > 0 ? $" {events[i].ID}={events[i].Count}" : "";
+          }
+        }
+        stats += frame.Unsafe.TryGetPointer(entity, out Combat* combat) && combat->HitLagFrames > 0 ? " hitlag=" + combat->HitLagFrames : "";
+        var runner   = frame.Unsafe.TryGetPointer(entity, out SpeedRunnersCharacter* speedRunner) ? $" rank={speedRunner->Rank} alive={speedRunner->Alive} laps={speedRunner->Laps} visible={frame.Get<GameEntity>(entity).Visible}{(speedRunner->FlyModeEnabled ? " fly=True" : "")}" : "";
+        var focus    = frame.Unsafe.TryGetPointer(entity, out CameraTarget* cameraTarget) ? " focus=" + cameraTarget->FocusRect.Center : "";
         // Body and root (ground) rotation when turned, and the clip the animator weighs most.
         var turned   = frame.Get<GameEntity>(entity);
         var rotation = (turned.Rotation != 0 ? " rot=" + turned.Rotation : "") + (turned.RootRotation != 0 ? " rootRot=" + turned.RootRotation : "");
         var clip     = frame.Unsafe.TryGetPointer(entity, out CustomAnimator* animator) && frame.TryFindAsset<AnimationsPoolData>(animator->AnimationsPool.Id, out var pool)
           ? pool.ClipsDataRefs.Select(c => frame.FindAsset<AnimationClipData>(c.Id)).FirstOrDefault(c => c.ClipIndex == animator->HighestWeightClipIndex) : null;
-        Console.WriteLine($"t={tick} {character->PlayerRef} {entity} pos={transform->Position}{velocity} state={state}{stats}{runner}{rotation}{(clip != null ? " anim=" + clip.ClipName.Value : "")}");
+        Console.WriteLine($"t={tick} {character->PlayerRef} {entity} pos={transform->Position}{velocity} state={state}{stats}{runner}{focus}{rotation}{(clip != null ? " anim=" + clip.ClipName.Value : "")}");
       }
       // Spawned objects the view draws: projectiles, hazards, treasures.
       var objects = frame.Filter<GameEntity, Transform2D>();
