@@ -7,6 +7,7 @@ using Quantum.Core;
 using Quantum.Physics3D;
 using Quantum.Prototypes;
 using Quantum.Task;
+using static Quantum.PhysicsCommon;
 using Xunit;
 
 namespace Quantum.Tests {
@@ -21,13 +22,13 @@ namespace Quantum.Tests {
       public Frame F => T.Frame;
       public FrameThreadSafe Safe => (FrameThreadSafe)T.Frame;
 
-      public World(MapStaticCollider3D[] statics, Dictionary<Int32, TriangleCCW[]> triangles = null, AssetObject[] assets = null, SystemBase game = null) {
+      public World(MapStaticCollider3D[] statics, Dictionary<Int32, TriangleCCW[]> triangles = null, AssetObject[] assets = null, SystemBase game = null, ConstraintsSolverType solver = ConstraintsSolverType.HybridJacobiGaussSeidel) {
         Systems = game == null ? new SystemBase[] { new PhysicsSystem3D() } : new[] { new PhysicsSystem3D(), game };
         for (Int32 i = 0; i < statics.Length; ++i) {
           statics[i].StaticData.ColliderIndex = i;
         }
         var map = new Map { Guid = new AssetGuid(10), StaticColliders3D = statics, StaticColliders3DTriangles = new SortedDictionary<Int32, TriangleCCW[]>(triangles ?? new()) };
-        T = new TestFrame((assets ?? new AssetObject[0]).Append(map), Systems, c => c.Physics.LayerMatrix = Enumerable.Repeat(-1, 32).ToArray());
+        T = new TestFrame((assets ?? new AssetObject[0]).Append(map), Systems, c => { c.Physics.LayerMatrix = Enumerable.Repeat(-1, 32).ToArray(); c.Physics.SolverType = solver; });
         F.Global->Map = map;
         foreach (var s in Systems) {
           s.OnInit(F);
@@ -74,23 +75,52 @@ namespace Quantum.Tests {
       return tris;
     }
 
-    [Fact]
-    public void DynamicBodiesFallAndRestOnStaticBoxAndStaticMesh() {
-      // The box floor's top and the mesh triangles both lie at y = 0, apart on X.
-      using var w = new World(new[] { Box("floor", new FPVector3(-10, -1, 0), new FPVector3(4, 1, 4)), MeshCollider("mesh") },
-                              new Dictionary<Int32, TriangleCCW[]> { [1] = Quad(10, FP._0, 4, 1) });
+    // A 3x3 grid of 2-unit cells from (x, y, -3), each cell split along its diagonal, of collider index.
+    static TriangleCCW[] Grid(Int32 x, FP y, Int32 index) {
+      var tris = new List<TriangleCCW>();
+      for (Int32 i = 0; i < 9; ++i) {
+        var a = new FPVector3(x + i / 3 * 2, y, i % 3 * 2 - 3);
+        tris.Add(new TriangleCCW { A = a, B = a + new FPVector3(2, 0, 0), C = a + new FPVector3(2, 0, 2), StaticDataIndex = index });
+        tris.Add(new TriangleCCW { A = a, B = a + new FPVector3(2, 0, 2), C = a + new FPVector3(0, 0, 2), StaticDataIndex = index });
+      }
+      var array = tris.ToArray();
+      for (Int32 i = 0; i < array.Length; ++i) {
+        array[i].ComputeNormal();
+      }
+      return array;
+    }
+
+    [Theory]
+    [InlineData(ConstraintsSolverType.HybridJacobiGaussSeidel)]
+    [InlineData(ConstraintsSolverType.LegacyGaussSeidel)]
+    public void DynamicBodiesFallAndRestOnStaticBoxAndStaticMesh(ConstraintsSolverType solver) {
+      // The box floor's top and the mesh triangles both lie at y = 0, apart on X; the grid lies at y = 1.5.
+      using var w = new World(new[] { Box("floor", new FPVector3(-10, -1, 0), new FPVector3(4, 1, 4)), MeshCollider("mesh"), MeshCollider("grid") },
+                              new Dictionary<Int32, TriangleCCW[]> { [1] = Quad(10, FP._0, 4, 1), [2] = Grid(29, FP._1 + FP._0_50, 2) }, solver: solver);
       var half = new FPVector3(FP._0_50, FP._0_50, FP._0_50);
       var onBox   = w.Body(new FPVector3(-10, 3, 0), Shape3D.CreateBox(half));
       var stacked = w.Body(new FPVector3(-10, 5, 0), Shape3D.CreateBox(half));
       var onMesh  = w.Body(new FPVector3(10, 3, 0), Shape3D.CreateSphere(FP._0_50));
+      // A small box lands across three triangles of the grid.
+      var small = FPVector3.One * (FP._0_25 + FP._0_10);
+      var across = w.Body(new FPVector3(33, 8, -FP._1 - FP._0_50), Shape3D.CreateBox(small));
 
       w.Step(10);
       Assert.True(w.Pos(onBox).Y < 3 && w.Pos(onMesh).Y < 3, "gravity moves the bodies down");
       w.Step(170);
-      foreach (var (e, y) in new[] { (onBox, 0.5), (stacked, 1.5), (onMesh, 0.5) }) {
+      foreach (var (e, y) in new[] { (onBox, 0.5), (stacked, 1.5), (onMesh, 0.5), (across, 1.85) }) {
         Assert.InRange(D(w.Pos(e).Y), y - 0.1, y + 0.1);
         Assert.InRange(D(w.F.Get<PhysicsBody3D>(e).Velocity.Magnitude), 0, 0.1);
       }
+      // The small box lies flat on the grid, within the penetration allowance, and stays put.
+      var before = w.Pos(across);
+      w.Step(60);
+      var now = w.F.Get<Transform3D>(across);
+      Assert.InRange(D(now.Position.Y), 1.83, 1.86);
+      Assert.InRange(D((now.Rotation * FPVector3.Up).Y), 0.9999, 1.0001);
+      Assert.InRange(D((now.Position - before).Magnitude), 0, 0.005);
+      Assert.InRange(D(w.F.Get<PhysicsBody3D>(across).Velocity.Magnitude), 0, 0.005);
+      Assert.InRange(D(w.F.Get<PhysicsBody3D>(across).AngularVelocity.Magnitude), 0, 0.005);
     }
 
     [Fact]

@@ -183,7 +183,8 @@ internal unsafe partial struct Scene3D {
   }
 
   /// <summary>
-  /// Gauss-Seidel: each manifold's impulse changes the velocities at once, island by island.
+  /// Gauss-Seidel: each manifold's impulse changes the velocities at once, island by island. A
+  /// mesh contact is solved whole (ComputeMeshContact).
   /// </summary>
   private static void Task_VelocitySolverLegacyGS(FrameThreadSafe frame, int start, int count, void* arg) {
     Scene3D* scene = (Scene3D*)arg;
@@ -202,6 +203,12 @@ internal unsafe partial struct Scene3D {
           CollisionManifold3D* m = (CollisionManifold3D*)manifolds.Current;
           Entry3D* a = m->GetEntryA(scene);
           Entry3D* b = m->GetEntryB(scene);
+          if (m->NextInMesh != 0) {
+            if (ComputeMeshContact(scene, scene->_buckets + m->BucketIndex, m, useRotation, out FPVector3 linear, out FPVector3 angular)) {
+              ApplyImpulse(a, linear, useRotation ? angular : (FPVector3?)null);
+            }
+            continue;
+          }
           AccumulatedImpulseCollection impulses = default;
           bool solved = true;
           AccumulateImpulses(scene, data + m->ConstraintDataIndex, m, a, b, useRotation, ref impulses, ref solved, AccumulatedImpulseFlags.Add);
@@ -285,7 +292,8 @@ internal unsafe partial struct Scene3D {
   /// <summary>
   /// Jacobi step: every contact point computes its impulse from the velocities at the start of the
   /// iteration (the linear part of several points at their average point). The aggregate tasks
-  /// then merge them per manifold and per entry.
+  /// then merge them per manifold and per entry. The indices past the manifolds are the buckets,
+  /// whose mesh contacts are computed whole (ComputeMeshContacts).
   /// </summary>
   private static void Task_CollisionSolverCompute(FrameThreadSafe frame, int start, int count, void* indexer) {
     Scene3D* scene = frame.Context.Physics3D._scene3D;
@@ -295,10 +303,16 @@ internal unsafe partial struct Scene3D {
 
     while (true) {
       int i = ((AtomicInt*)indexer)->IncrementPost();
-      if (i >= manifoldsCount)
+      if (i >= manifoldsCount + scene->_bucketsCount)
         break;
 
+      if (i >= manifoldsCount) {
+        ComputeMeshContacts(scene, scene->_buckets + (i - manifoldsCount), data, useRotation);
+        continue;
+      }
       CollisionManifold3D* m = (CollisionManifold3D*)manifolds[i];
+      if (m->TriIndex != 0)
+        continue;
       Entry3D* a = m->GetEntryA(scene);
       Entry3D* b = m->GetEntryB(scene);
       bool solved = true;
@@ -331,6 +345,217 @@ internal unsafe partial struct Scene3D {
       }
       m->Solved = solved;
     }
+  }
+
+  /// <summary>
+  /// Every triangle of a mesh contact carries the impulse of the whole contact, which
+  /// Task_CollisionSolverAggregateMesh, counting a direction shared by several triangles once,
+  /// takes once.
+  /// </summary>
+  private static void ComputeMeshContacts(Scene3D* scene, Bucket3D* bucket, ConstraintData* data, bool useRotation) {
+    for (int i = 1; i < bucket->MeshCollisionManifoldsCount; ++i) {
+      CollisionManifold3D* mesh = bucket->MeshCollisionManifolds + i;
+      if (mesh->Ignore || mesh->NextInMesh == 0 || IsAwakeDynamic(mesh->GetEntryA(scene)) == false)
+        continue;
+
+      bool pushes = ComputeMeshContact(scene, bucket, mesh, useRotation, out FPVector3 linear, out FPVector3 angular);
+      for (int t = mesh->NextInMesh; t != 0; t = bucket->TriangleCollisionManifolds[t].NextInMesh) {
+        CollisionManifold3D* tri = bucket->TriangleCollisionManifolds + t;
+        tri->Solved = pushes == false;
+        ConstraintData* cst = data + tri->ConstraintDataIndex;
+        // Task_CollisionSolverAggregateContacts averages a triangle's points.
+        for (int p = 0; p < tri->ContactPointsCount; ++p) {
+          cst[p].WasSolved = tri->Solved;
+          cst[p].ImpulsesA.Linear = linear;
+          cst[p].ImpulsesB.Linear = -linear;
+          cst[p].ImpulsesA.Angular = angular;
+          cst[p].ImpulsesB.Angular = default;
+        }
+      }
+    }
+  }
+
+  private const int MeshContactPasses = 8;
+
+  private struct MeshContactPoint {
+    public FPVector3 Point;
+    public FPVector3 Normal;
+    public FPVector3 Ra;
+    public FPVector3 Rb;
+    public FP NormalMass;
+    public FP Target;
+    public FP Push;
+  }
+
+  /// <summary>
+  /// The velocities of A while its mesh contact is solved, and the impulse A has received.
+  /// </summary>
+  private struct MeshContactState {
+    public FPVector3 Velocity;
+    public FPVector3 Spin;
+    public FP MassInverse;
+    public FPVector3 Linear;
+    public FPVector3 Angular;
+
+    public FPVector3 Relative(Entry3D* b, FPVector3 ra, FPVector3 rb, bool useRotation) {
+      return PointVelocity(b, rb, useRotation) - Velocity - (useRotation ? FPVector3.Cross(Spin, ra) : default);
+    }
+
+    /// <summary>
+    /// An impulse acting on B at ra from A's centre of mass; A receives its opposite.
+    /// </summary>
+    public void Apply(Entry3D* a, FPVector3 ra, FPVector3 impulse, bool useRotation) {
+      Linear -= impulse;
+      Velocity -= impulse * MassInverse;
+      if (useRotation) {
+        FPVector3 turn = FPVector3.Cross(ra, -impulse);
+        Angular += turn;
+        Spin += InertiaInverseTimes(a, turn);
+      }
+    }
+  }
+
+  /// <summary>
+  /// A mesh contact is solved as one manifold, as a box collider's: of all its triangles' points
+  /// it keeps the four that span the most area, each pushed along its own triangle's normal. The
+  /// impulse each triangle needs alone spins A about that triangle's part of the contact, and
+  /// such spins do not cancel; nor does the average spin of the points of a lopsided contact
+  /// (one triangle may hold a box corner among its points and its neighbour not). So the points
+  /// are pushed one after another on a copy of A's velocities, forth and back a few times, each
+  /// point's summed push kept from going negative, until they share the load; friction then holds
+  /// the whole contact at once (its sliding at the average point and its turning about the normal,
+  /// within the friction of the summed push), and the points are pushed again. Returns false when
+  /// A receives nothing.
+  /// </summary>
+  private static bool ComputeMeshContact(Scene3D* scene, Bucket3D* bucket, CollisionManifold3D* mesh, bool useRotation, out FPVector3 linear, out FPVector3 angular) {
+    Entry3D* a = mesh->GetEntryA(scene);
+    Entry3D* b = mesh->GetEntryB(scene);
+    FPVector3* kept = stackalloc FPVector3[CollisionManifold3D.MAX_CONTACT_POINTS];
+    CollisionManifold3D** owners = stackalloc CollisionManifold3D*[CollisionManifold3D.MAX_CONTACT_POINTS];
+    int count = 0;
+    for (int t = mesh->NextInMesh; t != 0; t = bucket->TriangleCollisionManifolds[t].NextInMesh) {
+      CollisionManifold3D* tri = bucket->TriangleCollisionManifolds + t;
+      for (int p = 0; p < tri->ContactPointsCount; ++p) {
+        FPVector3 cp = CollisionManifold3D.GetContactPoint(tri, p);
+        int slot = count < CollisionManifold3D.MAX_CONTACT_POINTS ? count++ : ReplaceForArea(kept, cp);
+        if (slot >= 0) {
+          kept[slot] = cp;
+          owners[slot] = tri;
+        }
+      }
+    }
+
+    MeshContactState state = default;
+    state.Velocity = a->Body3D->Velocity;
+    state.Spin = useRotation ? a->Body3D->AngularVelocity : default;
+    state.MassInverse = FP.FromRaw(a->Body3D->_massInverseRawInt);
+    MeshContactPoint* points = stackalloc MeshContactPoint[count];
+    FPVector3 average = default;
+    FPVector3 normal = default;
+    for (int i = 0; i < count; ++i) {
+      MeshContactPoint* point = points + i;
+      point->Point = kept[i];
+      point->Normal = owners[i]->Normal;
+      point->Ra = point->Point - WorldCenterOfMass(a);
+      point->Rb = point->Point - WorldCenterOfMass(b);
+      long kn = EffectiveMassInverseRaw(a, b, ref point->Ra, ref point->Rb, ref point->Normal, useRotation);
+      point->NormalMass = kn > 0 ? FP.FromRaw((1L << 32) / kn) : FP._0;
+      // Restitution only answers approach speeds above one unit per second, as in
+      // ComputeContactImpulse.
+      FP vn = FPVector3.Dot(state.Relative(b, point->Ra, point->Rb, useRotation), point->Normal);
+      point->Target = vn < -FP._1 ? -vn * owners[i]->CombinedRestitution : FP._0;
+      point->Push = FP._0;
+      average += point->Point;
+      normal += point->Normal;
+    }
+    average /= count;
+    normal = normal.Normalized;
+
+    PushMeshContactPoints(a, b, points, count, ref state, useRotation);
+
+    FP pushed = FP._0;
+    FP reach = FP._0;
+    for (int i = 0; i < count; ++i) {
+      pushed += points[i].Push;
+      FPVector3 offset = points[i].Point - average;
+      reach += (offset - normal * FPVector3.Dot(offset, normal)).Magnitude;
+    }
+    reach /= count;
+    if (pushed.RawValue > 0) {
+      FP staticFriction = owners[0]->CombinedStaticFriction;
+      FP dynamicFriction = owners[0]->CombinedDynamicFriction;
+      FPVector3 ra = average - WorldCenterOfMass(a);
+      FPVector3 rb = average - WorldCenterOfMass(b);
+      FPVector3 relative = state.Relative(b, ra, rb, useRotation);
+      FPVector3 tangent = relative - normal * FPVector3.Dot(relative, normal);
+      FP slide = tangent.Magnitude;
+      if (slide.RawValue > 0) {
+        tangent /= slide;
+        long kt = EffectiveMassInverseRaw(a, b, ref ra, ref rb, ref tangent, useRotation);
+        if (kt > 0) {
+          FP stop = slide * FP.FromRaw((1L << 32) / kt);
+          state.Apply(a, ra, tangent * -(stop <= pushed * staticFriction ? stop : pushed * dynamicFriction), useRotation);
+        }
+      }
+      // Turning about the normal is held as if the push acted at the points' mean distance from
+      // their average point.
+      FP turnMassInverse = FPVector3.Dot(normal, InertiaInverseTimes(a, normal));
+      if (useRotation && turnMassInverse.RawValue > 0) {
+        FP stop = FPVector3.Dot(state.Spin, normal) / turnMassInverse;
+        FP limit = pushed * reach * (FPMath.Abs(stop) <= pushed * reach * staticFriction ? staticFriction : dynamicFriction);
+        FPVector3 hold = normal * -FPMath.Clamp(stop, -limit, limit);
+        state.Angular += hold;
+        state.Spin += InertiaInverseTimes(a, hold);
+      }
+      PushMeshContactPoints(a, b, points, count, ref state, useRotation);
+    }
+
+    linear = state.Linear;
+    angular = state.Angular;
+    return linear != default || angular != default;
+  }
+
+  private static void PushMeshContactPoints(Entry3D* a, Entry3D* b, MeshContactPoint* points, int count, ref MeshContactState state, bool useRotation) {
+    for (int pass = 0; pass < MeshContactPasses; ++pass) {
+      for (int k = 0; k < count; ++k) {
+        MeshContactPoint* point = points + ((pass & 1) == 0 ? k : count - 1 - k);
+        FP vn = FPVector3.Dot(state.Relative(b, point->Ra, point->Rb, useRotation), point->Normal);
+        FP push = FPMath.Max(point->Push + (point->Target - vn) * point->NormalMass, FP._0);
+        state.Apply(a, point->Ra, point->Normal * (push - point->Push), useRotation);
+        point->Push = push;
+      }
+    }
+  }
+
+  /// <summary>
+  /// The index of the one of four points that the new point replaces so that they span the most
+  /// area, or -1 when they span most as they are.
+  /// </summary>
+  private static int ReplaceForArea(FPVector3* points, FPVector3 point) {
+    int replace = -1;
+    long best = Spread(points);
+    for (int i = 0; i < CollisionManifold3D.MAX_CONTACT_POINTS; ++i) {
+      FPVector3 kept = points[i];
+      points[i] = point;
+      long spread = Spread(points);
+      points[i] = kept;
+      if (spread > best) {
+        best = spread;
+        replace = i;
+      }
+    }
+    return replace;
+  }
+
+  // Twice the area of the quadrilateral of four coplanar points: the largest of their three
+  // pairings into diagonals, the cross product measured by the sum of its raw components.
+  private static long Spread(FPVector3* p) {
+    return Math.Max(Cross1(p[2] - p[0], p[3] - p[1]), Math.Max(Cross1(p[1] - p[0], p[3] - p[2]), Cross1(p[3] - p[0], p[2] - p[1])));
+  }
+
+  private static long Cross1(FPVector3 u, FPVector3 v) {
+    FPVector3 c = FPVector3.Cross(u, v);
+    return Math.Abs(c.X.RawValue) + Math.Abs(c.Y.RawValue) + Math.Abs(c.Z.RawValue);
   }
 
   /// <summary>
@@ -438,8 +663,20 @@ internal unsafe partial struct Scene3D {
       CollisionManifold3D* m = (CollisionManifold3D*)manifolds[i];
       Island3D* island = m->GetEntryA(scene)->Island;
       if (island == null) island = m->GetEntryB(scene)->Island;
-      if (island != null) {
+      if (island != null && m->TriIndex == 0) {
         island->AddManifold(allocator, m);
+      }
+    }
+
+    // A mesh contact joins its island through its mesh manifold, which chains its triangles.
+    for (int b = 0; b < scene->_bucketsCount; ++b) {
+      Bucket3D* bucket = scene->_buckets + b;
+      for (int m = 1; m < bucket->MeshCollisionManifoldsCount; ++m) {
+        CollisionManifold3D* mesh = bucket->MeshCollisionManifolds + m;
+        Entry3D* a = mesh->GetEntryA(scene);
+        if (mesh->Ignore == false && mesh->NextInMesh != 0 && IsAwakeDynamic(a) && a->Island != null) {
+          a->Island->AddManifold(allocator, mesh);
+        }
       }
     }
   }
