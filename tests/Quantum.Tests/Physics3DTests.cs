@@ -101,26 +101,31 @@ namespace Quantum.Tests {
       var onBox   = w.Body(new FPVector3(-10, 3, 0), Shape3D.CreateBox(half));
       var stacked = w.Body(new FPVector3(-10, 5, 0), Shape3D.CreateBox(half));
       var onMesh  = w.Body(new FPVector3(10, 3, 0), Shape3D.CreateSphere(FP._0_50));
-      // A small box lands across three triangles of the grid.
+      // A small box lands across three triangles of the grid; another, turned by a tenth of a
+      // degree, lands inside one (edges of the triangle almost along its own edges).
       var small = FPVector3.One * (FP._0_25 + FP._0_10);
       var across = w.Body(new FPVector3(33, 8, -FP._1 - FP._0_50), Shape3D.CreateBox(small));
+      var turned = w.Body(new FPVector3(30 + FP._0_50 - FP._0_10, 8, FP._1 + FP._0_50), Shape3D.CreateBox(small));
+      w.F.Unsafe.GetPointer<Transform3D>(turned)->Rotation = FPQuaternion.Euler(0, FP._0_10, 0);
 
       w.Step(10);
       Assert.True(w.Pos(onBox).Y < 3 && w.Pos(onMesh).Y < 3, "gravity moves the bodies down");
       w.Step(170);
-      foreach (var (e, y) in new[] { (onBox, 0.5), (stacked, 1.5), (onMesh, 0.5), (across, 1.85) }) {
+      foreach (var (e, y) in new[] { (onBox, 0.5), (stacked, 1.5), (onMesh, 0.5), (across, 1.85), (turned, 1.85) }) {
         Assert.InRange(D(w.Pos(e).Y), y - 0.1, y + 0.1);
         Assert.InRange(D(w.F.Get<PhysicsBody3D>(e).Velocity.Magnitude), 0, 0.1);
       }
-      // The small box lies flat on the grid, within the penetration allowance, and stays put.
-      var before = w.Pos(across);
+      // The small boxes lie flat on the grid, within the penetration allowance, and stay put.
+      var before = new[] { w.Pos(across), w.Pos(turned) };
       w.Step(60);
-      var now = w.F.Get<Transform3D>(across);
-      Assert.InRange(D(now.Position.Y), 1.83, 1.86);
-      Assert.InRange(D((now.Rotation * FPVector3.Up).Y), 0.9999, 1.0001);
-      Assert.InRange(D((now.Position - before).Magnitude), 0, 0.005);
-      Assert.InRange(D(w.F.Get<PhysicsBody3D>(across).Velocity.Magnitude), 0, 0.005);
-      Assert.InRange(D(w.F.Get<PhysicsBody3D>(across).AngularVelocity.Magnitude), 0, 0.005);
+      foreach (var (e, i) in new[] { (across, 0), (turned, 1) }) {
+        var now = w.F.Get<Transform3D>(e);
+        Assert.InRange(D(now.Position.Y), 1.83, 1.86);
+        Assert.InRange(D((now.Rotation * FPVector3.Up).Y), 0.9999, 1.0001);
+        Assert.InRange(D((now.Position - before[i]).Magnitude), 0, 0.005);
+        Assert.InRange(D(w.F.Get<PhysicsBody3D>(e).Velocity.Magnitude), 0, 0.005);
+        Assert.InRange(D(w.F.Get<PhysicsBody3D>(e).AngularVelocity.Magnitude), 0, 0.005);
+      }
     }
 
     [Fact]

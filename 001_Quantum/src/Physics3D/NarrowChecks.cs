@@ -1439,6 +1439,19 @@ namespace Quantum.Physics3D {
       }
 
       /// <summary>
+      /// An edge-cross axis is as long as its two components fa and fb, and the overlap along it
+      /// is scaled by that length; the depth is the overlap per unit length. An axis shorter than
+      /// 1/64 (raw 1024), of an edge nearly parallel to the box axis, gives no depth: its
+      /// direction is lost in rounding.
+      /// </summary>
+      private static void FoldDepth(FP overlap, FP fa, FP fb, ref long penetrationRaw) {
+        long length = FPMath.SqrtRaw((fa.RawValue * fa.RawValue >> 16) + (fb.RawValue * fb.RawValue >> 16));
+        if (length > 1024 && (overlap.RawValue << 16) / length < penetrationRaw) {
+          penetrationRaw = (overlap.RawValue << 16) / length;
+        }
+      }
+
+      /// <summary>
       /// Axis edge × X, so the axis is (0, ez, -ey). It gives false when the axis is zero, which
       /// happens for an edge parallel to X.
       /// </summary>
@@ -1478,9 +1491,7 @@ namespace Quantum.Physics3D {
         // The overlap on this axis is the smaller room left on the side the interval leans toward.
         // Example: r = 1 with the interval 0.2..0.6 leaning positive gives 1 - 0.2 = 0.8.
         penetration.RawValue = (a.RawValue > -b.RawValue) ? r.RawValue - a.RawValue : r.RawValue + b.RawValue;
-        if (penetration.RawValue < penetrationRaw) {
-          penetrationRaw = penetration.RawValue;
-        }
+        FoldDepth(penetration, fa, fb, ref penetrationRaw);
 
         // Raw -65 is about -0.001, so slight negative overlap from rounding is still treated as
         // touching.
@@ -1521,9 +1532,7 @@ namespace Quantum.Physics3D {
 
         FP penetration;
         penetration.RawValue = (a.RawValue > -b.RawValue) ? r.RawValue - a.RawValue : r.RawValue + b.RawValue;
-        if (penetration.RawValue < penetrationRaw) {
-          penetrationRaw = penetration.RawValue;
-        }
+        FoldDepth(penetration, fa, fb, ref penetrationRaw);
 
         return penetration.RawValue <= -65;
       }
@@ -1560,9 +1569,7 @@ namespace Quantum.Physics3D {
 
         FP penetration;
         penetration.RawValue = a.RawValue > -b.RawValue ? r.RawValue - a.RawValue : r.RawValue + b.RawValue;
-        if (penetration.RawValue < penetrationRaw) {
-          penetrationRaw = penetration.RawValue;
-        }
+        FoldDepth(penetration, fa, fb, ref penetrationRaw);
 
         return penetration.RawValue <= -65;
       }
@@ -1597,9 +1604,7 @@ namespace Quantum.Physics3D {
 
         FP penetration;
         penetration.RawValue = (a.RawValue > -b.RawValue) ? r.RawValue - a.RawValue : r.RawValue + b.RawValue;
-        if (penetration.RawValue < penetrationRaw) {
-          penetrationRaw = penetration.RawValue;
-        }
+        FoldDepth(penetration, fa, fb, ref penetrationRaw);
 
         return penetration.RawValue <= -65;
       }
@@ -1634,9 +1639,7 @@ namespace Quantum.Physics3D {
 
         FP penetration;
         penetration.RawValue = a.RawValue > -b.RawValue ? r.RawValue - a.RawValue : r.RawValue + b.RawValue;
-        if (penetration.RawValue < penetrationRaw) {
-          penetrationRaw = penetration.RawValue;
-        }
+        FoldDepth(penetration, fa, fb, ref penetrationRaw);
 
         return penetration.RawValue <= -65;
       }
@@ -1671,9 +1674,7 @@ namespace Quantum.Physics3D {
 
         FP penetration;
         penetration.RawValue = (a.RawValue > -b.RawValue) ? r.RawValue - a.RawValue : r.RawValue + b.RawValue;
-        if (penetration.RawValue < penetrationRaw) {
-          penetrationRaw = penetration.RawValue;
-        }
+        FoldDepth(penetration, fa, fb, ref penetrationRaw);
 
         return penetration.RawValue <= -65;
       }
