@@ -365,6 +365,9 @@ namespace Quantum.Runner {
       throw new ArgumentException(type.Name);
     }
 
+    static readonly Dictionary<EntityRef, String> Shown = new Dictionary<EntityRef, String>();
+    static FP TimelineShown;
+
     static void PrintCharacters(Frame frame, Int32 tick) {
       var filter = frame.Filter<StellarCharacter, Transform2D>();
       while (filter.NextUnsafe(out var entity, out var character, out var transform)) {
@@ -386,6 +389,38 @@ namespace Quantum.Runner {
           var value    = frame.Unsafe.TryGetPointer(entity, out CollectorTreasure* treasure) ? " value=" + treasure->Value : "";
           Console.WriteLine($"t={tick} {data.EntityName.Value} {entity} pos={transform->Position}{velocity}{value} visible={gameEntity->Visible}");
         }
+      }
+      // Stage elements and the runners' animation layers, printed when what their states changed
+      // (state, edge, motion, AI volume, visibility, timeline; blend, weights, sub-animation) differs.
+      var stage = frame.Filter<GameEntity, Transform2D>();
+      while (stage.NextUnsafe(out var entity, out var gameEntity, out var transform)) {
+        var text = "";
+        if (gameEntity->EntityType == GameEntityType.Stage && frame.TryFindAsset<GameEntityData>(gameEntity->GameEntityData.Id, out var data)) {
+          var state = frame.Unsafe.TryGetPointer(entity, out StateMachine* machine) && frame.FindAsset<StateMachineData>(machine->StateMachineData.Id).TryGetState(frame, machine->GetCurrentStateHash(), out var current) ? " state=" + current.Name.Value : "";
+          var edge  = frame.Unsafe.TryGetPointer(entity, out StageEdge* stageEdge) ? " edge=" + stageEdge->Active : "";
+          var anim  = frame.Unsafe.TryGetPointer(entity, out DynamicStageElement* element) ? " animation=" + element->Active : "";
+          var ai    = frame.Unsafe.TryGetPointer(entity, out AIVolume* volume) ? " aiVolumeDisabled=" + volume->Disabled : "";
+          text = $"{data.EntityName.Value} {entity} pos={transform->Position}{state}{edge}{anim}{ai} visible={gameEntity->Visible}";
+        } else if (frame.Unsafe.TryGetPointer(entity, out CustomAnimator* animator) && frame.Has<StellarCharacter>(entity)) {
+          var sub = "-";
+          if (frame.TryResolveDictionary(animator->SubAnimatorClip, out var subClips)) {
+            foreach (var clip in subClips) {
+              sub = (sub == "-" ? "" : sub + ",") + clip.Value.ClipInfo.ClipIndex;
+            }
+          }
+          text = $"animator {entity} blendX={(animator->Blend1DActive ? FPMath.Round(animator->CurrentBlendX * 10) / 10 : FP._0)} weights=({String.Join(", ", Enumerable.Range(0, CustomAnimator.CHANNELS).Select(i => animator->CurrentClips.GetPointer(i)->Weight))}) subClips={sub}";
+        }
+        if (text != "" && (!Shown.TryGetValue(entity, out var shown) || shown != text)) {
+          Shown[entity] = text;
+          Console.WriteLine($"t={tick} {text}");
+        }
+      }
+      // The stage timeline only counts up, so a lower time than at the last print is a reset.
+      if (StageTimeline.TryFind(frame, out var timeline)) {
+        if (timeline->StageFrameTime < TimelineShown) {
+          Console.WriteLine($"t={tick} timeline StageFrameTime={timeline->StageFrameTime} (was {TimelineShown})");
+        }
+        TimelineShown = timeline->StageFrameTime;
       }
       if (CameraManager.TryFind(frame, out var camera) && Blastzone.TryFind(frame, out var blastzone)) {
         Console.WriteLine($"t={tick} camera {Text(camera->CameraRect)} blastzone {(blastzone->TriggerEnabled ? "on" : "off")} {{TopLeft={blastzone->TopLeft} BottomRight={blastzone->BottomRight}}}");
