@@ -3,23 +3,30 @@ using Xunit;
 namespace Quantum.Tests {
   public class StageTests {
     [Fact]
-    public void StageScriptRunsTheStageFlowAndRunBehaviours() {
-      var output = RunnerTests.Run("--mode", "Testing", "--spawn", "Shelf", "--frames", "300", "--every", "10", "--input", "assets/inputs/stage.txt");
+    public void StageScriptsRunTheStageFlowRunAndGoalBehaviours() {
+      var output = RunnerTests.Run("--mode", "RaceTutorial", "--frames", "760", "--every", "20", "--input", "assets/inputs/stage.txt");
       Xunit.Assert.Contains("exit 0", output);
       Xunit.Assert.Contains("Switch on, reward 50", output);
-      Xunit.Assert.Matches(@"Switch \S+ pos=\(44, 14\) state=Active edge=False animation=False aiVolumeDisabled=True", output);
+      Xunit.Assert.Matches(@"t=600 view \S+ focusAbove=0.79999", output);
+      Xunit.Assert.Matches(@"t=620 Switch \S+ pos=\(44, 12\) state=Active edge=False animation=False aiVolumeDisabled=True", output);
       Xunit.Assert.Matches(@"event GameEntityVisibilityChanged GameEntity=\S+ Visible=False", output);
-      Xunit.Assert.Contains("timeline StageFrameTime=", output);
-      Xunit.Assert.Contains("event PlaySFX EventID=GlassBreak", output);
-      Xunit.Assert.Contains("event PlayCameraShake", output);
-      Xunit.Assert.Matches(@"t=180 Glass \S+ pos=\(50, 12\) state=Broken", output);
-      Xunit.Assert.Matches(@"t=270 Glass \S+ pos=\(50, 12\) state=Intact", output);
+      Xunit.Assert.Contains("t=600 timeline StageFrameTime=7.99805 (was 575.85938)", output);
+      Xunit.Assert.Contains("blastzone on {TopLeft=(-62, 32) BottomRight=(62, -2)}", output);
+      Xunit.Assert.Contains("t=608 event PlaySFX EventID=GlassBreak", output);
+      Xunit.Assert.Contains("t=608 event PlayCameraShake", output);
+      Xunit.Assert.Matches(@"t=620 Glass \S+ pos=\(50, 10\) state=Broken", output);
+      Xunit.Assert.Matches(@"t=700 Glass \S+ pos=\(50, 10\) state=Intact", output);
       Xunit.Assert.Contains("event PlayCharacterFootstepSFX", output);
       Xunit.Assert.Contains("event SetSFXParameter EventID=Run ParameterID=Intensity", output);
-      Xunit.Assert.Contains("event PlaySFX EventID=Bump", output);
-      Xunit.Assert.Contains("event StopSFX EventID=Run", output);
-      Xunit.Assert.Contains("VOEvent=Taunt", output);
-      Xunit.Assert.Matches(@"animator \S+ blendX=1 weights=\(0.5, 1, 0, 0, 0\) subClips=0", output);
+      Xunit.Assert.Contains("t=640 event PlaySFX EventID=Bump", output);
+      Xunit.Assert.Contains("t=680 event StopSFX EventID=Run", output);
+      Xunit.Assert.Contains("t=680 event NotifyVOCharacterEvent", output);
+      Xunit.Assert.Matches(@"view \S+ focusAbove=1 blendX=1 weights=\(0.5, 1, 0, 0, 0\) subClips=0", output);
+      Xunit.Assert.Matches(@"t=680 view \S+ focusAbove=1 blendX=0 weights=\(1, 0, 0, 0, 0\) subClips=-1", output);
+
+      var goal = RunnerTests.Run("--mode", "BuildingSpeedTutorial", "--frames", "600", "--every", "50", "--input", "assets/inputs/stage-goal.txt");
+      Xunit.Assert.Contains("t=561 event MechanicTutorialCompleted", goal);
+      Xunit.Assert.Contains("SectionCompleted=True", goal);
     }
   }
 }
