@@ -37,20 +37,20 @@ namespace Quantum
 				totalWeight += WeightElements[i].Weight;
 			}
 			
-			// Select the Random Weight
-			int randomWeightPoint = MathUtils.Random(frame, 0, totalWeight);
+			// Select the Random Weight (1..totalWeight, both inclusive, one point per unit of weight)
+			int randomWeightPoint = MathUtils.Random(frame, 1, totalWeight);
 			
 			// Find out the Selected Weight 
 			int rangeMin = 0;
 			// Walks the running sum of weights; the first element whose running sum reaches the
-			// random point wins. With weights 2 and 3 the total is 5, and points up to 2 pick the
-			// first element.
+			// random point wins. With weights 2 and 3 the total is 5, and points 1 and 2 of 1..5 pick
+			// the first element.
 			for (int i = 0; i < WeightElements.Length; i++)
 			{
 				var weightElement = WeightElements[i];
 				rangeMin += weightElement.Weight;
-				// A zero-weight element adds nothing to the running sum, so it can only win if the
-				// point is 0 or if it ties an earlier running sum.
+				// A zero-weight element adds nothing to the running sum, so it never wins: the point
+				// is at least 1, and an earlier element with the same running sum wins first.
 				if (randomWeightPoint <= rangeMin)
 				{
 					// Without a state machine nothing is written, and the loop still stops at the

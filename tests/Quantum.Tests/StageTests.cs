@@ -1,3 +1,6 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Quantum.Tests {
@@ -27,6 +30,37 @@ namespace Quantum.Tests {
       var goal = RunnerTests.Run("--mode", "BuildingSpeedTutorial", "--frames", "600", "--every", "50", "--input", "assets/inputs/stage-goal.txt");
       Xunit.Assert.Contains("t=561 event MechanicTutorialCompleted", goal);
       Xunit.Assert.Contains("SectionCompleted=True", goal);
+    }
+
+    /// <summary>
+    /// The random point was drawn from 0..total, so a zero-weight first element won whenever the
+    /// point was 0 (seeds 0 and 3 here): with the switch's weights set to 0 (reward 10) and 1
+    /// (reward 50), reward 10 must never be picked.
+    /// </summary>
+    [Fact]
+    public void ZeroWeightElementIsNeverPicked() {
+      var dir = Path.Combine(Path.GetTempPath(), "stage-weights-" + Guid.NewGuid().ToString("N"));
+      var root = AppContext.BaseDirectory;
+      while (!File.Exists(Path.Combine(root, "Quantum.sln"))) {
+        root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+      }
+      try {
+        Directory.CreateDirectory(dir);
+        foreach (var file in Directory.GetFiles(Path.Combine(root, "assets"), "*.json")) {
+          var text = File.ReadAllText(file);
+          if (Path.GetFileName(file) == "stage.json") {
+            text = Regex.Replace(text, @"(""ID"": ""Small"",\s*""Weight"": )1", "${1}0");
+            text = Regex.Replace(text, @"(""ID"": ""Big"",\s*""Weight"": )3", "${1}1");
+          }
+          File.WriteAllText(Path.Combine(dir, Path.GetFileName(file)), text);
+        }
+        for (var seed = 0; seed < 4; ++seed) {
+          var output = RunnerTests.Run("--mode", "RaceTutorial", "--frames", "600", "--every", "600", "--seed", seed.ToString(), "--assets", dir, "--input", "assets/inputs/stage.txt");
+          Xunit.Assert.Contains("Switch on, reward 50", output);
+        }
+      } finally {
+        Directory.Delete(dir, true);
+      }
     }
   }
 }
