@@ -400,9 +400,9 @@ namespace Quantum.Runner {
           Console.WriteLine($"t={tick} {data.EntityName.Value} {entity} pos={transform->Position}{velocity}{value} visible={gameEntity->Visible}");
         }
       }
-      // Stage elements and the runners' view (camera focus height, animation layers), printed when
-      // what their states change (state, edge, motion, AI volume, visibility; focus, blend, weights,
-      // sub-animation) differs from the last print.
+      // Stage elements and the runners' animation layers, printed when what their states change
+      // (state, edge, motion, AI volume, visibility; blend, weights, sub-animation) differs from the
+      // last print.
       var stage = frame.Filter<GameEntity, Transform2D>();
       while (stage.NextUnsafe(out var entity, out var gameEntity, out var transform)) {
         var text = "";
@@ -419,8 +419,7 @@ namespace Quantum.Runner {
               sub = (sub == "-" ? "" : sub + ",") + clip.Value.ClipInfo.ClipIndex;
             }
           }
-          var focus = frame.Unsafe.TryGetPointer(entity, out CameraTarget* target) ? $" focusAbove={FPMath.Round((target->FocusRect.Center.Y - transform->Position.Y) * 10) / 10}" : "";
-          text = $"view {entity}{focus} blendX={(animator->Blend1DActive ? FPMath.Round(animator->CurrentBlendX * 10) / 10 : FP._0)} weights=({String.Join(", ", Enumerable.Range(0, CustomAnimator.CHANNELS).Select(i => animator->CurrentClips.GetPointer(i)->Weight))}) subClips={sub}";
+          text = $"view {entity} blendX={(animator->Blend1DActive ? FPMath.Round(animator->CurrentBlendX * 10) / 10 : FP._0)} weights=({String.Join(", ", Enumerable.Range(0, CustomAnimator.CHANNELS).Select(i => animator->CurrentClips.GetPointer(i)->Weight))}) subClips={sub}";
         }
         if (text != "" && (!Shown.TryGetValue(entity, out var shown) || shown != text)) {
           Shown[entity] = text;

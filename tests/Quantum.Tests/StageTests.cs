@@ -10,7 +10,7 @@ namespace Quantum.Tests {
       var output = RunnerTests.Run("--mode", "RaceTutorial", "--frames", "760", "--every", "20", "--input", "assets/inputs/stage.txt");
       Xunit.Assert.Contains("exit 0", output);
       Xunit.Assert.Contains("Switch on, reward 50", output);
-      Xunit.Assert.Matches(@"t=600 view \S+ focusAbove=0.79999", output);
+      Xunit.Assert.Matches(@"t=600 \[Player: 0\] \S+ pos=\(45.59264, 9\) .* focus=\(44.42625, 9.80608\)", output);
       Xunit.Assert.Matches(@"t=620 Switch \S+ pos=\(44, 12\) state=Active edge=False animation=False aiVolumeDisabled=True", output);
       Xunit.Assert.Matches(@"event GameEntityVisibilityChanged GameEntity=\S+ Visible=False", output);
       Xunit.Assert.Contains("t=600 timeline StageFrameTime=7.99805 (was 575.85938)", output);
@@ -24,8 +24,8 @@ namespace Quantum.Tests {
       Xunit.Assert.Contains("t=640 event PlaySFX EventID=Bump", output);
       Xunit.Assert.Contains("t=680 event StopSFX EventID=Run", output);
       Xunit.Assert.Contains("t=680 event NotifyVOCharacterEvent", output);
-      Xunit.Assert.Matches(@"view \S+ focusAbove=1 blendX=1 weights=\(0.5, 1, 0, 0, 0\) subClips=0", output);
-      Xunit.Assert.Matches(@"t=680 view \S+ focusAbove=1 blendX=0 weights=\(1, 0, 0, 0, 0\) subClips=-1", output);
+      Xunit.Assert.Matches(@"view \S+ blendX=1 weights=\(0.5, 1, 0, 0, 0\) subClips=0", output);
+      Xunit.Assert.Matches(@"t=680 view \S+ blendX=0 weights=\(1, 0, 0, 0, 0\) subClips=-1", output);
 
       var goal = RunnerTests.Run("--mode", "BuildingSpeedTutorial", "--frames", "600", "--every", "50", "--input", "assets/inputs/stage-goal.txt");
       Xunit.Assert.Contains("t=561 event MechanicTutorialCompleted", goal);
