@@ -378,13 +378,15 @@ namespace Quantum.Runner {
         var runner   = frame.Unsafe.TryGetPointer(entity, out SpeedRunnersCharacter* speedRunner) ? $" rank={speedRunner->Rank} alive={speedRunner->Alive} laps={speedRunner->Laps} visible={frame.Get<GameEntity>(entity).Visible}" : "";
         Console.WriteLine($"t={tick} {character->PlayerRef} {entity} pos={transform->Position}{velocity} state={state}{stats}{runner}");
       }
-      // Spawned objects the view draws: projectiles, hazards, treasures.
+      // Spawned objects the view draws: projectiles, hazards, treasures, grabbable items (crates, bombs).
       var objects = frame.Filter<GameEntity, Transform2D>();
       while (objects.NextUnsafe(out var entity, out var gameEntity, out var transform)) {
-        if ((gameEntity->EntityType == GameEntityType.Projectile || gameEntity->EntityType == GameEntityType.Hazard || frame.Has<CollectorTreasure>(entity)) && frame.TryFindAsset<GameEntityData>(gameEntity->GameEntityData.Id, out var data)) {
+        var grabbable = gameEntity->EntityType == GameEntityType.Item && frame.Has<Grab>(entity);
+        if ((gameEntity->EntityType == GameEntityType.Projectile || gameEntity->EntityType == GameEntityType.Hazard || frame.Has<CollectorTreasure>(entity) || grabbable) && frame.TryFindAsset<GameEntityData>(gameEntity->GameEntityData.Id, out var data)) {
           var velocity = frame.Unsafe.TryGetPointer(entity, out PhysicsBody* body) ? " vel=" + body->GlobalVelocity : "";
           var value    = frame.Unsafe.TryGetPointer(entity, out CollectorTreasure* treasure) ? " value=" + treasure->Value : "";
-          Console.WriteLine($"t={tick} {data.EntityName.Value} {entity} pos={transform->Position}{velocity}{value} visible={gameEntity->Visible}");
+          var grab     = grabbable ? " grab=" + frame.Get<Grab>(entity).GrabState : "";
+          Console.WriteLine($"t={tick} {data.EntityName.Value} {entity} pos={transform->Position}{velocity}{value}{grab} visible={gameEntity->Visible}");
         }
       }
       if (CameraManager.TryFind(frame, out var camera) && Blastzone.TryFind(frame, out var blastzone)) {

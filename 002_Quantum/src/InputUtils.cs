@@ -167,7 +167,36 @@ namespace Quantum {
 		}
 
 		private static unsafe void OnEvaluateEntityThrow(Frame frame, GameplayInputSettingsData gameplayInputSettingsData, DetectEntityThrow_Behaviour entityThrowBehaviour, EntityRef entity, Grab* grab, EntityRef grabbedEntity, bool grounded) {
-			
+			if (!EntityUtils.TryGetGameEntity(frame, entity, out GameEntity* gameEntity) || !EntityUtils.TryGetInputBuffer(frame, entity, out InputBuffer* inputBuffer)) {
+				return;
+			}
+
+			// A throw is a flick of the stick; Left and Right are read relative to facing. As in
+			// OnEvaluateDefault, the first check that fires ends the evaluation.
+			bool invertX = ShouldInvertDirection(gameEntity);
+			if (CheckThrow(frame, entity, gameplayInputSettingsData, entityThrowBehaviour.ThrowUp, InputDirection.Up, inputBuffer, grounded, invertX)
+				|| CheckThrow(frame, entity, gameplayInputSettingsData, entityThrowBehaviour.ThrowDown, InputDirection.Down, inputBuffer, grounded, invertX)
+				|| CheckThrow(frame, entity, gameplayInputSettingsData, entityThrowBehaviour.ThrowBack, InputDirection.Left, inputBuffer, grounded, invertX, true)) {
+				return;
+			}
+			CheckThrow(frame, entity, gameplayInputSettingsData, entityThrowBehaviour.ThrowForward, InputDirection.Right, inputBuffer, grounded, invertX);
+		}
+
+		/// <summary>
+		/// A back throw turns the thrower first, so the entity leaves forward from the new facing.
+		/// </summary>
+		private static unsafe bool CheckThrow(Frame frame, EntityRef entity, GameplayInputSettingsData gameplayInputSettingsData, InputTransition inputTransition, InputDirection direction, InputBuffer* inputBuffer, bool grounded, bool invertX, bool forceTurn = false) {
+			if (inputTransition.Action == InputAction.None) {
+				return false;
+			}
+
+			InputDirectionSettings directionInfo = gameplayInputSettingsData.GenerateDirectionSettings(direction, flick: true, grounded: grounded);
+			if (inputBuffer->WasDirectionJustPressed(direction, out _, directionInfo.Deadzone, directionInfo.Threshold, directionInfo.MinAngle, directionInfo.MaxAngle, invertX, -1, directionInfo.BufferFrames)) {
+				EvaluateInputAction(frame, entity, inputTransition.Action, inputTransition.GroupToExecute, inputTransition.TargetState, forceTurn);
+				return true;
+			}
+
+			return false;
 		}
 
 		/// <summary>
