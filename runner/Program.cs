@@ -386,7 +386,8 @@ namespace Quantum.Runner {
           var velocity = frame.Unsafe.TryGetPointer(entity, out PhysicsBody* body) ? " vel=" + body->GlobalVelocity : "";
           var value    = frame.Unsafe.TryGetPointer(entity, out CollectorTreasure* treasure) ? " value=" + treasure->Value : "";
           var grab     = grabbable ? " grab=" + frame.Get<Grab>(entity).GrabState : "";
-          Console.WriteLine($"t={tick} {data.EntityName.Value} {entity} pos={transform->Position}{velocity}{value}{grab} visible={gameEntity->Visible}");
+          var rotation = frame.Has<Laser>(entity) ? " rot=" + gameEntity->Rotation : "";
+          Console.WriteLine($"t={tick} {data.EntityName.Value} {entity} pos={transform->Position}{velocity}{value}{grab}{rotation} visible={gameEntity->Visible}");
         }
       }
       if (CameraManager.TryFind(frame, out var camera) && Blastzone.TryFind(frame, out var blastzone)) {

@@ -16,8 +16,8 @@ namespace Quantum
             
             if (EntityUtils.TryGetLaser(frame, targetEntityData.Entity, out var laser))
             {
-                // InitialRotation is in degrees and is converted to radians on entry.
-                targetEntityData.GameEntity->Rotation = FP.Deg2Rad * laser->InitialRotation;
+                // InitialRotation is in degrees, like the rotation it starts (wrapped to [0, 360) below).
+                targetEntityData.GameEntity->Rotation = laser->InitialRotation;
             }
         }
 
@@ -35,8 +35,8 @@ namespace Quantum
             {
                 // CCW maps to -1, so the angle decreases each frame for that direction.
                 int rotationDir = laser->RotationDirection == LaserDirection.Left ? -1 : 1;
-                // RotationSpeed is multiplied by frame time and added to a radian angle, e.g. 57 *
-                // 1/60 adds about 0.95 per frame.
+                // RotationSpeed (degrees per second) is multiplied by frame time and added to the
+                // angle, e.g. 57 * 1/60 adds about 0.95 degrees per frame.
                 targetEntityData.GameEntity->Rotation = MathUtils.NormalizedAngle(targetEntityData.GameEntity->Rotation + rotationDir * RotationSpeed * GameTimeManager.DeltaTime(frame));
             }
         }
