@@ -49,6 +49,8 @@ namespace Quantum.Runner {
     }
 
     static Int32 Main(String[] args) {
+      Shown.Clear();
+      TimelineShown = FP._0;
       var opts = new Dictionary<String, String>();
       for (Int32 i = 0; i < args.Length; i += 2) {
         var key = args[i].StartsWith("--") ? args[i].Substring(2) : null;
@@ -365,6 +367,9 @@ namespace Quantum.Runner {
       throw new ArgumentException(type.Name);
     }
 
+    static readonly Dictionary<EntityRef, String> Shown = new Dictionary<EntityRef, String>();
+    static FP TimelineShown;
+
     static void PrintCharacters(Frame frame, Int32 tick) {
       var filter = frame.Filter<StellarCharacter, Transform2D>();
       while (filter.NextUnsafe(out var entity, out var character, out var transform)) {
@@ -384,21 +389,55 @@ namespace Quantum.Runner {
         stats += frame.Unsafe.TryGetPointer(entity, out Combat* combat) && combat->HitLagFrames > 0 ? " hitlag=" + combat->HitLagFrames : "";
         var runner   = frame.Unsafe.TryGetPointer(entity, out SpeedRunnersCharacter* speedRunner) ? $" rank={speedRunner->Rank} alive={speedRunner->Alive} laps={speedRunner->Laps} visible={frame.Get<GameEntity>(entity).Visible}{(speedRunner->FlyModeEnabled ? " fly=True" : "")}" : "";
         var focus    = frame.Unsafe.TryGetPointer(entity, out CameraTarget* cameraTarget) ? " focus=" + cameraTarget->FocusRect.Center : "";
-        // Body and root (ground) rotation when turned, and the clip the animator weighs most.
+        // Body and root (ground) rotation, when turned.
         var turned   = frame.Get<GameEntity>(entity);
         var rotation = (turned.Rotation != 0 ? " rot=" + turned.Rotation : "") + (turned.RootRotation != 0 ? " rootRot=" + turned.RootRotation : "");
-        var clip     = frame.Unsafe.TryGetPointer(entity, out CustomAnimator* animator) && frame.TryFindAsset<AnimationsPoolData>(animator->AnimationsPool.Id, out var pool)
-          ? pool.ClipsDataRefs.Select(c => frame.FindAsset<AnimationClipData>(c.Id)).FirstOrDefault(c => c.ClipIndex == animator->HighestWeightClipIndex) : null;
-        Console.WriteLine($"t={tick} {character->PlayerRef} {entity} pos={transform->Position}{velocity} state={state}{stats}{runner}{focus}{rotation}{(clip != null ? " anim=" + clip.ClipName.Value : "")}");
+        Console.WriteLine($"t={tick} {character->PlayerRef} {entity} pos={transform->Position}{velocity} state={state}{stats}{runner}{focus}{rotation}");
       }
-      // Spawned objects the view draws: projectiles, hazards, treasures.
+      // Spawned objects the view draws: projectiles, hazards, treasures, grabbable items (crates, bombs).
       var objects = frame.Filter<GameEntity, Transform2D>();
       while (objects.NextUnsafe(out var entity, out var gameEntity, out var transform)) {
-        if ((gameEntity->EntityType == GameEntityType.Projectile || gameEntity->EntityType == GameEntityType.Hazard || frame.Has<CollectorTreasure>(entity)) && frame.TryFindAsset<GameEntityData>(gameEntity->GameEntityData.Id, out var data)) {
+        var grabbable = gameEntity->EntityType == GameEntityType.Item && frame.Has<Grab>(entity);
+        if ((gameEntity->EntityType == GameEntityType.Projectile || gameEntity->EntityType == GameEntityType.Hazard || frame.Has<CollectorTreasure>(entity) || grabbable) && frame.TryFindAsset<GameEntityData>(gameEntity->GameEntityData.Id, out var data)) {
           var velocity = frame.Unsafe.TryGetPointer(entity, out PhysicsBody* body) ? " vel=" + body->GlobalVelocity : "";
           var value    = frame.Unsafe.TryGetPointer(entity, out CollectorTreasure* treasure) ? " value=" + treasure->Value : "";
-          Console.WriteLine($"t={tick} {data.EntityName.Value} {entity} pos={transform->Position}{velocity}{value} visible={gameEntity->Visible}");
+          var grab     = grabbable ? " grab=" + frame.Get<Grab>(entity).GrabState : "";
+          var rotation = frame.Has<Laser>(entity) ? " rot=" + gameEntity->Rotation : "";
+          Console.WriteLine($"t={tick} {data.EntityName.Value} {entity} pos={transform->Position}{velocity}{value}{grab}{rotation} visible={gameEntity->Visible}");
         }
+      }
+      // Stage elements and the runners' animation layers, printed when what their states change
+      // (state, edge, motion, AI volume, visibility; blend, weights, sub-animation) differs from the
+      // last print.
+      var stage = frame.Filter<GameEntity, Transform2D>();
+      while (stage.NextUnsafe(out var entity, out var gameEntity, out var transform)) {
+        var text = "";
+        if (gameEntity->EntityType == GameEntityType.Stage && frame.TryFindAsset<GameEntityData>(gameEntity->GameEntityData.Id, out var data)) {
+          var state = frame.Unsafe.TryGetPointer(entity, out StateMachine* machine) && frame.FindAsset<StateMachineData>(machine->StateMachineData.Id).TryGetState(frame, machine->GetCurrentStateHash(), out var current) ? " state=" + current.Name.Value : "";
+          var edge  = frame.Unsafe.TryGetPointer(entity, out StageEdge* stageEdge) ? " edge=" + stageEdge->Active : "";
+          var anim  = frame.Unsafe.TryGetPointer(entity, out DynamicStageElement* element) ? " animation=" + element->Active : "";
+          var ai    = frame.Unsafe.TryGetPointer(entity, out AIVolume* volume) ? " aiVolumeDisabled=" + volume->Disabled : "";
+          text = $"{data.EntityName.Value} {entity} pos={transform->Position}{state}{edge}{anim}{ai} visible={gameEntity->Visible}";
+        } else if (frame.Unsafe.TryGetPointer(entity, out CustomAnimator* animator) && frame.Has<StellarCharacter>(entity)) {
+          var sub = "-";
+          if (frame.TryResolveDictionary(animator->SubAnimatorClip, out var subClips)) {
+            foreach (var clip in subClips) {
+              sub = (sub == "-" ? "" : sub + ",") + clip.Value.ClipInfo.ClipIndex;
+            }
+          }
+          text = $"view {entity} blendX={(animator->Blend1DActive ? FPMath.Round(animator->CurrentBlendX * 10) / 10 : FP._0)} weights=({String.Join(", ", Enumerable.Range(0, CustomAnimator.CHANNELS).Select(i => animator->CurrentClips.GetPointer(i)->Weight))}) subClips={sub}";
+        }
+        if (text != "" && (!Shown.TryGetValue(entity, out var shown) || shown != text)) {
+          Shown[entity] = text;
+          Console.WriteLine($"t={tick} {text}");
+        }
+      }
+      // The stage timeline only counts up, so a lower time than at the last print is a reset.
+      if (StageTimeline.TryFind(frame, out var timeline)) {
+        if (timeline->StageFrameTime < TimelineShown) {
+          Console.WriteLine($"t={tick} timeline StageFrameTime={timeline->StageFrameTime} (was {TimelineShown})");
+        }
+        TimelineShown = timeline->StageFrameTime;
       }
       if (CameraManager.TryFind(frame, out var camera) && Blastzone.TryFind(frame, out var blastzone)) {
         Console.WriteLine($"t={tick} camera {Text(camera->CameraRect)} blastzone {(blastzone->TriggerEnabled ? "on" : "off")} {{TopLeft={blastzone->TopLeft} BottomRight={blastzone->BottomRight}}}");
