@@ -24,11 +24,7 @@ namespace Quantum.Tests {
     }
 
     static List<AssetObject> LoadShippedAssets(Serializer serializer) {
-      var dir = AppContext.BaseDirectory;
-      while (!File.Exists(Path.Combine(dir, "Quantum.sln"))) {
-        dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar)) ?? throw new DirectoryNotFoundException("Quantum.sln");
-      }
-      return Directory.GetFiles(Path.Combine(dir, "assets"), "*.json").OrderBy(p => p, StringComparer.Ordinal)
+      return Directory.GetFiles(Path.Combine(RunnerTests.RepositoryRoot(), "assets"), "*.json").OrderBy(p => p, StringComparer.Ordinal)
         .SelectMany(p => serializer.DeserializeAssets(File.ReadAllBytes(p))).ToList();
     }
 

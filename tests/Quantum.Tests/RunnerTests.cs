@@ -10,11 +10,19 @@ namespace Quantum.Tests {
   public static class RunnerTests {
     static readonly Object Gate = new Object();
 
-    public static String Run(params String[] args) {
+    /// <summary>
+    /// The folder of Quantum.sln, above the test binaries.
+    /// </summary>
+    public static String RepositoryRoot() {
       var dir = AppContext.BaseDirectory;
       while (!File.Exists(Path.Combine(dir, "Quantum.sln"))) {
         dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar)) ?? throw new DirectoryNotFoundException("Quantum.sln");
       }
+      return dir;
+    }
+
+    public static String Run(params String[] args) {
+      var dir  = RepositoryRoot();
       var main = Assembly.Load("Quantum.Runner").GetType("Quantum.Runner.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
       lock (Gate) {
         var output = new StringWriter();

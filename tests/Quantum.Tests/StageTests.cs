@@ -40,10 +40,7 @@ namespace Quantum.Tests {
     [Fact]
     public void ZeroWeightElementIsNeverPicked() {
       var dir = Path.Combine(Path.GetTempPath(), "stage-weights-" + Guid.NewGuid().ToString("N"));
-      var root = AppContext.BaseDirectory;
-      while (!File.Exists(Path.Combine(root, "Quantum.sln"))) {
-        root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-      }
+      var root = RunnerTests.RepositoryRoot();
       try {
         Directory.CreateDirectory(dir);
         foreach (var file in Directory.GetFiles(Path.Combine(root, "assets"), "*.json")) {
