@@ -12,8 +12,8 @@ namespace Quantum.Tests {
   /// </summary>
   public class CommandTests {
     /// <summary>
-    /// Two NPCs spawned by CommandSpawnNPC run the course by themselves: the AI volumes make the
-    /// Hard one boost ahead and both jump the step, while the idle player is left behind.
+    /// Two NPCs spawned by CommandSpawnNPC before loading finishes run the course by themselves: the
+    /// AI volumes make the Hard one boost ahead and both jump the step, where the player, not jumping, stops.
     /// </summary>
     [Fact]
     public void SpawnedNPCsRaceOverTheStep() {
@@ -24,7 +24,22 @@ namespace Quantum.Tests {
       Assert.All(last, npc => Assert.True(npc.X > 50));
       Assert.Equal(new[] { "1", "2" }, last.Select(n => n.Rank).OrderBy(r => r));
       Assert.Contains(" state=Jump ", output);
-      Assert.Matches(@"t=470 \[Player: 0\] .* alive=False", output);
+      Assert.Matches(@"t=470 \[Player: 0\] \S+ pos=\(35\.59999, .* rank=3 alive=True", output);
+    }
+
+    /// <summary>
+    /// Over two rounds an NPC left behind is knocked out by the blastzone, the next round's NPCs run
+    /// right again and the Hard NPC wins the match (assets/inputs/npc-rounds.txt).
+    /// </summary>
+    [Fact]
+    public void NPCLeftBehindIsKnockedOutAndTheMatchEnds() {
+      var output = RunnerTests.Run("--mode", "Race", "--rounds", "2", "--frames", "860", "--every", "20", "--input", "assets/inputs/npc-rounds.txt");
+      Assert.Equal(new[] { "t=320", "t=664" }, Regex.Matches(output, @"(t=\d+) event OnCharacterKnockOut Entity=E\.00042\.001").Select(m => m.Groups[1].Value));
+      Assert.Contains("t=440 event RoundStart", output);
+      Assert.Matches(@"t=560 \[Player: None\] E\.00042\.001 pos=\S+ \S+ vel=\(20, 0\)", output);
+      Assert.Contains("t=664 event NotifyRaceEnd", output);
+      Assert.Contains("t=844 event NotifyMatchFinished", output);
+      Assert.Matches(@"t=860 \[Player: None\] E\.00044\.001 .* roundsWon=2 rank=1 alive=True", output);
     }
   }
 }
