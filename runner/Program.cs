@@ -392,7 +392,9 @@ namespace Quantum.Runner {
         // Body and root (ground) rotation, when turned.
         var turned   = frame.Get<GameEntity>(entity);
         var rotation = (turned.Rotation != 0 ? " rot=" + turned.Rotation : "") + (turned.RootRotation != 0 ? " rootRot=" + turned.RootRotation : "");
-        Console.WriteLine($"t={tick} {character->PlayerRef} {entity} pos={transform->Position}{velocity} state={state}{stats}{runner}{focus}{rotation}");
+        // Facing, when turned left (characters face right at the start).
+        var facing   = turned.FacingDirection != 1 ? " facing=" + turned.FacingDirection : "";
+        Console.WriteLine($"t={tick} {character->PlayerRef} {entity} pos={transform->Position}{velocity} state={state}{stats}{runner}{focus}{rotation}{facing}");
       }
       // Spawned objects the view draws: projectiles, hazards, treasures, grabbable items (crates, bombs).
       var objects = frame.Filter<GameEntity, Transform2D>();
