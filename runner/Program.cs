@@ -426,6 +426,19 @@ namespace Quantum.Runner {
             }
           }
           text = $"view {entity} blendX={(animator->Blend1DActive ? FPMath.Round(animator->CurrentBlendX * 10) / 10 : FP._0)} weights=({String.Join(", ", Enumerable.Range(0, CustomAnimator.CHANNELS).Select(i => animator->CurrentClips.GetPointer(i)->Weight))}) subClips={sub}";
+          // When set: clip speeds other than 1, tints (entity, gameplay, status, overall), shake power,
+          // shown or hidden objects and props in slots (by name hash).
+          var speeds = Enumerable.Range(0, CustomAnimator.CHANNELS).Select(i => *animator->CurrentClips.GetPointer(i)).ToArray();
+          text += speeds.Any(c => c.ClipIndex >= 0 && c.Speed != FP._1) ? $" speeds=({String.Join(", ", speeds.Select(c => FPMath.Round(c.Speed * 10) / 10))})" : "";
+          var tints = new[] { gameEntity->ActiveEntityTint, gameEntity->ActiveGameplayTint, gameEntity->ActiveStatusTint, gameEntity->ActiveOverallTint };
+          text += tints.Any(t => t != 0) ? $" tints=({String.Join(", ", tints)})" : "";
+          text += frame.Unsafe.TryGetPointer(entity, out VisualShake* shake) && shake->ShakeFrames > 0 ? " shake=" + shake->ShakePower : "";
+          if (frame.TryResolveList(gameEntity->ObjectsVisibility, out var visibility) && visibility.Count > 0) {
+            text += $" objects=({String.Join(", ", Enumerable.Range(0, visibility.Count).Select(i => visibility[i].ObjectIDHash + "=" + visibility[i].Visibility))})";
+          }
+          if (frame.TryResolveList(gameEntity->SlotAttachments, out var slots) && slots.Count > 0) {
+            text += $" slots=({String.Join(", ", Enumerable.Range(0, slots.Count).Select(i => slots[i].PropIDHash + "@" + (Int32)slots[i].Slot))})";
+          }
         }
         if (text != "" && (!Shown.TryGetValue(entity, out var shown) || shown != text)) {
           Shown[entity] = text;
