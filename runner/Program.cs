@@ -407,8 +407,8 @@ namespace Quantum.Runner {
         }
       }
       // Stage elements and the runners' animation layers, printed when what their states change
-      // (state, edge, motion, AI volume, visibility; blend, weights, sub-animation) differs from the
-      // last print.
+      // (state, edge, motion, AI volume, visibility; blend, weights, sub-animation, speeds, tints,
+      // shake, objects, slots) differs from the last print.
       var stage = frame.Filter<GameEntity, Transform2D>();
       while (stage.NextUnsafe(out var entity, out var gameEntity, out var transform)) {
         var text = "";
@@ -426,8 +426,8 @@ namespace Quantum.Runner {
             }
           }
           text = $"view {entity} blendX={(animator->Blend1DActive ? FPMath.Round(animator->CurrentBlendX * 10) / 10 : FP._0)} weights=({String.Join(", ", Enumerable.Range(0, CustomAnimator.CHANNELS).Select(i => animator->CurrentClips.GetPointer(i)->Weight))}) subClips={sub}";
-          // When set: clip speeds other than 1, tints (entity, gameplay, status, overall), shake power,
-          // shown or hidden objects and props in slots (by name hash).
+          // Only when set: clip speeds (when one is not 1), tints (entity, gameplay, status, overall),
+          // shake power while it lasts, shown or hidden objects and props in slots (by name hash).
           var speeds = Enumerable.Range(0, CustomAnimator.CHANNELS).Select(i => *animator->CurrentClips.GetPointer(i)).ToArray();
           text += speeds.Any(c => c.ClipIndex >= 0 && c.Speed != FP._1) ? $" speeds=({String.Join(", ", speeds.Select(c => FPMath.Round(c.Speed * 10) / 10))})" : "";
           var tints = new[] { gameEntity->ActiveEntityTint, gameEntity->ActiveGameplayTint, gameEntity->ActiveStatusTint, gameEntity->ActiveOverallTint };
