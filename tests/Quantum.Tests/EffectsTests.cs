@@ -3,8 +3,10 @@ using Xunit;
 namespace Quantum.Tests {
   using Assert = Xunit.Assert;
 
+  /// <summary>
+  /// The effect behaviours through the shipped data (assets/effects.json) and the two effects scripts.
+  /// </summary>
   public class EffectsTests {
-    // The effect behaviours through the shipped data (assets/effects.json) and the two effects scripts.
     [Fact]
     public void EffectsScriptsShowEachBehaviour() {
       var hits = RunnerTests.Run("--mode", "Race", "--players", "2", "--character", "Brawler", "--frames", "420", "--every", "10", "--input", "assets/inputs/effects-brawler.txt");
