@@ -427,11 +427,11 @@ namespace Quantum.Runner {
               sub = (sub == "-" ? "" : sub + ",") + clip.Value.ClipInfo.ClipIndex;
             }
           }
-          text = $"view {entity} blendX={(animator->Blend1DActive ? FPMath.Round(animator->CurrentBlendX * 10) / 10 : FP._0)} weights=({String.Join(", ", Enumerable.Range(0, CustomAnimator.CHANNELS).Select(i => animator->CurrentClips.GetPointer(i)->Weight))}) subClips={sub}";
+          var clips = Enumerable.Range(0, CustomAnimator.CHANNELS).Select(i => *animator->CurrentClips.GetPointer(i)).ToArray();
+          text = $"view {entity} blendX={(animator->Blend1DActive ? FPMath.Round(animator->CurrentBlendX * 10) / 10 : FP._0)} weights=({String.Join(", ", clips.Select(c => c.Weight))}) subClips={sub}";
           // Only when set: clip speeds (when one is not 1), tints (entity, gameplay, status, overall),
           // shake power while it lasts, shown or hidden objects and props in slots (by name hash).
-          var speeds = Enumerable.Range(0, CustomAnimator.CHANNELS).Select(i => *animator->CurrentClips.GetPointer(i)).ToArray();
-          text += speeds.Any(c => c.ClipIndex >= 0 && c.Speed != FP._1) ? $" speeds=({String.Join(", ", speeds.Select(c => FPMath.Round(c.Speed * 10) / 10))})" : "";
+          text += clips.Any(c => c.ClipIndex >= 0 && c.Speed != FP._1) ? $" speeds=({String.Join(", ", clips.Select(c => FPMath.Round(c.Speed * 10) / 10))})" : "";
           var tints = new[] { gameEntity->ActiveEntityTint, gameEntity->ActiveGameplayTint, gameEntity->ActiveStatusTint, gameEntity->ActiveOverallTint };
           text += tints.Any(t => t != 0) ? $" tints=({String.Join(", ", tints)})" : "";
           text += frame.Unsafe.TryGetPointer(entity, out VisualShake* shake) && shake->ShakeFrames > 0 ? " shake=" + shake->ShakePower : "";
