@@ -12,7 +12,7 @@ namespace Quantum.Tests {
     [Fact]
     public void TongueHooksTheRunnerAndLetsGoNearTheBoss() {
       var output = RunnerTests.Run("--mode", "BossFight", "--frames", "200", "--every", "1", "--input", "assets/inputs/boss-tongue.txt");
-      String Line(Int32 tick, String who) => output.Split('\n').Single(l => l.StartsWith($"t={tick} {who}"));
+      String Line(Int32 tick, String who) => RunnerTests.Line(output, tick, who);
       Assert.Contains("pos=(8, 3)", Line(141, "FrogmanBossTongue"));
       Assert.Contains("t=165 event PlaySFX EventID=event:/Items/FrogmanBossTongueHit", output);
       Assert.Contains("state=Pulled By Hook", Line(166, "[Player: 0]"));

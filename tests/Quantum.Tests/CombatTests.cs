@@ -15,22 +15,15 @@ namespace Quantum.Tests {
         "--every", "1", "--input", "assets/inputs/combat-hits.txt");
     }
 
-    /// <summary>
-    /// The player 0 line at the given tick.
-    /// </summary>
-    static String Line(String output, Int32 tick) {
-      return output.Split('\n').Single(l => l.StartsWith($"t={tick} [Player: 0]"));
-    }
-
     [Fact]
     public void JabHitsWithHitLagAndFlinch() {
       var output = RunHits(180);
       Assert.Contains("t=142 event OnCharacterDamageUpdate CharacterEntity=E.00041.001 Damage=3", output);
-      Assert.Contains("state=Flinch roundsWon=0 hitlag=6", Line(output, 142));
+      Assert.Contains("state=Flinch roundsWon=0 hitlag=6", RunnerTests.Line(output, 142));
       // Frozen in hit lag, launched after it, hit again once the jab's hit list is refreshed.
-      Assert.Contains("pos=(-45, 0.00002)", Line(output, 148));
+      Assert.Contains("pos=(-45, 0.00002)", RunnerTests.Line(output, 148));
       Assert.Contains("t=153 event OnCharacterDamageUpdate CharacterEntity=E.00041.001 Damage=6", output);
-      Assert.Contains("state=Idle", Line(output, 180));
+      Assert.Contains("state=Idle", RunnerTests.Line(output, 180));
     }
 
     /// <summary>
@@ -41,8 +34,8 @@ namespace Quantum.Tests {
     public void ChargedSmashLaunchesFasterThanUncharged() {
       var output = RunHits(420);
       String LaunchSpeedY(Int32 tick) {
-        var match = Regex.Match(Line(output, tick), @"vel=\(\S+, (\S+)\) state=Launched");
-        Assert.True(match.Success, Line(output, tick));
+        var match = Regex.Match(RunnerTests.Line(output, tick), @"vel=\(\S+, (\S+)\) state=Launched");
+        Assert.True(match.Success, RunnerTests.Line(output, tick));
         return match.Groups[1].Value;
       }
       Assert.Equal("16", LaunchSpeedY(213));

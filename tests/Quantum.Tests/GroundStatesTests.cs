@@ -14,7 +14,7 @@ namespace Quantum.Tests {
     public void GroundAndJumpStatesFollowSpeedStickAndJumpButton() {
       var output = RunnerTests.Run("--mode", "Race", "--character", "Sprinter", "--frames", "400", "--every", "1",
         "--input", "assets/inputs/ground-jump.txt");
-      String Line(Int32 tick) => output.Split('\n').Single(l => l.StartsWith($"t={tick} [Player: 0]"));
+      String Line(Int32 tick) => RunnerTests.Line(output, tick);
       Assert.Contains("vel=(0, 0) state=Jump Anticipation", Line(131));
       Assert.Contains("vel=(0, 14) state=Ground Jump ", Line(132));
       // Let go in the anticipation: the short jump; let go in the jump: the jump stopped.

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 
 namespace Quantum.Tests {
@@ -39,6 +40,14 @@ namespace Quantum.Tests {
           Directory.SetCurrentDirectory(cwd);
         }
       }
+    }
+
+    /// <summary>
+    /// The one line the runner printed for <paramref name="who"/> (player 0's character by default) at the given tick.
+    /// </summary>
+    public static String Line(String output, Int32 tick, String who = "[Player: 0]") {
+      return output.Split('
+').Single(l => l.StartsWith($"t={tick} {who}"));
     }
   }
 }
