@@ -46,8 +46,7 @@ namespace Quantum.Tests {
     /// The one line the runner printed for <paramref name="who"/> (player 0's character by default) at the given tick.
     /// </summary>
     public static String Line(String output, Int32 tick, String who = "[Player: 0]") {
-      return output.Split('
-').Single(l => l.StartsWith($"t={tick} {who}"));
+      return output.Split('\n').Single(l => l.StartsWith($"t={tick} {who}"));
     }
   }
 }
