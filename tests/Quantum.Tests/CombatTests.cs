@@ -18,11 +18,11 @@ namespace Quantum.Tests {
     [Fact]
     public void JabHitsWithHitLagAndFlinch() {
       var output = RunHits(180);
-      Assert.Contains("t=142 event OnCharacterDamageUpdate CharacterEntity=E.00041.001 Damage=3", output);
+      Assert.Contains("t=142 event OnCharacterDamageUpdate CharacterEntity=E.00046.001 Damage=3", output);
       Assert.Contains("state=Flinch roundsWon=0 hitlag=6", RunnerTests.Line(output, 142));
       // Frozen in hit lag, launched after it, hit again once the jab's hit list is refreshed.
       Assert.Contains("pos=(-45, 0.00002)", RunnerTests.Line(output, 148));
-      Assert.Contains("t=153 event OnCharacterDamageUpdate CharacterEntity=E.00041.001 Damage=6", output);
+      Assert.Contains("t=153 event OnCharacterDamageUpdate CharacterEntity=E.00046.001 Damage=6", output);
       Assert.Contains("state=Idle", RunnerTests.Line(output, 180));
     }
 

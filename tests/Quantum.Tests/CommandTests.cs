@@ -34,12 +34,12 @@ namespace Quantum.Tests {
     [Fact]
     public void NPCLeftBehindIsKnockedOutAndTheMatchEnds() {
       var output = RunnerTests.Run("--mode", "Race", "--rounds", "2", "--frames", "860", "--every", "20", "--input", "assets/inputs/npc-rounds.txt");
-      Assert.Equal(new[] { "t=320", "t=664" }, Regex.Matches(output, @"(t=\d+) event OnCharacterKnockOut Entity=E\.00042\.001").Select(m => m.Groups[1].Value));
+      Assert.Equal(new[] { "t=320", "t=664" }, Regex.Matches(output, @"(t=\d+) event OnCharacterKnockOut Entity=E\.00047\.001").Select(m => m.Groups[1].Value));
       Assert.Contains("t=440 event RoundStart", output);
-      Assert.Matches(@"t=560 \[Player: None\] E\.00042\.001 pos=\S+ \S+ vel=\(20, 0\)", output);
+      Assert.Matches(@"t=560 \[Player: None\] E\.00047\.001 pos=\S+ \S+ vel=\(20, 0\)", output);
       Assert.Contains("t=664 event NotifyRaceEnd", output);
       Assert.Contains("t=844 event NotifyMatchFinished", output);
-      Assert.Matches(@"t=860 \[Player: None\] E\.00044\.001 .* roundsWon=2 rank=1 alive=True", output);
+      Assert.Matches(@"t=860 \[Player: None\] E\.00049\.001 .* roundsWon=2 rank=1 alive=True", output);
     }
   }
 }

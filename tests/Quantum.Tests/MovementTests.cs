@@ -15,14 +15,14 @@ namespace Quantum.Tests {
       Assert.Contains("vel=(0, -25) state=Dive", air);                              // fast fall
       Assert.Matches(@"vel=\(0, -10\) state=Dive .* rot=47\.98828", air);         // stopped, spinning
       Assert.Contains("vel=(0, -5) state=Wall Slide", air);                         // wall found, braking
-      Assert.Contains("t=478 view E.00040.001 blendX=0 weights=(0, 1, 0, 0, 0)", air);  // hook launch: the air clip
+      Assert.Contains("t=478 view E.00045.001 blendX=0 weights=(0, 1, 0, 0, 0)", air);  // hook launch: the air clip
       Assert.EndsWith("exit 0\n", air.Replace("\r", ""));
 
       var ledge = RunnerTests.Run("--mode", "Race", "--frames", "980", "--every", "2", "--input", "assets/inputs/movement-ledge.txt");
-      Assert.Contains("t=456 [Player: 0] E.00040.001 pos=(35.55, 1.39999) vel=(0, 0) state=Edge Grab", ledge);
+      Assert.Contains("t=456 [Player: 0] E.00045.001 pos=(35.55, 1.39999) vel=(0, 0) state=Edge Grab", ledge);
       Assert.Matches(@"state=Edge Release .* rot=333\.00233", ledge);             // let go, tumbling
       Assert.Contains("vel=(0, 7.20238) state=Ledge Climb", ledge);                 // climb motion
-      Assert.Contains("t=598 [Player: 0] E.00040.001 pos=(36.44986, 3.00002) vel=(0, 0) state=Idle", ledge);
+      Assert.Contains("t=598 [Player: 0] E.00045.001 pos=(36.44986, 3.00002) vel=(0, 0) state=Idle", ledge);
       Assert.Matches(@"vel=\(8\.68477, -8\.68478\) state=Slide .* rootRot=-11\.99683", ledge);
       Assert.Matches(@"vel=\(13\.63332, -13\.63333\) state=Slide .* rootRot=-44\.99988", ledge);
       Assert.Contains("t=779 event PlayVFX", ledge);                                // slope surf
