@@ -43,5 +43,17 @@ namespace Quantum.Tests {
       // Spawned at t=185 with InitialRotation 90, turning left at 57 degrees a second.
       Assert.InRange(rotation, 85, 90);
     }
+
+    /// <summary>
+    /// An NPC holds the InviciDrill it picked up (t=234) while no runner is 6 to 10 ahead of it, and
+    /// fires it once it has turned right with the idle player 9.3 ahead (assets/inputs/npc-item.txt).
+    /// </summary>
+    [Fact]
+    public void NPCFiresItsDrillOnlyAtARunnerInRange() {
+      var output = RunnerTests.Run("--mode", "LapsRace", "--players", "1", "--frames", "720", "--every", "10", "--input", "assets/inputs/npc-item.txt");
+      Assert.Single(Lines(output, "t=234 event OnPickupItem Entity=E.00047.001"));
+      Assert.Equal(new[] { "t=715" }, Lines(output, "event OnDropItem Entity=E.00047.001").Select(l => l.Split(' ')[0]));
+      Assert.Contains("state=Drill", RunnerTests.Line(output, 720, "[Player: None]"));
+    }
   }
 }
