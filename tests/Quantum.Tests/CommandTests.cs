@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -12,24 +11,25 @@ namespace Quantum.Tests {
   /// </summary>
   public class CommandTests {
     /// <summary>
-    /// Two NPCs spawned by CommandSpawnNPC before loading finishes run the course by themselves: the
-    /// AI volumes make the Hard one boost ahead and both jump the step, where the player, not jumping, stops.
+    /// Two NPCs spawned by CommandSpawnNPC before loading finishes run the course by the AI volumes: they
+    /// stop under the ledge, jump onto the ledge and the platform and run back left along it; the
+    /// blastzone following them knocks out the player left at the step and the Easy NPC, and the Hard one
+    /// wins (assets/inputs/npc-race.txt).
     /// </summary>
     [Fact]
-    public void SpawnedNPCsRaceOverTheStep() {
-      var output = RunnerTests.Run("--mode", "Race", "--frames", "470", "--every", "10", "--input", "assets/inputs/npc-race.txt");
-      Assert.EndsWith("exit 0" + Environment.NewLine, output);
-      var last = Regex.Matches(output, @"t=470 \[Player: None\] (E\.\d+\.\d+) pos=\(([-\d.]+), [-\d.]+\).* rank=(\d)").Select(m => (X: Decimal.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture), Rank: m.Groups[3].Value)).ToList();
-      Assert.Equal(2, last.Count);
-      Assert.All(last, npc => Assert.True(npc.X > 50));
-      Assert.Equal(new[] { "1", "2" }, last.Select(n => n.Rank).OrderBy(r => r));
-      Assert.Contains(" state=Jump ", output);
-      Assert.Matches(@"t=470 \[Player: 0\] \S+ pos=\(35\.59999, .* rank=3 alive=True", output);
+    public void SpawnedNPCsTurnBackOnThePlatformAndTheHardOneWins() {
+      var output = RunnerTests.Run("--mode", "Race", "--frames", "780", "--every", "20", "--input", "assets/inputs/npc-race.txt");
+      Assert.Equal(2, Regex.Matches(output, @"t=560 \[Player: None\] E\.000(47|49)\.001 pos=\(-[\d.]+, 6\.?\d*\) vel=\(-20, 0\) .* facing=-1").Count);
+      Assert.Equal(new[] { "E.00045.001", "E.00047.001" }, Regex.Matches(output, @"t=581 event OnCharacterKnockOut Entity=(\S+)").Select(m => m.Groups[1].Value));
+      Assert.Contains("t=581 event NotifyRaceEnd", output);
+      Assert.Contains("t=761 event NotifyMatchFinished", output);
+      Assert.Matches(@"t=780 \[Player: None\] E\.00049\.001 .* roundsWon=1 rank=1 alive=True", output);
     }
 
     /// <summary>
-    /// Over two rounds an NPC left behind is knocked out by the blastzone, the next round's NPCs run
-    /// right again and the Hard NPC wins the match (assets/inputs/npc-rounds.txt).
+    /// Over two rounds an NPC set back by CommandApplyPosition is left behind and knocked out by the
+    /// blastzone, the next round's NPCs run right again and the Hard NPC wins the match
+    /// (assets/inputs/npc-rounds.txt).
     /// </summary>
     [Fact]
     public void NPCLeftBehindIsKnockedOutAndTheMatchEnds() {
