@@ -26,14 +26,19 @@ namespace Quantum.Tests {
       var dir  = RepositoryRoot();
       var main = Assembly.Load("Quantum.Runner").GetType("Quantum.Runner.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
       lock (Gate) {
+        // Tests outside this gate may write to the console at the same time, so the writer is synchronized
+        // and read under its lock.
         var output = new StringWriter();
+        var synchronizedOutput = TextWriter.Synchronized(output);
         var (stdout, stderr, cwd) = (Console.Out, Console.Error, Directory.GetCurrentDirectory());
         try {
-          Console.SetOut(output);
-          Console.SetError(output);
+          Console.SetOut(synchronizedOutput);
+          Console.SetError(synchronizedOutput);
           Directory.SetCurrentDirectory(dir);
           var status = (Int32)main.Invoke(null, new Object[] { args });
-          return output + "exit " + status + Environment.NewLine;
+          lock (synchronizedOutput) {
+            return output + "exit " + status + Environment.NewLine;
+          }
         } finally {
           Console.SetOut(stdout);
           Console.SetError(stderr);
