@@ -18,7 +18,14 @@ namespace Quantum
       // finished, so no caller returns early.
       if (Volatile.Read(ref _initAcquired))
       {
-        while (!Volatile.Read(ref _initFinished)) ;
+        while (!Volatile.Read(ref _initFinished))
+        {
+          if (!Volatile.Read(ref _initAcquired))
+          {
+            Invoke(action);
+            return;
+          }
+        }
       }
       else
       {
@@ -30,11 +37,19 @@ namespace Quantum
             return;
           }
 
-          // Acquired is set before action runs; if action throws, _initFinished stays false and
-          // later callers keep spinning.
+          // Acquired is set before action runs; if action throws, acquired is cleared again so a
+          // later caller runs action.
           Volatile.Write(ref _initAcquired, true);
 
-          action();
+          try
+          {
+            action();
+          }
+          catch
+          {
+            Volatile.Write(ref _initAcquired, false);
+            throw;
+          }
 
           Volatile.Write(ref _initFinished, true);
         }

@@ -270,6 +270,20 @@ namespace Quantum.Tests {
       }
     }
 
+    // call once
+
+    sealed class CallOnceTag { }
+
+    [Fact]
+    public void CallOnceRunsTheActionAgainAfterTheFirstCallThrows() {
+      Assert.Throws<InvalidOperationException>(() => CallOnce<CallOnceTag>.Invoke(() => throw new InvalidOperationException()));
+      var calls = 0;
+      // a second caller must neither hang nor skip the action
+      Assert.True(System.Threading.Tasks.Task.Run(() => CallOnce<CallOnceTag>.Invoke(() => ++calls)).Wait(10000), "the second call hangs");
+      CallOnce<CallOnceTag>.Invoke(() => ++calls);
+      Assert.Equal(1, calls);
+    }
+
     // prediction culling
 
     [Fact]
