@@ -156,17 +156,17 @@ namespace Quantum {
 
         // Penetration case
         if (depenDistance < 0) {
-          // A contact beyond reach does not push. Once grounded, the rest of the sorted hits are
-          // farther, so the loop stops.
+          // A contact beyond reach does not push. Once grounded, further non-penetrating hits
+          // are skipped, but the loop goes on to the remaining hits.
           if (movementPack.Grounded) {
-            break;
+            continue;
           }
 
           // Check if the contact is making the character to slide or grounding.
           if (FPVector3.Angle(inverseGravity, depenNormal) <= config.MaxSlope) {
             movementPack.Grounded = true;
             movementPack.GroundNormal = depenNormal;
-            break;
+            continue;
           }
 
           --contacts;
