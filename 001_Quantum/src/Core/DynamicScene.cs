@@ -360,6 +360,10 @@ namespace Quantum.Core {
     
     private unsafe void DoSleepDetection(DynamicSceneEntity[] dynamicEntities, Int32 dynamicEntityCount, FP dt) {
       if ((*_settings).AllowSleeping == false) {
+        for (int i = _contextData._islands.Count - 1; i >= 0; --i) {
+          ReleaseIsland(_contextData._islands[i]);
+        }
+        _contextData._islands.ClearAll();
         return;
       }
       

@@ -25,6 +25,10 @@ namespace Quantum.Core {
 
     private void DoSleepDetection(DynamicScene3DEntity[] dynamicEntities, int dynamicEntityCount, FP dt) {
       if (_settings->AllowSleeping == false) {
+        for (int i = _contextData._islands3D.Count - 1; i >= 0; i--) {
+          ReleaseIsland(_contextData._islands3D[i]);
+        }
+        _contextData._islands3D.ClearAll();
         return;
       }
 
