@@ -560,6 +560,7 @@ namespace Quantum.Core {
           ReleasePair(m);
         }
       }
+      _contextData._pairs.Clear();
     }  
     
     /// <summary>

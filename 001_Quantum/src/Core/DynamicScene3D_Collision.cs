@@ -18,7 +18,7 @@ namespace Quantum.Core {
         }
       }
       
-      // The pair list is not cleared here. Every manifold is either released to the pool or moved
+      // The pair list is cleared after this loop. Every manifold is either released to the pool or moved
       // to _contacts.
       for (int i = 0; i < _contextData._pairs3D.Count; i++) {
         var m = _contextData._pairs3D[i];
@@ -49,6 +49,7 @@ namespace Quantum.Core {
           ReleasePair(m);
         }
       }
+      _contextData._pairs3D.Clear();
     }
 
     // Applies the impulses of all contacts, either per island or over the whole contact list
