@@ -43,6 +43,7 @@ namespace Quantum.Core {
         // Forces are cleared only after all substeps, so a force set once acts during every
         // substep of the frame.
         _dynamicEntities[i].DynamicBody->Force = FPVector3.Zero;
+        _dynamicEntities[i].DynamicBody->Torque = FPVector3.Zero;
       }
     }
 
