@@ -140,8 +140,8 @@ namespace Quantum.Core {
           toVertex.X.RawValue = vertexA.X.RawValue - center.X.RawValue;
           toVertex.Y.RawValue = vertexA.Y.RawValue - center.Y.RawValue;
           m.ContactNormal = FPVector2.Normalize(FPVector2.Rotate(toVertex, polygon.RotSin, polygon.RotCos));
-          // depth is the centre's distance along the edge normal, not the distance to the vertex.
-          m.Penetration.RawValue = radius.RawValue - depth;
+          // The penetration uses the centre's direct distance to the vertex.
+          m.Penetration.RawValue = radius.RawValue - FPMath.SqrtRaw(FPVector2.DistanceSquared(center, vertexA).RawValue);
         }
 
         return;
@@ -164,7 +164,7 @@ namespace Quantum.Core {
           toVertex.X.RawValue = vertexB.X.RawValue - center.X.RawValue;
           toVertex.Y.RawValue = vertexB.Y.RawValue - center.Y.RawValue;
           m.ContactNormal = FPVector2.Normalize(FPVector2.Rotate(toVertex, polygon.RotSin, polygon.RotCos));
-          m.Penetration.RawValue = radius.RawValue - depth;
+          m.Penetration.RawValue = radius.RawValue - FPMath.SqrtRaw(FPVector2.DistanceSquared(center, vertexB).RawValue);
         }
 
         return;
@@ -189,8 +189,8 @@ namespace Quantum.Core {
         m.ContactNormal.Y.RawValue = -n.Y.RawValue;
         m.ContactNormal = FPVector2.Rotate(m.ContactNormal, polygon.RotSin, polygon.RotCos);
         
-        m.ContactPoint.X.RawValue = (n.X.RawValue * radius.RawValue >> 16) + (*circle.Transform2D).Position.X.RawValue ;
-        m.ContactPoint.Y.RawValue = (n.Y.RawValue * radius.RawValue >> 16) + (*circle.Transform2D).Position.Y.RawValue;
+        m.ContactPoint.X.RawValue = (-m.ContactNormal.X.RawValue * radius.RawValue >> 16) + (*circle.Transform2D).Position.X.RawValue ;
+        m.ContactPoint.Y.RawValue = (-m.ContactNormal.Y.RawValue * radius.RawValue >> 16) + (*circle.Transform2D).Position.Y.RawValue;
         m.Penetration.RawValue = radius.RawValue - depth;
       }
     }
