@@ -175,9 +175,9 @@ namespace Quantum {
         return byteCount - s.Length;
       }
 
-      // Only the prefix of s that fits in byteCount bytes is encoded, so the stack buffer never
-      // exceeds the stored length.
-      var sMaxLength = GetFittingCharacterCount(s, byteCount, out var sMaxByteCount);
+      // Only the prefix of s that fits in byteCount bytes plus room for one more character is
+      // encoded, so the stack buffer stays close to the stored length.
+      var sMaxLength = GetFittingCharacterCount(s, System.Math.Min(byteCount + Encoding.UTF8.GetMaxByteCount(1), ushort.MaxValue), out var sMaxByteCount);
       var maxEncode = stackalloc byte[sMaxByteCount];
 
       fixed (char* p = s) {
