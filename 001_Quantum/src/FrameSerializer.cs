@@ -169,6 +169,7 @@ namespace Quantum {
       }
 
       if (Writing) {
+        _mapping.ResolveKey(key);
         return _frame.TrackedHeap.Void(ptr);
       } else {
         _mapping.AddMapping(key, ptr);
