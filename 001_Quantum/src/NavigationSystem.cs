@@ -371,8 +371,8 @@ namespace Quantum
 				Slot = slot;
 				Index = index;
 				Link = -1;
-				PortalLeft = -1;
-				PortalRight = -1;
+				PortalLeft = portalLeft;
+				PortalRight = portalRight;
 				Pivot = pivot;
 				Parent = parent;
 			}
@@ -785,8 +785,8 @@ namespace Quantum
 						// point, so link information is not lost.
 						if (funnel[j].Link >= 0)
 						{
-							funnel[j - 1].Link = funnel[j].Link;
-							funnel[j - 1].Index = funnel[j].Index;
+							funnel[i - 1].Link = funnel[j].Link;
+							funnel[i - 1].Index = funnel[j].Index;
 						}
 
 						n--;
