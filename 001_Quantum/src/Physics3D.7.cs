@@ -265,6 +265,7 @@ namespace Quantum {
 
         // we have to recalulate rotated center of mass when init'ing, except if it's a compound child
         if (HasDynamicBody && (ulong)(nint)CompoundRoot == 0) {
+          RotatedCenterOfMass = default;
           CalculateRotatedCom(hasRotationOffset ? (FPQuaternion?)rotation : null);
         }
 
