@@ -635,10 +635,10 @@ namespace Quantum {
         // When the source is empty, no allocation happens and only the counts are copied. The
         // existing buffers, possibly null, are kept.
         if (from->Count > 0) {
-          ResetAndEnsureCapacity(allocator, from->Count);
+          ResetAndEnsureCapacity(allocator, from->Capacity);
 
           Native.Utils.Copy(Items, from->Items, sizeof(ActiveEntry) * from->Count);
-          Native.Utils.Copy(IndexLookup, from->IndexLookup, sizeof(int) * from->Count);
+          Native.Utils.Copy(IndexLookup, from->IndexLookup, sizeof(int) * from->Capacity);
         }
 
         Count         = from->Count;
