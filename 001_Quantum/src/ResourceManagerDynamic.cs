@@ -43,6 +43,11 @@ namespace Quantum {
       _resourcesToLoad.Head = null;
       _resourcesToDispose = new SynchronizedQueue<AssetResource>();
       
+      if (_loader != null) {
+        _loader.LoadCompleted -= AssetLoaded;
+        _loader.LoadFailed    -= AssetLoadFailed;
+      }
+      
       _allocator = allocator;
       _loader = loader;
 
