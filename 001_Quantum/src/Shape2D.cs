@@ -338,7 +338,7 @@ namespace Quantum {
         // A child's reach is its broad radius plus its distance from the compound origin. A nested
         // compound has no local transform, so its offset is 0. The compound's radius only ever
         // grows.
-        var shapeMaxRadius = shape.BroadRadius.RawValue + offset;
+        var shapeMaxRadius = (shape._type == Shape2DType.Compound ? shape.Compound._broadRadius.RawValue : shape.BroadRadius.RawValue) + offset;
         if (shapeMaxRadius > _broadRadius.RawValue) {
           _broadRadius.RawValue = shapeMaxRadius;
         }
@@ -401,6 +401,7 @@ namespace Quantum {
             this._capacity = 0;
             this._broadRadius = default;
             this._centroid = default;
+            this._area = default;
           }
         }
       }

@@ -444,8 +444,7 @@ namespace Quantum {
             }
           }
 
-          // Non-persistent compounds keep their buffer and fields. _volume is not reset even for
-          // persistent ones.
+          // Non-persistent compounds keep their buffer and fields.
           if (_isPersistent == 1) {
             f.TrackedHeap.Free(_shapesBuffer);
             _shapesBuffer = default;
@@ -453,6 +452,7 @@ namespace Quantum {
             _capacity = 0;
             _broadRadius = default;
             _centroid = default;
+            _volume = default;
           }
         }
       }
