@@ -44,9 +44,9 @@ namespace Quantum {
 
     public static IEnumerable<Type> ConcreteClassesFromQuantumUnityDB {
       get {
-        HashSet<Assembly> allAssemblies = new HashSet<Assembly>();
+        HashSet<Type> allAssemblies = new HashSet<Type>();
         foreach (Type type in QuantumUnityDB.GetAllQuantumClasses(true)) {
-          if (allAssemblies.Add(type.Assembly)) {
+          if (allAssemblies.Add(type)) {
             yield return type;
           }
         }
