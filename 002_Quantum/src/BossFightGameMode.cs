@@ -281,6 +281,7 @@ namespace Quantum
         // Clears the flag set by HasMatchEnded so stamina updates are handled again after the
         // restart.
         this.RoundLost = false;
+        bossFightGameModeManager->CurrentState = BossFightState.Undefined;
         frame.Events.RestartBossFight();
       }
     }

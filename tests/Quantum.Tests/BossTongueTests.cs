@@ -21,5 +21,15 @@ namespace Quantum.Tests {
       Assert.Contains("vel=(4.86557, 1.15128) state=Pulled By Hook", Line(193, "[Player: 0]"));
       Assert.Contains("state=Idle Air", Line(194, "[Player: 0]"));
     }
+
+    /// <summary>
+    /// A lost round raises RestartBossFight once when the wait between rounds ends, not again on
+    /// every later frame (assets/inputs/boss-fight.txt).
+    /// </summary>
+    [Fact]
+    public void LostRoundRaisesRestartBossFightOnce() {
+      var output = RunnerTests.Run("--mode", "BossFight", "--frames", "800", "--every", "800", "--input", "assets/inputs/boss-fight.txt");
+      Assert.Equal(new[] { "t=780 event RestartBossFight" }, output.Split('\n').Where(l => l.Contains("event RestartBossFight")).Select(l => l.TrimEnd('\r')));
+    }
   }
 }
