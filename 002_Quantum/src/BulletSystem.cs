@@ -23,7 +23,7 @@ namespace Quantum
             filter.bullet->Timer -= f.DeltaTime;
 
             // handle gravity
-            filter.b->Velocity.Y += 1 * f.DeltaTime;
+            filter.b->Velocity.Y -= 1 * f.DeltaTime;
             // Caps downward speed at 4 units per second so falling bullets never accelerate past
             // that.
             if (filter.b->Velocity.Y < -4)
