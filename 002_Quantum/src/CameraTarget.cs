@@ -72,6 +72,7 @@ namespace Quantum {
     }
     
     public unsafe void OnInit(Frame frame, EntityRef entity) {
+      Scale = 1;
       if (EntityUtils.TryGetTransform(frame, entity, out var entityTransform)) {
         // Starts the focus rect on the entity at scale 1, so the first interpolation does not
         // begin from an empty rect.
