@@ -286,7 +286,7 @@ namespace Quantum
                 blastzone->ResetBlastzone(frame);
             }
 
-            // playerStats is read below without a check that the lookup succeeded.
+            // playerStats stays null below when the winner has no PlayerStats.
             var matchWinner = GetWinnerCharacter(frame);
 
             // Add a round win count
@@ -309,14 +309,14 @@ namespace Quantum
             {
                 // Rounds are counted per winner, so the round wait repeats until someone reaches
                 // RoundsAmount.
-                if (playerStats->RoundsWon < frame.RuntimeConfig.MatchRules.RoundsAmount)
+                if (playerStats == null || playerStats->RoundsWon < frame.RuntimeConfig.MatchRules.RoundsAmount)
                 {
                     raceModeManager->CurrentState = RaceState.RoundWait;
                     raceModeManager->CurrentCountdown = WaitTimeBetweenRounds;
 
                     GeneralCharacterEvents.OnRoundVictory(frame, matchWinner);
 
-                    frame.Events.ShowRaceRoundEndMessage(matchWinner, playerStats->RoundsWon);
+                    frame.Events.ShowRaceRoundEndMessage(matchWinner, playerStats != null ? playerStats->RoundsWon : 0);
                 }
                 else
                 {

@@ -75,8 +75,8 @@ namespace Quantum
 
                     GeneralCharacterEvents.OnRoundVictory(frame, matchWinner);
 
-                    // playerStats is read without a check that the lookup succeeded.
-                    frame.Events.ShowRaceRoundEndMessage(matchWinner, playerStats->RoundsWon);
+                    // playerStats is null when the winner has no PlayerStats.
+                    frame.Events.ShowRaceRoundEndMessage(matchWinner, playerStats != null ? playerStats->RoundsWon : 0);
                 }
                 else
                 {

@@ -137,9 +137,10 @@ namespace Quantum {
 
 			EntityRef winnerCharacter = GetWinnerCharacter(frame);
 
-			// If the winner has no PlayerStats, playerStats is left unset and is still
-			// dereferenced below.
-			if (EntityUtils.TryGetPlayerStats(frame, winnerCharacter, out PlayerStats* playerStats)) {
+			// If the winner has no PlayerStats, playerStats is only read below when
+			// hasPlayerStats is set.
+			bool hasPlayerStats = EntityUtils.TryGetPlayerStats(frame, winnerCharacter, out PlayerStats* playerStats);
+			if (hasPlayerStats) {
 				playerStats->RoundsWon++;
 			}
 
@@ -154,7 +155,7 @@ namespace Quantum {
 
 			if (RaceGameMode.TryFindRaceModeManager(frame, out RaceGameModeManager* raceGameModeManager)) {
 				// > Config Next State Behaviour
-				if (playerStats->RoundsWon >= frame.RuntimeConfig.MatchRules.RoundsAmount) {
+				if (hasPlayerStats && playerStats->RoundsWon >= frame.RuntimeConfig.MatchRules.RoundsAmount) {
 
 					// When the bot wins the match, the chapter restarts with the timer reset; only
 					// a human win goes to the finish screen.
@@ -182,7 +183,7 @@ namespace Quantum {
 					raceGameModeManager->CurrentState = RaceState.RoundWait;
 					raceGameModeManager->CurrentCountdown = WaitTimeBetweenRounds;
 					GeneralCharacterEvents.OnRoundVictory(frame, winnerCharacter);
-					frame.Events.ShowRaceRoundEndMessage(winnerCharacter, playerStats->RoundsWon);
+					frame.Events.ShowRaceRoundEndMessage(winnerCharacter, hasPlayerStats ? playerStats->RoundsWon : default);
 				}
 			}
 
