@@ -224,9 +224,9 @@ namespace Quantum {
 					totalWeight += Treasures[i].Weight;
 				}
 
-				// Picks a roll in 0..totalWeight and takes the first entry whose running sum
-				// reaches it; with weights 3 and 1, rolls 0-3 give the first and 4 the second.
-				int weightIndex = MathUtils.Random(frame, 0, totalWeight);
+				// Picks a roll in 0..totalWeight-1 and takes the first entry whose running sum
+				// exceeds it; with weights 3 and 1, rolls 0-2 give the first and 3 the second.
+				int weightIndex = MathUtils.Random(frame, 0, totalWeight - 1);
 
 				totalWeight = 0;
 				TreasureWeightElement weightElement = new TreasureWeightElement();
@@ -234,7 +234,7 @@ namespace Quantum {
 					weightElement = Treasures[i];
 
 					totalWeight += weightElement.Weight;
-					if (weightIndex <= totalWeight) {
+					if (weightIndex < totalWeight) {
 
 						// > Get Spawn Asset
 						if (!frame.TryFindAsset(weightElement.GameEntityData, out GameEntityData data)) {
