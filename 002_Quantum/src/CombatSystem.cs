@@ -418,8 +418,8 @@ namespace Quantum {
             HitResult nextHitResult = registeredHits[j];
 
             // A hit counts as a trade when another hit goes between the same two entities, in
-            // either direction.
-            if (nextHitResult.Instigator.Entity.Index == hitResult.Victim.Entity.Index ||
+            // the opposite direction.
+            if (nextHitResult.Instigator.Entity.Index == hitResult.Victim.Entity.Index &&
                 nextHitResult.Victim.Entity.Index == hitResult.Instigator.Entity.Index) {
               hitResult.HitInfo.Trade = true;
               break;
