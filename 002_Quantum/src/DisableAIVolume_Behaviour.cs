@@ -14,8 +14,8 @@ namespace Quantum
     protected override unsafe void OnExecute(Frame frame, CachedEntityData stateMachineOwner, CachedEntityData targetEntityData)
     {
       AIVolume* aiVolume;
-      EntityUtils.TryGetAIVolume(frame, stateMachineOwner.Entity, out aiVolume);
-      aiVolume->Disabled = true;
+      if (EntityUtils.TryGetAIVolume(frame, stateMachineOwner.Entity, out aiVolume))
+        aiVolume->Disabled = true;
     }
 
     protected override void OnExit(Frame frame, CachedEntityData stateMachineOwner, CachedEntityData targetEntityData)
