@@ -135,8 +135,8 @@ namespace Quantum {
     }
     
     /// <summary>
-    /// Extremes start from Top's raw point, not its converted one, so that unconverted value can
-    /// still win the min or max.
+    /// Extremes start from Top's mirrored and converted point, so only converted values can win
+    /// the min or max.
     /// </summary>
     private void ECBFromCache(GameEntity* gameEntity, bool rootAsBottom) {
       Top = CacheTop;
@@ -145,9 +145,12 @@ namespace Quantum {
       Right = CacheRight;
       var potentialExtreme = new FPVector2[4] { Top, Left, Right, Bottom };
 
-      var highestX = potentialExtreme[0].X;
+      var seed = potentialExtreme[0];
+      seed.X *= gameEntity->FacingDirection;
+      seed = gameEntity->ConvertToRelativePoint(seed);
+      var highestX = seed.X;
       var lowestX = highestX;
-      var highestY= potentialExtreme[0].Y;
+      var highestY= seed.Y;
       var lowestY = highestY;
 
       for (var i = 0; i < potentialExtreme.Length; i++) {
