@@ -47,6 +47,10 @@ namespace Quantum
                     // Example: rotation 150, Value 10 gives 140 % 120 = 20, which is below 25, so
                     // the obstacle moves up.
                     FP next = rotVal % 120;
+                    if (next < 0)
+                    {
+                        next += 120;
+                    }
 
                     if (next < offset)
                     {
