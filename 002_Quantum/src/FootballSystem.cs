@@ -111,7 +111,7 @@ namespace Quantum
         {
             var football = new FootBalls();
             // Any trigger the ball enters, such as a goal, resets it to the spawn point.
-            if (this.footballGetter.TryGet(frame, info.Entity, &football))
+            if (this.footballGetter.TryGet(frame, info.Other, &football))
             {
                 Respawn(football);
             }
