@@ -34,6 +34,9 @@ namespace Quantum {
     /// </summary>
     public unsafe void Activate(Frame frame) {
       var playableCharacters = CharacterUtils.GetAllPlayableCharacters(frame);
+      if (playableCharacters.Count == 0) {
+        return;
+      }
       // The random range is assumed to include both ends, so the index spans 0 to Count-1.
       var randomPlayerIndex = MathUtils.Random(frame, 0, playableCharacters.Count - 1);
 
