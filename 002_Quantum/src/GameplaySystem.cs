@@ -189,6 +189,7 @@ namespace Quantum
             // The round ends once enough players are lost that only MaxQualified remain, e.g. 20
             // players with 8 qualifying ends after 12 losses.
             int maxEliminated = f.Global->RoundPlayerCount - f.Global->MaxQualified;
+            if (maxEliminated < 1) maxEliminated = 1;
 
             if (currentFrame >= endFrame || losers.Count >= maxEliminated)
             {
