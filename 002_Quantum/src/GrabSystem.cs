@@ -91,8 +91,8 @@ namespace Quantum {
         EntityUtils.TryGetTransform(frame, GrabbedEntity, out grabbedEntityTransform);
         Grab* grabbedGrab;
         EntityUtils.TryGetGrab(frame, GrabbedEntity, out grabbedGrab);
-        // The rest needs only a resolved grabber entity; a missing grabbed Grab is dereferenced
-        // below when no animated joint is available.
+        // The rest needs only a resolved grabber entity; a missing grabbed Grab is skipped
+        // below.
         if (grabberGameEntity != default)
         {
           FPVector3 grabberJointPosition = FPVector3.Zero;
@@ -111,7 +111,7 @@ namespace Quantum {
           else
           {
             GrabData grabberGrabData;
-            if (frame.TryFindAsset(GrabData, out grabberGrabData))
+            if (grabbedGrab != default && frame.TryFindAsset(GrabData, out grabberGrabData))
             {
               if (grabbedGrab->GrabMode == GrabMode.InPlace)
               {
@@ -239,7 +239,7 @@ namespace Quantum {
       GameEntity* targetGameEntity;
       if (EntityUtils.TryGetGameEntity(frame, target->Entity, out targetGameEntity))
       {
-        targetGameEntity->UseTransform3D = targetGrabData.GrabMode == GrabMode.Carriable;
+        targetGameEntity->UseTransform3D = targetGrabData != null && targetGrabData.GrabMode == GrabMode.Carriable;
         // Runs once at once so the target is placed at the grab pose in this same frame.
         Update(frame);
         if (targetGrabData != null && targetGrabData.GrabberIsOwner)
