@@ -134,8 +134,8 @@ namespace Quantum
           // Tackles on a runner that is sliding pass under it.
           if (isTackle)
           {
-            // This dereference assumes that any entity hit by a tackle is a runner.
-            if (speedRunnersCharacterData->IsSliding)
+            // Only a runner can be sliding.
+            if (speedRunnersCharacterData != null && speedRunnersCharacterData->IsSliding)
             {
               return;
             }
@@ -245,8 +245,9 @@ namespace Quantum
               {
                 if (EntityUtils.TryGetPlayerStats(frame, characterEntity->OriginalOwner, out characterPlayerStats2))
                 {
-                  // This assumes the victim's PlayerStats was found above.
-                  characterPlayerStats2->RevengeEvent(frame, HitType.Fireball, characterPlayerStats->Entity);
+                  // The revenge event needs the victim's PlayerStats found above.
+                  if (characterPlayerStats != null)
+                    characterPlayerStats2->RevengeEvent(frame, HitType.Fireball, characterPlayerStats->Entity);
                   characterPlayerStats2->FireBallsHit++;
                 }
               }
@@ -287,7 +288,8 @@ namespace Quantum
               {
                 if (EntityUtils.TryGetPlayerStats(frame, characterEntity->OriginalOwner, out characterPlayerStats2))
                 {
-                  characterPlayerStats2->RevengeEvent(frame, HitType.Missile, characterPlayerStats->Entity);
+                  if (characterPlayerStats != null)
+                    characterPlayerStats2->RevengeEvent(frame, HitType.Missile, characterPlayerStats->Entity);
                   characterPlayerStats2->RocketsHit++;
                 }
               }
@@ -464,7 +466,8 @@ namespace Quantum
         {
           if (EntityUtils.TryGetPlayerStats(frame, characterEntity->OriginalOwner, out characterPlayerStats2))
           {
-            characterPlayerStats2->RevengeEvent(frame, HitType.RemoteBomb, characterPlayerStats->Entity);
+            if (characterPlayerStats != null)
+              characterPlayerStats2->RevengeEvent(frame, HitType.RemoteBomb, characterPlayerStats->Entity);
             characterPlayerStats2->BombsHit++;
           }
         }
