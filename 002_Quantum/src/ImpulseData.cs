@@ -23,7 +23,7 @@ namespace Quantum
 		public ImpulseVelocitySettings YVelocitySettings;
 
 		/// <summary>
-		/// Returns the stick factors as a normalized vector, so the X and Y factors are not
+		/// Returns the stick factors as a vector, with the X and Y factors kept
 		/// independent. With no input buffer the result stays zero.
 		/// </summary>
 		public FPVector2 CalculateLeftStickInfluence(Frame frame, EntityRef entity, int facingDirection)
@@ -70,7 +70,7 @@ namespace Quantum
 				}
 			}
 
-			return result.Normalized;
+			return result;
 		}
 
 		/// <summary>
