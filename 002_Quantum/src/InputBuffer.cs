@@ -487,12 +487,18 @@ namespace Quantum {
           case InputDirection.Down: {
             stickValue         = element->LeftStickY;
             previousStickValue = previousElement->LeftStickY;
+            if (element->LeftStickYSpent) {
+              continue;
+            }
           }
             break;
           case InputDirection.Left:
           case InputDirection.Right: {
             stickValue         = element->LeftStickX;
             previousStickValue = previousElement->LeftStickX;
+            if (element->LeftStickXSpent) {
+              continue;
+            }
           }
             break;
           }
