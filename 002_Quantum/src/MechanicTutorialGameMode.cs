@@ -105,6 +105,7 @@ namespace Quantum
       {
         MechanicTutorialSection section = this.Sections[currentSectionIndex];
         tutorialManager->SectionIndex = currentSectionIndex;
+        tutorialManager->SectionCompleted = false;
         if (frame.TryResolveList(tutorialManager->Goals, out QList<RuntimeMechanicTutorialGoal> runtimeGoals) == true)
         {
           runtimeGoals.Clear();
