@@ -1554,7 +1554,7 @@ namespace Quantum {
             if (surfaceDef != null && (surfaceDef.AutoJump && angle <= 50)){
               frame.Events.StaticSurfaceAutoJump(info.StaticData.ColliderId);
             }
-            if (surfaceDef.StunOnContact && angle >= surfaceDef.StunAngleLimit) {
+            if (surfaceDef != null && surfaceDef.StunOnContact && angle >= surfaceDef.StunAngleLimit) {
               FPVector3 hitDir = normal;
               hitDir.Y = 0;
               if (FPMath.Abs(FPVector3.Dot(filter.b->Velocity, hitDir)) >= surfaceDef.StunImpactThreshold) {
@@ -1644,13 +1644,13 @@ namespace Quantum {
               filter.b->Velocity = vel;
             else
               filter.b->Velocity = vel + frame.SimulationConfig.Physics.Gravity * frame.DeltaTime * FP._0_50;
-            if (filter.fg->Grounded && surfaceType != null)
+            if (filter.fg->Grounded && surfaceType != null && frame.FindAsset<SurfaceDef>(surfaceType.Id) != null)
               filter.fg->currentSurface = surfaceType.Id;
             filter.fg->MeshCollisions++;
           } else if (FPVector3.Angle(normal, FPVector3.Up) < 50) {
             filter.fg->Grounded = true;
             filter.fg->groundNormal = normal;
-            if (hasSurface)
+            if (hasSurface && frame.FindAsset<SurfaceDef>(surfaceType.Id) != null)
               filter.fg->currentSurface = surfaceType.Id;
           }
 
