@@ -26,7 +26,7 @@ namespace Quantum
         bool hasNPC = EntityUtils.TryGetSpeedRunnersNPC(frame, npc, out speedRunnersNpc);
         if (!hasNPC)
         {
-          break;
+          continue;
         }
         PhysicsBody* physicsBody;
         Transform2D* transform;
@@ -61,7 +61,7 @@ namespace Quantum
             speedRunnersNpc->JumpingDodge(frame, true);
           }
         }
-        break;
+        continue;
       }
     }
 
