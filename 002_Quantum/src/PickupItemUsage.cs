@@ -86,8 +86,8 @@ namespace Quantum
                                 frame.Events.DrawDebugLine(transform2D->Position, itemEntity.PhysicsBody->ECB.GlobalCenter(itemEntity.Transform), ColorRGBA.Red);
                             }
 
-                            // The spawned entity is moved from its spawn point to the user's ECB
-                            // centre with collisions, so it cannot appear behind a wall. The move
+                            // The spawned entity is moved from the user's ECB centre to its spawn
+                            // point with collisions, so it cannot appear behind a wall. The move
                             // runs in that direction.
                             PhysicsSystem.MoveEntity(frame, entity, transform2D->Position, itemEntity.PhysicsBody->ECB.GlobalCenter(itemEntity.Transform), true);
                         }
