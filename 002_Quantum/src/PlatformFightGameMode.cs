@@ -382,7 +382,8 @@ namespace Quantum
             EntityRef winnerCharacter = GetWinnerCharacter(frame);
 
             PlayerStats* playerStats;
-            if (EntityUtils.TryGetPlayerStats(frame, winnerCharacter, out playerStats))
+            bool hasWinnerStats = EntityUtils.TryGetPlayerStats(frame, winnerCharacter, out playerStats);
+            if (hasWinnerStats)
             {
                 // Only a winner with PlayerStats gets a round added.
                 playerStats->RoundsWon++;
@@ -400,9 +401,8 @@ namespace Quantum
             PlatformFightGameModeManager* gameModeManager;
             if (TryFindGameModeManager(frame, out gameModeManager))
             {
-                // playerStats is used without checking it was found; with no winner or no stats
-                // this dereferences an unset pointer.
-                if (playerStats->RoundsWon >= frame.RuntimeConfig.MatchRules.RoundsAmount)
+                // Only a winner with PlayerStats can reach the rounds needed to win the match.
+                if (hasWinnerStats && playerStats->RoundsWon >= frame.RuntimeConfig.MatchRules.RoundsAmount)
                 {
                     gameModeManager->CurrentState = PlatformFightState.RaceFinished;
                     gameModeManager->CurrentCountdown = WaitTimeToReturnToMainMenu;
@@ -415,7 +415,7 @@ namespace Quantum
                     gameModeManager->CurrentState = PlatformFightState.RoundWait;
                     gameModeManager->CurrentCountdown = WaitTimeBetweenRounds;
                     GeneralCharacterEvents.OnRoundVictory(frame, winnerCharacter);
-                    frame.Events.ShowRaceRoundEndMessage(winnerCharacter, playerStats->RoundsWon);
+                    frame.Events.ShowRaceRoundEndMessage(winnerCharacter, hasWinnerStats ? playerStats->RoundsWon : default);
                 }
             }
         }

@@ -105,6 +105,18 @@ namespace Quantum.Tests {
       Assert.True(positions[^1].X > positions[100].X + 5, $"{positions[100]} -> {positions[^1]}");
     }
 
+    /// <summary>
+    /// PlatformFight with one runner, which runs off the view and is knocked out: nobody is left, so
+    /// the round has no winner; it still ends and the next round starts (assets/inputs/run-right.txt).
+    /// </summary>
+    [Fact]
+    public void PlatformFightRoundWithNobodyLeftEndsAndTheNextStarts() {
+      var output = RunnerTests.Run("--mode", "PlatformFight", "--frames", "300", "--every", "300", "--input", "assets/inputs/run-right.txt");
+      Assert.DoesNotContain("EXCEPTION", output);
+      Assert.Contains("t=168 event ShowRaceRoundEndMessage WinnerEntity=E.00000.000- RoundsWon=0", output);
+      Assert.Contains("t=288 event OnResetRaceRound", output);
+    }
+
     [Fact]
     public void RecordedRunPlayedBackFromItsJsonGivesTheSameChecksums() {
       const Int32 ticks = 200;
