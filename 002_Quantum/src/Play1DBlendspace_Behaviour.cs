@@ -33,9 +33,9 @@ namespace Quantum
 
 		protected override void OnExecute(Frame frame, CachedEntityData stateMachineOwner, CachedEntityData targetEntityData)
 		{
-			// This line dereferences the animator before the null check below, so it requires the
-			// animator to exist.
-			targetEntityData.CustomAnimator->Blend1DActive = true;
+			// Marks the blend as active when the animator exists.
+			if (targetEntityData.CustomAnimator != null)
+				targetEntityData.CustomAnimator->Blend1DActive = true;
 
 			if (targetEntityData.CustomAnimator != null)
 			{
@@ -77,6 +77,8 @@ namespace Quantum
 		protected override void OnExit(Frame frame, CachedEntityData stateMachineOwner, CachedEntityData targetEntityData)
 		{
 			// Resets the blend so the next state starts from zero.
+			if (targetEntityData.CustomAnimator == null)
+				return;
 			targetEntityData.CustomAnimator->CurrentBlendX = FP._0;
 			targetEntityData.CustomAnimator->Blend1DActive = false;
 		}
@@ -84,7 +86,8 @@ namespace Quantum
 		protected override void OnUpdate(Frame frame, CachedEntityData stateMachineOwner, CachedEntityData targetEntityData, int currentFrame)
 		{
 			// Example: input 5 with a range of 0 to 10 maps to a blend of 0.
-			targetEntityData.CustomAnimator->CurrentBlendX = MathUtils.MapRange(InputValue.GetValue(frame, targetEntityData), MinInputValue.GetValue(frame, targetEntityData), MaxInputValue.GetValue(frame, targetEntityData), -FP._1, FP._1);
+			if (targetEntityData.CustomAnimator != null)
+				targetEntityData.CustomAnimator->CurrentBlendX = MathUtils.MapRange(InputValue.GetValue(frame, targetEntityData), MinInputValue.GetValue(frame, targetEntityData), MaxInputValue.GetValue(frame, targetEntityData), -FP._1, FP._1);
 		}
 	}
 }
