@@ -32,7 +32,8 @@ namespace Quantum
 		{
 			// Stop runs only if the sub-animator dictionary resolves and holds this name;
 			// otherwise exit does nothing.
-			if (frame.TryResolveDictionary<int, CustomSubAnimatorPlayableClipInfo>(targetEntityData.CustomAnimator->SubAnimatorClip, out var result)
+			if (targetEntityData.CustomAnimator != null
+				&& frame.TryResolveDictionary<int, CustomSubAnimatorPlayableClipInfo>(targetEntityData.CustomAnimator->SubAnimatorClip, out var result)
 				&& result.TryGetValuePointer(Animation.SubanimatorName.Hash, out CustomSubAnimatorPlayableClipInfo* info))
 			{
 				info->StopAnimation();
