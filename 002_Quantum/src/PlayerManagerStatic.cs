@@ -54,13 +54,12 @@ namespace Quantum {
     }
     
     /// <summary>
-    /// NPCID is 0 on human players too, so looking up NPC 0 can return a human player's record if
-    /// it is scanned first.
+    /// NPCID is 0 on human players too, so records that are not NPCs are skipped.
     /// </summary>
     public static bool TryFind(Frame frame, int npcID, out PlayerManager* playerManager, out EntityRef entityRef) {
       var filter = frame.Filter<PlayerManager>();
       while (filter.NextUnsafe(out var entity, out var component)) {
-        if (component->NPCID != npcID) continue;
+        if (!component->IsNPC || component->NPCID != npcID) continue;
         playerManager = component;
         entityRef = entity;
         return true;
