@@ -328,7 +328,7 @@ namespace Quantum
         // The match ends once the winner has reached the configured round count. For example, with
         // RoundsAmount 3 the third round win goes to RaceFinished, and a first or second win goes
         // to RoundWait.
-        if (winnerPlayerStats->RoundsWon >= frame.RuntimeConfig.MatchRules.RoundsAmount)
+        if (winnerPlayerStats != null && winnerPlayerStats->RoundsWon >= frame.RuntimeConfig.MatchRules.RoundsAmount)
         {
           raceGameModeManager->CurrentState = RaceState.RaceFinished;
           raceGameModeManager->CurrentCountdown = WaitTimeToReturnToMainMenu;
@@ -340,7 +340,7 @@ namespace Quantum
           raceGameModeManager->CurrentState = RaceState.RoundWait;
           raceGameModeManager->CurrentCountdown = WaitTimeBetweenRounds;
           GeneralCharacterEvents.OnRoundVictory(frame, aliveCharacter);
-          frame.Events.ShowRaceRoundEndMessage(aliveCharacter, winnerPlayerStats->RoundsWon);
+          frame.Events.ShowRaceRoundEndMessage(aliveCharacter, winnerPlayerStats != null ? winnerPlayerStats->RoundsWon : 0);
         }
       }
 
