@@ -80,7 +80,7 @@ namespace Quantum
 
     public override unsafe void OnSuddenDeathStart(Frame frame, bool fromTime = false)
     {
-      base.OnSuddenDeathStart(frame);
+      base.OnSuddenDeathStart(frame, fromTime);
 
       if (TryFindManager(frame, out RaceTutorialGameModeManager* manager))
       {
@@ -120,7 +120,7 @@ namespace Quantum
 
       // Closing the initial dialogue is what starts the match, because StartMatchAutomatically
       // returns false here.
-      if (manager->IsInitialSection)
+      if (manager->IsInitialSection && manager->IsSuddenDeathPromptVisible == false)
       {
         StartMatch(frame);
       }
