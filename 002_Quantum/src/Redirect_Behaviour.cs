@@ -52,9 +52,9 @@ namespace Quantum
             FP newVelocityMagnitude = velocity + (Redirections.GetValue(frame, targetEntityData) * RedirectionSpeedIncrease.GetValue(frame, targetEntityData));
             FP maxRedirectSpeed = MaxSpeed.GetValue(frame, targetEntityData);
 
-            // The cap test adds velocity again, so it compares initial+new, not new alone.
-            // Example: initial 10, new 16, max 20 gives 26 > 20, so the speed is capped at 20.
-            if (velocity + newVelocityMagnitude > maxRedirectSpeed)
+            // The cap test compares the new speed alone against the maximum.
+            // Example: initial 10, new 16, max 20 gives 16 <= 20, so the speed stays 16.
+            if (newVelocityMagnitude > maxRedirectSpeed)
             {
                 newVelocityMagnitude = maxRedirectSpeed;
             }         

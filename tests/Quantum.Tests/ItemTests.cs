@@ -45,6 +45,16 @@ namespace Quantum.Tests {
     }
 
     /// <summary>
+    /// The laser redirects the thrown fireball at 25 + 5 = 30 (its maximum is 40): Redirect_Behaviour
+    /// used to add the initial speed again in the cap test, so the first redirect already gave 40.
+    /// </summary>
+    [Fact]
+    public void RedirectedFireBallGetsInitialSpeedPlusOneIncrease() {
+      var output = RunnerTests.Run("--mode", "FireBallTutorial", "--players", "2", "--frames", "210", "--every", "10", "--input", "assets/inputs/item-laser.txt");
+      Assert.Contains("vel=(14.99588, 25.98312)", RunnerTests.Line(output, 210, "FireBall"));
+    }
+
+    /// <summary>
     /// An NPC holds the InviciDrill it picked up (t=234) while no runner is 6 to 10 ahead of it, and
     /// fires it once it has turned right with the idle player 9.3 ahead (assets/inputs/npc-item.txt).
     /// </summary>
