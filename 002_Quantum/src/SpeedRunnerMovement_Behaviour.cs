@@ -98,6 +98,12 @@ namespace Quantum
             }
 
             speedRunnerCharacter->UsingSR1Physics = false;
+
+            if (speedRunnerCharacter->IsBoostActive == true)
+            {
+                frame.Events.StopSFX(frame.SimulationConfig.GetSpeedRunnersSettingsData(frame).BoostSFX_ID, targetEntityData.Entity);
+            }
+
             speedRunnerCharacter->IsBoostActive = false;
         }
 
@@ -217,9 +223,9 @@ namespace Quantum
                 speedRunnerCharacter->JumpVelocity.X = FP._0;
             }
 
-            // currentFrame is the frame count within this state, so a jump can never outlast
-            // JumpDuration frames of the state.
-            if (currentFrame > speedRunnerCharacter->JumpDuration)
+            // roundedJumpFrames is the frame count of the current jump, so a jump can never outlast
+            // JumpDuration frames.
+            if (roundedJumpFrames > speedRunnerCharacter->JumpDuration)
             {
                 speedRunnerCharacter->IsJumping = false;
             }
