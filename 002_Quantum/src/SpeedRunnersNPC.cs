@@ -357,7 +357,7 @@ namespace Quantum {
 
     /// <summary>
     /// Starts a 3-frame slide when the cooldown is over, the chance roll passes, and a character is
-    /// behind within distance 2 while own X velocity exceeds 15.
+    /// behind within distance 2 while own X speed exceeds 15.
     /// </summary>
     public void TacklePlayer(Frame frame)
     {
@@ -402,7 +402,7 @@ namespace Quantum {
                         FP distance = FPVector2.Distance(myTransform->Position, otherTransform->Position);
 
                         if (isInFront == false && distance < 2 &&
-					        myPhysicsBody->GetVelocity().X > 15)
+					        FPMath.Abs(myPhysicsBody->GetVelocity().X) > 15)
 				        {
 					        // Each qualifying character restarts the cooldown and stacks 3 more
 					        // slide frames, so two nearby characters give 6.
