@@ -150,11 +150,11 @@ namespace Quantum
             if (targetEntityData.PhysicsBody->GetTotalVelocity(frame).Y > 0)
             {
                 // Use original gravity to avoid boosting upwards jumps
-                targetEntityData.PhysicsBody->RuntimePhysics.Gravity = speedRunnersSettings.WalkAcceleration;
+                targetEntityData.PhysicsBody->RuntimePhysics.Gravity = data.Gravity;
             }
             else
             {
-                targetEntityData.PhysicsBody->RuntimePhysics.Gravity = FP._0_50 * speedRunnersSettings.WalkAcceleration;
+                targetEntityData.PhysicsBody->RuntimePhysics.Gravity = FP._0_50 * data.Gravity;
             }
 
             // A wall only counts when it is on one of WallLayers and steep enough by

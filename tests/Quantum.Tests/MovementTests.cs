@@ -26,7 +26,7 @@ namespace Quantum.Tests {
       Assert.Matches(@"vel=\(8\.68477, -8\.68478\) state=Slide .* rootRot=-11\.99683", ledge);
       Assert.Matches(@"vel=\(13\.63332, -13\.63333\) state=Slide .* rootRot=-44\.99988", ledge);
       Assert.Contains("t=779 event PlayVFX", ledge);                                // slope surf
-      Assert.Contains("vel=(4.46419, 2.25182) state=Idle Air", ledge);              // stepping over the wall's top
+      Assert.Contains("vel=(4.77425, 1.48537) state=Idle Air", ledge);              // stepping over the wall's top
       Assert.EndsWith("exit 0\n", ledge.Replace("\r", ""));
     }
   }
