@@ -132,10 +132,12 @@ namespace Quantum
       }
     }
     /// <summary>
-    /// Only the stored pointers are reset; the collections they referenced are not freed here.
+    /// Values is freed here; DestroyObjectsSystem's removal signal, which runs first, frees the
+    /// other collections. Then all stored pointers are reset.
     /// </summary>
     public unsafe void ClearPointers(Frame f, EntityRef entity)
     {
+      if (ValuesPtr != default) f.FreeDictionary(Values);
       ExecutedBehavioursPtr = default;
       FinishedBehavioursPtr = default;
       ScheduledBehavioursPtr = default;
@@ -338,9 +340,8 @@ namespace Quantum
           if (EntityUtils.TryGetMovesetLimiter(frame, Entity, out MovesetLimiter* movesetLimiter) && 
               frame.TryResolveDictionary(movesetLimiter->AvailableMoves, out QDictionary<int, MoveLimit> movesetLimitDictionary))
           {
-            // Looked up by the state hash itself, while ChangeStateInternal keys limits by the
-            // state's move name hash.
-            if (movesetLimitDictionary.TryGetValuePointer(nextStateHash, out MoveLimit* playerMoveLimit))
+            // Looked up by the state's move name hash, as ChangeStateInternal keys limits.
+            if (movesetLimitDictionary.TryGetValuePointer(nextState.MoveName.Hash, out MoveLimit* playerMoveLimit))
             {
               if (playerMoveLimit->UsesAvailable <= 0)
                 return false;
