@@ -98,7 +98,12 @@ namespace Quantum
       
       if (!foundAnyMatchingEffect)
       {
-        // Add also runs when the list could not be resolved; the list is then default.
+        // The list is allocated first when it could not be resolved.
+        if (!frame.TryResolveList(ActiveStatusEffects, out statusEffectsList))
+        {
+          ActiveStatusEffects = frame.AllocateList<RuntimeStatusEffect>();
+          statusEffectsList = frame.ResolveList(ActiveStatusEffects);
+        }
         statusEffectsList.Add(newEffect);
         statusEffect.Apply(frame, Entity, originEntity);
       }
@@ -188,15 +193,14 @@ namespace Quantum
     {
       if (frame.TryResolveList(ActiveStatusEffects, out QList<RuntimeStatusEffect> statusEffectsList))
       {
-        for (int i = 0; i < statusEffectsList.Count; i++)
+        for (int i = statusEffectsList.Count - 1; i >= 0; i--)
         {
           if (!frame.TryFindAsset(statusEffectsList[i].StatusEffectData, out StatusEffectBase statusEffectBase)) 
             continue;
           
           statusEffectBase.NotifyEvent(frame, eventType, Entity);
           
-          // Removal by name here may remove entries while iterating forward, so the next entry can
-          // shift into the current index.
+          // Iterates backwards so removal by name does not shift entries not yet visited.
           if(eventType == StatusEffectEvent.OnRespawn && statusEffectBase.RemoveOnRespawn)
             RemoveStatusEffect(frame, statusEffectBase.NameId);
         }    
