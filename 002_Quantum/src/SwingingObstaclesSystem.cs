@@ -36,11 +36,15 @@ namespace Quantum
 			// Builds the rotation fresh each frame from the stored base, so no drift builds up.
 			filter.t->Rotation = FPQuaternion.Euler(filter.so->OriginalRotation) * FPQuaternion.AngleAxis(angle, filter.so->Axis);
 
-			FP inbetweenAngle = FPQuaternion.Angle(oldRot, filter.t->Rotation);
+			FP inbetweenAngle = FPQuaternion.Angle(oldRot, filter.t->Rotation) / f.DeltaTime;
+			if (FPMath.Cos(filter.so->Timer) < FP._0)
+			{
+				inbetweenAngle = -inbetweenAngle;
+			}
 			if (f.Unsafe.TryGetPointer<PhysicsBody3D>(filter.e, out PhysicsBody3D* body))
 			{
-				// Angle between two rotations has no sign, so this angular velocity always points
-				// along +Axis.
+				// Angle between two rotations has no sign, so the swing direction supplies it,
+				// and the per-frame angle is turned into a rate.
 				body->AngularVelocity = filter.so->Axis * inbetweenAngle * FP.Deg2Rad;
 			}
 
