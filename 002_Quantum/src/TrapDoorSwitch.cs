@@ -109,7 +109,7 @@ namespace Quantum
             if(IsOn == false)
             {
                 IsOn = true;
-                // The countdown restarts only on activation; Deactivate leaves it running.
+                // The countdown restarts on activation, and on deactivation for Close switches.
                 RuntimeFramesToDeactivate = FramesToDeactivate;
                 
                 PlayActivationFX(frame, notifyOthers);
@@ -157,6 +157,10 @@ namespace Quantum
             if(IsOn)
             {
                 IsOn = false;
+                if(ActivationMode == TrapDoorSwitchActivationMode.Close)
+                {
+                    RuntimeFramesToDeactivate = FramesToDeactivate;
+                }
                 
                 PlayActivationFX(frame, notifyOthers);
 
