@@ -84,7 +84,7 @@ namespace Quantum
 				{
 					currentFallSpeed = BrakeFallSpeed;
 				}
-				else if (targetEntityData.InputBuffer->CurrentLeftStickX >= StickValueToLeaveWall)
+				else if (LeaveWallWithStickMove && targetEntityData.InputBuffer->CurrentLeftStickX >= StickValueToLeaveWall)
 				{
 					byPassCondition = true;
 				}
@@ -95,7 +95,7 @@ namespace Quantum
 				{
 					currentFallSpeed = BrakeFallSpeed;
 				}
-				else if (targetEntityData.InputBuffer->CurrentLeftStickX <= -StickValueToLeaveWall)
+				else if (LeaveWallWithStickMove && targetEntityData.InputBuffer->CurrentLeftStickX <= -StickValueToLeaveWall)
 				{
 					byPassCondition = true;
 				}
