@@ -514,7 +514,7 @@ namespace Quantum
                 FP minCollisionDistance = MinCollisionDistance;
                 if (physicsBody->Grounded || physicsBody->ForceSnapToGround)
                 {
-                    minCollisionDistance = (FP)FP._0_50;
+                    minCollisionDistance = FP._0_50;
                 }
                 
                 bool isValidFloor = true;

@@ -312,7 +312,7 @@ namespace Quantum
           CurrentStateName = nextState.Name.Value;
           
           //Change to the next state
-          CurrentStateHash = (int)nextState.Name.Hash;
+          CurrentStateHash = nextState.Name.Hash;
           
           // Any override left from an executed state is dropped so the new state is reported as
           // current.

@@ -40,16 +40,16 @@ namespace Quantum.Core {
     public override void Free() {
       Context.ReleaseHeap(_heap);
       _trackedHeap = null;
-      Context.Allocator.Free((void*)_info);
-      Context.Allocator.Free((void*)_culled);
-      Context.Allocator.Free((void*)_sparse);
-      Context.Allocator.Free((void*)_componentMasks);
+      Context.Allocator.Free(_info);
+      Context.Allocator.Free(_culled);
+      Context.Allocator.Free(_sparse);
+      Context.Allocator.Free(_componentMasks);
       // Index 0 is not a component type and has no buffer; only indices from COMPONENT_START_INDEX
       // on were created.
       for (int i = FrameBase.COMPONENT_START_INDEX; i < _componentBuffersLength; i++) {
         ComponentDataBuffer.Free(Context.Allocator, _componentBuffers + i);
       }
-      Context.Allocator.Free((void*)(_componentBuffers));
+      Context.Allocator.Free(_componentBuffers);
       Unsafe.Dispose();
     }
     public struct Stats {

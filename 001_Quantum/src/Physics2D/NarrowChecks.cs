@@ -134,7 +134,7 @@ namespace Quantum.Physics2D
             timeOfImpact = FP._1;
             for (var i = 0; i <= steps && found == false; i++)
             {
-                var t = (long)i * FP._1.RawValue / steps;
+                var t = i * FP._1.RawValue / steps;
                 entryA->Narrow.Position.X.RawValue = startA.X.RawValue + (translationA.X.RawValue * t >> 16);
                 entryA->Narrow.Position.Y.RawValue = startA.Y.RawValue + (translationA.Y.RawValue * t >> 16);
                 entryB->Narrow.Position.X.RawValue = startB.X.RawValue + (translationB.X.RawValue * t >> 16);

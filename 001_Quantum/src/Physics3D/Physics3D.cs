@@ -331,10 +331,10 @@ namespace Quantum.Physics3D {
       _mode = mode;
       _capacity = capacity;
       if (_mode == Modes.Temp) {
-        _hits3D = (Hit3D*)context.TempAllocateAndClear((Int32)sizeof(Hit3D) * _capacity, 8);
+        _hits3D = (Hit3D*)context.TempAllocateAndClear(sizeof(Hit3D) * _capacity, 8);
       }
       else {
-        _hits3D = (Hit3D*)context.Allocator.AllocAndClear((Int32)sizeof(Hit3D) * _capacity);
+        _hits3D = (Hit3D*)context.Allocator.AllocAndClear(sizeof(Hit3D) * _capacity);
       }
     }
     public unsafe void Sort(FPVector3 point) {
@@ -377,10 +377,10 @@ namespace Quantum.Physics3D {
       Assert.Check(newCapacity > _capacity);
       Hit3D* newHits;
       if (_mode == Modes.Temp) {
-        newHits = (Hit3D*)context.TempAllocateAndClear((Int32)sizeof(Hit3D) * newCapacity, 8);
+        newHits = (Hit3D*)context.TempAllocateAndClear(sizeof(Hit3D) * newCapacity, 8);
       }
       else {
-        newHits = (Hit3D*)context.Allocator.AllocAndClear((Int32)sizeof(Hit3D) * newCapacity);
+        newHits = (Hit3D*)context.Allocator.AllocAndClear(sizeof(Hit3D) * newCapacity);
       }
       Native.Utils.Copy(newHits, _hits3D, sizeof(Hit3D) * _capacity);
       if (_mode != Modes.Temp) {

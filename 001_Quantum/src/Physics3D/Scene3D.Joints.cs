@@ -288,8 +288,8 @@ internal unsafe partial struct Scene3D {
     }
 
     FPVector3 impulse = n * lambda;
-    if (a->HasDynamicBody) ApplyImpulse(a, -impulse, useRotation ? FPVector3.Cross(cst->JointCst.Ra, -impulse) : (FPVector3?)null);
-    if (b != null && b->HasDynamicBody) ApplyImpulse(b, impulse, useRotation ? FPVector3.Cross(cst->JointCst.Rb, impulse) : (FPVector3?)null);
+    if (a->HasDynamicBody) ApplyImpulse(a, -impulse, useRotation ? FPVector3.Cross(cst->JointCst.Ra, -impulse) : null);
+    if (b != null && b->HasDynamicBody) ApplyImpulse(b, impulse, useRotation ? FPVector3.Cross(cst->JointCst.Rb, impulse) : null);
   }
 
   private static void SolveIslandJoints(Scene3D* scene, Island3D* island) {

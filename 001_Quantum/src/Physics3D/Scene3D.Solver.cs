@@ -205,7 +205,7 @@ internal unsafe partial struct Scene3D {
           Entry3D* b = m->GetEntryB(scene);
           if (m->NextInMesh != 0) {
             if (ComputeMeshContact(scene, scene->_buckets + m->BucketIndex, m, useRotation, out FPVector3 linear, out FPVector3 angular)) {
-              ApplyImpulse(a, linear, useRotation ? angular : (FPVector3?)null);
+              ApplyImpulse(a, linear, useRotation ? angular : null);
             }
             continue;
           }
@@ -593,7 +593,7 @@ internal unsafe partial struct Scene3D {
       Entry3D* entry = scene->_solverEntries[i];
       if (entry->SolverLinearImpulse == default && entry->SolverAngularImpulse == default)
         continue;
-      ApplyImpulse(entry, entry->SolverLinearImpulse, useRotation ? entry->SolverAngularImpulse : (FPVector3?)null);
+      ApplyImpulse(entry, entry->SolverLinearImpulse, useRotation ? entry->SolverAngularImpulse : null);
     }
   }
 
