@@ -66,8 +66,8 @@ namespace Quantum
         return;
       }
 
-      //Spawn the character and obtain the EntityRef
-      EntityRef characterEntityRef = SpawnUtils.SpawnCharacter(frame, this.CharacterSpawnData, this.PlayerRef, this.SpawnPosition, this.FacingDirection, this.StartDisabled, this.PartnerCharacterIndex);
+      //Spawn the character
+      SpawnUtils.SpawnCharacter(frame, this.CharacterSpawnData, this.PlayerRef, this.SpawnPosition, this.FacingDirection, this.StartDisabled, this.PartnerCharacterIndex);
     }
   }
 }

@@ -25,7 +25,6 @@ namespace Quantum {
       }
     }
     public static void Serialize(void* ptr, FrameSerializer serializer) {
-      var p = (PersistentEntity*)ptr;
     }
   }
 }

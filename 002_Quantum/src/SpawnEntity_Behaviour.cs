@@ -33,7 +33,7 @@ namespace Quantum
 				return;
 			
 			// Spawn
-			EntityRef spawnedEntityRef = SpawnUtils.SpawnEntity(frame, entityData, targetEntityData.GameEntity, 
+			SpawnUtils.SpawnEntity(frame, entityData, targetEntityData.GameEntity, 
 				new FPVector2(XPosition.GetValue(frame, targetEntityData), YPosition.GetValue(frame, targetEntityData)),
 				PositionRelativeToSpawner, (Int32)CostumeIndex.GetValue(frame, targetEntityData), SpawnedEntityIndexOutput);
 		}

@@ -19,7 +19,6 @@ namespace Quantum
       }
     }
     public static unsafe void Serialize(void* ptr, FrameSerializer serializer) {
-      var p = (Static*)ptr;
     }
   }
 }
