@@ -87,7 +87,7 @@ namespace Quantum
 				long z = Math.Max(FP.UseableMin.RawValue, Math.Min(FP.UseableMax.RawValue, e->Position.Z.RawValue)) + 1073741823;
 				long radius = e->AvoidanceRadius + e->AvoidanceRadius + _config.AvoidanceRange.RawValue;
 				long min = Math.Max(0, Math.Min(2147483646, z - radius));
-				long max = Math.Max(min + 1, Math.Min(2147483647, z + radius));
+				long max = Math.Max(min + 1, Math.Min(Int32.MaxValue, z + radius));
 
 				EndPoint* point = GetNextRadixEndPoint(f);
 				point->Value = (int) min;

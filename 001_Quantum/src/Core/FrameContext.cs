@@ -107,7 +107,7 @@ namespace Quantum.Core {
           }
           // the block size is kept in its first bytes, the data starts at 16
           var newSize = Math.Max(TEMP_BLOCK_SIZE, Native.RoundUpToAlignment(size + alignment + 16, 16));
-          var block   = Allocator.Alloc(newSize, 16);
+          var block   = Allocator.Alloc(newSize, Native.Allocator.DefaultAlignment);
           *(Int32*)block = newSize;
           _tempBlocks.Add((IntPtr)block);
           _tempBlockIndex = _tempBlocks.Count - 1;

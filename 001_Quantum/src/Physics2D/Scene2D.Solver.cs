@@ -10,7 +10,7 @@ namespace Quantum.Physics2D {
     /// <summary>
     /// Below this approach speed (raw 1.0) contacts do not bounce.
     /// </summary>
-    const long RESTITUTION_VELOCITY_THRESHOLD_RAW = 65536;
+    const long RESTITUTION_VELOCITY_THRESHOLD_RAW = FP.RAW_ONE;
 
     /// <summary>
     /// The friction of the default material (0.4), used when a collider's material is not found.
@@ -476,7 +476,7 @@ namespace Quantum.Physics2D {
         return;
 
       var e = -vn > RESTITUTION_VELOCITY_THRESHOLD_RAW ? m->CombinedRestitution.RawValue : 0;
-      var j = ((-(65536 + e) * vn >> 16) * cst->CollisionCst.NormalMass.RawValue) >> 16;
+      var j = ((-(FP.RAW_ONE + e) * vn >> 16) * cst->CollisionCst.NormalMass.RawValue) >> 16;
 
       // friction along the tangent
       var tX  = -n.Y.RawValue;
