@@ -390,10 +390,10 @@ namespace Quantum.Runner {
         var runner   = frame.Unsafe.TryGetPointer(entity, out SpeedRunnersCharacter* speedRunner) ? $" rank={speedRunner->Rank} alive={speedRunner->Alive} laps={speedRunner->Laps} visible={frame.Get<GameEntity>(entity).Visible}{(speedRunner->FlyModeEnabled ? " fly=True" : "")}" : "";
         var focus    = frame.Unsafe.TryGetPointer(entity, out CameraTarget* cameraTarget) ? " focus=" + cameraTarget->FocusRect.Center : "";
         // Body and root (ground) rotation, when turned.
-        var turned   = frame.Get<GameEntity>(entity);
-        var rotation = (turned.Rotation != 0 ? " rot=" + turned.Rotation : "") + (turned.RootRotation != 0 ? " rootRot=" + turned.RootRotation : "");
+        var gameEntity = frame.Get<GameEntity>(entity);
+        var rotation = (gameEntity.Rotation != 0 ? " rot=" + gameEntity.Rotation : "") + (gameEntity.RootRotation != 0 ? " rootRot=" + gameEntity.RootRotation : "");
         // Facing, when turned left (characters face right at the start).
-        var facing   = turned.FacingDirection != 1 ? " facing=" + turned.FacingDirection : "";
+        var facing   = gameEntity.FacingDirection != 1 ? " facing=" + gameEntity.FacingDirection : "";
         Console.WriteLine($"t={tick} {character->PlayerRef} {entity} pos={transform->Position}{velocity} state={state}{stats}{runner}{focus}{rotation}{facing}");
       }
       // Spawned objects the view draws: projectiles, hazards, treasures, grabbable items (crates, bombs).

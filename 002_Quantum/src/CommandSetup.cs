@@ -1,4 +1,3 @@
-using result = System.Int32;
 using Array = System.Array;
 using Byte = System.Byte;
 using Char = System.Char;

@@ -2567,16 +2567,16 @@ namespace Quantum.Physics2D
                 }
                 
                 var iniVert   = incVerts[indexMin];
-                var iniVertPtr = iniVert;
-                iniVert.X.RawValue = (iniVertPtr.X.RawValue * rotCos >> 16) - (iniVertPtr.Y.RawValue * rotSin >> 16) + incPoly->Position.X.RawValue;
-                iniVert.Y.RawValue = (iniVertPtr.X.RawValue * rotSin >> 16) + (iniVertPtr.Y.RawValue * rotCos >> 16) + incPoly->Position.Y.RawValue;
+                var iniVertLocal = iniVert;
+                iniVert.X.RawValue = (iniVertLocal.X.RawValue * rotCos >> 16) - (iniVertLocal.Y.RawValue * rotSin >> 16) + incPoly->Position.X.RawValue;
+                iniVert.Y.RawValue = (iniVertLocal.X.RawValue * rotSin >> 16) + (iniVertLocal.Y.RawValue * rotCos >> 16) + incPoly->Position.Y.RawValue;
                 v[0] = iniVert;
 
                 indexMin     = indexMin + 1 >= incPoly->VerticesCount ? 0 : indexMin + 1;
                 var nxtVert  = incVerts[indexMin];
-                var nxtVertPtr = nxtVert;
-                nxtVert.X.RawValue = (nxtVertPtr.X.RawValue * rotCos >> 16) - (nxtVertPtr.Y.RawValue * rotSin >> 16) + incPoly->Position.X.RawValue;
-                nxtVert.Y.RawValue = (nxtVertPtr.X.RawValue * rotSin >> 16) + (nxtVertPtr.Y.RawValue * rotCos >> 16) + incPoly->Position.Y.RawValue;
+                var nxtVertLocal = nxtVert;
+                nxtVert.X.RawValue = (nxtVertLocal.X.RawValue * rotCos >> 16) - (nxtVertLocal.Y.RawValue * rotSin >> 16) + incPoly->Position.X.RawValue;
+                nxtVert.Y.RawValue = (nxtVertLocal.X.RawValue * rotSin >> 16) + (nxtVertLocal.Y.RawValue * rotCos >> 16) + incPoly->Position.Y.RawValue;
                 v[1] = nxtVert;
             }
             
