@@ -1,6 +1,6 @@
 namespace Quantum.Collections {
   /// <summary>
-  /// Collection helpers the generated code imports with <c>using static</c>; none of them is called yet.
+  /// Collection helpers the generated code imports with <c>using static</c>; none of them is called.
   /// </summary>
   public static class QuantumCollectionUtils {
   }
