@@ -100,7 +100,7 @@ namespace Photon.Deterministic {
       Int128 un = (Int128)q.X.RawValue * r.Y.RawValue - (Int128)q.Y.RawValue * r.X.RawValue;
       if (denom < 0) { denom = -denom; tn = -tn; un = -un; }
       if (tn < 0 || tn > denom || un < 0 || un > denom) return false;
-      t.RawValue = (long)((tn << 16) / denom);
+      t.RawValue = (long)((tn << FP.FRACTIONAL_BITS) / denom);
       point.X.RawValue = a1.X.RawValue + (long)((Int128)r.X.RawValue * tn / denom);
       point.Y.RawValue = a1.Y.RawValue + (long)((Int128)r.Y.RawValue * tn / denom);
       return true;

@@ -32,7 +32,7 @@ namespace Photon.Deterministic {
     /// <summary>Square root of a Q16 raw value, as a Q16 raw value. Non-positive input gives 0.</summary>
     public static long SqrtRaw(long x) {
       if (x <= 0) return 0;
-      return x < (1L << 47) ? (long)ISqrt((ulong)x << 16) : (long)ISqrt((ulong)x) << 8;
+      return x < (1L << 47) ? (long)ISqrt((ulong)x << FP.FRACTIONAL_BITS) : (long)ISqrt((ulong)x) << 8;
     }
 
     public static FP Sqrt(FP v) => new FP { RawValue = SqrtRaw(v.RawValue) };
@@ -92,7 +92,7 @@ namespace Photon.Deterministic {
     public static FP Tan(FP radians) {
       SinCosRaw(radians, out var s, out var c);
       if (c == 0) return s >= 0 ? FP.UseableMax : FP.UseableMin;
-      return FP.FromRaw((s << 16) / c);
+      return FP.FromRaw((s << FP.FRACTIONAL_BITS) / c);
     }
 
     // atan of z in [0, 1], Q30
@@ -139,7 +139,7 @@ namespace Photon.Deterministic {
     }
 
     public static FP Exp(FP v) {
-      long raw = Math.Clamp(v.RawValue, -64L << 16, 64L << 16);
+      long raw = Math.Clamp(v.RawValue, -64L << FP.FRACTIONAL_BITS, 64L << FP.FRACTIONAL_BITS);
       long x = raw << 14;
       long k = x / LN2_30;
       if (x - k * LN2_30 < 0) k--;
@@ -173,7 +173,7 @@ namespace Photon.Deterministic {
     /// <summary>Logarithm of v in the given base; non-positive input gives MinValue.</summary>
     public static FP Log(FP v, FP newBase) {
       if (v.RawValue <= 0 || newBase.RawValue <= 0 || newBase.RawValue == FP.RAW_ONE) return FP.MinValue;
-      return FP.FromRaw((Log2Q24(v.RawValue) << 16) / Log2Q24(newBase.RawValue));
+      return FP.FromRaw((Log2Q24(v.RawValue) << FP.FRACTIONAL_BITS) / Log2Q24(newBase.RawValue));
     }
 
     public static FP Floor(FP v) { v.RawValue &= ~(FP.RAW_ONE - 1); return v; }
@@ -186,8 +186,8 @@ namespace Photon.Deterministic {
       return FP.FromRaw(floor);
     }
 
-    public static int CeilToInt(FP v) => (int)(Ceiling(v).RawValue >> 16);
-    public static int RoundToInt(FP v) => (int)(Round(v).RawValue >> 16);
+    public static int CeilToInt(FP v) => (int)(Ceiling(v).RawValue >> FP.FRACTIONAL_BITS);
+    public static int RoundToInt(FP v) => (int)(Round(v).RawValue >> FP.FRACTIONAL_BITS);
 
     public static FP Clamp(FP v, FP min, FP max) => v.RawValue < min.RawValue ? min : v.RawValue > max.RawValue ? max : v;
     public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;

@@ -16,7 +16,7 @@ namespace Photon.Deterministic {
 
     public static FPQuaternion Identity => new FPQuaternion(FP._0, FP._0, FP._0, FP._1);
 
-    FP SqrMagnitude => new FP { RawValue = (X.RawValue * X.RawValue + Y.RawValue * Y.RawValue + Z.RawValue * Z.RawValue + W.RawValue * W.RawValue) >> 16 };
+    FP SqrMagnitude => new FP { RawValue = (X.RawValue * X.RawValue + Y.RawValue * Y.RawValue + Z.RawValue * Z.RawValue + W.RawValue * W.RawValue) >> FP.FRACTIONAL_BITS };
     public FPQuaternion Normalized => Normalize(this);
     public FPQuaternion Conjugated => new FPQuaternion(-X, -Y, -Z, W);
     public FPQuaternion Inverted => Inverse(this);
@@ -35,8 +35,8 @@ namespace Photon.Deterministic {
     public static FPQuaternion Normalize(FPQuaternion q) {
       long m = FPMath.SqrtRaw(q.SqrMagnitude.RawValue);
       if (m == 0) return Identity;
-      q.X.RawValue = (q.X.RawValue << 16) / m; q.Y.RawValue = (q.Y.RawValue << 16) / m;
-      q.Z.RawValue = (q.Z.RawValue << 16) / m; q.W.RawValue = (q.W.RawValue << 16) / m;
+      q.X.RawValue = (q.X.RawValue << FP.FRACTIONAL_BITS) / m; q.Y.RawValue = (q.Y.RawValue << FP.FRACTIONAL_BITS) / m;
+      q.Z.RawValue = (q.Z.RawValue << FP.FRACTIONAL_BITS) / m; q.W.RawValue = (q.W.RawValue << FP.FRACTIONAL_BITS) / m;
       return q;
     }
 

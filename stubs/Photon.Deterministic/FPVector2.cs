@@ -35,8 +35,8 @@ namespace Photon.Deterministic {
     /// <summary>Rotates v counter-clockwise by the angle whose sine and cosine are given.</summary>
     public static FPVector2 Rotate(FPVector2 v, FP sin, FP cos) {
       FPVector2 r;
-      r.X.RawValue = (v.X.RawValue * cos.RawValue >> 16) - (v.Y.RawValue * sin.RawValue >> 16);
-      r.Y.RawValue = (v.X.RawValue * sin.RawValue >> 16) + (v.Y.RawValue * cos.RawValue >> 16);
+      r.X.RawValue = (v.X.RawValue * cos.RawValue >> FP.FRACTIONAL_BITS) - (v.Y.RawValue * sin.RawValue >> FP.FRACTIONAL_BITS);
+      r.Y.RawValue = (v.X.RawValue * sin.RawValue >> FP.FRACTIONAL_BITS) + (v.Y.RawValue * cos.RawValue >> FP.FRACTIONAL_BITS);
       return r;
     }
 
@@ -45,9 +45,9 @@ namespace Photon.Deterministic {
       return Rotate(v, FP.FromRaw(sin), FP.FromRaw(cos));
     }
 
-    public static FP Dot(FPVector2 a, FPVector2 b) => new FP { RawValue = (a.X.RawValue * b.X.RawValue + a.Y.RawValue * b.Y.RawValue) >> 16 };
+    public static FP Dot(FPVector2 a, FPVector2 b) => new FP { RawValue = (a.X.RawValue * b.X.RawValue + a.Y.RawValue * b.Y.RawValue) >> FP.FRACTIONAL_BITS };
     /// <summary>Z of the 3D cross product, a.X*b.Y - a.Y*b.X.</summary>
-    public static FP Cross(FPVector2 a, FPVector2 b) => new FP { RawValue = (a.X.RawValue * b.Y.RawValue - a.Y.RawValue * b.X.RawValue) >> 16 };
+    public static FP Cross(FPVector2 a, FPVector2 b) => new FP { RawValue = (a.X.RawValue * b.Y.RawValue - a.Y.RawValue * b.X.RawValue) >> FP.FRACTIONAL_BITS };
     public static FP Determinant(FPVector2 a, FPVector2 b) => Cross(a, b);
     public static FP Distance(FPVector2 a, FPVector2 b) => (a - b).Magnitude;
     public static FP DistanceSquared(FPVector2 a, FPVector2 b) => (a - b).SqrMagnitude;
@@ -61,8 +61,8 @@ namespace Photon.Deterministic {
     public static FPVector2 Normalize(FPVector2 v, out FP magnitude) {
       magnitude.RawValue = FPMath.MagnitudeRaw(v.X.RawValue, v.Y.RawValue, 0);
       if (magnitude.RawValue == 0) return default;
-      v.X.RawValue = (v.X.RawValue << 16) / magnitude.RawValue;
-      v.Y.RawValue = (v.Y.RawValue << 16) / magnitude.RawValue;
+      v.X.RawValue = (v.X.RawValue << FP.FRACTIONAL_BITS) / magnitude.RawValue;
+      v.Y.RawValue = (v.Y.RawValue << FP.FRACTIONAL_BITS) / magnitude.RawValue;
       return v;
     }
 
@@ -70,7 +70,7 @@ namespace Photon.Deterministic {
     static long SignedAreaRaw(FPVector2[] v) {
       long sum = 0;
       for (int i = 0, j = v.Length - 1; i < v.Length; j = i++) {
-        sum += (v[j].X.RawValue * v[i].Y.RawValue - v[i].X.RawValue * v[j].Y.RawValue) >> 16;
+        sum += (v[j].X.RawValue * v[i].Y.RawValue - v[i].X.RawValue * v[j].Y.RawValue) >> FP.FRACTIONAL_BITS;
       }
       return sum / 2;
     }
@@ -82,10 +82,10 @@ namespace Photon.Deterministic {
       for (int i = 0, j = vertices.Length - 1; i < vertices.Length; j = i++) {
         var a = vertices[j];
         var b = vertices[i];
-        long cross = (a.X.RawValue * b.Y.RawValue - b.X.RawValue * a.Y.RawValue) >> 16;
+        long cross = (a.X.RawValue * b.Y.RawValue - b.X.RawValue * a.Y.RawValue) >> FP.FRACTIONAL_BITS;
         area2 += cross;
-        cx += (a.X.RawValue + b.X.RawValue) * cross >> 16;
-        cy += (a.Y.RawValue + b.Y.RawValue) * cross >> 16;
+        cx += (a.X.RawValue + b.X.RawValue) * cross >> FP.FRACTIONAL_BITS;
+        cy += (a.Y.RawValue + b.Y.RawValue) * cross >> FP.FRACTIONAL_BITS;
       }
       if (area2 == 0) {
         // degenerate polygon: the mean of the vertices
@@ -93,7 +93,7 @@ namespace Photon.Deterministic {
         return new FPVector2(FP.FromRaw(cx / Math.Max(1, vertices.Length)), FP.FromRaw(cy / Math.Max(1, vertices.Length)));
       }
       // centroid = sum / (6 * area) = sum / (3 * area2)
-      return new FPVector2(FP.FromRaw((cx << 16) / (3 * area2)), FP.FromRaw((cy << 16) / (3 * area2)));
+      return new FPVector2(FP.FromRaw((cx << FP.FRACTIONAL_BITS) / (3 * area2)), FP.FromRaw((cy << FP.FRACTIONAL_BITS) / (3 * area2)));
     }
 
     /// <summary>
@@ -105,14 +105,14 @@ namespace Photon.Deterministic {
       for (int i = 0, j = vertices.Length - 1; i < vertices.Length; j = i++) {
         var a = vertices[j] - c;
         var b = vertices[i] - c;
-        long cross = Math.Abs((a.X.RawValue * b.Y.RawValue - b.X.RawValue * a.Y.RawValue) >> 16);
+        long cross = Math.Abs((a.X.RawValue * b.Y.RawValue - b.X.RawValue * a.Y.RawValue) >> FP.FRACTIONAL_BITS);
         long dots = (a.X.RawValue * a.X.RawValue + a.X.RawValue * b.X.RawValue + b.X.RawValue * b.X.RawValue
-                   + a.Y.RawValue * a.Y.RawValue + a.Y.RawValue * b.Y.RawValue + b.Y.RawValue * b.Y.RawValue) >> 16;
-        num += cross * dots >> 16;
+                   + a.Y.RawValue * a.Y.RawValue + a.Y.RawValue * b.Y.RawValue + b.Y.RawValue * b.Y.RawValue) >> FP.FRACTIONAL_BITS;
+        num += cross * dots >> FP.FRACTIONAL_BITS;
         den += cross;
       }
       // I/m = sum(cross * dots) / (6 * sum(cross))
-      return den == 0 ? FP._0 : new FP { RawValue = (num << 16) / (6 * den) };
+      return den == 0 ? FP._0 : new FP { RawValue = (num << FP.FRACTIONAL_BITS) / (6 * den) };
     }
 
     /// <summary>The vertex farthest along direction.</summary>
@@ -151,9 +151,9 @@ namespace Photon.Deterministic {
     public static FPVector2 operator +(FPVector2 a, FPVector2 b) { a.X.RawValue += b.X.RawValue; a.Y.RawValue += b.Y.RawValue; return a; }
     public static FPVector2 operator -(FPVector2 a, FPVector2 b) { a.X.RawValue -= b.X.RawValue; a.Y.RawValue -= b.Y.RawValue; return a; }
     public static FPVector2 operator -(FPVector2 a) { a.X.RawValue = -a.X.RawValue; a.Y.RawValue = -a.Y.RawValue; return a; }
-    public static FPVector2 operator *(FPVector2 a, FP b) { a.X.RawValue = a.X.RawValue * b.RawValue >> 16; a.Y.RawValue = a.Y.RawValue * b.RawValue >> 16; return a; }
+    public static FPVector2 operator *(FPVector2 a, FP b) { a.X.RawValue = a.X.RawValue * b.RawValue >> FP.FRACTIONAL_BITS; a.Y.RawValue = a.Y.RawValue * b.RawValue >> FP.FRACTIONAL_BITS; return a; }
     public static FPVector2 operator *(FP b, FPVector2 a) => a * b;
-    public static FPVector2 operator /(FPVector2 a, FP b) { a.X.RawValue = (a.X.RawValue << 16) / b.RawValue; a.Y.RawValue = (a.Y.RawValue << 16) / b.RawValue; return a; }
+    public static FPVector2 operator /(FPVector2 a, FP b) { a.X.RawValue = (a.X.RawValue << FP.FRACTIONAL_BITS) / b.RawValue; a.Y.RawValue = (a.Y.RawValue << FP.FRACTIONAL_BITS) / b.RawValue; return a; }
     public static bool operator ==(FPVector2 a, FPVector2 b) => a.X.RawValue == b.X.RawValue && a.Y.RawValue == b.Y.RawValue;
     public static bool operator !=(FPVector2 a, FPVector2 b) => !(a == b);
 

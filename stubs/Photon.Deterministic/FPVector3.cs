@@ -21,7 +21,7 @@ namespace Photon.Deterministic {
     public static FPVector3 Forward => new FPVector3(FP._0, FP._0, FP._1);
     public static FPVector3 Back => new FPVector3(FP._0, FP._0, -FP._1);
 
-    public FP SqrMagnitude => new FP { RawValue = (X.RawValue * X.RawValue + Y.RawValue * Y.RawValue + Z.RawValue * Z.RawValue) >> 16 };
+    public FP SqrMagnitude => new FP { RawValue = (X.RawValue * X.RawValue + Y.RawValue * Y.RawValue + Z.RawValue * Z.RawValue) >> FP.FRACTIONAL_BITS };
     public FP Magnitude => new FP { RawValue = FPMath.MagnitudeRaw(X.RawValue, Y.RawValue, Z.RawValue) };
     public FPVector3 Normalized => Normalize(this);
     public FPVector2 XY => new FPVector2(X, Y);
@@ -34,13 +34,13 @@ namespace Photon.Deterministic {
       serializer.Stream.Serialize(ref v->Z.RawValue);
     }
 
-    public static FP Dot(FPVector3 a, FPVector3 b) => new FP { RawValue = (a.X.RawValue * b.X.RawValue + a.Y.RawValue * b.Y.RawValue + a.Z.RawValue * b.Z.RawValue) >> 16 };
+    public static FP Dot(FPVector3 a, FPVector3 b) => new FP { RawValue = (a.X.RawValue * b.X.RawValue + a.Y.RawValue * b.Y.RawValue + a.Z.RawValue * b.Z.RawValue) >> FP.FRACTIONAL_BITS };
 
     public static FPVector3 Cross(FPVector3 a, FPVector3 b) {
       FPVector3 r;
-      r.X.RawValue = (a.Y.RawValue * b.Z.RawValue - a.Z.RawValue * b.Y.RawValue) >> 16;
-      r.Y.RawValue = (a.Z.RawValue * b.X.RawValue - a.X.RawValue * b.Z.RawValue) >> 16;
-      r.Z.RawValue = (a.X.RawValue * b.Y.RawValue - a.Y.RawValue * b.X.RawValue) >> 16;
+      r.X.RawValue = (a.Y.RawValue * b.Z.RawValue - a.Z.RawValue * b.Y.RawValue) >> FP.FRACTIONAL_BITS;
+      r.Y.RawValue = (a.Z.RawValue * b.X.RawValue - a.X.RawValue * b.Z.RawValue) >> FP.FRACTIONAL_BITS;
+      r.Z.RawValue = (a.X.RawValue * b.Y.RawValue - a.Y.RawValue * b.X.RawValue) >> FP.FRACTIONAL_BITS;
       return r;
     }
 
@@ -60,9 +60,9 @@ namespace Photon.Deterministic {
     public static FPVector3 Normalize(FPVector3 v, out FP magnitude) {
       magnitude.RawValue = FPMath.MagnitudeRaw(v.X.RawValue, v.Y.RawValue, v.Z.RawValue);
       if (magnitude.RawValue == 0) return default;
-      v.X.RawValue = (v.X.RawValue << 16) / magnitude.RawValue;
-      v.Y.RawValue = (v.Y.RawValue << 16) / magnitude.RawValue;
-      v.Z.RawValue = (v.Z.RawValue << 16) / magnitude.RawValue;
+      v.X.RawValue = (v.X.RawValue << FP.FRACTIONAL_BITS) / magnitude.RawValue;
+      v.Y.RawValue = (v.Y.RawValue << FP.FRACTIONAL_BITS) / magnitude.RawValue;
+      v.Z.RawValue = (v.Z.RawValue << FP.FRACTIONAL_BITS) / magnitude.RawValue;
       return v;
     }
 
@@ -70,12 +70,12 @@ namespace Photon.Deterministic {
     public static FPVector3 operator -(FPVector3 a, FPVector3 b) { a.X.RawValue -= b.X.RawValue; a.Y.RawValue -= b.Y.RawValue; a.Z.RawValue -= b.Z.RawValue; return a; }
     public static FPVector3 operator -(FPVector3 a) { a.X.RawValue = -a.X.RawValue; a.Y.RawValue = -a.Y.RawValue; a.Z.RawValue = -a.Z.RawValue; return a; }
     public static FPVector3 operator *(FPVector3 a, FP b) {
-      a.X.RawValue = a.X.RawValue * b.RawValue >> 16; a.Y.RawValue = a.Y.RawValue * b.RawValue >> 16; a.Z.RawValue = a.Z.RawValue * b.RawValue >> 16;
+      a.X.RawValue = a.X.RawValue * b.RawValue >> FP.FRACTIONAL_BITS; a.Y.RawValue = a.Y.RawValue * b.RawValue >> FP.FRACTIONAL_BITS; a.Z.RawValue = a.Z.RawValue * b.RawValue >> FP.FRACTIONAL_BITS;
       return a;
     }
     public static FPVector3 operator *(FP b, FPVector3 a) => a * b;
     public static FPVector3 operator /(FPVector3 a, FP b) {
-      a.X.RawValue = (a.X.RawValue << 16) / b.RawValue; a.Y.RawValue = (a.Y.RawValue << 16) / b.RawValue; a.Z.RawValue = (a.Z.RawValue << 16) / b.RawValue;
+      a.X.RawValue = (a.X.RawValue << FP.FRACTIONAL_BITS) / b.RawValue; a.Y.RawValue = (a.Y.RawValue << FP.FRACTIONAL_BITS) / b.RawValue; a.Z.RawValue = (a.Z.RawValue << FP.FRACTIONAL_BITS) / b.RawValue;
       return a;
     }
     public static bool operator ==(FPVector3 a, FPVector3 b) => a.X.RawValue == b.X.RawValue && a.Y.RawValue == b.Y.RawValue && a.Z.RawValue == b.Z.RawValue;

@@ -14,7 +14,7 @@ namespace Photon.Deterministic {
       _state = 0;
       _inc   = ((UInt64)(UInt32)seed << 1) | 1UL;
       NextUInt32();
-      _state += 0x853C49E6748FEA9BUL ^ (UInt64)(UInt32)seed;
+      _state += 0x853C49E6748FEA9BUL ^ (UInt32)seed;
       NextUInt32();
     }
 
