@@ -44,7 +44,7 @@ namespace Quantum.Tests {
         _systems = extra == null ? new SystemBase[] { new PhysicsSystem2D() } : new SystemBase[] { new PhysicsSystem2D(), extra };
         T = new TestFrame(new AssetObject[] { map, Material }, _systems, c => {
           c.Physics.Gravity     = new FPVector3(gravity.X, gravity.Y, 0);
-          c.Physics.LayerMatrix = Enumerable.Repeat(-1, 32).ToArray();
+          c.Physics.LayerMatrix = Enumerable.Repeat(-1, PhysicsSceneSettings.LAYER_COUNT).ToArray();
           configure?.Invoke(c.Physics);
         });
         F = T.Frame;

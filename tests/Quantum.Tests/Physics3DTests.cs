@@ -28,7 +28,7 @@ namespace Quantum.Tests {
           statics[i].StaticData.ColliderIndex = i;
         }
         var map = new Map { Guid = new AssetGuid(10), StaticColliders3D = statics, StaticColliders3DTriangles = new SortedDictionary<Int32, TriangleCCW[]>(triangles ?? new()) };
-        T = new TestFrame((assets ?? new AssetObject[0]).Append(map), Systems, c => { c.Physics.LayerMatrix = Enumerable.Repeat(-1, 32).ToArray(); c.Physics.SolverType = solver; });
+        T = new TestFrame((assets ?? new AssetObject[0]).Append(map), Systems, c => { c.Physics.LayerMatrix = Enumerable.Repeat(-1, PhysicsSceneSettings.LAYER_COUNT).ToArray(); c.Physics.SolverType = solver; });
         F.Global->Map = map;
         foreach (var s in Systems) {
           s.OnInit(F);
@@ -51,7 +51,7 @@ namespace Quantum.Tests {
       public void Dispose() => T.Dispose();
     }
 
-    static Double D(FP v) => v.RawValue / 65536.0;
+    static Double D(FP v) => v.RawValue / (Double)FP.RAW_ONE;
 
     static MapStaticCollider3D Box(String name, FPVector3 position, FPVector3 extents) => new MapStaticCollider3D {
       Position = position, Rotation = FPQuaternion.Identity, ShapeType = Shape3DType.Box, BoxExtents = extents,
