@@ -33,12 +33,10 @@ namespace Quantum
 
 		protected override void OnExecute(Frame frame, CachedEntityData stateMachineOwner, CachedEntityData targetEntityData)
 		{
-			// Marks the blend as active when the animator exists.
-			if (targetEntityData.CustomAnimator != null)
-				targetEntityData.CustomAnimator->Blend1DActive = true;
-
 			if (targetEntityData.CustomAnimator != null)
 			{
+				targetEntityData.CustomAnimator->Blend1DActive = true;
+
 				if (ApplyBlendToCurrent)
 				{
 					targetEntityData.CustomAnimator->StartTransitionBlend(frame, BlendFrames);
