@@ -1548,8 +1548,8 @@ namespace Quantum {
           // set surface type when touching floor
           AssetRef surfaceType = info.StaticData.Asset;
           bool hasSurface = surfaceType != null;
+          SurfaceDef surfaceDef = hasSurface ? frame.FindAsset<SurfaceDef>(surfaceType.Id) : null;
           if (hasSurface) {
-            SurfaceDef surfaceDef = frame.FindAsset<SurfaceDef>(surfaceType.Id);
             FP angle = FPVector3.Angle(normal, FPVector3.Up);
             if (surfaceDef != null && (surfaceDef.AutoJump && angle <= 50)){
               frame.Events.StaticSurfaceAutoJump(info.StaticData.ColliderId);
@@ -1644,13 +1644,13 @@ namespace Quantum {
               filter.b->Velocity = vel;
             else
               filter.b->Velocity = vel + frame.SimulationConfig.Physics.Gravity * frame.DeltaTime * FP._0_50;
-            if (filter.fg->Grounded && surfaceType != null && frame.FindAsset<SurfaceDef>(surfaceType.Id) != null)
+            if (filter.fg->Grounded && surfaceDef != null)
               filter.fg->currentSurface = surfaceType.Id;
             filter.fg->MeshCollisions++;
           } else if (FPVector3.Angle(normal, FPVector3.Up) < 50) {
             filter.fg->Grounded = true;
             filter.fg->groundNormal = normal;
-            if (hasSurface && frame.FindAsset<SurfaceDef>(surfaceType.Id) != null)
+            if (surfaceDef != null)
               filter.fg->currentSurface = surfaceType.Id;
           }
 
