@@ -60,7 +60,7 @@ namespace Quantum {
     public void SetConfig(FrameThreadSafe frame, CharacterController2DConfig config = null) {
       if (config == null) {
         // Note: hardcoded config access
-        config = frame.FindAsset<CharacterController2DConfig>((AssetGuid)3L);
+        config = frame.FindAsset<CharacterController2DConfig>((AssetGuid)CharacterController2DConfig.DEFAULT_ID);
       }
       _config = config;
       // MaxSpeed is copied from the config, so later changes to the asset do not reach this

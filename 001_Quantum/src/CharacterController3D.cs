@@ -326,7 +326,7 @@ namespace Quantum {
     public void SetConfig(FrameThreadSafe frame, CharacterController3DConfig config = null) {
       if (config == null) {
         // Note: hardcoded config access
-        config = frame.FindAsset<CharacterController3DConfig>((AssetGuid)4L);
+        config = frame.FindAsset<CharacterController3DConfig>((AssetGuid)CharacterController3DConfig.DEFAULT_ID);
       }
       _config = config;
       MaxSpeed = config.MaxSpeed;

@@ -51,7 +51,7 @@ namespace Quantum {
     internal void SetConfig(FrameBase f, NavMeshAgentConfig config, Boolean overwrite) {
       if (config == null) {
         // A null config falls back to a fixed asset guid.
-        config = f.FindAsset<NavMeshAgentConfig>((AssetGuid)2L);
+        config = f.FindAsset<NavMeshAgentConfig>((AssetGuid)NavMeshAgentConfig.DEFAULT_ID);
       }
       // Values already set keep their value unless overwrite is true.
       if (_maxSpeed.HasValue == false || overwrite) {
@@ -655,7 +655,7 @@ namespace Quantum {
       var collider = new PhysicsCollider2D {
         IsTrigger = isTrigger,
         Layer = layer,
-        _material = new AssetRefPhysicsMaterial { Id = material?.Guid ?? (AssetGuid)1L },
+        _material = new AssetRefPhysicsMaterial { Id = material?.Guid ?? (AssetGuid)PhysicsMaterial.DEFAULT_ID },
       };
       // Compound shapes are copied into persistent storage owned by this collider and freed in
       // OnRemoved.
