@@ -620,9 +620,9 @@ namespace Quantum {
       }
       [MethodImpl(MethodImplOptions.AggressiveInlining)]
       set {
-        Assert.Check(value >= 0 && value < 32, "Layer '{0}' is out of valid range: [0, {1})", value, 32);
+        Assert.Check(value >= 0 && value < PhysicsSceneSettings.LAYER_COUNT, "Layer '{0}' is out of valid range: [0, {1})", value, PhysicsSceneSettings.LAYER_COUNT);
         // The clamp keeps the layer in 0..31 even when the assert is not compiled in.
-        _layer = FPMath.Clamp(value, 0, 31);
+        _layer = FPMath.Clamp(value, 0, PhysicsSceneSettings.LAYER_COUNT - 1);
       }
     }
     public Boolean IsTrigger {
