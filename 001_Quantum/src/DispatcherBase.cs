@@ -64,7 +64,7 @@ namespace Quantum
       public DispatcherSubscription Subscribe<TDispatchable>(object listener, DispatchableHandler<TDispatchable> handler, bool once = false, uint flags = 0, DispatchableFilter filter = null) where TDispatchable : IDispatchable {
         // Bit 1 marks a once-only subscription. The caller's other flag bits are passed through
         // alongside it.
-        return SubscribeInternal<TDispatchable>(GetIndex<TDispatchable>(), listener, handler, filter, (once ? 1u : 0u) | flags);
+        return SubscribeInternal<TDispatchable>(GetIndex<TDispatchable>(), listener, handler, filter, (once ? DispatcherHandlerFlags.Once : DispatcherHandlerFlags.None) | flags);
       }
 
       /// <summary>
@@ -216,15 +216,15 @@ namespace Quantum
                   // Bit 2 is kept only if the listener was added while a dispatch was running,
                   // because Add clears it otherwise. The listener skips this dispatch and has the
                   // bit cleared so the next one reaches it.
-                  if (CheckFlag(callFlags, 2u)) {
-                    meta.SetFlag(i, 2u, false);
+                  if (CheckFlag(callFlags, DispatcherHandlerFlags.DontInvokeIfAddedInAHandler)) {
+                    meta.SetFlag(i, DispatcherHandlerFlags.DontInvokeIfAddedInAHandler, false);
                     continue;
                   }
                 }
 
                 // The once-only subscription is marked dead before the handler runs, so it is
                 // removed even if the handler throws.
-                if (CheckFlag(callFlags, 1u)) {
+                if (CheckFlag(callFlags, DispatcherHandlerFlags.Once)) {
                   // stop listening after once (even if dead)
                   status = ListenerStatus.Dead;
                 }
@@ -304,7 +304,7 @@ namespace Quantum
       protected IDisposable SubscribeManualInternal<TDispatchable>(object listener, int metaIndex, DispatchableHandler<TDispatchable> handler, DispatchableFilter filter, bool once) where TDispatchable : IDispatchable {
         return new HandlerDisposable() {
           _dispatcher = this,
-          _subscription = SubscribeInternal<TDispatchable>(metaIndex, listener, handler, filter, once ? 1u : 0u),
+          _subscription = SubscribeInternal<TDispatchable>(metaIndex, listener, handler, filter, once ? DispatcherHandlerFlags.Once : DispatcherHandlerFlags.None),
         };
       }
 
@@ -378,7 +378,7 @@ namespace Quantum
           // Bit 2 (skip the current dispatch) only matters for listeners added during a dispatch,
           // so it is cleared otherwise.
           if (InvocationCount == 0) {
-            flags &= ~2u;
+            flags &= ~DispatcherHandlerFlags.DontInvokeIfAddedInAHandler;
           }
 
           // Ids start at 1 and keep increasing, so 0 is free to mark a nullified slot. Wraparound
