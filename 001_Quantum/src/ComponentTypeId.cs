@@ -149,7 +149,7 @@ namespace Quantum {
 
       // Ids must fit in 0..255, and slot 0 is the placeholder, which leaves at most 255 real
       // component types.
-      Assert.Check(_typeList.Count < 256, "Reached max Components count of {0}", 256);
+      Assert.Check(_typeList.Count < ComponentSet.MAX_COMPONENTS, "Reached max Components count of {0}", ComponentSet.MAX_COMPONENTS);
 
       // The id is the current list count, so the first registered type gets 1 because slot 0 is
       // already taken.
