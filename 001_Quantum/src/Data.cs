@@ -276,7 +276,7 @@ namespace Quantum {
             // The inverse is stored as 2^32 / massRaw, which is itself a raw FP value, so dividing
             // 2^32 by it gives the mass back. Example: mass 2 (raw 131072) is stored as 32768,
             // which is 0.5. A zero inverse reads as mass 0.
-            result.RawValue = (FP._1.RawValue << FIRST_FP_OFFSET) / _massInverseRawInt;
+            result.RawValue = (FP._1.RawValue << FP.FRACTIONAL_BITS) / _massInverseRawInt;
           }
         }
         return result;
@@ -313,7 +313,7 @@ namespace Quantum {
     internal void InitBody(FP bodyMass, FP drag, FP angularDrag, ConfigFlags bodyConfig, FPVector2? centerOfMass = default(FPVector2?), NullableFP gravityScale = default(NullableFP)) {
       Config = bodyConfig;
       if (bodyMass.RawValue > 0) {
-        _massInverseRawInt = (Int32)((FP._1.RawValue << FIRST_FP_OFFSET) / bodyMass.RawValue);
+        _massInverseRawInt = (Int32)((FP._1.RawValue << FP.FRACTIONAL_BITS) / bodyMass.RawValue);
       } else {
         _massInverseRawInt = 0;
         // A zero or negative mass gives a zero inverse and forces the body to be kinematic.
@@ -338,8 +338,8 @@ namespace Quantum {
         // Inertia is mass times the shape's inertia factor, as a fixed-point product. Its inverse
         // uses the same 2^32 / raw form as the mass, and a non-positive inertia gives an inverse
         // of 0.
-        FP inertia = new FP { RawValue = Mass.RawValue * collider->Shape.CalculateInertiaFactor(frame, CenterOfMass).RawValue >> FIRST_FP_OFFSET };
-        InertiaInverse.RawValue = inertia.RawValue > 0 ? (FP._1.RawValue << FIRST_FP_OFFSET) / inertia.RawValue : 0;
+        FP inertia = new FP { RawValue = Mass.RawValue * collider->Shape.CalculateInertiaFactor(frame, CenterOfMass).RawValue >> FP.FRACTIONAL_BITS };
+        InertiaInverse.RawValue = inertia.RawValue > 0 ? (FP._1.RawValue << FP.FRACTIONAL_BITS) / inertia.RawValue : 0;
       }
     }
     public void ResetCenterOfMass(FrameBase f, EntityRef entity) {
