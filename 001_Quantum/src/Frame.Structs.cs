@@ -70,7 +70,7 @@ namespace Quantum {
             time.RawValue = (time.RawValue + sign) ^ sign;
             time.RawValue = time.RawValue & 65535L;
             // Whole numbers keep 0 rather than becoming 1.
-            time.RawValue = time.RawValue == 0 ? time.RawValue : 65536L - time.RawValue;
+            time.RawValue = time.RawValue == 0 ? time.RawValue : FP.RAW_ONE - time.RawValue;
             break;
           }
         }
@@ -84,11 +84,11 @@ namespace Quantum {
           case 1:
             // Keeping fractional part only, a full cycle maps to the end
             time.RawValue = time.RawValue & 65535L;
-            time.RawValue = time.RawValue == 0 ? 65536L : time.RawValue;
+            time.RawValue = time.RawValue == 0 ? FP.RAW_ONE : time.RawValue;
             break;
           case 2:
             time.RawValue = time.RawValue & 65535L;
-            time.RawValue = 65536L - time.RawValue;
+            time.RawValue = FP.RAW_ONE - time.RawValue;
             break;
         }
       }
