@@ -49,8 +49,7 @@ namespace Quantum {
       // MaxSlope and MaxContacts, comes from it.
       var config = frame.FindAsset<CharacterController3DConfig>(kcc->Config.Id);
 
-      var clampedDirection = direction;
-      var movementPack = new CharacterController3DMovement { Type = CharacterMovementType.FreeFall, Tangent = clampedDirection.Normalized };
+      var movementPack = new CharacterController3DMovement { Type = CharacterMovementType.FreeFall, Tangent = direction.Normalized };
 
       // The query is centred on the transform plus the config offset, not on the transform alone.
       var position = transform->Position;
