@@ -191,9 +191,9 @@ namespace Quantum {
           // if already grounded, this is only for sticking sideways to the ground - retain old movement pack to not lose previous depen vectors
           if (movementPack.Contacts == 0 || movementPack.Grounded == false) {
             // Set the type to horizontal in case the user is giving a direction, otherwise set it to none
-            var sqrMagnitude = direction.X * depenNormal.X + direction.Y * depenNormal.Y + direction.Z * depenNormal.Z;
+            var directionDotNormal = direction.X * depenNormal.X + direction.Y * depenNormal.Y + direction.Z * depenNormal.Z;
             // Removes the input component along the normal, so movement follows the ground plane.
-            var tangentDirection = new FPVector3(direction.X - depenNormal.X * sqrMagnitude, direction.Y - depenNormal.Y * sqrMagnitude, direction.Z - depenNormal.Z * sqrMagnitude);
+            var tangentDirection = new FPVector3(direction.X - depenNormal.X * directionDotNormal, direction.Y - depenNormal.Y * directionDotNormal, direction.Z - depenNormal.Z * directionDotNormal);
             movementPack.Tangent = tangentDirection.Normalized;
             movementPack.GroundNormal = depenNormal;
           }
@@ -211,8 +211,8 @@ namespace Quantum {
             // Only surfaces facing up at least partly produce a slide. The tangent is down-gravity
             // minus its normal part, so it points down the slope.
             if (slopeVelocityDotNormal > 0) {
-              var tmp = new FPVector3(-inverseGravity.X + depenNormal.X * slopeVelocityDotNormal, -inverseGravity.Y + depenNormal.Y * slopeVelocityDotNormal, -inverseGravity.Z + depenNormal.Z * slopeVelocityDotNormal);
-              movementPack.SlopeTangent = tmp.Normalized;
+              var slopeDirection = new FPVector3(-inverseGravity.X + depenNormal.X * slopeVelocityDotNormal, -inverseGravity.Y + depenNormal.Y * slopeVelocityDotNormal, -inverseGravity.Z + depenNormal.Z * slopeVelocityDotNormal);
+              movementPack.SlopeTangent = slopeDirection.Normalized;
               movementPack.Type = CharacterMovementType.SlopeFall;
             }
           }
@@ -230,18 +230,18 @@ namespace Quantum {
         if (movementPack.Contacts == 1) {
           movementPack.Correction = correctionDir;
         } else {
-          var tmp = FPVector3.Normalize(movementPack.Correction, out var t);
+          var correctionNormal = FPVector3.Normalize(movementPack.Correction, out var t);
           FPVector3 b3;
-          // b3 = tmp x normal, then n = b3 x tmp, giving the part of the new normal perpendicular
-          // to the current correction.
-          b3.X = tmp.Y * depenNormal.Z - tmp.Z * depenNormal.Y;
-          b3.Y = tmp.Z * depenNormal.X - tmp.X * depenNormal.Z;
-          b3.Z = tmp.X * depenNormal.Y - tmp.Y * depenNormal.X;
+          // b3 = correctionNormal x normal, then n = b3 x correctionNormal, giving the part of the
+          // new normal perpendicular to the current correction.
+          b3.X = correctionNormal.Y * depenNormal.Z - correctionNormal.Z * depenNormal.Y;
+          b3.Y = correctionNormal.Z * depenNormal.X - correctionNormal.X * depenNormal.Z;
+          b3.Z = correctionNormal.X * depenNormal.Y - correctionNormal.Y * depenNormal.X;
 
           FPVector3 n;
-          n.X = b3.Y * tmp.Z - b3.Z * tmp.Y;
-          n.Y = b3.Z * tmp.X - b3.X * tmp.Z;
-          n.Z = b3.X * tmp.Y - b3.Y * tmp.X;
+          n.X = b3.Y * correctionNormal.Z - b3.Z * correctionNormal.Y;
+          n.Y = b3.Z * correctionNormal.X - b3.X * correctionNormal.Z;
+          n.Z = b3.X * correctionNormal.Y - b3.Y * correctionNormal.X;
 
           n = FPVector3.Normalize(n);
 
@@ -255,7 +255,7 @@ namespace Quantum {
             p = (depenDistance - pdir) / dot;
           } else {
             p = depenDistance - t;
-            n = tmp;
+            n = correctionNormal;
           }
 
           // Only a positive extra push is added, so a contact already resolved by earlier
