@@ -194,7 +194,7 @@ namespace Quantum {
           }
 
           // Initialize the slot
-          long targetBucket = (long)((uint)key.GetHashCode() % state.Capacity);
+          long targetBucket = (uint)key.GetHashCode() % state.Capacity;
           state.Entries[index].Hash = (uint)key.GetHashCode();
           state.Entries[index].Next = state.Buckets[targetBucket];
           state.Entries[index].Key  = key;

@@ -651,7 +651,7 @@ namespace Quantum {
         _disabled = value ? (byte)0 : (byte)1;
       }
     }
-    public static PhysicsCollider2D Create(FrameBase f, Shape2D shape, PhysicsMaterial material = null, Boolean isTrigger = false, Int32 layer = (Int32)0) {
+    public static PhysicsCollider2D Create(FrameBase f, Shape2D shape, PhysicsMaterial material = null, Boolean isTrigger = false, Int32 layer = 0) {
       var collider = new PhysicsCollider2D {
         IsTrigger = isTrigger,
         Layer = layer,
