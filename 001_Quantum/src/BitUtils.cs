@@ -1,6 +1,6 @@
 namespace Quantum {
   /// <summary>
-  /// Bit helpers the generated code imports with <c>using static</c>; none of them is called.
+  /// Empty class that the generated code imports with <c>using static</c>.
   /// </summary>
   public static class BitUtils {
   }
