@@ -1836,7 +1836,7 @@ namespace Quantum
 						if (min > (2147483646)) min = 2147483646;
 						else if (min < (0)) min = 0;
 
-						if (max > (2147483647)) max = 2147483647;
+						if (max > (Int32.MaxValue)) max = Int32.MaxValue;
 						else if (max < (1)) max = 1;
 
 						// A zero-length interval would never satisfy the strict overlap test
@@ -2499,7 +2499,7 @@ namespace Quantum
 								d = d * d >> FP.FRACTIONAL_BITS;
 
 								if (d < deltaTime.RawValue) d = deltaTime.RawValue;
-								else if (d > (1 << FP.FRACTIONAL_BITS)) d = 65536;
+								else if (d > (1 << FP.FRACTIONAL_BITS)) d = FP.RAW_ONE;
 
 								// interpolate
 								velocity.X.RawValue = entry->DesiredVelocity.X.RawValue + (((velocity.X.RawValue - entry->DesiredVelocity.X.RawValue) * d) >> FP.FRACTIONAL_BITS);
