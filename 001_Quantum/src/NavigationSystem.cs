@@ -2469,9 +2469,7 @@ namespace Quantum
 				case AvoidanceType.Internal:
 
 					FPVector2 velocity = default;
-					FPVector2 desiredVelocity = entry->DesiredVelocity;
-					FP desiredSpeed2 = entry->DesiredSpeed;
-					if (CalculateAgentAvoidance(f, entry, config, deltaTime, desiredVelocity, desiredSpeed2, ref velocity))
+					if (CalculateAgentAvoidance(f, entry, config, deltaTime, entry->DesiredVelocity, entry->DesiredSpeed, ref velocity))
 					{
 						if (config.ReduceAvoidanceAtWaypoints && config.ReduceAvoidanceFactor.RawValue > 0)
 						{
