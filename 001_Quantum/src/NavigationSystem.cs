@@ -1359,12 +1359,12 @@ namespace Quantum
 					y = vo->Apex.Y.RawValue * vo->Right.Y.RawValue >> 16;
 					// The crossings lie at t = -(apex·dir) ± sqrt(r). Only t >= 0 lies on the ray
 					// from the apex.
-					long tmp = -(x + y) + sqrt;
+					long fPos = -(x + y) + sqrt;
 					long fNeg = -(x + y) - sqrt;
-					if (tmp >= 0)
+					if (fPos >= 0)
 					{
-						x = vo->Apex.X.RawValue + (tmp * vo->Right.X.RawValue >> 16);
-						y = vo->Apex.Y.RawValue + (tmp * vo->Right.Y.RawValue >> 16);
+						x = vo->Apex.X.RawValue + (fPos * vo->Right.X.RawValue >> 16);
+						y = vo->Apex.Y.RawValue + (fPos * vo->Right.Y.RawValue >> 16);
 						// Index1 -1 marks a candidate taken from the speed circle rather than from
 						// a pair of VOs.
 						candidates[candidateIndex].Index1 = -1;
@@ -1407,12 +1407,12 @@ namespace Quantum
 					// 1st
 					x = vo->Apex.X.RawValue * vo->Left.X.RawValue >> 16;
 					y = vo->Apex.Y.RawValue * vo->Left.Y.RawValue >> 16;
-					long tmp = -(x + y) + sqrt;
+					long fPos = -(x + y) + sqrt;
 					long fNeg = -(x + y) - sqrt;
-					if (tmp >= 0)
+					if (fPos >= 0)
 					{
-						x = vo->Apex.X.RawValue + (tmp * vo->Left.X.RawValue >> 16);
-						y = vo->Apex.Y.RawValue + (tmp * vo->Left.Y.RawValue >> 16);
+						x = vo->Apex.X.RawValue + (fPos * vo->Left.X.RawValue >> 16);
+						y = vo->Apex.Y.RawValue + (fPos * vo->Left.Y.RawValue >> 16);
 						candidates[candidateIndex].Index1 = -1;
 						candidates[candidateIndex].Index2 = voIndex;
 						candidates[candidateIndex].Velocity.X.RawValue = x;
@@ -1447,13 +1447,13 @@ namespace Quantum
 				if (candidateIndex >= maxCandidates)
 					return;
 
-				FP tmp = FPVector2.Determinant(vo1->Right, vo2->Right);
+				FP det = FPVector2.Determinant(vo1->Right, vo2->Right);
 				// Near-parallel edges, with |det| <= 0.001, are skipped to avoid dividing by a
 				// tiny determinant.
-				if (tmp < -FP.EN3 || tmp > FP.EN3)
+				if (det < -FP.EN3 || det > FP.EN3)
 				{
-					FP t0 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo2->Right) / tmp;
-					FP t1 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo1->Right) / tmp;
+					FP t0 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo2->Right) / det;
+					FP t1 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo1->Right) / det;
 
 					// Both parameters must be non-negative, so the crossing lies on both edge
 					// rays.
@@ -1474,11 +1474,11 @@ namespace Quantum
 				if (candidateIndex >= maxCandidates)
 					return;
 
-				tmp = FPVector2.Determinant(vo1->Left, vo2->Right);
-				if (tmp < -FP.EN3 || tmp > FP.EN3)
+				det = FPVector2.Determinant(vo1->Left, vo2->Right);
+				if (det < -FP.EN3 || det > FP.EN3)
 				{
-					FP t0 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo2->Right) / tmp;
-					FP t1 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo1->Left) / tmp;
+					FP t0 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo2->Right) / det;
+					FP t1 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo1->Left) / det;
 
 					if (t0 >= FP._0 && t1 >= FP._0)
 					{
@@ -1497,11 +1497,11 @@ namespace Quantum
 				if (candidateIndex >= maxCandidates)
 					return;
 
-				tmp = FPVector2.Determinant(vo1->Right, vo2->Left);
-				if (tmp < -FP.EN3 || tmp > FP.EN3)
+				det = FPVector2.Determinant(vo1->Right, vo2->Left);
+				if (det < -FP.EN3 || det > FP.EN3)
 				{
-					FP t0 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo2->Left) / tmp;
-					FP t1 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo1->Right) / tmp;
+					FP t0 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo2->Left) / det;
+					FP t1 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo1->Right) / det;
 
 					if (t0 >= FP._0 && t1 >= FP._0)
 					{
@@ -1520,11 +1520,11 @@ namespace Quantum
 				if (candidateIndex >= maxCandidates)
 					return;
 
-				tmp = FPVector2.Determinant(vo1->Left, vo2->Left);
-				if (tmp < -FP.EN3 || tmp > FP.EN3)
+				det = FPVector2.Determinant(vo1->Left, vo2->Left);
+				if (det < -FP.EN3 || det > FP.EN3)
 				{
-					FP t0 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo2->Left) / tmp;
-					FP t1 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo1->Left) / tmp;
+					FP t0 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo2->Left) / det;
+					FP t1 = FPVector2.Determinant(vo2->Apex - vo1->Apex, vo1->Left) / det;
 
 					if (t0 >= FP._0 && t1 >= FP._0)
 					{
@@ -2408,40 +2408,40 @@ namespace Quantum
 				{
 					if (A[j].Correction.RawValue < p)
 					{
-						int tmp0 = A[i].Index1;
-						int tmp1 = A[i].Index2;
-						long tmp2 = A[i].Correction.RawValue;
-						long tmp3 = A[i].Velocity.X.RawValue;
-						long tmp4 = A[i].Velocity.Y.RawValue;
+						int index1 = A[i].Index1;
+						int index2 = A[i].Index2;
+						long correction = A[i].Correction.RawValue;
+						long velocityX = A[i].Velocity.X.RawValue;
+						long velocityY = A[i].Velocity.Y.RawValue;
 						A[i].Index1 = A[j].Index1;
 						A[i].Index2 = A[j].Index2;
 						A[i].Correction.RawValue = A[j].Correction.RawValue;
 						A[i].Velocity.X.RawValue = A[j].Velocity.X.RawValue;
 						A[i].Velocity.Y.RawValue = A[j].Velocity.Y.RawValue;
-						A[j].Index1 = tmp0;
-						A[j].Index2 = tmp1;
-						A[j].Correction.RawValue = tmp2;
-						A[j].Velocity.X.RawValue = tmp3;
-						A[j].Velocity.Y.RawValue = tmp4;
+						A[j].Index1 = index1;
+						A[j].Index2 = index2;
+						A[j].Correction.RawValue = correction;
+						A[j].Velocity.X.RawValue = velocityX;
+						A[j].Velocity.Y.RawValue = velocityY;
 						i++;
 					}
 				}
 
-				int tmp0_1 = A[i].Index1;
-				int tmp1_1 = A[i].Index2;
-				long tmp2_1 = A[i].Correction.RawValue;
-				long tmp3_1 = A[i].Velocity.X.RawValue;
-				long tmp4_1 = A[i].Velocity.Y.RawValue;
+				int displacedIndex1 = A[i].Index1;
+				int displacedIndex2 = A[i].Index2;
+				long displacedCorrection = A[i].Correction.RawValue;
+				long displacedVelocityX = A[i].Velocity.X.RawValue;
+				long displacedVelocityY = A[i].Velocity.Y.RawValue;
 				A[i].Index1 = A[hi].Index1;
 				A[i].Index2 = A[hi].Index2;
 				A[i].Correction.RawValue = A[hi].Correction.RawValue;
 				A[i].Velocity.X.RawValue = A[hi].Velocity.X.RawValue;
 				A[i].Velocity.Y.RawValue = A[hi].Velocity.Y.RawValue;
-				A[hi].Index1 = tmp0_1;
-				A[hi].Index2 = tmp1_1;
-				A[hi].Correction.RawValue = tmp2_1;
-				A[hi].Velocity.X.RawValue = tmp3_1;
-				A[hi].Velocity.Y.RawValue = tmp4_1;
+				A[hi].Index1 = displacedIndex1;
+				A[hi].Index2 = displacedIndex2;
+				A[hi].Correction.RawValue = displacedCorrection;
+				A[hi].Velocity.X.RawValue = displacedVelocityX;
+				A[hi].Velocity.Y.RawValue = displacedVelocityY;
 
 				Quicksort(A, lo, i - 1);
 				Quicksort(A, i + 1, hi);
@@ -2506,17 +2506,17 @@ namespace Quantum
 						}
 
 						// Normalize 
-						long tmp3 = (velocity.X.RawValue * velocity.X.RawValue >> FP.FRACTIONAL_BITS) + (velocity.Y.RawValue * velocity.Y.RawValue >> FP.FRACTIONAL_BITS);
-						tmp3 = FPMath.SqrtRaw(tmp3);
+						long velocityMagnitude = (velocity.X.RawValue * velocity.X.RawValue >> FP.FRACTIONAL_BITS) + (velocity.Y.RawValue * velocity.Y.RawValue >> FP.FRACTIONAL_BITS);
+						velocityMagnitude = FPMath.SqrtRaw(velocityMagnitude);
 
-						if (tmp3 > 0)
+						if (velocityMagnitude > 0)
 						{
 							// results are already in normalized direction space
-							x = (velocity.X.RawValue << FP.FRACTIONAL_BITS) / tmp3;
-							y = (velocity.Y.RawValue << FP.FRACTIONAL_BITS) / tmp3;
+							x = (velocity.X.RawValue << FP.FRACTIONAL_BITS) / velocityMagnitude;
+							y = (velocity.Y.RawValue << FP.FRACTIONAL_BITS) / velocityMagnitude;
 							// The output speed is the avoided velocity's length, capped at the
 							// desired speed.
-							desiredSpeed.RawValue = System.Math.Min(System.Math.Max(0, tmp3), desiredSpeed.RawValue);
+							desiredSpeed.RawValue = System.Math.Min(System.Math.Max(0, velocityMagnitude), desiredSpeed.RawValue);
 						}
 						else
 						{
