@@ -152,7 +152,7 @@ namespace Quantum {
 
         // Squared length in 16.16 raw units: each product is shifted right 16 to stay in the same
         // scale, so a unit vector gives about 65536.
-        Int64 sqrMagnitude = (Int64)((((Int64)normalSum.X.RawValue * normalSum.X.RawValue) >> 16) + (((Int64)normalSum.Y.RawValue * normalSum.Y.RawValue) >> 16) + (((Int64)normalSum.Z.RawValue * normalSum.Z.RawValue) >> 16));
+        Int64 sqrMagnitude = ((normalSum.X.RawValue * normalSum.X.RawValue) >> 16) + ((normalSum.Y.RawValue * normalSum.Y.RawValue) >> 16) + ((normalSum.Z.RawValue * normalSum.Z.RawValue) >> 16);
         if (sqrMagnitude > 0) {
           // Skips the square root when the average is already within 0.001 of unit length, as with
           // a single active border or parallel borders.
@@ -162,9 +162,9 @@ namespace Quantum {
             Int64 invMagnitude = ((Int64)1 << 32) / FPMath.SqrtRaw(sqrMagnitude);
 
             // The product of two 16.16 raw values is shifted right 16 to bring it back to 16.16.
-            normalSum.X.RawValue = (Int64)((normalSum.X.RawValue * invMagnitude) >> 16);
-            normalSum.Y.RawValue = (Int64)((normalSum.Y.RawValue * invMagnitude) >> 16);
-            normalSum.Z.RawValue = (Int64)((normalSum.Z.RawValue * invMagnitude) >> 16);
+            normalSum.X.RawValue = (normalSum.X.RawValue * invMagnitude) >> 16;
+            normalSum.Y.RawValue = (normalSum.Y.RawValue * invMagnitude) >> 16;
+            normalSum.Z.RawValue = (normalSum.Z.RawValue * invMagnitude) >> 16;
           }
         }
       }
