@@ -176,7 +176,7 @@ namespace Quantum {
     public unsafe void SetConfig(Quantum.Core.FrameBase f, EntityRef entity, NavMeshAgentConfig config, Boolean overwrite = true) {
       if (config == null) {
         // A null config falls back to the asset stored under guid 2.
-        config = f.FindAsset<NavMeshAgentConfig>((AssetGuid)2L);
+        config = f.FindAsset<NavMeshAgentConfig>((AssetGuid)NavMeshAgentConfig.DEFAULT_ID);
       }
       _configId = config.Guid;
 
@@ -444,7 +444,7 @@ namespace Quantum {
 
     internal void SetConfig(Quantum.Core.FrameBase f, NavMeshAgentConfig config, Boolean overwrite) {
       if (config == null) {
-        config = f.FindAsset<NavMeshAgentConfig>((AssetGuid)2L);
+        config = f.FindAsset<NavMeshAgentConfig>((AssetGuid)NavMeshAgentConfig.DEFAULT_ID);
       }
 
       // Bits 1, 2 and 4 record which fields were set explicitly through the property setters.
