@@ -194,7 +194,7 @@ namespace Quantum
             unchecked
             {
               // Clears bit 0, which is ConfigFlags.IsKinematic.
-              Config &= (ConfigFlags)(~1);
+              Config &= ~ConfigFlags.IsKinematic;
             }
           }
           else
@@ -338,15 +338,15 @@ namespace Quantum
 
       FPMatrix3x3 rotationMatrix = default;
       // 65536 is raw 1; the identity quaternion gives the identity matrix.
-      rotationMatrix.M00.RawValue = 65536L - (q1Sq + q2Sq);
+      rotationMatrix.M00.RawValue = FP.RAW_ONE - (q1Sq + q2Sq);
       rotationMatrix.M10.RawValue = q0q1 + q3q2;
       rotationMatrix.M20.RawValue = q0q2 - q3q1;
       rotationMatrix.M01.RawValue = q0q1 - q3q2;
-      rotationMatrix.M11.RawValue = 65536L - (q0Sq + q2Sq);
+      rotationMatrix.M11.RawValue = FP.RAW_ONE - (q0Sq + q2Sq);
       rotationMatrix.M21.RawValue = q1q2 + q3q0;
       rotationMatrix.M02.RawValue = q0q2 + q3q1;
       rotationMatrix.M12.RawValue = q1q2 - q3q0;
-      rotationMatrix.M22.RawValue = 65536L - (q0Sq + q1Sq);
+      rotationMatrix.M22.RawValue = FP.RAW_ONE - (q0Sq + q1Sq);
 
       FPMatrix3x3 localInertiaTensorInverse = default;
       localInertiaTensorInverse.M00.RawValue = (_inertiaTensorInverse.RawIntX * rotationMatrix.M00.RawValue) >> 16;
