@@ -41,11 +41,11 @@ namespace Quantum
       [MethodImpl(MethodImplOptions.AggressiveInlining)]
       set
       {
-        Assert.Check(value >= 0 && value < 32,
-          "Layer '{0}' is out of valid range: [0, {1})", value, 32);
+        Assert.Check(value >= 0 && value < PhysicsSceneSettings.LAYER_COUNT,
+          "Layer '{0}' is out of valid range: [0, {1})", value, PhysicsSceneSettings.LAYER_COUNT);
         // Layers must be in [0, 32) to fit a 32-bit mask; out-of-range values are clamped when
         // asserts are off.
-        _layer = Photon.Deterministic.FPMath.Clamp(value, 0, 32 - 1);
+        _layer = Photon.Deterministic.FPMath.Clamp(value, 0, PhysicsSceneSettings.LAYER_COUNT - 1);
       }
     }
 
@@ -77,7 +77,7 @@ namespace Quantum
       {
         IsTrigger = isTrigger,
         Layer = layer,
-        _material = new AssetRefPhysicsMaterial { Id = material?.Guid ?? (AssetGuid)1L }
+        _material = new AssetRefPhysicsMaterial { Id = material?.Guid ?? (AssetGuid)PhysicsMaterial.DEFAULT_ID }
       };
 
       // In a perfect world this would be implemented as a special constructor,
