@@ -571,29 +571,29 @@ namespace Quantum {
 			long newPosZRaw = newPosition.Y.RawValue;
 
 			// Default bounds of our grid selection.
-			long gridMinX = -WorldOffset.X.RawValue + Math.Max(sourcePosXRaw, newPosXRaw);
-			long gridMaxX = -WorldOffset.X.RawValue + Math.Min(sourcePosXRaw, newPosXRaw);
-			long gridMinZ = -WorldOffset.Y.RawValue + Math.Max(sourcePosZRaw, newPosZRaw);
-			long gridMaxZ = -WorldOffset.Y.RawValue + Math.Min(sourcePosZRaw, newPosZRaw);
+			long gridMaxX = -WorldOffset.X.RawValue + Math.Max(sourcePosXRaw, newPosXRaw);
+			long gridMinX = -WorldOffset.X.RawValue + Math.Min(sourcePosXRaw, newPosXRaw);
+			long gridMaxZ = -WorldOffset.Y.RawValue + Math.Max(sourcePosZRaw, newPosZRaw);
+			long gridMinZ = -WorldOffset.Y.RawValue + Math.Min(sourcePosZRaw, newPosZRaw);
 
 			// Convert to the gridNode indices.
-			gridMinX = (gridMinX >> 16) / GridNodeSize;
+			gridMaxX = (gridMaxX >> 16) / GridNodeSize;
 			// Each bound is clamped on one side only: the larger index from above, the smaller
 			// index from below.
-			if (gridMinX >= GridSizeX) 
-				gridMinX = GridSizeX - 1;
+			if (gridMaxX >= GridSizeX) 
+				gridMaxX = GridSizeX - 1;
 			
-			gridMaxX = (gridMaxX >> 16) / GridNodeSize;
-			if (gridMaxX < 0) 
-				gridMaxX = 0;
-			
-			gridMinZ = (gridMinZ >> 16) / GridNodeSize;
-			if (gridMinZ >= GridSizeY) 
-				gridMinZ = GridSizeY - 1;
+			gridMinX = (gridMinX >> 16) / GridNodeSize;
+			if (gridMinX < 0) 
+				gridMinX = 0;
 			
 			gridMaxZ = (gridMaxZ >> 16) / GridNodeSize;
-			if (gridMaxZ < 0) 
-				gridMaxZ = 0;
+			if (gridMaxZ >= GridSizeY) 
+				gridMaxZ = GridSizeY - 1;
+			
+			gridMinZ = (gridMinZ >> 16) / GridNodeSize;
+			if (gridMinZ < 0) 
+				gridMinZ = 0;
 			
 			Boolean pushedBack = false; // Push back information
 			// The containment test is done lazily and at most once, and only when at least one
@@ -606,8 +606,8 @@ namespace Quantum {
 			// Search for all borders in the relevant grid buckets.
 			mailbox?.StartSearch();
 
-			for (long iX = gridMaxX; iX <= gridMinX; iX++) {
-				for (long iZ = gridMaxZ; iZ <= gridMinZ; iZ++) {
+			for (long iX = gridMinX; iX <= gridMaxX; iX++) {
+				for (long iZ = gridMinZ; iZ <= gridMaxZ; iZ++) {
 					// Get the Border Triangles in this grid.
 					long gridIndex = iX + iZ * GridSizeX;
 					// The cell range comes from the box spanned by the old and new positions, so
