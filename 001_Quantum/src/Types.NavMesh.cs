@@ -245,7 +245,7 @@ namespace Quantum {
 
 			// The outputs are reset first, so a failed search returns triangle -1 and a zero
 			// position.
-			FPVector3 c = default, tmpTriCenter = default;
+			FPVector3 barycentric = default, closestPointOnTriangle = default;
 			triangle = -1;
 			closestPosition.X.RawValue = 0;
 			closestPosition.Y.RawValue = 0;
@@ -357,12 +357,12 @@ namespace Quantum {
 							// No? We are outside the triangle, maybe near though. If the radius is set, see if the point is within a radius of the triangle.
 							else if(radius.RawValue > 0) {
 								// Only runs when the radius is positive. The point written into
-								// tmpTriCenter becomes the returned position for this candidate.
-								FP tmpDistance = FPCollision.ClosestDistanceToTriangle(sourcePosition, v0, v1, v2, ref tmpTriCenter, ref c);
-								if(tmpDistance.RawValue < distanceToClosestTriangleRaw) {
+								// closestPointOnTriangle becomes the returned position for this candidate.
+								FP triangleDistance = FPCollision.ClosestDistanceToTriangle(sourcePosition, v0, v1, v2, ref closestPointOnTriangle, ref barycentric);
+								if(triangleDistance.RawValue < distanceToClosestTriangleRaw) {
 									triangle = checkTriangle;
-									distanceToClosestTriangleRaw = tmpDistance.RawValue;
-									closestPosition = tmpTriCenter;
+									distanceToClosestTriangleRaw = triangleDistance.RawValue;
+									closestPosition = closestPointOnTriangle;
 								}
 							}
 						}
@@ -669,17 +669,17 @@ namespace Quantum {
 				return newPosition;
 			}
 
-			var result2 = new FPVector2();
+			var pushedPosition = new FPVector2();
 			// Moves the new position onto the closest point of the nearest border.
-			result2.X.RawValue = newPosition.X.RawValue + pushBackXRaw;
-			result2.Y.RawValue = newPosition.Y.RawValue + pushBackZRaw;
+			pushedPosition.X.RawValue = newPosition.X.RawValue + pushBackXRaw;
+			pushedPosition.Y.RawValue = newPosition.Y.RawValue + pushBackZRaw;
 			
 			// A correction below 1 applies only part of the push. Example: 0.25 moves a quarter of
 			// the way to the border. A correction of 1 or more applies the full push.
 			if (correction < FP._1) {
-				return FPVector2.Lerp(newPosition, result2, correction);
+				return FPVector2.Lerp(newPosition, pushedPosition, correction);
 			} else {
-				return result2;
+				return pushedPosition;
 			}
 		}
 
