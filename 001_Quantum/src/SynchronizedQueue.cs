@@ -7,19 +7,19 @@ namespace Quantum {
   /// </summary>
   internal class SynchronizedQueue<T> {
     private object        _lock = new object();
-    private Queue<T> _r    = new Queue<T>();
+    private Queue<T> _queue = new Queue<T>();
 
 
     public void Enqueue(T value) {
       lock (_lock) {
-        _r.Enqueue(value);
+        _queue.Enqueue(value);
       }
     }
 
     public bool TryDequeue(out T value) {
       lock (_lock) {
-        if (_r.Count > 0) {
-          value = _r.Dequeue();
+        if (_queue.Count > 0) {
+          value = _queue.Dequeue();
           return true;
         }
         
