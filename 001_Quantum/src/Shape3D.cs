@@ -200,8 +200,8 @@ namespace Quantum {
       // Each case can be find at https://en.wikipedia.org/wiki/List_of_moments_of_inertia
       switch (_type) {
         case Shape3DType.Sphere:
-          // 2r^2/5 for a solid sphere. r^2 * 2 / 5, and 327680 is 5 in raw fixed point.
-          FP sphereRadiusFactor = new FP { RawValue = ((Sphere.Radius.RawValue * Sphere.Radius.RawValue) << 1) / 327680 };
+          // 2r^2/5 for a solid sphere: r^2 * 2 / 5 in raw fixed point.
+          FP sphereRadiusFactor = new FP { RawValue = ((Sphere.Radius.RawValue * Sphere.Radius.RawValue) << 1) / FP._5.RawValue };
           tIFactor.X.RawValue += sphereRadiusFactor.RawValue;
           tIFactor.Y.RawValue += sphereRadiusFactor.RawValue;
           tIFactor.Z.RawValue += sphereRadiusFactor.RawValue;
