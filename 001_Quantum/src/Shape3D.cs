@@ -188,14 +188,14 @@ namespace Quantum {
     internal FPVector3 CalculateInertiaTensorFactor(FrameBase f, FPVector3 com) {
       FPVector3 tIFactor = default;
       // Offset of the shape's centroid from com, squared per axis for the parallel axis theorem.
-      var comTT3Dr = com - Centroid;
-      comTT3Dr.X.RawValue = (comTT3Dr.X.RawValue * comTT3Dr.X.RawValue) >> 16; //x²
-      comTT3Dr.Y.RawValue = (comTT3Dr.Y.RawValue * comTT3Dr.Y.RawValue) >> 16; //y²
-      comTT3Dr.Z.RawValue = (comTT3Dr.Z.RawValue * comTT3Dr.Z.RawValue) >> 16; //z²
+      var centroidOffset = com - Centroid;
+      centroidOffset.X.RawValue = (centroidOffset.X.RawValue * centroidOffset.X.RawValue) >> 16; //x²
+      centroidOffset.Y.RawValue = (centroidOffset.Y.RawValue * centroidOffset.Y.RawValue) >> 16; //y²
+      centroidOffset.Z.RawValue = (centroidOffset.Z.RawValue * centroidOffset.Z.RawValue) >> 16; //z²
 
-      tIFactor.X.RawValue = comTT3Dr.Y.RawValue + comTT3Dr.Z.RawValue;
-      tIFactor.Y.RawValue = comTT3Dr.X.RawValue + comTT3Dr.Z.RawValue;
-      tIFactor.Z.RawValue = comTT3Dr.X.RawValue + comTT3Dr.Y.RawValue;
+      tIFactor.X.RawValue = centroidOffset.Y.RawValue + centroidOffset.Z.RawValue;
+      tIFactor.Y.RawValue = centroidOffset.X.RawValue + centroidOffset.Z.RawValue;
+      tIFactor.Z.RawValue = centroidOffset.X.RawValue + centroidOffset.Y.RawValue;
 
       // Each case can be find at https://en.wikipedia.org/wiki/List_of_moments_of_inertia
       switch (_type) {
