@@ -80,10 +80,9 @@ namespace Quantum {
       Shape3D shape;
       switch (ShapeType) {
         case Shape3DType.Box:
-          FPVector3 posOffset = PositionOffset;
           // A zero rotation uses Identity directly rather than going through Euler.
           FPQuaternion rotOffset = RotationOffset.Magnitude.RawValue == 0 ? FPQuaternion.Identity : FPQuaternion.Euler(RotationOffset);
-          shape = Shape3D.CreateBox(BoxExtents, posOffset, rotOffset);
+          shape = Shape3D.CreateBox(BoxExtents, PositionOffset, rotOffset);
 
           break;
         case Shape3DType.Sphere:
