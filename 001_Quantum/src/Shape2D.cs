@@ -322,7 +322,7 @@ namespace Quantum {
         lastScaledCentroid.X.RawValue = (_centroid.X.RawValue * _area.RawValue) >> 16;
         lastScaledCentroid.Y.RawValue = (_centroid.Y.RawValue * _area.RawValue) >> 16;
         FP newShapeArea = shape.GetArea(f);
-        FPVector2 newShapeScaledCentroid = shape.Centroid;
+        FPVector2 newShapeCentroid = shape.Centroid;
         _area.RawValue += newShapeArea.RawValue;
         if (_area.RawValue == 0) {
           _centroid = default;
@@ -330,8 +330,8 @@ namespace Quantum {
         else {
           // The sum is shifted up by 16 before dividing by the raw area so the quotient stays in
           // Q16. Centroids (0,0) with area 1 and (2,0) with area 1 give (1,0).
-          _centroid.X.RawValue = (lastScaledCentroid.X.RawValue + ((newShapeScaledCentroid.X.RawValue * newShapeArea.RawValue) >> 16) << 16) / _area.RawValue;
-          _centroid.Y.RawValue = (lastScaledCentroid.Y.RawValue + ((newShapeScaledCentroid.Y.RawValue * newShapeArea.RawValue) >> 16) << 16) / _area.RawValue;
+          _centroid.X.RawValue = (lastScaledCentroid.X.RawValue + ((newShapeCentroid.X.RawValue * newShapeArea.RawValue) >> 16) << 16) / _area.RawValue;
+          _centroid.Y.RawValue = (lastScaledCentroid.Y.RawValue + ((newShapeCentroid.Y.RawValue * newShapeArea.RawValue) >> 16) << 16) / _area.RawValue;
         }
         // Verify if the shape is the furthest from the current position, calculated from its broad radius + its position offset
         var offset = shape._type == Shape2DType.Compound ? 0 : shape.LocalTransform.Position.X.RawValue !=  0 || shape.LocalTransform.Position.Y.RawValue !=  0 ? shape.LocalTransform.Position.Magnitude.RawValue : 0;
