@@ -7,7 +7,6 @@ namespace Quantum {
   using Quantum.Physics3D;
   using Quantum.Prototypes;
   using Quantum.Task;
-  using RuntimeInspector = Quantum.Inspector.DoNotDrawAttribute;
   using Quantum;
   
   /// <summary>

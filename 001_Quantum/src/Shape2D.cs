@@ -10,7 +10,6 @@ namespace Quantum {
   using Quantum.Physics3D;
   using Quantum.Prototypes;
   using Quantum.Task;
-  using RuntimeInspector = Quantum.Inspector.DoNotDrawAttribute;
   
   using static Quantum.Shape2D.CompoundShape2D;
   
