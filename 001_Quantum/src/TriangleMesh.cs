@@ -437,7 +437,7 @@ namespace Quantum {
       // Slot 0 is skipped because it is the reserved "none" entry. Every other cell is relinked
       // into a bucket of the new size.
       for (UInt32 i = 1; i < _cellsCapacity; ++i) {
-        var it     = (Cell*)(cells + i);
+        var it     = cells + i;
         var bucket = it->Hash % capacity;
         it->Next = buckets[bucket];
         buckets[bucket] = i;
