@@ -174,12 +174,12 @@ namespace Quantum {
       CellBounds bounds;
       // The AABB values are raw 16.16 coordinates. Dividing by the cell size and shifting out the
       // 16 fraction bits gives cell indices, which are then clamped to the mesh's occupied bounds.
-      bounds.MinX = (Int32)((Int64)aabb.MinX / _cellSize >> CELL_TRIANGLE_MAX_BITS);
-      bounds.MinY = (Int32)((Int64)aabb.MinY / _cellSize >> CELL_TRIANGLE_MAX_BITS);
-      bounds.MinZ = (Int32)((Int64)aabb.MinZ / _cellSize >> CELL_TRIANGLE_MAX_BITS);
-      bounds.MaxX = (Int32)((Int64)aabb.MaxX / _cellSize >> CELL_TRIANGLE_MAX_BITS);
-      bounds.MaxY = (Int32)((Int64)aabb.MaxY / _cellSize >> CELL_TRIANGLE_MAX_BITS);
-      bounds.MaxZ = (Int32)((Int64)aabb.MaxZ / _cellSize >> CELL_TRIANGLE_MAX_BITS);
+      bounds.MinX = (Int32)((Int64)aabb.MinX / _cellSize >> FP.FRACTIONAL_BITS);
+      bounds.MinY = (Int32)((Int64)aabb.MinY / _cellSize >> FP.FRACTIONAL_BITS);
+      bounds.MinZ = (Int32)((Int64)aabb.MinZ / _cellSize >> FP.FRACTIONAL_BITS);
+      bounds.MaxX = (Int32)((Int64)aabb.MaxX / _cellSize >> FP.FRACTIONAL_BITS);
+      bounds.MaxY = (Int32)((Int64)aabb.MaxY / _cellSize >> FP.FRACTIONAL_BITS);
+      bounds.MaxZ = (Int32)((Int64)aabb.MaxZ / _cellSize >> FP.FRACTIONAL_BITS);
       if (bounds.MinX < _bounds.MinX) bounds.MinX = _bounds.MinX;
       if (bounds.MinY < _bounds.MinY) bounds.MinY = _bounds.MinY;
       if (bounds.MinZ < _bounds.MinZ) bounds.MinZ = _bounds.MinZ;
@@ -664,11 +664,10 @@ namespace Quantum {
         return false;
       }
       
-      const long FP_ONE = 65536;
-      // rec is the raw value of 1/|dir|. FP_ONE*FP_ONE is 1.0 in 32.32, so dividing by a 16.16
+      // rec is the raw value of 1/|dir|. FP.RAW_ONE*FP.RAW_ONE is 1.0 in 32.32, so dividing by a 16.16
       // magnitude leaves a 16.16 reciprocal. For |dir| = 5 this gives a raw value of 13107, about
       // 0.2.
-      var rec = (FP_ONE * FP_ONE) / rawMag;
+      var rec = (FP.RAW_ONE * FP.RAW_ONE) / rawMag;
       dir.X.RawValue = (dir.X.RawValue * rec) >> 16;
       dir.Y.RawValue = (dir.Y.RawValue * rec) >> 16;
       dir.Z.RawValue = (dir.Z.RawValue * rec) >> 16;
