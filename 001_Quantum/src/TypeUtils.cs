@@ -16,9 +16,9 @@ namespace Quantum {
           // Add returns false for an assembly already seen, so each assembly's types are listed
           // once even when many registered types live in it.
           if (allAssemblies.Add(type.Assembly)) {
-            foreach (Type type2 in type.Assembly.GetTypes()) {
-              if (type2.IsClass) {
-                yield return type2;
+            foreach (Type assemblyType in type.Assembly.GetTypes()) {
+              if (assemblyType.IsClass) {
+                yield return assemblyType;
               }
             }
           }
@@ -31,10 +31,10 @@ namespace Quantum {
         HashSet<Assembly> allAssemblies = new HashSet<Assembly>();
         foreach (Type type in QuantumUnityDB.GetAllQuantumClasses(true)) {
           if (allAssemblies.Add(type.Assembly)) {
-            foreach (Type type2 in type.Assembly.GetTypes()) {
+            foreach (Type assemblyType in type.Assembly.GetTypes()) {
               // Abstract classes are left out because they cannot be instantiated.
-              if (type2.IsClass && type2.IsAbstract == false) {
-                yield return type2;
+              if (assemblyType.IsClass && assemblyType.IsAbstract == false) {
+                yield return assemblyType;
               }
             }
           }
@@ -44,9 +44,9 @@ namespace Quantum {
 
     public static IEnumerable<Type> ConcreteClassesFromQuantumUnityDB {
       get {
-        HashSet<Type> allAssemblies = new HashSet<Type>();
+        HashSet<Type> seenTypes = new HashSet<Type>();
         foreach (Type type in QuantumUnityDB.GetAllQuantumClasses(true)) {
-          if (allAssemblies.Add(type)) {
+          if (seenTypes.Add(type)) {
             yield return type;
           }
         }
