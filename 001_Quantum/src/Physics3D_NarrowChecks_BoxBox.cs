@@ -424,13 +424,13 @@ namespace Quantum {
           // Points on the segment are start + direction * t for t in [0, 1]. A zero-length edge
           // gives a zero direction and falls into the parallel case below.
           FPVector3 direction = line.end - line.start;
-          FP num = FPVector3.Dot(direction, plane.normal);
+          FP denominator = FPVector3.Dot(direction, plane.normal);
           // If the edge runs parallel to the plane, or lies inside it, the denominator is zero or
           // close to it. Dividing by it in fixed point would blow up, so such edges report no hit.
           // An edge lying flat on a face therefore never produces a contact from this test. The
           // tolerance applies to the raw dot product, so it depends on the length of both the edge
           // and the normal.
-          if (FPMath.Abs(num) <= FP.Epsilon) {
+          if (FPMath.Abs(denominator) <= FP.Epsilon) {
             intersection = FPVector3.Zero;
             return false;
           }
@@ -438,14 +438,14 @@ namespace Quantum {
           // numerator and the denominator alike, so t does not need a unit normal. For example,
           // take start (0,0,0), end (0,2,0), normal (0,1,0) and pointOnPlane (0,1,0). The
           // denominator is 2, the numerator is 1, and t = 0.5.
-          FP num2 = FPVector3.Dot(plane.pointOnPlane - line.start, plane.normal) / num;
+          FP t = FPVector3.Dot(plane.pointOnPlane - line.start, plane.normal) / denominator;
           // The bounds are inclusive, so a plane passing exactly through an endpoint still counts
           // as a hit. This is what lets a corner touching a face produce a contact. Any t outside
           // [0, 1] means the infinite line crosses the plane but the edge itself does not.
-          if (num2 >= FP._0 && num2 <= FP._1) {
+          if (t >= FP._0 && t <= FP._1) {
             // In the example above, (0,0,0) + (0,2,0) * 0.5 gives (0,1,0), which lies on the
             // plane.
-            intersection = line.start + direction * num2;
+            intersection = line.start + direction * t;
             return true;
           }
           // A miss still has to assign the out value, and zero is a valid position. Callers must
