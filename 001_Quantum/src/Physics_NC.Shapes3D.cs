@@ -294,12 +294,12 @@ namespace Quantum {
             agAZ = pointOnPlane.Z.RawValue - vertexA.Z.RawValue;
             // Gives the raw value of 1 divided by the length. For a length of 2, the raw value is
             // 131072, and 2^32 / 131072 = 32768, which is 0.5.
-            long result = ((1L << 32) / edgeMagnitude.RawValue);
+            long inverseMagnitude = ((1L << 32) / edgeMagnitude.RawValue);
 
             FPVector3 edgeInverseMagnitude;
-            edgeInverseMagnitude.X.RawValue = (edgeOfTri.X.RawValue * result) >> 16;
-            edgeInverseMagnitude.Y.RawValue = (edgeOfTri.Y.RawValue * result) >> 16;
-            edgeInverseMagnitude.Z.RawValue = (edgeOfTri.Z.RawValue * result) >> 16;
+            edgeInverseMagnitude.X.RawValue = (edgeOfTri.X.RawValue * inverseMagnitude) >> 16;
+            edgeInverseMagnitude.Y.RawValue = (edgeOfTri.Y.RawValue * inverseMagnitude) >> 16;
+            edgeInverseMagnitude.Z.RawValue = (edgeOfTri.Z.RawValue * inverseMagnitude) >> 16;
 
             // Signed distance along the edge from vertexA to the projection of pointOnPlane.
             long nearestEdge = ((edgeInverseMagnitude.X.RawValue * agAX) >> 16) + 
@@ -335,54 +335,54 @@ namespace Quantum {
         /// </summary>
         static long PointPenetrationRaw(ref FPVector3 point, ref FPVector3 triInvertedNormal, ref FPVector3 boxExtents) {
 
-          long xNormalised, zNormalised;
+          long faceDistance, normalDistance;
           long penetration = long.MaxValue;
 
           if (triInvertedNormal.X.RawValue != 0) {
             if (triInvertedNormal.X.RawValue > 0) {
-              xNormalised = boxExtents.X.RawValue - point.X.RawValue;
+              faceDistance = boxExtents.X.RawValue - point.X.RawValue;
             } else {
-              xNormalised = -boxExtents.X.RawValue - point.X.RawValue;
+              faceDistance = -boxExtents.X.RawValue - point.X.RawValue;
             }
             // Shifting left by 16 before dividing keeps the quotient at fixed-point scale.
             // Dividing first would drop the fraction. The enclosing check prevents division by
             // zero.
-            zNormalised = (xNormalised << 16) / triInvertedNormal.X.RawValue;
-            if (zNormalised < 0) {
+            normalDistance = (faceDistance << 16) / triInvertedNormal.X.RawValue;
+            if (normalDistance < 0) {
               penetration = FP._0.RawValue;
             } else {
-              if (zNormalised < penetration) {
-                penetration = zNormalised;
+              if (normalDistance < penetration) {
+                penetration = normalDistance;
               }
             }
           }
           if (triInvertedNormal.Y.RawValue != 0) {
             if (triInvertedNormal.Y.RawValue > 0) {
-              xNormalised = boxExtents.Y.RawValue - point.Y.RawValue;
+              faceDistance = boxExtents.Y.RawValue - point.Y.RawValue;
             } else {
-              xNormalised = -boxExtents.Y.RawValue - point.Y.RawValue;
+              faceDistance = -boxExtents.Y.RawValue - point.Y.RawValue;
             }
-            zNormalised = (xNormalised << 16) / triInvertedNormal.Y.RawValue;
-            if (zNormalised < 0) {
+            normalDistance = (faceDistance << 16) / triInvertedNormal.Y.RawValue;
+            if (normalDistance < 0) {
               penetration = FP._0.RawValue;
             } else {
-              if (zNormalised < penetration) {
-                penetration = zNormalised;
+              if (normalDistance < penetration) {
+                penetration = normalDistance;
               }
             }
           }
           if (triInvertedNormal.Z.RawValue != 0) {
             if (triInvertedNormal.Z.RawValue > 0) {
-              xNormalised = boxExtents.Z.RawValue - point.Z.RawValue;
+              faceDistance = boxExtents.Z.RawValue - point.Z.RawValue;
             } else {
-              xNormalised = -boxExtents.Z.RawValue - point.Z.RawValue;
+              faceDistance = -boxExtents.Z.RawValue - point.Z.RawValue;
             }
-            zNormalised = (xNormalised << 16) / triInvertedNormal.Z.RawValue;
-            if (zNormalised < 0) {
+            normalDistance = (faceDistance << 16) / triInvertedNormal.Z.RawValue;
+            if (normalDistance < 0) {
               penetration = FP._0.RawValue;
             } else {
-              if (zNormalised < penetration) {
-                penetration = zNormalised;
+              if (normalDistance < penetration) {
+                penetration = normalDistance;
               }
             }
           }
