@@ -2,8 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using Photon.Deterministic;
 using Quantum.Core;
-using NativeMethodImpl = System.Runtime.CompilerServices.MethodImplAttribute;
-using NativeMethodImplOptions = System.Runtime.CompilerServices.MethodImplOptions;
 
 namespace Quantum {
   unsafe partial class Physics3D {
@@ -26,7 +24,7 @@ namespace Quantum {
       /// <param name="rotation">rotation of the shape.</param>
       /// <param name="shape">shape that is used for the overlap check.</param>
       /// <param name="layerMask">mask to filter collider out.</param>
-      [NativeMethodImpl(NativeMethodImplOptions.AggressiveInlining)]
+      [MethodImpl(MethodImplOptions.AggressiveInlining)]
       public HitCollection3D OverlapShape(FPVector3 position, FPQuaternion rotation, Shape3D shape, int layerMask = -1, QueryOptions options = QueryOptions.HitAll) {
         // The shape is a by-value parameter, so its address stays valid only for the duration of
         // this call.
@@ -50,39 +48,39 @@ namespace Quantum {
       /// Get the current <see cref="TriangleMesh"/> (if set).
       /// </summary>
       public TriangleMesh SceneMesh {
-        [NativeMethodImpl(NativeMethodImplOptions.AggressiveInlining)]
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
         get {
           // Returns null when no physics instance is attached instead of throwing.
           return _physics3D?.SceneMesh;
         }
       }
 
-      [NativeMethodImpl(NativeMethodImplOptions.AggressiveInlining)]
+      [MethodImpl(MethodImplOptions.AggressiveInlining)]
       public void Init() {
         _physics3D?.Init(_frame);
       }
       
-      [NativeMethodImpl(NativeMethodImplOptions.AggressiveInlining)]
+      [MethodImpl(MethodImplOptions.AggressiveInlining)]
       public Task.TaskHandle Update(ICollisionCallbacks3D callbacks, FP dt, Task.TaskHandle taskHandle) {
         return _physics3D.Update(_frame, callbacks, dt, taskHandle);
       }
 
-      [NativeMethodImpl(NativeMethodImplOptions.AggressiveInlining)]
+      [MethodImpl(MethodImplOptions.AggressiveInlining)]
       public void ResetMap() {
         _physics3D.ResetMap();
       }
       
-      [NativeMethodImpl(NativeMethodImplOptions.AggressiveInlining)]
+      [MethodImpl(MethodImplOptions.AggressiveInlining)]
       public HitCollection3D OverlapShape(FPVector3 position, FPQuaternion rotation, Shape3D shape, int layerMask = -1, QueryOptions options = QueryOptions.HitAll) {
         return _physics3D.OverlapShape((FrameThreadSafe)_frame, ref position, ref rotation, &shape, layerMask, options);
       }
 
-      [NativeMethodImpl(NativeMethodImplOptions.AggressiveInlining)]
+      [MethodImpl(MethodImplOptions.AggressiveInlining)]
       public Hit3D? Raycast(FPVector3 origin, FPVector3 direction, FP distance, int layerMask = -1, QueryOptions options = QueryOptions.HitAll) {
         return _physics3D.Raycast((FrameThreadSafe)_frame, ref origin, ref direction, distance, layerMask, options);
       }
 
-      [NativeMethodImpl(NativeMethodImplOptions.AggressiveInlining)]
+      [MethodImpl(MethodImplOptions.AggressiveInlining)]
       public void SetCallbacks(EntityRef entity, CallbackFlags flags) {
         _physics3D.SetCallbacks(_frame, entity, flags);
       }
