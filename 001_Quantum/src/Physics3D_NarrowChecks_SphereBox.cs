@@ -32,48 +32,48 @@ namespace Quantum {
           FPVector3 closestPoint = localSphereCenter;
           FPVector3 localClosestPoint;
           localClosestPoint = default(FPVector3);
-          long sqrDisatanceRaw_1 = 0;
+          long sqrDistanceRaw = 0;
           // Clamping each axis to the extents gives the closest box point; localClosestPoint
           // collects only the clamped offsets, so its squared length is the squared distance from
           // the center to the box.
           if (localSphereCenter.X.RawValue < -e.X.RawValue) {
             closestPoint.X.RawValue = -e.X.RawValue;
             localClosestPoint.X.RawValue = closestPoint.X.RawValue - localSphereCenter.X.RawValue;
-            sqrDisatanceRaw_1 += localClosestPoint.X.RawValue * localClosestPoint.X.RawValue >> FPMath.FRACTIONAL_BITS;
+            sqrDistanceRaw += localClosestPoint.X.RawValue * localClosestPoint.X.RawValue >> FPMath.FRACTIONAL_BITS;
             inside = false;
           } else if (localSphereCenter.X.RawValue > e.X.RawValue) {
             closestPoint.X.RawValue = e.X.RawValue;
             localClosestPoint.X.RawValue = closestPoint.X.RawValue - localSphereCenter.X.RawValue;
-            sqrDisatanceRaw_1 += localClosestPoint.X.RawValue * localClosestPoint.X.RawValue >> FPMath.FRACTIONAL_BITS;
+            sqrDistanceRaw += localClosestPoint.X.RawValue * localClosestPoint.X.RawValue >> FPMath.FRACTIONAL_BITS;
             inside = false;
           }
 
           if (localSphereCenter.Y.RawValue < -e.Y.RawValue) {
             closestPoint.Y.RawValue = -e.Y.RawValue;
             localClosestPoint.Y.RawValue = closestPoint.Y.RawValue - localSphereCenter.Y.RawValue;
-            sqrDisatanceRaw_1 += localClosestPoint.Y.RawValue * localClosestPoint.Y.RawValue >> FPMath.FRACTIONAL_BITS;
+            sqrDistanceRaw += localClosestPoint.Y.RawValue * localClosestPoint.Y.RawValue >> FPMath.FRACTIONAL_BITS;
             inside = false;
           } else if (localSphereCenter.Y.RawValue > e.Y.RawValue) {
             closestPoint.Y.RawValue = e.Y.RawValue;
             localClosestPoint.Y.RawValue = closestPoint.Y.RawValue - localSphereCenter.Y.RawValue;
-            sqrDisatanceRaw_1 += localClosestPoint.Y.RawValue * localClosestPoint.Y.RawValue >> FPMath.FRACTIONAL_BITS;
+            sqrDistanceRaw += localClosestPoint.Y.RawValue * localClosestPoint.Y.RawValue >> FPMath.FRACTIONAL_BITS;
             inside = false;
           }
 
           if (localSphereCenter.Z.RawValue < -e.Z.RawValue) {
             closestPoint.Z.RawValue = -e.Z.RawValue;
             localClosestPoint.Z.RawValue = closestPoint.Z.RawValue - localSphereCenter.Z.RawValue;
-            sqrDisatanceRaw_1 += localClosestPoint.Z.RawValue * localClosestPoint.Z.RawValue >> FPMath.FRACTIONAL_BITS;
+            sqrDistanceRaw += localClosestPoint.Z.RawValue * localClosestPoint.Z.RawValue >> FPMath.FRACTIONAL_BITS;
             inside = false;
           } else if (localSphereCenter.Z.RawValue > e.Z.RawValue) {
             closestPoint.Z.RawValue = e.Z.RawValue;
             localClosestPoint.Z.RawValue = closestPoint.Z.RawValue - localSphereCenter.Z.RawValue;
-            sqrDisatanceRaw_1 += localClosestPoint.Z.RawValue * localClosestPoint.Z.RawValue >> FPMath.FRACTIONAL_BITS;
+            sqrDistanceRaw += localClosestPoint.Z.RawValue * localClosestPoint.Z.RawValue >> FPMath.FRACTIONAL_BITS;
             inside = false;
           }
 
           FPVector3 outsideNormal = FPVector3.Zero;
-          long correctionVecLen_1;
+          long faceDistanceRaw;
           // A center inside the box always collides; the exit is along the face nearest to the
           // center, found as the smallest of the six face distances.
           if (inside) {
@@ -84,18 +84,18 @@ namespace Quantum {
               diff.Z.RawValue = e.Z.RawValue - localSphereCenter.Z.RawValue;
 
               // diff holds the distances to the positive faces and other holds those to the
-              // negative ones; choosing a positive face keeps reverse1 set, so the normal points
+              // negative ones; choosing a positive face keeps reverse set, so the normal points
               // into the box, away from A toward B.
-              correctionVecLen_1 = diff.Y.RawValue;
+              faceDistanceRaw = diff.Y.RawValue;
               FPVector3* va = &bUp;
-              bool reverse1 = true;
+              bool reverse = true;
 
-              if (diff.X.RawValue < correctionVecLen_1) {
-                correctionVecLen_1 = diff.X.RawValue;
+              if (diff.X.RawValue < faceDistanceRaw) {
+                faceDistanceRaw = diff.X.RawValue;
                 va = &bRight;
               }
-              if (diff.Z.RawValue < correctionVecLen_1) {
-                correctionVecLen_1 = diff.Z.RawValue;
+              if (diff.Z.RawValue < faceDistanceRaw) {
+                faceDistanceRaw = diff.Z.RawValue;
                 va = &bForward;
               }
 
@@ -104,27 +104,27 @@ namespace Quantum {
               other.Y.RawValue = localSphereCenter.Y.RawValue + e.Y.RawValue;
               other.Z.RawValue = localSphereCenter.Z.RawValue + e.Z.RawValue;
 
-              if (other.X.RawValue < correctionVecLen_1) {
-                correctionVecLen_1 = other.X.RawValue;
+              if (other.X.RawValue < faceDistanceRaw) {
+                faceDistanceRaw = other.X.RawValue;
                 va = &bRight;
-                reverse1 = false;
+                reverse = false;
               }
 
-              if (other.Y.RawValue < correctionVecLen_1) {
-                correctionVecLen_1 = other.Y.RawValue;
+              if (other.Y.RawValue < faceDistanceRaw) {
+                faceDistanceRaw = other.Y.RawValue;
                 va = &bUp;
-                reverse1 = false;
+                reverse = false;
               }
 
-              if (other.Z.RawValue < correctionVecLen_1) {
-                correctionVecLen_1 = other.Z.RawValue;
+              if (other.Z.RawValue < faceDistanceRaw) {
+                faceDistanceRaw = other.Z.RawValue;
                 va = &bForward;
-                reverse1 = false;
+                reverse = false;
               }
 
 
               outsideNormal = *va;
-              if (reverse1) {
+              if (reverse) {
                 outsideNormal.X.RawValue = -outsideNormal.X.RawValue;
                 outsideNormal.Y.RawValue = -outsideNormal.Y.RawValue;
                 outsideNormal.Z.RawValue = -outsideNormal.Z.RawValue;
@@ -134,7 +134,7 @@ namespace Quantum {
               m->Normal.Z.RawValue = outsideNormal.Z.RawValue;
               // Penetration is the face distance plus the full radius, e.g. 0.5 from a face with
               // radius 1 gives 1.5.
-              m->Penetration.RawValue = correctionVecLen_1 + r;
+              m->Penetration.RawValue = faceDistanceRaw + r;
 
               FPVector3 vert;
               // Shifting by 8 offsets the contact point from the sphere center by a small fraction
@@ -149,8 +149,8 @@ namespace Quantum {
 
           // The variable now holds the distance, no longer its square, and is compared directly
           // with the raw radius.
-          sqrDisatanceRaw_1 = FPMath.SqrtRaw(sqrDisatanceRaw_1);
-          if (sqrDisatanceRaw_1 <= r) {
+          sqrDistanceRaw = FPMath.SqrtRaw(sqrDistanceRaw);
+          if (sqrDistanceRaw <= r) {
             if (detailedManifold) {
               FPVector3 localNormal;
               // Rotates the local closest point back to world axes; adding the box position then
@@ -165,7 +165,7 @@ namespace Quantum {
               vert2.Z.RawValue = bPos.Z.RawValue + localNormal.Z.RawValue;
               CollisionManifold3D.AddContactPoint(m, ref vert2);
 
-              m->Penetration.RawValue = r - sqrDisatanceRaw_1;
+              m->Penetration.RawValue = r - sqrDistanceRaw;
               // A center lying exactly on the box surface gives a zero offset here, and the
               // resulting normal depends on how Normalized treats a zero vector.
               localClosestPoint = localClosestPoint.Normalized;
