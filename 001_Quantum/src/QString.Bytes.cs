@@ -63,19 +63,19 @@ namespace Quantum {
     /// <summary>
     /// Basically a memcmp that interprets the bytes as char[].
     /// </summary>
-    static unsafe int CompareOridinalNot4ByteAligned(char* a, int aa, char* b, int bb) {
+    static unsafe int CompareOridinalNot4ByteAligned(char* a, int aLength, char* b, int bLength) {
 
       // Compares UTF-16 code unit values with no culture rules. A shorter prefix sorts first. The
       // result is only -1, 0 or 1.
-      var min = aa < bb ? aa : bb;
+      var min = aLength < bLength ? aLength : bLength;
 
       for (var i = 0; i < min; i++) {
         if (*(a + i) < *(b + i)) return -1;
         if (*(a + i) > *(b + i)) return 1;
       }
 
-      if (aa < bb) return -1;
-      if (aa > bb) return 1;
+      if (aLength < bLength) return -1;
+      if (aLength > bLength) return 1;
 
       return 0;
     }
