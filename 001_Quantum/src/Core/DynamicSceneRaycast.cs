@@ -229,7 +229,7 @@ namespace Quantum.Core {
           Int64 tFirst = 0;
           // Clips the segment against every polygon edge, with t in raw fixed point from 0 to
           // 65536 (0 to 1). tFirst is the entry point and index the edge the line enters through.
-          Int64 tLast = 65536;
+          Int64 tLast = FP.RAW_ONE;
           var index = -1;
         
           for (var i = 0; i < vertices.Length; ++i) {
@@ -258,7 +258,7 @@ namespace Quantum.Core {
 
           // A hit is reported only when the line enters through an edge within the segment, so a
           // start point inside the polygon gives no hit.
-          if (index >= 0 && 0 <= tFirst && tFirst <= 65536) {
+          if (index >= 0 && 0 <= tFirst && tFirst <= FP.RAW_ONE) {
             hit.Point.X.RawValue = start.X.RawValue + (((end.X.RawValue - start.X.RawValue) * tFirst) >> 16);
             hit.Point.Y.RawValue = start.Y.RawValue + (((end.Y.RawValue - start.Y.RawValue) * tFirst) >> 16);
 

@@ -317,7 +317,7 @@ namespace Quantum.Physics2D
             }
             
             // Drag
-            var df = 65536 - (dt.RawValue * Body->Drag.RawValue >> 16);
+            var df = FP.RAW_ONE - (dt.RawValue * Body->Drag.RawValue >> 16);
             Body->Velocity.X.RawValue = Body->Velocity.X.RawValue * df >> 16;
             Body->Velocity.Y.RawValue = Body->Velocity.Y.RawValue * df >> 16;
         }

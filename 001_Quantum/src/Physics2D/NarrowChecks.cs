@@ -363,7 +363,7 @@ namespace Quantum.Physics2D
                         // within the segment itself. hullSeg records which face was entered and
                         // stays -1 if no face ever becomes the entry.
                         var tEntry = 0L;
-                        var tExit = 65536L;
+                        var tExit = FP.RAW_ONE;
                         var hullSeg = -1;
                         for (var j = 0; j < pPoly.VerticesCount; j++)
                         {
@@ -414,7 +414,7 @@ namespace Quantum.Physics2D
                         // A start inside the polygon never gets an entering face, because the
                         // start is already inside every face and tEntry stays at 0 with no update.
                         // That leaves hullSeg at -1, so no hit is reported.
-                        if (hullSeg >= 0 && tEntry >= 0 && tEntry <= 65536)
+                        if (hullSeg >= 0 && tEntry >= 0 && tEntry <= FP.RAW_ONE)
                         {
                             hit._staticColliderIndex = b->StaticColliderIndex;
                             if (hit._staticColliderIndex < 0)
@@ -453,8 +453,8 @@ namespace Quantum.Physics2D
                         var eV1     = default(FPVector2);
                         // Multiplying 1.0 raw (65536) by a raw value and shifting right by 16
                         // leaves that value unchanged, so eV1 is the unit direction (cos, sin).
-                        eV1.X.RawValue = (65536 * eRotCos) >> 16;
-                        eV1.Y.RawValue = (65536 * eRotSin) >> 16;
+                        eV1.X.RawValue = (FP.RAW_ONE * eRotCos) >> 16;
+                        eV1.Y.RawValue = (FP.RAW_ONE * eRotSin) >> 16;
                         var eV2      = default(FPVector2);
                         eV2.X.RawValue = (eV1.X.RawValue * aPtr->Edge.Extent.RawValue) >> 16;
                         eV2.Y.RawValue = (eV1.Y.RawValue * aPtr->Edge.Extent.RawValue) >> 16;

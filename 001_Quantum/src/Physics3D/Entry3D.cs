@@ -267,17 +267,17 @@ namespace Quantum.Physics3D {
         var rawY2 = rot.Y.RawValue << 1;
         var rawZ2 = rot.Z.RawValue << 1;
 
-        right.X.RawValue = ( 65536 - (rot.Y.RawValue * rawY2 >> 16) - (rot.Z.RawValue * rawZ2 >> 16));
+        right.X.RawValue = ( FP.RAW_ONE - (rot.Y.RawValue * rawY2 >> 16) - (rot.Z.RawValue * rawZ2 >> 16));
         right.Y.RawValue = (          (rot.X.RawValue * rawY2 >> 16) + (rot.W.RawValue * rawZ2 >> 16));
         right.Z.RawValue = (          (rot.X.RawValue * rawZ2 >> 16) - (rot.W.RawValue * rawY2 >> 16));
 
         up.X.RawValue    = (          (rot.X.RawValue * rawY2 >> 16) - (rot.W.RawValue * rawZ2 >> 16));
-        up.Y.RawValue    = ( 65536 - (rot.X.RawValue * rawX2 >> 16) - (rot.Z.RawValue * rawZ2 >> 16));
+        up.Y.RawValue    = ( FP.RAW_ONE - (rot.X.RawValue * rawX2 >> 16) - (rot.Z.RawValue * rawZ2 >> 16));
         up.Z.RawValue    = (          (rot.Y.RawValue * rawZ2 >> 16) + (rot.W.RawValue * rawX2 >> 16));
 
         look.X.RawValue  = (          (rot.X.RawValue * rawZ2 >> 16) + (rot.W.RawValue * rawY2 >> 16));
         look.Y.RawValue  = (          (rot.Y.RawValue * rawZ2 >> 16) - (rot.W.RawValue * rawX2 >> 16));
-        look.Z.RawValue  = ( 65536 - (rot.X.RawValue * rawX2 >> 16) - (rot.Y.RawValue * rawY2 >> 16));
+        look.Z.RawValue  = ( FP.RAW_ONE - (rot.X.RawValue * rawX2 >> 16) - (rot.Y.RawValue * rawY2 >> 16));
       }
       else {
         right = entry->Narrow.RotatedRight;
@@ -385,7 +385,7 @@ namespace Quantum.Physics3D {
 
       // Linear drag factor is 1 - dt*drag. Example: dt raw 1092 (about 1/60) and drag 1.0 give x =
       // 64444, about 0.983.
-      var x = 65536 - (dt.RawValue * Body3D->Drag.RawValue >> 16);
+      var x = FP.RAW_ONE - (dt.RawValue * Body3D->Drag.RawValue >> 16);
       Body3D->Velocity.X.RawValue = Body3D->Velocity.X.RawValue * x >> 16;
       Body3D->Velocity.Y.RawValue = Body3D->Velocity.Y.RawValue * x >> 16;
       Body3D->Velocity.Z.RawValue = Body3D->Velocity.Z.RawValue * x >> 16;
@@ -428,7 +428,7 @@ namespace Quantum.Physics3D {
         // quaternion.
         Transform3D->Rotation = Transform3D->Rotation.Normalized;
 
-        var angularDrag = 65536 - (dt.RawValue * Body3D->AngularDrag.RawValue >> 16);
+        var angularDrag = FP.RAW_ONE - (dt.RawValue * Body3D->AngularDrag.RawValue >> 16);
 
         // Angular drag uses the same 1 - dt*drag factor. Frozen axes keep their angular velocity
         // unchanged.

@@ -151,7 +151,7 @@ internal unsafe partial struct Scene3D {
     Native.Allocator allocator = frame.Context.Allocator;
 
     if (map != null) {
-      _worldSizeRaw = Math.Max(1, map.WorldSize) * 65536L;
+      _worldSizeRaw = Math.Max(1, map.WorldSize) * FP.RAW_ONE;
       _worldOffsetRaw = _worldSizeRaw / 2;
       _bucketsSizeRaw = _worldSizeRaw;
       frame.Context.Physics3D._sceneMesh.InitializeFromMap(frame, map);

@@ -623,7 +623,7 @@ internal unsafe partial struct Scene3D {
 
     // Scales world coordinates into cell units. For example, a CellSize of 4 gives an inverse of
     // 16384 (0.25), so a start X of 10.0 maps to 2.5 cells and lands in cell 2.
-    long cellSizeInverseRaw = 65536L / info.SceneMesh.CellSize;
+    long cellSizeInverseRaw = FP.RAW_ONE / info.SceneMesh.CellSize;
     FPVector3 scPos = default;
     scPos.X.RawValue = start.X.RawValue * cellSizeInverseRaw >> 16;
     scPos.Y.RawValue = start.Y.RawValue * cellSizeInverseRaw >> 16;
@@ -812,7 +812,7 @@ internal unsafe partial struct Scene3D {
     int stepY = castRadiusCells;
     int stepZ = castRadiusCells;
 
-    long cellSizeInverseRaw = 65536L / info.SceneMesh.CellSize;
+    long cellSizeInverseRaw = FP.RAW_ONE / info.SceneMesh.CellSize;
     FPVector3 scPos = default;
     scPos.X.RawValue = start.X.RawValue * cellSizeInverseRaw >> 16;
     scPos.Y.RawValue = start.Y.RawValue * cellSizeInverseRaw >> 16;
@@ -2001,7 +2001,7 @@ internal unsafe partial struct Scene3D {
         constraint->WasSolved = false;
         // The sum is divided by the contact count in raw form. Three contacts give cpInvRaw 21845,
         // about 1/3.
-        long cpInvRaw = 65536L / manifold->ContactPointsCount;
+        long cpInvRaw = FP.RAW_ONE / manifold->ContactPointsCount;
         impulse.X.RawValue = impulse.X.RawValue * cpInvRaw >> 16;
         impulse.Y.RawValue = impulse.Y.RawValue * cpInvRaw >> 16;
         impulse.Z.RawValue = impulse.Z.RawValue * cpInvRaw >> 16;
