@@ -2373,7 +2373,7 @@ namespace Quantum.Physics2D
                 int referenceIndex;
                 bool flip;
                 // 0.95 and 0.01 bias towards A, so the reference face does not flicker
-                if (penetrationA >= ((penetrationB * 62259 >> 16) + (penetrationA * 655 >> 16)))
+                if (penetrationA >= ((penetrationB * 62259 >> 16) + (penetrationA * FP._0_01.RawValue >> 16)))
                 {
                     refPoly = &a; incPoly = &b; referenceIndex = faceA; flip = false;
                 }

@@ -1403,9 +1403,9 @@ namespace Quantum.Physics3D {
 
         // Raw 655 is about 0.01, a margin so vertices lying on a face still count as inside.
         var check = extents;
-        check.X.RawValue += 655;
-        check.Y.RawValue += 655;
-        check.Z.RawValue += 655;
+        check.X.RawValue += FP._0_01.RawValue;
+        check.Y.RawValue += FP._0_01.RawValue;
+        check.Z.RawValue += FP._0_01.RawValue;
 
         // When the whole triangle is inside the slightly enlarged box, its three world vertices
         // are the contacts, and no clipping is needed.
