@@ -160,7 +160,7 @@ namespace Photon.Deterministic {
         m = m * m >> 30;
         if (m >= 2 * ONE30) { m >>= 1; frac |= 1L << i; }
       }
-      return ((long)(p - 16) << 24) + frac;
+      return ((long)(p - FP.FRACTIONAL_BITS) << 24) + frac;
     }
 
     static FP Q24ToFP(long v) => FP.FromRaw((v + (1L << 7)) >> 8);
