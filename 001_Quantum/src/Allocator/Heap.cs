@@ -77,7 +77,7 @@ namespace Quantum.Allocator {
     /// </summary>
     public static Heap* Create(Native.Allocator allocator, Int32 size) {
       var heap = (Heap*)allocator.AllocAndClear(sizeof(Heap));
-      heap->_capacity = Native.RoundUpToAlignment(Math.Max(size, START_OFFSET * 2), 16);
+      heap->_capacity = Native.RoundUpToAlignment(Math.Max(size, START_OFFSET * 2), Native.Allocator.DefaultAlignment);
       heap->_memory   = (Byte*)allocator.Alloc(heap->_capacity, Native.Allocator.DefaultAlignment);
       heap->Reset();
       return heap;
