@@ -128,7 +128,7 @@ namespace Quantum.Core {
         }
         // FirstOrDefault on a struct array yields a default entry whose Name is null when no entry
         // matches, which falls back to the default capacity.
-        var componentConfig = System.Linq.Enumerable.FirstOrDefault(ComponentTypeConfiguration, x => ((ComponentBufferConfig)x).Name == type.Name);
+        var componentConfig = System.Linq.Enumerable.FirstOrDefault(ComponentTypeConfiguration, x => x.Name == type.Name);
         if (componentConfig.Name == null) {
           return System.Math.Max(1, DefaultComponentBlockCapacity);
         }
@@ -257,8 +257,8 @@ namespace Quantum.Core {
       }
       Assert.Check(to._capacity == from._capacity);
 
-      Native.Utils.Copy(to._info, from._info, ((Int32)sizeof(EntityInfo)) * from._capacity);
-      Native.Utils.Copy(to._componentMasks, from._componentMasks, (Int32)sizeof(ComponentSet) * from._capacity);
+      Native.Utils.Copy(to._info, from._info, sizeof(EntityInfo) * from._capacity);
+      Native.Utils.Copy(to._componentMasks, from._componentMasks, sizeof(ComponentSet) * from._capacity);
       // The sparse table takes 2 bytes per entry, times capacity, times the number of component
       // types.
       Native.Utils.Copy(to._sparse, from._sparse, 2 * from._capacity * from._componentBuffersLength);
