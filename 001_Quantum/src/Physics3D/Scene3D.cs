@@ -2299,35 +2299,33 @@ internal unsafe partial struct Scene3D {
     // With several contacts, the angular impulse is the plain average of the per-point results. It
     // is divided only for sides with a dynamic body, since the others stay zero.
     if (useRotation) {
-      AccumulatedImpulseCollection useMinImpulse = default;
+      AccumulatedImpulseCollection angularImpulses = default;
       for (int p = 0; p < m->ContactPointsCount; p++) {
-        var impulseCollection = cst + p;
+        var pointCst = cst + p;
         var cp = CollisionManifold3D.GetContactPoint(m, p);
-        useMinImpulse.Accumulate(ComputeImpulse(scene, impulseCollection, m, entryA, entryB, ref cp, useRotation, ref solved), AccumulatedImpulseFlags.Angular | AccumulatedImpulseFlags.Add);
+        angularImpulses.Accumulate(ComputeImpulse(scene, pointCst, m, entryA, entryB, ref cp, useRotation, ref solved), AccumulatedImpulseFlags.Angular | AccumulatedImpulseFlags.Add);
       }
 
       if (entryA->HasDynamicBody) {
-        useMinImpulse.A.AngularVelocity.X.RawValue /= m->ContactPointsCount;
-        useMinImpulse.A.AngularVelocity.Y.RawValue /= m->ContactPointsCount;
-        useMinImpulse.A.AngularVelocity.Z.RawValue /= m->ContactPointsCount;
+        angularImpulses.A.AngularVelocity.X.RawValue /= m->ContactPointsCount;
+        angularImpulses.A.AngularVelocity.Y.RawValue /= m->ContactPointsCount;
+        angularImpulses.A.AngularVelocity.Z.RawValue /= m->ContactPointsCount;
       }
       if (entryB->HasDynamicBody) {
-        useMinImpulse.B.AngularVelocity.X.RawValue /= m->ContactPointsCount;
-        useMinImpulse.B.AngularVelocity.Y.RawValue /= m->ContactPointsCount;
-        useMinImpulse.B.AngularVelocity.Z.RawValue /= m->ContactPointsCount;
+        angularImpulses.B.AngularVelocity.X.RawValue /= m->ContactPointsCount;
+        angularImpulses.B.AngularVelocity.Y.RawValue /= m->ContactPointsCount;
+        angularImpulses.B.AngularVelocity.Z.RawValue /= m->ContactPointsCount;
       }
 
-      accumulatedImpulses.Accumulate(useMinImpulse, flags | AccumulatedImpulseFlags.Angular);
+      accumulatedImpulses.Accumulate(angularImpulses, flags | AccumulatedImpulseFlags.Angular);
     }
 
     // The linear impulse comes from an extra constraint at index ContactPointsCount, solved at the
     // average contact point. The constraint block for a manifold therefore holds count + 1
     // entries.
-    var impulse = m->ContactPointsCount;
-
-    var lastImpulse = cst + impulse;
+    var linearCst = cst + m->ContactPointsCount;
     FPVector3 _cp = CollisionManifold3D.GetAverageContactPoint(m);
-    accumulatedImpulses.Accumulate(ComputeImpulse(scene, lastImpulse, m, entryA, entryB, ref _cp, useRotation, ref solved), flags | AccumulatedImpulseFlags.Linear);
+    accumulatedImpulses.Accumulate(ComputeImpulse(scene, linearCst, m, entryA, entryB, ref _cp, useRotation, ref solved), flags | AccumulatedImpulseFlags.Linear);
   }
 
   [Conditional("DEBUG")]
