@@ -1662,11 +1662,11 @@ internal unsafe partial struct Scene3D {
     // CallbackFlags = OnDynamicCollisionExit
     // Sends events once per end of collision.
 
-    bool checkIgnoreFriction = false;
+    bool isMesh = false;
     
     PhysicsCallbacks3D* callbacksA = entryA->Callbacks;
     if (callbacksA != default && callbacksA->Flags != default) {
-      var info = new CollisionInfo3D(manifold, entryA, entryB, default, default, false, false, checkIgnoreFriction, default);
+      var info = new CollisionInfo3D(manifold, entryA, entryB, default, default, false, false, isMesh, default);
 
       checkingForEnterA = (callbacksA->Flags & (CallbackFlags.OnDynamicCollisionEnter | CallbackFlags.OnDynamicCollisionExit)) != default;
       if (checkingForEnterA) {
@@ -1685,7 +1685,7 @@ internal unsafe partial struct Scene3D {
 
     PhysicsCallbacks3D* callbacksB = entryB->Callbacks;
     if (callbacksB != default && callbacksB->Flags != default) {
-      var info = new CollisionInfo3D(manifold, entryA, entryB, default, default, false, true, checkIgnoreFriction, default);
+      var info = new CollisionInfo3D(manifold, entryA, entryB, default, default, false, true, isMesh, default);
 
       checkingForEnterB = (callbacksB->Flags & (CallbackFlags.OnDynamicCollisionEnter | CallbackFlags.OnDynamicCollisionExit)) != default;
       if (checkingForEnterB) {
@@ -1741,7 +1741,7 @@ internal unsafe partial struct Scene3D {
     // CallbackFlags = OnStaticCollisionExit
     // Sends events once per end of collision.
 
-    bool checkIgnoreFriction = false;
+    bool isMesh = false;
 
     // Callbacks when colliding with a static
     PhysicsCallbacks3D* callbacksDynamic;
@@ -1762,7 +1762,7 @@ internal unsafe partial struct Scene3D {
     if (callbacksDynamic == default || callbacksDynamic->Flags == default)
       return;
 
-    var info = new CollisionInfo3D(manifold, entryA, entryB, default, map, true, dynamicIsEntryB, checkIgnoreFriction, default);
+    var info = new CollisionInfo3D(manifold, entryA, entryB, default, map, true, dynamicIsEntryB, isMesh, default);
 
     bool checkingForEnter = (callbacksDynamic->Flags & (CallbackFlags.OnStaticCollisionEnter | CallbackFlags.OnStaticCollisionExit)) != default;
     bool isCollidingWith = false;
@@ -1802,7 +1802,7 @@ internal unsafe partial struct Scene3D {
     bool checkForExit = false;
     // Mesh collisions pass the triangle manifolds so the callback info can reach the per-triangle
     // contacts.
-    bool checkIgnoreFriction = true;
+    bool isMesh = true;
 
     PhysicsCallbacks3D* callbacksA = entryA->Callbacks;
     Assert.Check(entryB->Ref.IsValid == false && entryB->StaticColliderIndex >= 0, entryB->Ref, entryB->StaticColliderIndex);
@@ -1812,7 +1812,7 @@ internal unsafe partial struct Scene3D {
     if (callbacksA == default || callbacksA->Flags == default)
       return;
 
-    var info = new CollisionInfo3D(manifold, entryA, entryB, sceneMesh, map, true, false, checkIgnoreFriction, triManifolds);
+    var info = new CollisionInfo3D(manifold, entryA, entryB, sceneMesh, map, true, false, isMesh, triManifolds);
 
     checkForExit = (callbacksA->Flags & (CallbackFlags.OnStaticCollisionEnter | CallbackFlags.OnStaticCollisionExit)) != default;
     bool isCollidingWith = false;
@@ -2255,10 +2255,10 @@ internal unsafe partial struct Scene3D {
     }
 
     public unsafe void Integrate(PhysicsBody3D* body, ref FPVector3 im, ref FPVector3 cv, bool useRotation) {
-      var mass = body->_massInverseRawInt;
-      Velocity.X.RawValue += (im.X.RawValue * mass) >> 16;
-      Velocity.Y.RawValue += (im.Y.RawValue * mass) >> 16;
-      Velocity.Z.RawValue += (im.Z.RawValue * mass) >> 16;
+      var massInverse = body->_massInverseRawInt;
+      Velocity.X.RawValue += (im.X.RawValue * massInverse) >> 16;
+      Velocity.Y.RawValue += (im.Y.RawValue * massInverse) >> 16;
+      Velocity.Z.RawValue += (im.Z.RawValue * massInverse) >> 16;
       if (useRotation) {
         var rn = default(FPVector3);
         rn.X.RawValue = (cv.Y.RawValue * im.Z.RawValue >> 16) - (cv.Z.RawValue * im.Y.RawValue >> 16);
