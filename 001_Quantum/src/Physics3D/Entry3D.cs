@@ -383,12 +383,12 @@ namespace Quantum.Physics3D {
       Transform3D->Position.Y.RawValue += Body3D->Velocity.Y.RawValue * dt.RawValue >> 16;
       Transform3D->Position.Z.RawValue += Body3D->Velocity.Z.RawValue * dt.RawValue >> 16;
 
-      // Linear drag factor is 1 - dt*drag. Example: dt raw 1092 (about 1/60) and drag 1.0 give x =
+      // Linear drag factor is 1 - dt*drag. Example: dt raw 1092 (about 1/60) and drag 1.0 give linearDrag =
       // 64444, about 0.983.
-      var x = FP.RAW_ONE - (dt.RawValue * Body3D->Drag.RawValue >> 16);
-      Body3D->Velocity.X.RawValue = Body3D->Velocity.X.RawValue * x >> 16;
-      Body3D->Velocity.Y.RawValue = Body3D->Velocity.Y.RawValue * x >> 16;
-      Body3D->Velocity.Z.RawValue = Body3D->Velocity.Z.RawValue * x >> 16;
+      var linearDrag = FP.RAW_ONE - (dt.RawValue * Body3D->Drag.RawValue >> 16);
+      Body3D->Velocity.X.RawValue = Body3D->Velocity.X.RawValue * linearDrag >> 16;
+      Body3D->Velocity.Y.RawValue = Body3D->Velocity.Y.RawValue * linearDrag >> 16;
+      Body3D->Velocity.Z.RawValue = Body3D->Velocity.Z.RawValue * linearDrag >> 16;
 
       if (integrateAngVel) {
         // quanternion from axis-angle math simplified for faster computation
