@@ -15,17 +15,17 @@ namespace Quantum.Physics2D {
       vertex->SupportA = entryA->Narrow.Position;
       vertex->SupportB = entryB->Narrow.Position;
 
-      FPVector2 rotA, rotB;
-      Entry2D.GetSupportOffset(entryA, worldDir, out rotA, deltaTime, dtShift);
+      FPVector2 offA, offB;
+      Entry2D.GetSupportOffset(entryA, worldDir, out offA, deltaTime, dtShift);
       // changing direction -> invert long !
       worldDir.X.RawValue = -worldDir.X.RawValue;
       worldDir.Y.RawValue = -worldDir.Y.RawValue;
-      Entry2D.GetSupportOffset(entryB, worldDir, out rotB, deltaTime, dtShift);
+      Entry2D.GetSupportOffset(entryB, worldDir, out offB, deltaTime, dtShift);
 
-      vertex->SupportA.X += rotA.X;
-      vertex->SupportA.Y += rotA.Y;
-      vertex->SupportB.X += rotB.X;
-      vertex->SupportB.Y += rotB.Y;
+      vertex->SupportA.X += offA.X;
+      vertex->SupportA.Y += offA.Y;
+      vertex->SupportB.X += offB.X;
+      vertex->SupportB.Y += offB.Y;
       // shift after subtracting to preserve precision for the subtraction result
       vertex->Point.X.RawValue = (vertex->SupportA.X.RawValue - vertex->SupportB.X.RawValue) << bitShift;
       vertex->Point.Y.RawValue = (vertex->SupportA.Y.RawValue - vertex->SupportB.Y.RawValue) << bitShift;
@@ -231,13 +231,13 @@ namespace Quantum.Physics2D {
           localPoint.X.RawValue += localComPoint.X.RawValue;
           localPoint.Y.RawValue += localComPoint.Y.RawValue;
 
-          FPVector2 axisA = _entry->Narrow.Position;
-          FPVector2 axisB;
-          Entry2D.GetSupportOffset(_entry, axis, out axisB, deltaTime, dtBitshift);
-          axisA.X.RawValue += axisB.X.RawValue;
-          axisA.Y.RawValue += axisB.Y.RawValue;
+          FPVector2 posA = _entry->Narrow.Position;
+          FPVector2 offsetA;
+          Entry2D.GetSupportOffset(_entry, axis, out offsetA, deltaTime, dtBitshift);
+          posA.X.RawValue += offsetA.X.RawValue;
+          posA.Y.RawValue += offsetA.Y.RawValue;
 
-          _comOffsetPoint = axisA;
+          _comOffsetPoint = posA;
           _comOffsetPoint.X.RawValue -= _comPoint.X.RawValue;
           _comOffsetPoint.Y.RawValue -= _comPoint.Y.RawValue;
           if (_entry->HasDynamicBody) {
@@ -258,8 +258,8 @@ namespace Quantum.Physics2D {
           FPVector2 d;
           // The sign here is edge point minus A's support, projected on the negated normal, so it
           // matches PointPoint's A - B convention.
-          d.X.RawValue = localPoint.X.RawValue - axisA.X.RawValue;
-          d.Y.RawValue = localPoint.Y.RawValue - axisA.Y.RawValue;
+          d.X.RawValue = localPoint.X.RawValue - posA.X.RawValue;
+          d.Y.RawValue = localPoint.Y.RawValue - posA.Y.RawValue;
           separation.RawValue = (d.X.RawValue * axis.X.RawValue >> 16) + (d.Y.RawValue * axis.Y.RawValue >> 16);
         }
         return separation;
