@@ -292,17 +292,17 @@ namespace Quantum.Physics2D
                         var boxMin    = default(FPVector2);
                         boxMin.X.RawValue = -ext.X.RawValue;
                         boxMin.Y.RawValue = -ext.Y.RawValue;
-                        var localPtr1 = default(FPVector2);
-                        localPtr1.X.RawValue = start.X.RawValue - boxPos.X.RawValue;
-                        localPtr1.Y.RawValue = start.Y.RawValue - boxPos.Y.RawValue;
+                        var relative = default(FPVector2);
+                        relative.X.RawValue = start.X.RawValue - boxPos.X.RawValue;
+                        relative.Y.RawValue = start.Y.RawValue - boxPos.Y.RawValue;
                         var lStart = default(FPVector2);
-                        lStart.X.RawValue = ((localPtr1.X.RawValue * rotCos) >> 16) + ((localPtr1.Y.RawValue * rotSin) >> 16);
-                        lStart.Y.RawValue = ((localPtr1.Y.RawValue * rotCos) >> 16) - ((localPtr1.X.RawValue * rotSin) >> 16);
-                        localPtr1.X.RawValue = end.X.RawValue - boxPos.X.RawValue;
-                        localPtr1.Y.RawValue = end.Y.RawValue - boxPos.Y.RawValue;
+                        lStart.X.RawValue = ((relative.X.RawValue * rotCos) >> 16) + ((relative.Y.RawValue * rotSin) >> 16);
+                        lStart.Y.RawValue = ((relative.Y.RawValue * rotCos) >> 16) - ((relative.X.RawValue * rotSin) >> 16);
+                        relative.X.RawValue = end.X.RawValue - boxPos.X.RawValue;
+                        relative.Y.RawValue = end.Y.RawValue - boxPos.Y.RawValue;
                         var lEnd = default(FPVector2);
-                        lEnd.X.RawValue = ((localPtr1.X.RawValue * rotCos) >> 16) + ((localPtr1.Y.RawValue * rotSin) >> 16);
-                        lEnd.Y.RawValue = ((localPtr1.Y.RawValue * rotCos) >> 16) - ((localPtr1.X.RawValue * rotSin) >> 16);
+                        lEnd.X.RawValue = ((relative.X.RawValue * rotCos) >> 16) + ((relative.Y.RawValue * rotSin) >> 16);
+                        lEnd.Y.RawValue = ((relative.Y.RawValue * rotCos) >> 16) - ((relative.X.RawValue * rotSin) >> 16);
                         // The box routine writes the normalized distance directly into the hit.
                         // That distance needs no transform back to world space, because a rigid
                         // transform keeps the segment parameter unchanged.
@@ -339,25 +339,25 @@ namespace Quantum.Physics2D
                         pPoly.Set(frame, b);
                         var pLocalSin       = b->Narrow.RotSin.RawValue;
                         var pLocalCos       = b->Narrow.RotCos.RawValue;
-                        var localPtr        = b->Narrow.Position;
+                        var polyPos        = b->Narrow.Position;
                         var pLocalStart     = default(FPVector2);
-                        pLocalStart.X.RawValue = start.X.RawValue - localPtr.X.RawValue;
-                        pLocalStart.Y.RawValue = start.Y.RawValue - localPtr.Y.RawValue;
+                        pLocalStart.X.RawValue = start.X.RawValue - polyPos.X.RawValue;
+                        pLocalStart.Y.RawValue = start.Y.RawValue - polyPos.Y.RawValue;
                         var pLocalStartCopy = default(FPVector2);
                         pLocalStartCopy.X.RawValue = (pLocalStart.X.RawValue * pLocalCos >> 16) + (pLocalStart.Y.RawValue * pLocalSin >> 16);
                         pLocalStartCopy.Y.RawValue = (pLocalStart.Y.RawValue * pLocalCos >> 16) - (pLocalStart.X.RawValue * pLocalSin >> 16);
                         pLocalStart       = pLocalStartCopy;
 
                         var pLocalEnd = default(FPVector2);
-                        pLocalEnd.X.RawValue = end.X.RawValue - localPtr.X.RawValue;
-                        pLocalEnd.Y.RawValue = end.Y.RawValue - localPtr.Y.RawValue;
+                        pLocalEnd.X.RawValue = end.X.RawValue - polyPos.X.RawValue;
+                        pLocalEnd.Y.RawValue = end.Y.RawValue - polyPos.Y.RawValue;
                         var pLocalEndCopy = default(FPVector2);
                         pLocalEndCopy.X.RawValue = (pLocalEnd.X.RawValue * pLocalCos >> 16) + (pLocalEnd.Y.RawValue * pLocalSin >> 16);
                         pLocalEndCopy.Y.RawValue = (pLocalEnd.Y.RawValue * pLocalCos >> 16) - (pLocalEnd.X.RawValue * pLocalSin >> 16);
                         pLocalEnd       = pLocalEndCopy;
-                        var dPtr        = default(FPVector2);
-                        dPtr.X.RawValue = (pLocalEnd.X.RawValue - pLocalStart.X.RawValue);
-                        dPtr.Y.RawValue = (pLocalEnd.Y.RawValue - pLocalStart.Y.RawValue);
+                        var segDir        = default(FPVector2);
+                        segDir.X.RawValue = (pLocalEnd.X.RawValue - pLocalStart.X.RawValue);
+                        segDir.Y.RawValue = (pLocalEnd.Y.RawValue - pLocalStart.Y.RawValue);
 
                         // tEntry starts at 0 and tExit at 65536 (1.0 raw), so the result stays
                         // within the segment itself. hullSeg records which face was entered and
@@ -367,16 +367,16 @@ namespace Quantum.Physics2D
                         var hullSeg = -1;
                         for (var j = 0; j < pPoly.VerticesCount; j++)
                         {
-                            var verticesPtr = default(FPVector2);
-                            verticesPtr.X.RawValue = pPoly.Vertices[j].X.RawValue - pLocalStart.X.RawValue;
-                            verticesPtr.Y.RawValue = pPoly.Vertices[j].Y.RawValue - pLocalStart.Y.RawValue;
-                            var normalsPtr = pPoly.Normals[j];
+                            var toVertex = default(FPVector2);
+                            toVertex.X.RawValue = pPoly.Vertices[j].X.RawValue - pLocalStart.X.RawValue;
+                            toVertex.Y.RawValue = pPoly.Vertices[j].Y.RawValue - pLocalStart.Y.RawValue;
+                            var faceNormal = pPoly.Normals[j];
                             // numer is the face normal dotted with (vertex - start), which is the
                             // signed distance from the start to the face plane. denom is the
                             // normal dotted with the direction, which says how fast the segment
                             // approaches that plane.
-                            var numer = (normalsPtr.X.RawValue * verticesPtr.X.RawValue >> 16) + (normalsPtr.Y.RawValue * verticesPtr.Y.RawValue >> 16);
-                            var denom = (normalsPtr.X.RawValue * dPtr.X.RawValue >> 16) + (normalsPtr.Y.RawValue * dPtr.Y.RawValue >> 16);
+                            var numer = (faceNormal.X.RawValue * toVertex.X.RawValue >> 16) + (faceNormal.Y.RawValue * toVertex.Y.RawValue >> 16);
+                            var denom = (faceNormal.X.RawValue * segDir.X.RawValue >> 16) + (faceNormal.Y.RawValue * segDir.Y.RawValue >> 16);
 
                             // With denom at zero the segment runs parallel to the face. A negative
                             // numer means the start lies outside that face, so the segment can
@@ -955,11 +955,11 @@ namespace Quantum.Physics2D
                 local.X.RawValue = cirNarrow.Position.X.RawValue - boxNarrow.Position.X.RawValue;
                 local.Y.RawValue = cirNarrow.Position.Y.RawValue - boxNarrow.Position.Y.RawValue;
 
-                var lPtr = default(FPVector2);
+                var rotated = default(FPVector2);
                 // Moves the circle centre into the box's frame with the inverse rotation.
-                lPtr.X.RawValue = ((local.X.RawValue * boxNarrow.RotCos.RawValue) >> 16) + ((local.Y.RawValue * boxNarrow.RotSin.RawValue) >> 16);
-                lPtr.Y.RawValue = ((local.Y.RawValue * boxNarrow.RotCos.RawValue) >> 16) - ((local.X.RawValue * boxNarrow.RotSin.RawValue) >> 16);
-                local = lPtr;
+                rotated.X.RawValue = ((local.X.RawValue * boxNarrow.RotCos.RawValue) >> 16) + ((local.Y.RawValue * boxNarrow.RotSin.RawValue) >> 16);
+                rotated.Y.RawValue = ((local.Y.RawValue * boxNarrow.RotCos.RawValue) >> 16) - ((local.X.RawValue * boxNarrow.RotSin.RawValue) >> 16);
+                local = rotated;
 
                 var ooBox = default(NarrowChecks.BoxBox.OOBB);
                 ooBox.Set(boxExts);
@@ -2469,15 +2469,15 @@ namespace Quantum.Physics2D
                 for (var i = a->VerticesCount - 1; i >= 0; i--)
                 {
                     var local   = normals[i];
-                    var localPtr = default(FPVector2);
+                    var rotated = default(FPVector2);
                     
                     // A's normal goes to world space through A's forward rotation and then into
                     // B's frame through B's inverse rotation.
-                    localPtr.X.RawValue    = (local.X.RawValue * aRotCos >> 16) - (local.Y.RawValue * aRotSin >> 16);
-                    localPtr.Y.RawValue    = (local.X.RawValue * aRotSin >> 16) + (local.Y.RawValue * aRotCos >> 16);
+                    rotated.X.RawValue    = (local.X.RawValue * aRotCos >> 16) - (local.Y.RawValue * aRotSin >> 16);
+                    rotated.Y.RawValue    = (local.X.RawValue * aRotSin >> 16) + (local.Y.RawValue * aRotCos >> 16);
                     
-                    local.X.RawValue = (localPtr.X.RawValue * bRotCos >> 16) + (localPtr.Y.RawValue * bRotSin >> 16);
-                    local.Y.RawValue = (localPtr.Y.RawValue * bRotCos >> 16) - (localPtr.X.RawValue * bRotSin >> 16);
+                    local.X.RawValue = (rotated.X.RawValue * bRotCos >> 16) + (rotated.Y.RawValue * bRotSin >> 16);
+                    local.Y.RawValue = (rotated.Y.RawValue * bRotCos >> 16) - (rotated.X.RawValue * bRotSin >> 16);
                     
                     var min     = default(FPVector2);
                     min.X.RawValue  = -local.X.RawValue;
@@ -2544,12 +2544,12 @@ namespace Quantum.Physics2D
                 
                 // Calculate normal in incident's frame of reference
                 var local   = refNorm[referenceIndex];
-                var localPtr = local;
-                local.X.RawValue = (localPtr.X.RawValue * refPoly->RotCos.RawValue >> 16) - (localPtr.Y.RawValue * refPoly->RotSin.RawValue >> 16);
-                local.Y.RawValue = (localPtr.X.RawValue * refPoly->RotSin.RawValue >> 16) + (localPtr.Y.RawValue * refPoly->RotCos.RawValue >> 16);
-                localPtr = local;
-                local.X.RawValue = (localPtr.X.RawValue * rotCos >> 16) + (localPtr.Y.RawValue * rotSin >> 16);
-                local.Y.RawValue = (localPtr.Y.RawValue * rotCos >> 16) - (localPtr.X.RawValue * rotSin >> 16);
+                var localCopy = local;
+                local.X.RawValue = (localCopy.X.RawValue * refPoly->RotCos.RawValue >> 16) - (localCopy.Y.RawValue * refPoly->RotSin.RawValue >> 16);
+                local.Y.RawValue = (localCopy.X.RawValue * refPoly->RotSin.RawValue >> 16) + (localCopy.Y.RawValue * refPoly->RotCos.RawValue >> 16);
+                localCopy = local;
+                local.X.RawValue = (localCopy.X.RawValue * rotCos >> 16) + (localCopy.Y.RawValue * rotSin >> 16);
+                local.Y.RawValue = (localCopy.Y.RawValue * rotCos >> 16) - (localCopy.X.RawValue * rotSin >> 16);
                 
                 var indexMin = 0;
                 var minDot = FP.MaxValue.RawValue;
