@@ -608,10 +608,10 @@ namespace Quantum.Physics2D
                 // Room for four 24-byte slots, zeroed so every unused slot reads as flag 0 at the
                 // local origin. Collision depends on that when it falls back to slot 0 without
                 // writing a point.
-                var seed    = stackalloc byte[2 * 2 * 24];
+                var contactsBuffer    = stackalloc byte[2 * 2 * 24];
                 for (var  i = 0; i < 2 * 2 * 24; i++)
                 {
-                    seed[i] = 0;
+                    contactsBuffer[i] = 0;
                 }
 
                 // penetration starts at FP.MaxValue so the first overlapping axis is always taken
@@ -619,7 +619,7 @@ namespace Quantum.Physics2D
                 var locals = new Locals
                 {
                     penetration = FP.MaxValue
-                    , contacts    = seed
+                    , contacts    = contactsBuffer
                 };
 
                 if (Collision(&locals, entryA, entryB))
@@ -792,13 +792,13 @@ namespace Quantum.Physics2D
                 newLr.X.RawValue = (bShape->LR.X.RawValue + offset.X.RawValue);
                 newLr.Y.RawValue = (bShape->LR.Y.RawValue + offset.Y.RawValue);
 
-                var global = -reference->Narrow.RotSin;
-                var rot    = reference->Narrow.RotCos;
+                var sin = -reference->Narrow.RotSin;
+                var cos    = reference->Narrow.RotCos;
 
-                bShape->UL = FPVector2.Rotate(newUl, global, rot);
-                bShape->UR = FPVector2.Rotate(newUr, global, rot);
-                bShape->LL = FPVector2.Rotate(newLl, global, rot);
-                bShape->LR = FPVector2.Rotate(newLr, global, rot);
+                bShape->UL = FPVector2.Rotate(newUl, sin, cos);
+                bShape->UR = FPVector2.Rotate(newUr, sin, cos);
+                bShape->LL = FPVector2.Rotate(newLl, sin, cos);
+                bShape->LR = FPVector2.Rotate(newLr, sin, cos);
             }
             /// <summary>
             /// 1) Projects both shapes being tested against a axis
@@ -1773,18 +1773,18 @@ namespace Quantum.Physics2D
                 normal.X.RawValue = -narrowB.RotCos.RawValue;
                 normal.Y.RawValue = -narrowB.RotSin.RawValue;
                 
-                var axis = default(FPVector2);
-                axis.X.RawValue = (normal.X.RawValue * b.RawValue >> 16) + narrowB.Position.X.RawValue;
-                axis.Y.RawValue = (normal.Y.RawValue * b.RawValue >> 16) + narrowB.Position.Y.RawValue;
+                var endB1 = default(FPVector2);
+                endB1.X.RawValue = (normal.X.RawValue * b.RawValue >> 16) + narrowB.Position.X.RawValue;
+                endB1.Y.RawValue = (normal.Y.RawValue * b.RawValue >> 16) + narrowB.Position.Y.RawValue;
                 
-                axis.X.RawValue -= narrowA.Position.X.RawValue;
-                axis.Y.RawValue -= narrowA.Position.Y.RawValue;
+                endB1.X.RawValue -= narrowA.Position.X.RawValue;
+                endB1.Y.RawValue -= narrowA.Position.Y.RawValue;
                 
-                var temp = (axis.X.RawValue * narrowA.RotCos.RawValue >> 16) + (axis.Y.RawValue * narrowA.RotSin.RawValue >> 16);
-                var prev = (axis.Y.RawValue * narrowA.RotCos.RawValue >> 16) - (axis.X.RawValue * narrowA.RotSin.RawValue >> 16);
+                var temp = (endB1.X.RawValue * narrowA.RotCos.RawValue >> 16) + (endB1.Y.RawValue * narrowA.RotSin.RawValue >> 16);
+                var prev = (endB1.Y.RawValue * narrowA.RotCos.RawValue >> 16) - (endB1.X.RawValue * narrowA.RotSin.RawValue >> 16);
                 
-                axis.X.RawValue = temp;
-                axis.Y.RawValue = prev;
+                endB1.X.RawValue = temp;
+                endB1.Y.RawValue = prev;
                 
                 temp = (normal.X.RawValue * narrowA.RotCos.RawValue >> 16) + (normal.Y.RawValue * narrowA.RotSin.RawValue >> 16);
                 prev = (normal.Y.RawValue * narrowA.RotCos.RawValue >> 16) - (normal.X.RawValue * narrowA.RotSin.RawValue >> 16);
@@ -1792,44 +1792,44 @@ namespace Quantum.Physics2D
                 normal.X.RawValue = temp;
                 normal.Y.RawValue = prev;
 
-                var normalTwo = default(FPVector2);
+                var endB2 = default(FPVector2);
                 // The second endpoint is the first moved two half-extents along B's direction. The
                 // raw product is shifted once because b*2 is still a raw factor.
-                normalTwo.X.RawValue = axis.X.RawValue - (normal.X.RawValue * b.RawValue * 2 >> 16);
-                normalTwo.Y.RawValue = axis.Y.RawValue - (normal.Y.RawValue * b.RawValue * 2 >> 16);
+                endB2.X.RawValue = endB1.X.RawValue - (normal.X.RawValue * b.RawValue * 2 >> 16);
+                endB2.Y.RawValue = endB1.Y.RawValue - (normal.Y.RawValue * b.RawValue * 2 >> 16);
 
                 FP minX;
                 FP maxX;
-                if (axis.X.RawValue < normalTwo.X.RawValue)
+                if (endB1.X.RawValue < endB2.X.RawValue)
                 {
-                    minX.RawValue = axis.X.RawValue;
-                    maxX.RawValue = normalTwo.X.RawValue;
+                    minX.RawValue = endB1.X.RawValue;
+                    maxX.RawValue = endB2.X.RawValue;
                 }
                 else
                 {
-                    minX.RawValue = normalTwo.X.RawValue;
-                    maxX.RawValue = axis.X.RawValue;
+                    minX.RawValue = endB2.X.RawValue;
+                    maxX.RawValue = endB1.X.RawValue;
                 }
 
                 // The shapes miss if B's x-range lies beside A, if both of B's endpoints sit on
                 // A's line, or if both lie on the same side of it (a positive product of the ys).
                 if (minX.RawValue > a.RawValue || maxX.RawValue < -a.RawValue ||
-                    (axis.Y.RawValue == 0 && normalTwo.Y.RawValue == 0) ||
-                    axis.Y.RawValue * normalTwo.Y.RawValue > 0)
+                    (endB1.Y.RawValue == 0 && endB2.Y.RawValue == 0) ||
+                    endB1.Y.RawValue * endB2.Y.RawValue > 0)
                 {
                     return false;
                 }
 
-                prev = normalTwo.X.RawValue - axis.X.RawValue;
-                temp = normalTwo.Y.RawValue - axis.Y.RawValue;
+                prev = endB2.X.RawValue - endB1.X.RawValue;
+                temp = endB2.Y.RawValue - endB1.Y.RawValue;
 
                 // Linear interpolation to the y = 0 crossing. For example, endpoints (0, 1) and
                 // (2, -1) give prev = 2 and temp = -2, so c = 2*(-1)/(-2) = 1 and the crossing is
                 // at x = 1.
-                var c = (prev * -axis.Y.RawValue) / temp;
+                var c = (prev * -endB1.Y.RawValue) / temp;
 
                 var projectedPoint = default(FPVector2);
-                projectedPoint.X.RawValue = axis.X.RawValue + c;
+                projectedPoint.X.RawValue = endB1.X.RawValue + c;
                 var cp = FPMath.Abs(projectedPoint.X);
 
                 if (cp.RawValue > a.RawValue)
@@ -1842,29 +1842,29 @@ namespace Quantum.Physics2D
                 
                 // The depth is the shallower of B's two endpoint depths across A's line. The
                 // normal is A's up or down direction, chosen to push along that shallower side.
-                if (axis.Y.RawValue > 0)
+                if (endB1.Y.RawValue > 0)
                 {
-                    if (axis.Y.RawValue < -normalTwo.Y.RawValue)
+                    if (endB1.Y.RawValue < -endB2.Y.RawValue)
                     {
-                        m->Penetration.RawValue = axis.Y.RawValue; 
+                        m->Penetration.RawValue = endB1.Y.RawValue; 
                         m->Normal = FPVector2.Down;
                     }
                     else
                     {
-                        m->Penetration.RawValue = -normalTwo.Y.RawValue; 
+                        m->Penetration.RawValue = -endB2.Y.RawValue; 
                         m->Normal = FPVector2.Up;
                     }
                 }
                 else
                 {
-                    if (-axis.Y.RawValue < normalTwo.Y.RawValue)
+                    if (-endB1.Y.RawValue < endB2.Y.RawValue)
                     {
-                        m->Penetration.RawValue = -axis.Y.RawValue; 
+                        m->Penetration.RawValue = -endB1.Y.RawValue; 
                         m->Normal = FPVector2.Up;
                     }
                     else
                     {
-                        m->Penetration.RawValue = normalTwo.Y.RawValue > 0 ? normalTwo.Y.RawValue : 0L; 
+                        m->Penetration.RawValue = endB2.Y.RawValue > 0 ? endB2.Y.RawValue : 0L; 
                         m->Normal = FPVector2.Down;
                     }
                 }
@@ -1879,7 +1879,7 @@ namespace Quantum.Physics2D
                 if (l < m->Penetration.RawValue)
                 {
                     m->Penetration.RawValue = l;
-                    if (axis.Y.RawValue * projectedPoint.X.RawValue > 0)
+                    if (endB1.Y.RawValue * projectedPoint.X.RawValue > 0)
                     {
                         m->Normal.X.RawValue = helper1.X.RawValue;
                         m->Normal.Y.RawValue = helper1.Y.RawValue;
@@ -2127,10 +2127,10 @@ namespace Quantum.Physics2D
 
                     // The same index is passed as both start and end, so only a single face is
                     // walked.
-                    var xPlus = CalculatePenetrationOnPolygonHalf(&pPoly, curFace1, curFace1, ref cFaceFar, ref cEdgeFar, ref norm, out var n2);
-                    if (xPlus < m->Penetration && xPlus.RawValue > 0)
+                    var depth = CalculatePenetrationOnPolygonHalf(&pPoly, curFace1, curFace1, ref cFaceFar, ref cEdgeFar, ref norm, out var n2);
+                    if (depth < m->Penetration && depth.RawValue > 0)
                     {
-                        m->Penetration = xPlus;
+                        m->Penetration = depth;
                         m->Normal  = n2;
                     }
                     
@@ -2154,21 +2154,21 @@ namespace Quantum.Physics2D
                 if (edgeExitVert == hullSegEntry || hullSegExit == edgeEntryVert)
                 {
                     FPVector2 start, end;
-                    int norm1;
+                    int faceVertex;
                     if (edgeExitVert == hullSegEntry)
                     {
                         start  = exitLoc;
                         end    = entryLoc;
-                        norm1 = edgeExitVert;
+                        faceVertex = edgeExitVert;
                     }
                     else
                     {
                         start  = entryLoc;
                         end    = exitLoc;
-                        norm1 = edgeEntryVert;
+                        faceVertex = edgeEntryVert;
                     }
                     
-                    m->Penetration     = CalculatePenetrationOnPolygonHalf(&pPoly, norm1, norm1, ref start, ref end, ref norm, out m->Normal);
+                    m->Penetration     = CalculatePenetrationOnPolygonHalf(&pPoly, faceVertex, faceVertex, ref start, ref end, ref norm, out m->Normal);
                     m->Normal = FPVector2.Rotate(m->Normal, pPoly.RotSin, pPoly.RotCos);
                     
                     Assert.Check(m->ContactPointsCount > 0);
@@ -2479,9 +2479,9 @@ namespace Quantum.Physics2D
                     local.X.RawValue = (rotated.X.RawValue * bRotCos >> 16) + (rotated.Y.RawValue * bRotSin >> 16);
                     local.Y.RawValue = (rotated.Y.RawValue * bRotCos >> 16) - (rotated.X.RawValue * bRotSin >> 16);
                     
-                    var min     = default(FPVector2);
-                    min.X.RawValue  = -local.X.RawValue;
-                    min.Y.RawValue  = -local.Y.RawValue;
+                    var negNormal     = default(FPVector2);
+                    negNormal.X.RawValue  = -local.X.RawValue;
+                    negNormal.Y.RawValue  = -local.Y.RawValue;
                     
                     // The support point of B in the direction -n, which is B's vertex deepest
                     // behind A's face.
@@ -2489,11 +2489,11 @@ namespace Quantum.Physics2D
                     var most = default(FPVector2);
                     for (var j = b->VerticesCount - 1; j >= 0; j--)
                     {
-                        var bPoints = bVert[j];
-                        var vec = (bPoints.X.RawValue * min.X.RawValue >> 16) + (bPoints.Y.RawValue * min.Y.RawValue >> 16);
+                        var bPoint = bVert[j];
+                        var vec = (bPoint.X.RawValue * negNormal.X.RawValue >> 16) + (bPoint.Y.RawValue * negNormal.Y.RawValue >> 16);
                         if (vec > distantPoint)
                         {
-                            most   = bPoints;
+                            most   = bPoint;
                             distantPoint = vec;
                         }
                     }
