@@ -1402,14 +1402,14 @@ namespace Quantum.Physics3D {
         m->Penetration.RawValue = penetration;
 
         // Raw 655 is about 0.01, a margin so vertices lying on a face still count as inside.
-        var check = extents;
-        check.X.RawValue += FP._0_01.RawValue;
-        check.Y.RawValue += FP._0_01.RawValue;
-        check.Z.RawValue += FP._0_01.RawValue;
+        var extentsExpanded = extents;
+        extentsExpanded.X.RawValue += FP._0_01.RawValue;
+        extentsExpanded.Y.RawValue += FP._0_01.RawValue;
+        extentsExpanded.Z.RawValue += FP._0_01.RawValue;
 
         // When the whole triangle is inside the slightly enlarged box, its three world vertices
         // are the contacts, and no clipping is needed.
-        var pointInAabb = PointInAabb(ref t.v_0, ref check) && PointInAabb(ref t.v_1, ref check) && PointInAabb(ref t.v_2, ref check);
+        var pointInAabb = PointInAabb(ref t.v_0, ref extentsExpanded) && PointInAabb(ref t.v_1, ref extentsExpanded) && PointInAabb(ref t.v_2, ref extentsExpanded);
 
         if (pointInAabb) {
           CollisionManifold3D.AddContactPoint(m, ref tri->A);
@@ -1418,7 +1418,7 @@ namespace Quantum.Physics3D {
         } else {
           // Triangle edges against box faces go first; box edges against the triangle plane are
           // tried only while fewer than 4 points exist.
-          ClipTriEdgesOnBoxPlanes(boxEntry, ref t, ref check, m);
+          ClipTriEdgesOnBoxPlanes(boxEntry, ref t, ref extentsExpanded, m);
           if (m->ContactPointsCount < 4) {
             ClipBoxEdgesOnTriPlane(boxEntry, ref invNormal, ref t, m);
           }
