@@ -546,14 +546,14 @@ namespace Quantum.Core {
 
     public EntityRef Create(EntityPrototype prototype) {
       var entityRef = Create();
-      var ptr = EntityPrototypeRef.FromPrototypeAsset(prototype);
-      MaterializePrototypeInternal(entityRef, prototype.Container, ptr, null, null);
+      var prototypeRef = EntityPrototypeRef.FromPrototypeAsset(prototype);
+      MaterializePrototypeInternal(entityRef, prototype.Container, prototypeRef, null, null);
       // If any listeners are registered: invoke them:
       if (prototype.Container.HasAnyListeners) {
         // Separate function is easier to inline and can cache the listeners.
-        InvokeEntityPrototypeMaterializedListeners(entityRef, prototype.Container, ptr);
+        InvokeEntityPrototypeMaterializedListeners(entityRef, prototype.Container, prototypeRef);
       }
-      _SignalOnEntityPrototypeMaterialized?.Invoke(entityRef, ptr);
+      _SignalOnEntityPrototypeMaterialized?.Invoke(entityRef, prototypeRef);
       return entityRef;
     }
 
@@ -601,19 +601,19 @@ namespace Quantum.Core {
         return SetResult.EntityDoesNotExist;
       }
 
-      var ptr = EntityPrototypeRef.FromPrototypeAsset(prototype);
+      var prototypeRef = EntityPrototypeRef.FromPrototypeAsset(prototype);
 
       ComponentSet overwritten = default;
-      var addedNew = MaterializePrototypeInternal(entity, prototype.Container, ptr, null, &overwritten);
+      var addedNew = MaterializePrototypeInternal(entity, prototype.Container, prototypeRef, null, &overwritten);
       overwrittenComponents = overwritten;
 
       // If any listeners are registered: invoke them:
       if (prototype.Container.HasAnyListeners) {
         // Separate function is easier to inline and can cache the listeners.
-        InvokeEntityPrototypeMaterializedListeners(entity, prototype.Container, ptr);
+        InvokeEntityPrototypeMaterializedListeners(entity, prototype.Container, prototypeRef);
       }
 
-      _SignalOnEntityPrototypeMaterialized?.Invoke(entity, ptr);
+      _SignalOnEntityPrototypeMaterialized?.Invoke(entity, prototypeRef);
 
 
       return addedNew ? SetResult.ComponentAdded : SetResult.ComponentUpdated;
