@@ -1,6 +1,5 @@
 namespace Quantum.Physics2D {
   using System.Runtime.CompilerServices;
-  using STATEADDRESS = System.Int64;
 
   /// <summary>
   /// Integer cell bounds in the spatial hash, inclusive min and max on each axis.

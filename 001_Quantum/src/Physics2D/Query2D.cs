@@ -4,7 +4,6 @@ namespace Quantum.Physics2D {
   using Core;
   using Photon.Deterministic;
   using static Core.FrameBase;
-  using STATEADDRESS = System.Int64;
 
   /// <summary>
   /// The query's vertical extent and position are kept as raw Int64 values; NextInCompound links

@@ -2,7 +2,6 @@ namespace Quantum.Physics2D {
   using System;
   using System.Runtime.CompilerServices;
   using Photon.Deterministic;
-  using STATE_ADDRESS = System.Int64;
 #if DEBUG
 #endif
 #pragma warning disable 420 // A reference to a volatile field will not be treated as volatile

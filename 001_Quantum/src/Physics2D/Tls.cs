@@ -4,10 +4,7 @@ namespace Quantum.Physics2D {
   using Core;
   using Photon.Deterministic;
   using static Core.FrameBase;
-  using STATEADDRESS = System.Int64;
   using static NumericConstants2D;
-  using CriticalGjkMode = System.Boolean;
-  using IsSensor = System.Boolean;
 
   /// <summary>
   /// Per-thread scratch: entry lists per body category, plus reusable shape and GJK buffers, so
