@@ -89,8 +89,8 @@ namespace Quantum
                 var cells = new int[5, 10];
 
                 // Next() is in [0,1), so times 5 gives 0 to 4; the clamp guards the rounding edge.
-                var rando = f.RNG->Next() * 5;
-                var startX = FPMath.Clamp((int)rando, 0, 4);
+                var startXRoll = f.RNG->Next() * 5;
+                var startX = FPMath.Clamp((int)startXRoll, 0, 4);
                 var current = new CellPos(startX, 0);
                 cells[current.x, current.y] = 1;
                 var n = 0;
@@ -101,21 +101,21 @@ namespace Quantum
                 {
                     var moves = GetPossibleMoves(ref cells, current);
 
-                    var rr = f.RNG->Next() * moves.Count;
-                    var r = FPMath.Clamp((int)rr, 0, moves.Count - 1);
-                    current = moves[r];
+                    var moveRoll = f.RNG->Next() * moves.Count;
+                    var moveIndex = FPMath.Clamp((int)moveRoll, 0, moves.Count - 1);
+                    current = moves[moveIndex];
                     cells[current.x, current.y] = 1;
                     n++;
                 }
 
                 // Marks 8 extra random cells real as decoys; they may repeat or fall on the path.
-                for (int bb = 0; bb < 8; bb++)
+                for (int decoy = 0; decoy < 8; decoy++)
                 {
-                    var bbb = f.RNG->Next() * 5;
-                    var bbbr = FPMath.Clamp((int)bbb, 0, 4);
-                    var bbbb = f.RNG->Next() * 10;
-                    var bbbbr = FPMath.Clamp((int)bbbb, 0, 9);
-                    cells[bbbr, bbbbr] = 1;
+                    var decoyXRoll = f.RNG->Next() * 5;
+                    var decoyX = FPMath.Clamp((int)decoyXRoll, 0, 4);
+                    var decoyYRoll = f.RNG->Next() * 10;
+                    var decoyY = FPMath.Clamp((int)decoyYRoll, 0, 9);
+                    cells[decoyX, decoyY] = 1;
                 }
 
                 var prototype = f.FindAsset<EntityPrototype>(new AssetGuid(920634584220734783));
