@@ -28,14 +28,14 @@ namespace Quantum
                 //Link every respawn point to the checkpoint that uses it
                 for (int i = 0; i < checkpointList.Count; i++)
                 {
-                    var ep = checkpointList[i];
+                    var checkpointEntity = checkpointList[i];
 
-                    if (EntityUtils.TryGetCheckpoint(frame, ep, out var checkpoint) == true && EntityUtils.TryGetRespawnPoint(frame, checkpoint->RespawnPoint, out var respawn))
+                    if (EntityUtils.TryGetCheckpoint(frame, checkpointEntity, out var checkpoint) == true && EntityUtils.TryGetRespawnPoint(frame, checkpoint->RespawnPoint, out var respawn))
                     {
                         //Save next checkpoint inside respawn point
                         if (respawn->NextCheckPoint == EntityRef.None)
                         {
-                            respawn->NextCheckPoint = ep;
+                            respawn->NextCheckPoint = checkpointEntity;
                         }
                         else
                         {
@@ -62,22 +62,22 @@ namespace Quantum
                     // Walks the list backwards, and the last checkpoint pairs with index 0, so the
                     // loop is closed. With checkpoints at 0, 10 and 30 on a line, index 2 gets 30,
                     // index 1 gets 50 and index 0 gets 60.
-                    var ep = checkpointList[i];
-                    EntityRef ep2;
+                    var checkpointEntity = checkpointList[i];
+                    EntityRef nextCheckpointEntity;
                     if (i == checkpointList.Count - 1)
                     {
-                        ep2 = checkpointList[0];
+                        nextCheckpointEntity = checkpointList[0];
                     }
                     else
                     {
-                        ep2 = checkpointList[i + 1];
+                        nextCheckpointEntity = checkpointList[i + 1];
                     }
 
                     // A checkpoint that fails a lookup keeps its old DistanceToFinish, and its
                     // segment is not added to the sum.
-                    if (EntityUtils.TryGetCheckpoint(frame, ep, out var checkpoint) == true && EntityUtils.TryGetTransform(frame, ep, out var transform1) == true && EntityUtils.TryGetTransform(frame, ep2, out var transform2) == true)
+                    if (EntityUtils.TryGetCheckpoint(frame, checkpointEntity, out var checkpoint) == true && EntityUtils.TryGetTransform(frame, checkpointEntity, out var checkpointTransform) == true && EntityUtils.TryGetTransform(frame, nextCheckpointEntity, out var nextCheckpointTransform) == true)
                     {
-                        distanceAccumulated += FPVector2.Distance(transform1->Position, transform2->Position);
+                        distanceAccumulated += FPVector2.Distance(checkpointTransform->Position, nextCheckpointTransform->Position);
                         checkpoint->DistanceToFinish = distanceAccumulated;
                     }
 
@@ -87,9 +87,9 @@ namespace Quantum
 
                 // Index 0 has collected every segment, so its value is the length of one full lap.
                 // An empty list would throw here.
-                if (EntityUtils.TryGetCheckpoint(frame, checkpointList[0], out var checkpoint2) == true)
+                if (EntityUtils.TryGetCheckpoint(frame, checkpointList[0], out var firstCheckpoint) == true)
                 {
-                    TotalLapDistance = checkpoint2->DistanceToFinish;
+                    TotalLapDistance = firstCheckpoint->DistanceToFinish;
                 }
 
 
@@ -121,17 +121,17 @@ namespace Quantum
                 {
                     if (EntityUtils.TryGetCheckpoint(frame, charSR->TargetCheckpoint, out var checkpoint) == true)
                     {
-                        if (EntityUtils.TryGetTransform(frame, charSR->TargetCheckpoint, out var transform1) == true)
+                        if (EntityUtils.TryGetTransform(frame, charSR->TargetCheckpoint, out var checkpointTransform) == true)
                         {
-                            if (EntityUtils.TryGetTransform(frame, character, out var transform2) == true)
+                            if (EntityUtils.TryGetTransform(frame, character, out var characterTransform) == true)
                             {
                                 if (charSR->Rank == 1)
                                 {
-                                    frame.Events.DrawDebugLine(transform2->Position, transform1->Position, WinningPlayerDistanceColor);
+                                    frame.Events.DrawDebugLine(characterTransform->Position, checkpointTransform->Position, WinningPlayerDistanceColor);
                                 }
                                 else
                                 {
-                                    frame.Events.DrawDebugLine(transform2->Position, transform1->Position, PlayerDistanceColor);
+                                    frame.Events.DrawDebugLine(characterTransform->Position, checkpointTransform->Position, PlayerDistanceColor);
                                 }
                             }
                         }
@@ -261,24 +261,24 @@ namespace Quantum
             // Projects the checkpoint onto the line from the previous checkpoint to the next one.
             // The direction from the checkpoint to that foot is taken as the line through the
             // checkpoint.
-            if (EntityUtils.TryGetTransform(frame, characterEntity, out var transform1) == true && EntityUtils.TryGetTransform(frame, checkpointList[indexPreviousCheckpoint], out var transform4) == true && EntityUtils.TryGetTransform(frame, checkpointList[indexOfCheckpoint], out var transform2) == true && EntityUtils.TryGetTransform(frame, checkpointList[indexNextCheckpoint], out var transform3) == true)
+            if (EntityUtils.TryGetTransform(frame, characterEntity, out var characterTransform) == true && EntityUtils.TryGetTransform(frame, checkpointList[indexPreviousCheckpoint], out var previousCheckpointTransform) == true && EntityUtils.TryGetTransform(frame, checkpointList[indexOfCheckpoint], out var checkpointTransform) == true && EntityUtils.TryGetTransform(frame, checkpointList[indexNextCheckpoint], out var nextCheckpointTransform) == true)
             {
-                var v1 = transform4->Position;
-                var v2 = transform2->Position - transform4->Position;
-                var v3 = transform3->Position - transform4->Position;
+                var v1 = previousCheckpointTransform->Position;
+                var v2 = checkpointTransform->Position - previousCheckpointTransform->Position;
+                var v3 = nextCheckpointTransform->Position - previousCheckpointTransform->Position;
                 var projectionPoint = FPVector2.Dot(v2, v3) / FPVector2.Dot(v3, v3) * v3;
                 projectionPoint += v1;
 
 
                 // If the checkpoint lies on the line from the previous to the next one, this
                 // vector is zero and the side test has no direction.
-                FPVector2 direction = (projectionPoint - transform2->Position).Normalized;
+                FPVector2 direction = (projectionPoint - checkpointTransform->Position).Normalized;
 
                 var rightDirection = new FPVector2(-direction.Y, direction.X);
 
 
                 //CHECK IF IT's IN THE RIGHT SIDE
-                var directionToCheckNextCheckpoint = transform3->Position - projectionPoint;
+                var directionToCheckNextCheckpoint = nextCheckpointTransform->Position - projectionPoint;
                 var dotProducForward = FPVector2.Dot(rightDirection, directionToCheckNextCheckpoint);
 
 
@@ -289,7 +289,7 @@ namespace Quantum
                     rightDirection = new FPVector2(direction.Y, -direction.X);
                 }
 
-                var directionToCheckCharacter = (transform1->Position - projectionPoint).Normalized;
+                var directionToCheckCharacter = (characterTransform->Position - projectionPoint).Normalized;
 
                 var dotProduct = FPVector2.Dot(rightDirection, directionToCheckCharacter);
 
