@@ -276,14 +276,14 @@ namespace Quantum
         {
             component->Entity = entity;
             
-            if (!frame.TryResolveList(component->EntityModifiers, out QList<EntityRef> list)) {
-                list = frame.AllocateList<EntityRef>();
-                component->EntityModifiers = list; // ⚠️ Assign Pointers and Plugins
+            if (!frame.TryResolveList(component->EntityModifiers, out QList<EntityRef> entityModifiers)) {
+                entityModifiers = frame.AllocateList<EntityRef>();
+                component->EntityModifiers = entityModifiers; // ⚠️ Assign Pointers and Plugins
             }
             
-            if (!frame.TryResolveList(component->PhysicsModifiers, out QList<EntityRef> list2)) {
-                list2 = frame.AllocateList<EntityRef>();
-                component->PhysicsModifiers = list2; // ⚠️ Assign Pointers and Plugins
+            if (!frame.TryResolveList(component->PhysicsModifiers, out QList<EntityRef> physicsModifiers)) {
+                physicsModifiers = frame.AllocateList<EntityRef>();
+                component->PhysicsModifiers = physicsModifiers; // ⚠️ Assign Pointers and Plugins
             }
         }
 
@@ -520,9 +520,9 @@ namespace Quantum
                 component->KnockbackModifiers = knockback; // ⚠️ Assign Pointers and Plugins
             }
             
-            if (!frame.TryResolveList(component->DamageModifiers, out QList<StatusEffectAttributeModifier> damgae)) {
-                damgae = frame.AllocateList<StatusEffectAttributeModifier>();
-                component->DamageModifiers = damgae; // ⚠️ Assign Pointers and Plugins
+            if (!frame.TryResolveList(component->DamageModifiers, out QList<StatusEffectAttributeModifier> damage)) {
+                damage = frame.AllocateList<StatusEffectAttributeModifier>();
+                component->DamageModifiers = damage; // ⚠️ Assign Pointers and Plugins
             }
             
             if (!frame.TryResolveList(component->ScaleModifiers, out QList<StatusEffectAttributeModifier> scale)) {
