@@ -21,7 +21,7 @@ namespace Quantum
         {
             // Only football mode (GameType 2) scores, and not after the game ends.
             if (!frame.Global->GameEnd && frame.Global->GameType == 2 &&
-                frame.Unsafe.TryGetPointer(info.Other, out Football* face) &&
+                frame.Unsafe.TryGetPointer(info.Other, out Football* football) &&
                 frame.Unsafe.TryGetPointer(info.Entity, out FootballGoal* goal))
             {
                 // A goal with TeamID 1 credits team A and TeamID 0 credits team B; other IDs score

@@ -17,10 +17,10 @@ namespace Quantum
             var footballs = f.Unsafe.GetComponentBlockIterator<Football>();
             foreach (var (entity, ign) in footballs)
             {
-                if (f.Unsafe.TryGetPointer(entity, out Football* face))
+                if (f.Unsafe.TryGetPointer(entity, out Football* football))
                 {
                     // -1 means no player has touched the ball yet.
-                    face->PlayerID = -1;
+                    football->PlayerID = -1;
                 }
             }
         }
@@ -63,10 +63,10 @@ namespace Quantum
                     if (fall->Player != football.fb->PlayerID || football.fb->KickTimer < 0) // Check player ID
                     {
                         if (frame.Unsafe.TryGetPointer(info.Other, out Transform3D* t) &&
-                            frame.Unsafe.TryGetPointer(info.Other, out PhysicsBody3D* g))
+                            frame.Unsafe.TryGetPointer(info.Other, out PhysicsBody3D* body))
                         {
                             FPVector3 direction = (football.t->Position - t->Position).Normalized;
-                            FPVector3 velo = g->Velocity;
+                            FPVector3 velo = body->Velocity;
                             velo.Y = 0;
                             FP magnitude = FPVector3.Dot(velo, direction);
 
@@ -82,10 +82,10 @@ namespace Quantum
                                     // motion.
                                     FP mag = FPMath.Clamp((1 + FP._0_50 + frame.RNG->Next() * FP._0_25) * magnitude, FP._0_50, 3);
 
-                                    FPVector3 ddd = info.ContactPoints.Average - football.t->Position;
+                                    FPVector3 contactOffset = info.ContactPoints.Average - football.t->Position;
                                     // Equal upward and forward parts lift the ball at about 45
                                     // degrees; applying at the contact offset adds spin.
-                                    football.b->AddLinearImpulse(dir * mag + FPVector3.Up * mag, ddd);
+                                    football.b->AddLinearImpulse(dir * mag + FPVector3.Up * mag, contactOffset);
                                 }
                                 else
                                 {
@@ -94,8 +94,8 @@ namespace Quantum
                                     // to 0.5 to 1, and steer only 25% toward the player's motion.
                                     FP mag = FPMath.Clamp((1 + frame.RNG->Next() * FP._0_50) * magnitude, FP._0_50, 1);
 
-                                    FPVector3 ddd = info.ContactPoints.Average - football.t->Position;
-                                    football.b->AddLinearImpulse(dir * mag + FPVector3.Up * mag, ddd);
+                                    FPVector3 contactOffset = info.ContactPoints.Average - football.t->Position;
+                                    football.b->AddLinearImpulse(dir * mag + FPVector3.Up * mag, contactOffset);
                                 }
 
                                 football.fb->PlayerID = (int)fall->Player;
