@@ -49,15 +49,15 @@ namespace Quantum
                 {
                     // Hits lacking any of the three components are skipped, so only full player
                     // entities get stunned and pushed.
-                    if (f.Unsafe.TryGetPointer(hits[i].Entity, out FallGirl* ft) &&
+                    if (f.Unsafe.TryGetPointer(hits[i].Entity, out FallGirl* fallGirl) &&
                     f.Unsafe.TryGetPointer(hits[i].Entity, out PhysicsBody3D* b3D) &&
-                    f.Unsafe.TryGetPointer(hits[i].Entity, out Transform3D* t2))
+                    f.Unsafe.TryGetPointer(hits[i].Entity, out Transform3D* targetTransform))
                     {
                         // stun hit entity
-                        MovementSystem.SetStun(f, hits[i].Entity, ft, b3D);
+                        MovementSystem.SetStun(f, hits[i].Entity, fallGirl, b3D);
 
                         // knock entity away
-                        var direction = t2->Position - filter.t->Position;
+                        var direction = targetTransform->Position - filter.t->Position;
                         // Flattening the offset keeps the push horizontal before the fixed upward
                         // part is added.
                         direction.Y = 0;
