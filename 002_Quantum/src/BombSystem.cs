@@ -76,19 +76,19 @@ namespace Quantum
 
         }
 
-        int player = Layers.GetLayerMask("player");
-        var hits2 = f.Physics3D.OverlapShape(filter.t->Position, FPQuaternion.Identity, Shape3D.CreateSphere(filter.bomb->Radius), player, QueryOptions.HitDynamics);
+        int playerMask = Layers.GetLayerMask("player");
+        var playerHits = f.Physics3D.OverlapShape(filter.t->Position, FPQuaternion.Identity, Shape3D.CreateSphere(filter.bomb->Radius), playerMask, QueryOptions.HitDynamics);
 
-        if (hits2.Count > 0)
+        if (playerHits.Count > 0)
         {
-          for (int i = 0; i < hits2.Count; i++)
+          for (int i = 0; i < playerHits.Count; i++)
           {
             if (
-              f.Unsafe.TryGetPointer<FallGirl>(hits2[i].Entity, out var fg)
-              && f.Unsafe.TryGetPointer<PhysicsBody3D>(hits2[i].Entity, out var body)
-              && f.Unsafe.TryGetPointer<Transform3D>(hits2[i].Entity, out var ptransform))
+              f.Unsafe.TryGetPointer<FallGirl>(playerHits[i].Entity, out var fg)
+              && f.Unsafe.TryGetPointer<PhysicsBody3D>(playerHits[i].Entity, out var body)
+              && f.Unsafe.TryGetPointer<Transform3D>(playerHits[i].Entity, out var ptransform))
             {
-              MovementSystem.SetStun(f, hits2[i].Entity, fg, body, false);
+              MovementSystem.SetStun(f, playerHits[i].Entity, fg, body, false);
               var v = ptransform->Position - filter.t->Position;
               // The push is horizontal away from the bomb plus an equal upward part, all scaled by
               // 0.75.
