@@ -17,19 +17,19 @@ namespace Quantum
             var doorObstacles = f.Unsafe.GetComponentBlockIterator<DoorObstacle>();
             foreach (var (entity, ign) in doorObstacles)
             {
-                if (f.Unsafe.TryGetPointer(entity, out DoorObstacle* do1))
+                if (f.Unsafe.TryGetPointer(entity, out DoorObstacle* door))
                 {
                     f.Global->DoorCount++;
-                    do1->IsOpen = false;
+                    door->IsOpen = false;
 
                     // Each door has a 50% chance to be fake.
                     if (f.RNG->Next() < FP._0_50)
                     {
-                        do1->IsFake = true;
+                        door->IsFake = true;
                     }
                     else
                     {
-                        do1->IsFake = false;
+                        door->IsFake = false;
                     }
                 }
             }
