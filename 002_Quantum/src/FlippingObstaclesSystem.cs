@@ -15,14 +15,14 @@ namespace Quantum
 
         public override unsafe void OnInit(Frame f)
         {
-            var fo = f.Unsafe.GetComponentBlockIterator<FlippingObstacle>();
-            foreach (var (entity, ign) in fo)
+            var obstacles = f.Unsafe.GetComponentBlockIterator<FlippingObstacle>();
+            foreach (var (entity, ign) in obstacles)
             {
-                if (f.Unsafe.TryGetPointer(entity, out FlippingObstacle* fo1) && f.Unsafe.TryGetPointer(entity, out Transform3D* t))
+                if (f.Unsafe.TryGetPointer(entity, out FlippingObstacle* obstacle) && f.Unsafe.TryGetPointer(entity, out Transform3D* t))
                 {
                     // Starting rotation is stored as Euler angles and reused every tick, so each
                     // flip is relative to the map pose.
-                    fo1->OriginalRotation = t->Rotation.AsEuler;
+                    obstacle->OriginalRotation = t->Rotation.AsEuler;
                 }
             }
         }
@@ -30,16 +30,16 @@ namespace Quantum
         public override unsafe void Update(Frame f, ref FlippingObstacles filter)
         {
             filter.fo->Timer += f.DeltaTime;
-            FPQuaternion originalRotation2 = FPQuaternion.Euler(filter.fo->OriginalRotation);
+            FPQuaternion originalRotation = FPQuaternion.Euler(filter.fo->OriginalRotation);
 
-            FPQuaternion target = originalRotation2 * FPQuaternion.Euler(filter.fo->FlipAmount);
+            FPQuaternion target = originalRotation * FPQuaternion.Euler(filter.fo->FlipAmount);
 
             if (filter.fo->FlipStatus == 1)
             {
                 // Clamp01 finishes the rotation after 1/FlipSpeed seconds, e.g. FlipSpeed 2 takes
                 // 0.5 s, while the state lasts until WaitTime.
                 FP val = FPMath.Clamp01(filter.fo->Timer * filter.fo->FlipSpeed);
-                filter.t->Rotation = FPQuaternion.Slerp(target, originalRotation2, val);
+                filter.t->Rotation = FPQuaternion.Slerp(target, originalRotation, val);
                 if (filter.fo->Timer > filter.fo->WaitTime)
                 {
                     filter.fo->Timer = 0;
@@ -51,7 +51,7 @@ namespace Quantum
             else if (filter.fo->FlipStatus == 2)
             {
                 FP val = FPMath.Clamp01(filter.fo->Timer * filter.fo->FlipSpeed);
-                filter.t->Rotation = FPQuaternion.Slerp(originalRotation2, target, val);
+                filter.t->Rotation = FPQuaternion.Slerp(originalRotation, target, val);
                 if (filter.fo->Timer > filter.fo->FlipTime)
                 {
                     filter.fo->Timer = 0;

@@ -11,12 +11,12 @@ namespace Quantum
 
         public override unsafe void OnInit(Frame f)
         {
-            var fo = f.Unsafe.GetComponentBlockIterator<FollowObstacle>();
-            foreach (var (entity, ign) in fo)
+            var obstacles = f.Unsafe.GetComponentBlockIterator<FollowObstacle>();
+            foreach (var (entity, ign) in obstacles)
             {
-                if (f.Unsafe.TryGetPointer(entity, out FollowObstacle* fo1) && f.Unsafe.TryGetPointer(entity, out Transform3D* t))
+                if (f.Unsafe.TryGetPointer(entity, out FollowObstacle* obstacle) && f.Unsafe.TryGetPointer(entity, out Transform3D* t))
                 {
-                    fo1->origPos = t->Position;
+                    obstacle->origPos = t->Position;
                 }
             }
         }
