@@ -18,48 +18,48 @@ namespace Quantum
         //to check amount of obstacles with force areas
         f.Global->ForceFieldCount = 0;
 
-        var focefields = f.Unsafe.GetComponentBlockIterator<ForceField>();
-        foreach ((var entity, var forcefield) in focefields)
+        var forceFields = f.Unsafe.GetComponentBlockIterator<ForceField>();
+        foreach ((var entity, var forcefield) in forceFields)
         {
-          if (f.Unsafe.TryGetPointer(entity, out ForceField* F))
+          if (f.Unsafe.TryGetPointer(entity, out ForceField* field))
           { 
             f.Global->ForceFieldCount++;
 
             // Randomize 1 picks between forward and stopped; any larger value adds reverse as a
             // third state.
-            if (F->Randomize > 0) //random on start
+            if (field->Randomize > 0) //random on start
             {
                 int i = 0;
 
-                if (F->Randomize == 1)
+                if (field->Randomize == 1)
                 {
                   // Next() is in [0,1), so the product truncates to 0 or 1; the clamp holds the
                   // index in range even at the top edge.
                   i = FPMath.Clamp((int)(f.RNG->Next() * 2), 0, 1);
 
-                  if (i == 0) F->ForceTarget = F->ForceAmount;
-                  else if (i == 1) F->ForceTarget = 0;
+                  if (i == 0) field->ForceTarget = field->ForceAmount;
+                  else if (i == 1) field->ForceTarget = 0;
                 }
                 else
                 {
                   i = FPMath.Clamp((int)(f.RNG->Next() * 3), 0, 2);
 
-                  if (i == 0) F->ForceTarget = F->ForceAmount;
-                  else if (i == 1) F->ForceTarget = 0;
-                  else if (i == 2) F->ForceTarget = -F->ForceAmount;
+                  if (i == 0) field->ForceTarget = field->ForceAmount;
+                  else if (i == 1) field->ForceTarget = 0;
+                  else if (i == 2) field->ForceTarget = -field->ForceAmount;
                 }
 
                 // The switch delay is drawn evenly between MinSwitchTime and MaxSwitchTime, e.g. 2
                 // and 6 with a draw of 0.25 gives 3.
-                F->SwitchTimer = FPMath.Lerp(F->MinSwitchTime, F->MaxSwitchTime, f.RNG->Next());                  
+                field->SwitchTimer = FPMath.Lerp(field->MinSwitchTime, field->MaxSwitchTime, f.RNG->Next());                  
                 // Rolling the same state as before sets the timer to -1, so the next update rolls
                 // again instead of holding the same state for a full delay.
-                if (i == F->OldState) F->SwitchTimer = -1;
-                else F->OldState = i;
+                if (i == field->OldState) field->SwitchTimer = -1;
+                else field->OldState = i;
             }
             else
             {
-                F->ForceTarget = F->ForceAmount;
+                field->ForceTarget = field->ForceAmount;
             }
             
           }

@@ -164,12 +164,12 @@ namespace Quantum
               // though the end condition stays true on later frames.
               foreach ((var entity, var player) in f.Unsafe.GetComponentBlockIterator<FallGirl>())
               {
-                if (f.Unsafe.TryGetPointer(entity, out FallGirl* P))
+                if (f.Unsafe.TryGetPointer(entity, out FallGirl* fallGirl))
                 {
-                  if (P->Finished <= 0)
+                  if (fallGirl->Finished <= 0)
                   {
-                    f.Events.PlayerEliminated(P->Player, f.Global->RoundNumber);
-                    MovementSystem.EliminatePlayer(f, P, entity);
+                    f.Events.PlayerEliminated(fallGirl->Player, f.Global->RoundNumber);
+                    MovementSystem.EliminatePlayer(f, fallGirl, entity);
                   };
                 }
               }
@@ -197,16 +197,16 @@ namespace Quantum
               {
                 foreach ((var entity, var player) in f.Unsafe.GetComponentBlockIterator<FallGirl>())
                 {
-                  if (f.Unsafe.TryGetPointer(entity, out FallGirl* P))
+                  if (f.Unsafe.TryGetPointer(entity, out FallGirl* fallGirl))
                   {
-                    if (P->Finished <= 0)
+                    if (fallGirl->Finished <= 0)
                     {
                       // End game for all players
-                      f.ResolveList(f.Global->Winners).Add(P->Player);
-                      P->Finished = 1;
+                      f.ResolveList(f.Global->Winners).Add(fallGirl->Player);
+                      fallGirl->Finished = 1;
 
-                      MovementSystem.SetPlacement(f, P, 1);
-                      f.Events.PlayerFinished(P->Player, f.Global->RoundNumber);
+                      MovementSystem.SetPlacement(f, fallGirl, 1);
+                      f.Events.PlayerFinished(fallGirl->Player, f.Global->RoundNumber);
                     }
                   }
                 }
@@ -233,21 +233,21 @@ namespace Quantum
 
               foreach ((var entity, var player) in f.Unsafe.GetComponentBlockIterator<FallGirl>())
               {
-                if (f.Unsafe.TryGetPointer(entity, out FallGirl* P))
+                if (f.Unsafe.TryGetPointer(entity, out FallGirl* fallGirl))
                 {
                   // Team 0 wins unless team B scored more.
-                  if (P->TeamID == winnerTeam)
+                  if (fallGirl->TeamID == winnerTeam)
                   {
-                    winners.Add(P->Player);
-                    P->Finished = 1;
+                    winners.Add(fallGirl->Player);
+                    fallGirl->Finished = 1;
 
-                    MovementSystem.SetPlacement(f, P, 1);
-                    f.Events.PlayerFinished(P->Player, f.Global->RoundNumber);
+                    MovementSystem.SetPlacement(f, fallGirl, 1);
+                    f.Events.PlayerFinished(fallGirl->Player, f.Global->RoundNumber);
                   }
                   else
                   {
-                    f.Events.PlayerEliminated(P->Player, f.Global->RoundNumber);
-                    MovementSystem.EliminatePlayer(f, P, entity);
+                    f.Events.PlayerEliminated(fallGirl->Player, f.Global->RoundNumber);
+                    MovementSystem.EliminatePlayer(f, fallGirl, entity);
                   }
                 }
               }

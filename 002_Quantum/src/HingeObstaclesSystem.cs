@@ -26,12 +26,12 @@ namespace Quantum
         {
           f.Global->HingeCount++;
 
-          if (f.Unsafe.TryGetPointer(entity, out Transform3D* T))
+          if (f.Unsafe.TryGetPointer(entity, out Transform3D* transform))
           {
             // The starting pose is captured at init and reset so every frame can pin the obstacle
             // back to it.
-            obstacle->Position = T->Position;
-            obstacle->OriginalRotation = T->Rotation.AsEuler;
+            obstacle->Position = transform->Position;
+            obstacle->OriginalRotation = transform->Rotation.AsEuler;
           }
         }
         
