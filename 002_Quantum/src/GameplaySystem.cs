@@ -226,7 +226,7 @@ namespace Quantum
             if (currentFrame >= endFrame && f.Global->TeamAScore != f.Global->TeamBScore && !f.Global->GameEnd)
             {
               var winners = f.ResolveList(f.Global->Winners);
-              var eliminated = f.ResolveList(f.Global->Losers);
+              var losers = f.ResolveList(f.Global->Losers);
 
               int winnerTeam = 0;
               if (f.Global->TeamBScore > f.Global->TeamAScore) winnerTeam = 1;
