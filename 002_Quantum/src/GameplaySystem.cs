@@ -99,13 +99,11 @@ namespace Quantum
         else f.Global->RoundTime = mapConfig.RoundTime;
 
 
-        QDictionary<int, EntityRef> dynamicObstaclesPU = f.ResolveDictionary(f.Global->DynamicObstacles);
-
         foreach ((var entity, var index) in f.Unsafe.GetComponentBlockIterator<MapEntityIndex>())
         {
           // Entries are added to the dictionary cleared above, so Add does not meet a key left
           // from an earlier round; two entities with the same Index would still collide.
-          dynamicObstaclesPU.Add(index->Index, entity);
+          dynamicObstacles.Add(index->Index, entity);
         }
     }
 
