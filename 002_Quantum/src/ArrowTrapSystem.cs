@@ -15,17 +15,17 @@ namespace Quantum
     {
       foreach (var (entity, arrow) in f.Unsafe.GetComponentBlockIterator<ArrowTrap>())
       {
-        if (f.Unsafe.TryGetPointer<ArrowTrap>(entity, out var block) && f.Unsafe.TryGetPointer<Transform3D>(entity, out var transform))
+        if (f.Unsafe.TryGetPointer<ArrowTrap>(entity, out var trap) && f.Unsafe.TryGetPointer<Transform3D>(entity, out var transform))
         {
           // The rest position is recorded at init and on every round reset, since both positions
           // are computed from it.
-          block->OriginalPosition = transform->Position;
+          trap->OriginalPosition = transform->Position;
 
-          if (block->Randomize)
+          if (trap->Randomize)
           {
             // A random head start of 0 to WaitTime*RandomizeRange desyncs traps that share
             // settings.
-            block->Timer = FPMath.Lerp(FP._0, block->WaitTime * block->RandomizeRange, f.RNG->Next());
+            trap->Timer = FPMath.Lerp(FP._0, trap->WaitTime * trap->RandomizeRange, f.RNG->Next());
           }
         }
       }

@@ -15,10 +15,10 @@ namespace Quantum
     {
       foreach (var (entity, spawner) in f.Unsafe.GetComponentBlockIterator<BallSpawner>())
       {
-        if (f.Unsafe.TryGetPointer<BallSpawner>(entity, out var block))
+        if (f.Unsafe.TryGetPointer<BallSpawner>(entity, out var ballSpawner))
         {
           // The first spawn delay is randomised as well, so spawners do not fire together.
-          block->Timer = FPMath.Lerp(block->MinTime, block->MaxTime, f.RNG->Next());
+          ballSpawner->Timer = FPMath.Lerp(ballSpawner->MinTime, ballSpawner->MaxTime, f.RNG->Next());
         }
       }
     }
