@@ -42,9 +42,9 @@ namespace Quantum
 			else
 			{
 				// Attempt to Get Grabbed Entity Transform
-				if (EntityUtils.TryGetTransform(frame, targetEntityData.Grab->GrabbedEntity, out Transform2D* aux) == true)
+				if (EntityUtils.TryGetTransform(frame, targetEntityData.Grab->GrabbedEntity, out Transform2D* grabbedTransform) == true)
 				{
-					position = aux->Position;
+					position = grabbedTransform->Position;
 				}
 			}
 
