@@ -240,15 +240,15 @@ namespace Quantum
               // Update hitter event for burn
 
               GameEntity* characterEntity = null;
-              PlayerStats* characterPlayerStats2 = null;
+              PlayerStats* hitterPlayerStats = null;
               if (EntityUtils.TryGetGameEntity(frame, targetEntityData.Combat->LastReceivedHit.Instigator, out characterEntity))
               {
-                if (EntityUtils.TryGetPlayerStats(frame, characterEntity->OriginalOwner, out characterPlayerStats2))
+                if (EntityUtils.TryGetPlayerStats(frame, characterEntity->OriginalOwner, out hitterPlayerStats))
                 {
                   // The revenge event needs the victim's PlayerStats found above.
                   if (characterPlayerStats != null)
-                    characterPlayerStats2->RevengeEvent(frame, HitType.Fireball, characterPlayerStats->Entity);
-                  characterPlayerStats2->FireBallsHit++;
+                    hitterPlayerStats->RevengeEvent(frame, HitType.Fireball, characterPlayerStats->Entity);
+                  hitterPlayerStats->FireBallsHit++;
                 }
               }
 
@@ -283,14 +283,14 @@ namespace Quantum
               // Update hitter event for missile
 
               GameEntity* characterEntity = null;
-              PlayerStats* characterPlayerStats2 = null;
+              PlayerStats* hitterPlayerStats = null;
               if (EntityUtils.TryGetGameEntity(frame, targetEntityData.Combat->LastReceivedHit.Instigator, out characterEntity))
               {
-                if (EntityUtils.TryGetPlayerStats(frame, characterEntity->OriginalOwner, out characterPlayerStats2))
+                if (EntityUtils.TryGetPlayerStats(frame, characterEntity->OriginalOwner, out hitterPlayerStats))
                 {
                   if (characterPlayerStats != null)
-                    characterPlayerStats2->RevengeEvent(frame, HitType.Missile, characterPlayerStats->Entity);
-                  characterPlayerStats2->RocketsHit++;
+                    hitterPlayerStats->RevengeEvent(frame, HitType.Missile, characterPlayerStats->Entity);
+                  hitterPlayerStats->RocketsHit++;
                 }
               }
 
@@ -461,14 +461,14 @@ namespace Quantum
         // Update hitter event for remote bomb
 
         GameEntity* characterEntity = null;
-        PlayerStats* characterPlayerStats2 = null;
+        PlayerStats* hitterPlayerStats = null;
         if (EntityUtils.TryGetGameEntity(frame, targetEntityData.Combat->LastReceivedHit.Instigator, out characterEntity))
         {
-          if (EntityUtils.TryGetPlayerStats(frame, characterEntity->OriginalOwner, out characterPlayerStats2))
+          if (EntityUtils.TryGetPlayerStats(frame, characterEntity->OriginalOwner, out hitterPlayerStats))
           {
             if (characterPlayerStats != null)
-              characterPlayerStats2->RevengeEvent(frame, HitType.RemoteBomb, characterPlayerStats->Entity);
-            characterPlayerStats2->BombsHit++;
+              hitterPlayerStats->RevengeEvent(frame, HitType.RemoteBomb, characterPlayerStats->Entity);
+            hitterPlayerStats->BombsHit++;
           }
         }
 
