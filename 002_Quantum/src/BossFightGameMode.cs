@@ -67,8 +67,8 @@ namespace Quantum
 
       // The manager must exist before the lookup further down, otherwise the dialogue and baseline
       // stamina are never set.
-      EntityRef entity2 = frame.Create();
-      frame.Set(entity2, new BossFightGameModeManager());
+      EntityRef managerEntity = frame.Create();
+      frame.Set(managerEntity, new BossFightGameModeManager());
       this.StartCharactersEntrance(frame);
 
       // set boss stamina
