@@ -171,11 +171,11 @@ namespace Quantum
             {
                 return;
             }
-            if (frame.TryResolveList(endlessManager->Plataforms, out var userList))
+            if (frame.TryResolveList(endlessManager->Plataforms, out var roomAnchors))
             {
-                if (userList.Count == 0) return;
+                if (roomAnchors.Count == 0) return;
                 // The last list entry is the most recently spawned, furthest-right room.
-                EntityRef maxPlataform = userList[userList.Count - 1];
+                EntityRef maxPlataform = roomAnchors[roomAnchors.Count - 1];
                 if (frame.Unsafe.TryGetPointer<Transform2D>(maxPlataform, out var transform))
                 {
                     var filter = frame.Filter<SpeedRunnersCharacter, Transform2D>();
@@ -240,15 +240,15 @@ namespace Quantum
                     ParentRoom = anchor
                 });
             }
-            if (frame.TryResolveList(endlessManager->Plataforms, out var userList))
+            if (frame.TryResolveList(endlessManager->Plataforms, out var roomAnchors))
             {
-                userList.Add(anchor);
+                roomAnchors.Add(anchor);
                 // Trimming happens after the add, so the window holds MaxPlataforms rooms. Index 0
                 // is the oldest.
-                if (userList.Count > MaxPlataforms)
+                if (roomAnchors.Count > MaxPlataforms)
                 {
-                    DestroyRoom(frame, userList[0]);
-                    userList.RemoveAt(0);
+                    DestroyRoom(frame, roomAnchors[0]);
+                    roomAnchors.RemoveAt(0);
                 }
             }
             // Incremented even when the list can't be resolved, so anchor X keeps advancing.
