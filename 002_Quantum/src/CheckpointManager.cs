@@ -74,8 +74,8 @@ namespace Quantum
         /// </summary>
         public static void OnRemoved(FrameBase frame, EntityRef entity, void* ptr)
         {
-            var filterStruct = (CheckpointManager*)ptr;
-            filterStruct->ClearPointers((Frame)frame, entity);
+            var p = (CheckpointManager*)ptr;
+            p->ClearPointers((Frame)frame, entity);
         }
     }
 }

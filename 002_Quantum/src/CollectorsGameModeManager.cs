@@ -56,8 +56,8 @@ namespace Quantum
         /// </summary>
         public static void OnRemoved(FrameBase frame, EntityRef entity, void* ptr)
         {
-            var filterStruct = (CollectorsGameModeManager*)ptr;
-            filterStruct->ClearPointers((Frame)frame, entity);
+            var p = (CollectorsGameModeManager*)ptr;
+            p->ClearPointers((Frame)frame, entity);
         }
     }
 }
