@@ -59,9 +59,9 @@ namespace Quantum {
           b.Completed = true;
           b.EndTime = DateTime.Now;
         }
-        TimeSpan seconds = b.EndTime - b.StartTime;
-        var miliString = seconds.TotalSeconds.ToString("0.00");
-        result += $"{b.Name}: {miliString} s\n";
+        TimeSpan duration = b.EndTime - b.StartTime;
+        var secondsString = duration.TotalSeconds.ToString("0.00");
+        result += $"{b.Name}: {secondsString} s\n";
       }
       TimeSpan totalTime = DateTime.Now - initialTime;
       result += $"Total time: {totalTime.TotalSeconds.ToString("0.00")}";
