@@ -31,7 +31,7 @@ namespace Quantum
             {
                 AnimationSpeedElement slowdownAnim = new AnimationSpeedElement();
                 slowdownAnim.Frame = FrameToExtendAnimation;
-                slowdownAnim.Speed = (FP)(clipDurationInFrames - FrameToExtendAnimation) / (FP)targetEntityData.Combat->HitStunFrames;
+                slowdownAnim.Speed = (FP)(clipDurationInFrames - FrameToExtendAnimation) / targetEntityData.Combat->HitStunFrames;
 
                 targetEntityData.CustomAnimator->AddAnimationSpeedData(frame, slowdownAnim, layerIndex);
             }

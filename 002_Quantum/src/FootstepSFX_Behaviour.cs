@@ -49,7 +49,7 @@ namespace Quantum
 
 			if (!UseExplicitChannelTargeting)
 			{
-				currentFrameClipTime = ((FP)targetEntityData.CustomAnimator->HighestWeightClipFrame).RoundFrame();
+				currentFrameClipTime = targetEntityData.CustomAnimator->HighestWeightClipFrame.RoundFrame();
 			}
 			else
 			{
