@@ -20,7 +20,7 @@ namespace Quantum
         public unsafe void OnTrigger3D(Frame frame, TriggerInfo3D info)
         {
             // Only football mode (GameType 2) scores, and not after the game ends.
-            if (!frame.Global->GameEnd && frame.Global->GameType == 2 &&
+            if (!frame.Global->GameEnd && frame.Global->GameType == (int)LevelType.TEAM_FOOTBALL &&
                 frame.Unsafe.TryGetPointer(info.Other, out Football* football) &&
                 frame.Unsafe.TryGetPointer(info.Entity, out FootballGoal* goal))
             {

@@ -52,7 +52,7 @@ namespace Quantum
 
         public unsafe void OnCollision3D(Frame frame, CollisionInfo3D info)
         {
-            if (frame.Global->GameType == 2)
+            if (frame.Global->GameType == (int)LevelType.TEAM_FOOTBALL)
             {
                 var football = new FootBalls();
                 if (this.footballGetter.TryGet(frame, info.Entity, &football)
