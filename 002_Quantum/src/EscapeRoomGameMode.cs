@@ -161,7 +161,7 @@ namespace Quantum
                 // example, 3600 total minus 1200 remaining gives 2400 frames, or 40 seconds. For
                 // an untimed course both counts are zero, so the saved time is 0.
                 time = escapeRoomGameModeManager->TotalTimerFrames - escapeRoomGameModeManager->RemainingTimerFrames;
-                time /= 60;
+                time /= MathUtils.SecondsToFrame;
                 frame.Events.SaveChapterBestTime(time);
                 frame.Events.NotifyMatchFinished();
             }
@@ -218,7 +218,7 @@ namespace Quantum
                 {
                     // Timer length in frames assumes 60 FPS. For example, 90 seconds gives 5400
                     // frames. difficulty must index TimerSeconds.
-                    escapeRoomManager->RemainingTimerFrames = originalCourse.TimerSeconds[difficulty] * 60;
+                    escapeRoomManager->RemainingTimerFrames = originalCourse.TimerSeconds[difficulty] * MathUtils.SecondsToFrame;
                     escapeRoomManager->TotalTimerFrames = escapeRoomManager->RemainingTimerFrames;
                     escapeRoomManager->InitialDelayFrames = frame.SessionConfig.UpdateFPS;
                 }

@@ -22,7 +22,7 @@ namespace Quantum
         {
             // The clip duration is in seconds and is converted to frames at 60 per second.
             // Example: a 0.5 s clip gives 30 frames.
-            Int32 clipDurationInFrames = (Int32)(targetEntityData.CustomAnimator->GetHighestWeightClip(out Int32 layerIndex).ClipDuration * 60);
+            Int32 clipDurationInFrames = (Int32)(targetEntityData.CustomAnimator->GetHighestWeightClip(out Int32 layerIndex).ClipDuration * MathUtils.SecondsToFrame);
 
             // The clip is slowed only when the stun outlasts it. Example: a 30-frame clip with 60
             // stun frames and an extension of 5 gives a speed of (30-5)/60 ≈ 0.42, starting at

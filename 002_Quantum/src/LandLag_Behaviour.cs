@@ -32,7 +32,7 @@ namespace Quantum
 
 			var currentClip = targetEntityData.CustomAnimator->GetHighestWeightClip(out var animationLayer);
 			// Converts seconds to frames at 60 per second, e.g. 0.5 s gives 30 frames.
-			var currentClipFrames = (int)(currentClip.ClipDuration * 60);
+			var currentClipFrames = (int)(currentClip.ClipDuration * MathUtils.SecondsToFrame);
 
 			var landLagFrames = OutLandLagFrames.GetValue(frame, targetEntityData);
 
