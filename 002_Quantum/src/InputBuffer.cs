@@ -614,7 +614,7 @@ namespace Quantum {
       // before 64, so flags at or above 64 get no timer.
       var inputFlagValue            = (InputFlag)1;
       var index                     = 0;
-      const int lastInputFlagValue  = 64;
+      const int lastInputFlagValue  = (int)InputFlag.Last;
       do {
         if (IsButtonJustPressed(inputFlagValue)) {
           ButtonTimersContainer.InputButtonTimers[index].FramesSinceButtonPress = 0;
