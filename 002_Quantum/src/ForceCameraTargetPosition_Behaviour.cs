@@ -19,8 +19,7 @@ namespace Quantum
 			// Does nothing unless the entity has both a camera target and a transform.
 			if (EntityUtils.TryGetCameraTarget(frame, targetEntityData.Entity, out CameraTarget* target) && EntityUtils.TryGetTransform(frame, targetEntityData.Entity, out Transform2D* transform))
 			{
-				// Presumably the 1 sets how much weight the new position gets; the shown code does
-				// not say.
+				// Scale 1 keeps the focus rect at its base size, centred on the entity.
 				target->UpdateFocusPosition(frame, transform->Position, 1);
 			}
 
