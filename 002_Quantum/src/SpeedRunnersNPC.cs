@@ -86,26 +86,26 @@ namespace Quantum {
 			unchecked {
 				var hash = 1021;
 				hash = hash * 31 + ActionDataPtr.GetHashCode();
-				hash = hash * 31 + (int)ChangeDirectionDelay.GetHashCode();
+				hash = hash * 31 + ChangeDirectionDelay.GetHashCode();
 				hash = hash * 31 + (int)DelayDirection;
-				hash = hash * 31 + (int)DodgeChance.GetHashCode();
+				hash = hash * 31 + DodgeChance.GetHashCode();
 				hash = hash * 31 + Entity.GetHashCode();
 				hash = hash * 31 + ItemPosition.GetHashCode();
-				hash = hash * 31 + (int)ItemUses.GetHashCode();
-				hash = hash * 31 + (int)JumpDodge.GetHashCode();
-				hash = hash * 31 + (int)MaxSpeed.GetHashCode();
+				hash = hash * 31 + ItemUses.GetHashCode();
+				hash = hash * 31 + JumpDodge.GetHashCode();
+				hash = hash * 31 + MaxSpeed.GetHashCode();
 				hash = hash * 31 + (int)RunningDirection;
-				hash = hash * 31 + (int)SlideDodgeFrames.GetHashCode();
-				hash = hash * 31 + (int)SlideDodgeTriggerCooldownFrames.GetHashCode();
-				hash = hash * 31 + (int)TackleChance.GetHashCode();
-				hash = hash * 31 + (int)TackleCooldown.GetHashCode();
-				hash = hash * 31 + (int)TackleRunningCooldown.GetHashCode();
+				hash = hash * 31 + SlideDodgeFrames.GetHashCode();
+				hash = hash * 31 + SlideDodgeTriggerCooldownFrames.GetHashCode();
+				hash = hash * 31 + TackleChance.GetHashCode();
+				hash = hash * 31 + TackleCooldown.GetHashCode();
+				hash = hash * 31 + TackleRunningCooldown.GetHashCode();
 				hash = hash * 31 + (int)TemporaryDirection;
-				hash = hash * 31 + (int)TemporaryDirectionFrames.GetHashCode();
-				hash = hash * 31 + (int)UnFreezeCooldown.GetHashCode();
-				hash = hash * 31 + (int)UnFreezeSpeed.GetHashCode();
-				hash = hash * 31 + (int)UnfreezeToggle.GetHashCode();
-				hash = hash * 31 + (int)UseCooldown.GetHashCode();
+				hash = hash * 31 + TemporaryDirectionFrames.GetHashCode();
+				hash = hash * 31 + UnFreezeCooldown.GetHashCode();
+				hash = hash * 31 + UnFreezeSpeed.GetHashCode();
+				hash = hash * 31 + UnfreezeToggle.GetHashCode();
+				hash = hash * 31 + UseCooldown.GetHashCode();
 				return hash;
 			}
 		}

@@ -20,7 +20,7 @@ namespace Quantum {
 		public override int GetHashCode() {
 			unchecked {
 				var hash = 1039;
-				hash = hash * 31 + (int)Active.GetHashCode();
+				hash = hash * 31 + Active.GetHashCode();
 				hash = hash * 31 + (int)EdgeSide;
 				hash = hash * 31 + GrabbedEntity.GetHashCode();
 				return hash;

@@ -33,8 +33,8 @@ namespace Quantum {
 				var hash = 1051;
 				hash = hash * 31 + EventIDListPtr.GetHashCode();
 				hash = hash * 31 + (int)ExecutionMode;
-				hash = hash * 31 + (int)PlayOnStart.GetHashCode();
-				hash = hash * 31 + (int)UpdateSoundPosition.GetHashCode();
+				hash = hash * 31 + PlayOnStart.GetHashCode();
+				hash = hash * 31 + UpdateSoundPosition.GetHashCode();
 				return hash;
 			}
 		}

@@ -18,8 +18,8 @@ namespace Quantum {
 		public override int GetHashCode() {
 			unchecked {
 				var hash = 1061;
-				hash = hash * 31 + (int)FrameCheckInterval.GetHashCode();
-				hash = hash * 31 + (int)StageFrameTime.GetHashCode();
+				hash = hash * 31 + FrameCheckInterval.GetHashCode();
+				hash = hash * 31 + StageFrameTime.GetHashCode();
 				return hash;
 			}
 		}
