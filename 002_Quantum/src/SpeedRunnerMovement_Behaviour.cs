@@ -416,7 +416,7 @@ namespace Quantum
 
                 //extra friction is applied for upslopes only.
                 if (targetEntityData.PhysicsBody->Grounded == true &&
-                    PhysicsUtils.IsGoingUpSlope(FPMath.SignZero(movingDirection.X), (FPVector2)targetEntityData.PhysicsBody->GroundNormal))
+                    PhysicsUtils.IsGoingUpSlope(FPMath.SignZero(movingDirection.X), targetEntityData.PhysicsBody->GroundNormal))
                 {
                     accelerationRate = accelerationRate * FP._1_50;
                     frictionRate = frictionRate * FP._1_50;

@@ -94,7 +94,7 @@ namespace Quantum
             }
 
             if (wallLinecast.Hit != null
-                && PhysicsUtils.IsValidWall((FPVector2)wallLinecast.Hit.Value.Normal, MinWallNormal)
+                && PhysicsUtils.IsValidWall(wallLinecast.Hit.Value.Normal, MinWallNormal)
                 && PhysicsUtils.TryGetCollisionLayer(frame, wallLinecast.Hit, out var layerIndex)
                 && PhysicsUtils.IsLayerIndexInCollisionLayersGroup(layerIndex, collisionLayers))
             {
@@ -102,7 +102,7 @@ namespace Quantum
                 // not checked either.
                 if (targetEntityData.PhysicsBody->GetTotalVelocity(frame).X > FP._0)
                 {
-                    targetEntityData.PhysicsBody->InitialWallSnapPoint = (FPVector2)wallLinecast.Hit.Value.Point;
+                    targetEntityData.PhysicsBody->InitialWallSnapPoint = wallLinecast.Hit.Value.Point;
                     targetEntityData.PhysicsBody->InitialWallSnapDirection = WallSnapDirection.Right;
                     wallInteraction = true;
 
@@ -123,12 +123,12 @@ namespace Quantum
                 }
 
                 if (wallLinecast.Hit != null
-                    && PhysicsUtils.IsValidWall((FPVector2)wallLinecast.Hit.Value.Normal, MinWallNormal)
+                    && PhysicsUtils.IsValidWall(wallLinecast.Hit.Value.Normal, MinWallNormal)
                     && PhysicsUtils.TryGetCollisionLayer(frame, wallLinecast.Hit, out var layerIndex2)
                     && PhysicsUtils.IsLayerIndexInCollisionLayersGroup(layerIndex2, collisionLayers)
                     && targetEntityData.PhysicsBody->GetTotalVelocity(frame).X < FP._0)
                 {
-                    targetEntityData.PhysicsBody->InitialWallSnapPoint = (FPVector2)wallLinecast.Hit.Value.Point;
+                    targetEntityData.PhysicsBody->InitialWallSnapPoint = wallLinecast.Hit.Value.Point;
                     targetEntityData.PhysicsBody->InitialWallSnapDirection = WallSnapDirection.Left;
                     wallInteraction = true;
                     horizontalDirection = 1;
