@@ -401,7 +401,7 @@ namespace Quantum {
       switch (variable) {
       // Writes from the expression system always go through UpdateDamage with notification on, so
       // they raise the same game mode callback and event as gameplay code does.
-      case CombatDamageVariable.Damage: UpdateDamage(frame,entity, (FP)(value), true); break;
+      case CombatDamageVariable.Damage: UpdateDamage(frame,entity, value, true); break;
       }
     }
   }
@@ -494,7 +494,7 @@ namespace Quantum {
       switch (variable) {
       // Only Stamina is writable from expressions. ExtraDamageForKnockback and its frame count are
       // neither readable nor writable here, and other variables are ignored.
-      case CombatStaminaVariable.Stamina: UpdateStamina(frame,entity, (FP)(value), true); break;
+      case CombatStaminaVariable.Stamina: UpdateStamina(frame,entity, value, true); break;
       }
     }
   }
