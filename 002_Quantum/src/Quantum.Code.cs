@@ -46,14 +46,14 @@ namespace Quantum {
     /// Sets the bits at the specified position.
     ///
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public void Set(Int32 bit) { fixed (ulong* b = bits)  { b[bit / 64] |= (ulong)(1UL << (bit % 64)); } }
+    public void Set(Int32 bit) { fixed (ulong* b = bits)  { b[bit / 64] |= (1UL << (bit % 64)); } }
 
 
     ///
     /// Reads the bits at the specified position.
     ///
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public Boolean IsSet(Int32 bit) { fixed (ulong* b = bits) { return (b[bit / 64] & (ulong)(1UL << (bit % 64))) != 0; } }
+    public Boolean IsSet(Int32 bit) { fixed (ulong* b = bits) { return (b[bit / 64] & (1UL << (bit % 64))) != 0; } }
 
     
     /// Calculate a hashcode
