@@ -14,11 +14,9 @@ namespace Quantum
     /// </summary>
     public static List<HashString> GetAllStatusEffects()
     {
-      // The static field is read once into a local before the list is built.
-      var undefined = Undefined;
       List<HashString> types = new()
       {
-        undefined
+        Undefined
       };
 
       return types;
