@@ -51,16 +51,14 @@ namespace Quantum {
       // Check state & physics constraints
       bool requiresStateCheck = EntityUtils.TryGetStateMachine(frame, otherEntity, out var stateMachineData);
       if (requiresStateCheck) {
-        QString64 requiredState = RequiredState;
         // An empty required state is treated as no requirement when its hash is 0; any other hash
         // must match the current state exactly.
-        int requiredStateHash = HashString.StringToHash((string)requiredState, 0u);
+        int requiredStateHash = HashString.StringToHash((string)RequiredState, 0u);
         if (requiredStateHash != 0 && stateMachineData->CurrentStateHash != requiredStateHash) {
           return;
         }
-        QString64 requiredPreviousState = RequiredPreviousState;
         // The previous-state rule works like the current-state rule: a zero hash skips the check.
-        int requiredPreviousStateHash = HashString.StringToHash((string)requiredPreviousState, 0u);
+        int requiredPreviousStateHash = HashString.StringToHash((string)RequiredPreviousState, 0u);
         if (requiredPreviousStateHash != 0 && stateMachineData->PreviousStateHash != requiredPreviousStateHash) {
           return;
         }
@@ -120,8 +118,7 @@ namespace Quantum {
       // The goal is cleared only when the active game mode is the mechanic tutorial mode; in any
       // other mode the trigger does nothing after passing its checks.
       if (frame.SimulationConfig.TryGetGameMode(frame, out var gameMode) && gameMode is MechanicTutorialGameMode mechanicTutorialGameMode) {
-        QString64 requiredGoalID = GoalID;
-        mechanicTutorialGameMode.ClearGoal(frame, HashString.StringToHash((string)requiredGoalID, 0u));
+        mechanicTutorialGameMode.ClearGoal(frame, HashString.StringToHash((string)GoalID, 0u));
       }
     }
   }
