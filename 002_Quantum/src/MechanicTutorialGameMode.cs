@@ -121,7 +121,7 @@ namespace Quantum
         {
           // Converts seconds to frames assuming 60 frames per second, e.g. 30 seconds gives 1800
           // frames.
-          tutorialManager->RemainingTimerFrames = section.TimerSeconds * 60;
+          tutorialManager->RemainingTimerFrames = section.TimerSeconds * MathUtils.SecondsToFrame;
           // The total is kept so progress can be shown as remaining over total.
           tutorialManager->TotalTimerFrames = tutorialManager->RemainingTimerFrames;
         }

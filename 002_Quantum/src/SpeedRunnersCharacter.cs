@@ -297,7 +297,7 @@ namespace Quantum
 				return;
 			}
 
-			FP fixedDeltaTime = FP._1 / 60;
+			FP fixedDeltaTime = MathUtils.FrameToSeconds;
 			FP total = FPMath.Min(JumpDuration * fixedDeltaTime, currentFrame * fixedDeltaTime);
 			// For example, JumpFrames=12, JumpDuration=12 and frame 6 give total=0.1, base=1,
 			// flat=0.5 and ramp=0.025, so totalPower is 0.075.
