@@ -45,21 +45,21 @@ namespace Quantum {
     /// game entity component still goes on to the checks.
     /// </summary>
     public void OnBodyEnter(Frame frame, EntityRef otherEntity) {
-      if (EntityUtils.TryGetGameEntity(frame, otherEntity, out var gameEntityData) && gameEntityData->EntityType != GameEntityType.Character) {
+      if (EntityUtils.TryGetGameEntity(frame, otherEntity, out var gameEntity) && gameEntity->EntityType != GameEntityType.Character) {
         return;
       }
       // Check state & physics constraints
-      bool requiresStateCheck = EntityUtils.TryGetStateMachine(frame, otherEntity, out var stateMachineData);
+      bool requiresStateCheck = EntityUtils.TryGetStateMachine(frame, otherEntity, out var stateMachine);
       if (requiresStateCheck) {
         // An empty required state is treated as no requirement when its hash is 0; any other hash
         // must match the current state exactly.
         int requiredStateHash = HashString.StringToHash((string)RequiredState, 0u);
-        if (requiredStateHash != 0 && stateMachineData->CurrentStateHash != requiredStateHash) {
+        if (requiredStateHash != 0 && stateMachine->CurrentStateHash != requiredStateHash) {
           return;
         }
         // The previous-state rule works like the current-state rule: a zero hash skips the check.
         int requiredPreviousStateHash = HashString.StringToHash((string)RequiredPreviousState, 0u);
-        if (requiredPreviousStateHash != 0 && stateMachineData->PreviousStateHash != requiredPreviousStateHash) {
+        if (requiredPreviousStateHash != 0 && stateMachine->PreviousStateHash != requiredPreviousStateHash) {
           return;
         }
       }
