@@ -1288,8 +1288,8 @@ namespace Quantum {
     {
       int len = input.Length;
       
-      string whatever = (len * 867).ToString() + input + (len * 554).ToString();
-      byte[] compressed = Encoding.UTF8.GetBytes(whatever);
+      string saltedInput = (len * 867).ToString() + input + (len * 554).ToString();
+      byte[] compressed = Encoding.UTF8.GetBytes(saltedInput);
       for (int i = 0; i < compressed.Length; i+= 7)
         compressed[i] = Compress(compressed[i]);
 
