@@ -7,9 +7,10 @@ namespace Quantum
 
   /// <summary>
   /// Explicit layout with fixed byte offsets. The declaration order does not match the memory
-  /// order: the ints sit at 0 to 12, the QBooleans at 16 to 108 in 4-byte steps, the refs and FP
-  /// values from 104 up, the vectors from 200, ECB at 424 and RuntimePhysics at 640. A new field
-  /// needs a free offset range that overlaps nothing.
+  /// order: the ints sit at 0 to 12, the QBooleans at 16 to 100 in 4-byte steps, the slide and
+  /// wall-snap direction enums at 104 to 112, the refs and FP values from 120 up, the vectors from
+  /// 200, ECB at 424 and RuntimePhysics at 640. A new field needs a free offset range that overlaps
+  /// nothing.
   /// </summary>
   [StructLayout(LayoutKind.Explicit)]
   public unsafe struct PhysicsBody : IComponent
@@ -1061,7 +1062,7 @@ namespace Quantum
 
       FP unitsFromWorldBottom = littleMoreThanEcbBottom + this.ECB.GlobalBottom(transform).Y;
 
-      // Both distances are measured from the box top, so the test at 941 reduces to hitPointY <=
+      // Both distances are measured from the box top, so the test below reduces to hitPointY <=
       // box bottom + margin. An airborne body lands only if the platform is no higher than the
       // margin above its feet. A grounded body always passes.
       FP ecbTopOnMinDistance = ecbTop.Y - unitsFromWorldBottom;
