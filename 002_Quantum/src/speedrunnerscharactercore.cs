@@ -6,7 +6,7 @@ namespace Quantum {
   public unsafe partial struct SpeedRunnersCharacter : Quantum.IComponent {
     /// <summary>
     /// Explicit layout pins every field to a fixed byte offset so the component has one binary
-    /// shape on every peer. Int32 fields fill bytes 0-27, QBoolean flags 28-119, enums at 24 and
+    /// shape on every peer. Int32 fields fill bytes 0-23, QBoolean flags 28-119, enums at 24 and
     /// 120, EntityRefs 128-151, FP values 152-351 and FPVector2 values from 352 upward.
     /// </summary>
     [FieldOffset(0)]
