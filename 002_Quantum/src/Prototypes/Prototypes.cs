@@ -136,9 +136,9 @@ namespace Quantum.Prototypes {
         // element order matches the designer order.
         QList< Quantum.SFXToExecute > list = frame.AllocateList(out QListPtr<SFXToExecute> __EventIDList, this.EventIDList.Length); result.EventIDList = __EventIDList;
         for (Int32 i = 0; i < this.EventIDList.Length; ++i) {
-          Quantum.SFXToExecute map = default;
-          this.EventIDList[i].Materialize(frame, ref map, context);
-          list.Add(map);
+          Quantum.SFXToExecute item = default;
+          this.EventIDList[i].Materialize(frame, ref item, context);
+          list.Add(item);
         }
       }
       result.ExecutionMode = (Quantum.StageExecutionMode)this.ExecutionMode;
@@ -238,9 +238,9 @@ namespace Quantum.Prototypes {
         // up smaller than the capacity it was allocated with.
         QHashSet< Quantum.AssetGuid > set = frame.AllocateHashSet(out QHashSetPtr<AssetGuid> __ExecutedBehaviours, (Int32)(this.ExecutedBehaviours.Length)); result.ExecutedBehaviours = __ExecutedBehaviours;
         for (Int32 i = 0; i < this.ExecutedBehaviours.Length; ++i) {
-          Quantum.AssetGuid map = default;
-          map = this.ExecutedBehaviours[i];
-          set.Add(map);
+          Quantum.AssetGuid item = default;
+          item = this.ExecutedBehaviours[i];
+          set.Add(item);
         }
       }
       if (this.FinishedBehaviours.Length == 0) {
@@ -248,9 +248,9 @@ namespace Quantum.Prototypes {
       } else {
         QHashSet< Quantum.AssetGuid > set = frame.AllocateHashSet(out QHashSetPtr<AssetGuid> __FinishedBehaviours, (Int32)(this.FinishedBehaviours.Length)); result.FinishedBehaviours = __FinishedBehaviours;
         for (Int32 i = 0; i < this.FinishedBehaviours.Length; ++i) {
-          Quantum.AssetGuid map = default;
-          map = this.FinishedBehaviours[i];
-          set.Add(map);
+          Quantum.AssetGuid item = default;
+          item = this.FinishedBehaviours[i];
+          set.Add(item);
         }
       }
       result.NextStateHash = this.NextStateHash;
@@ -262,9 +262,9 @@ namespace Quantum.Prototypes {
       } else {
         QList< Quantum.ScheduledBehaviour > list = frame.AllocateList(out QListPtr<ScheduledBehaviour> __ScheduledBehaviours, (Int32)(this.ScheduledBehaviours.Length)); result.ScheduledBehaviours = __ScheduledBehaviours;
         for (Int32 i = 0; i < this.ScheduledBehaviours.Length; ++i) {
-          Quantum.ScheduledBehaviour map = default;
-          this.ScheduledBehaviours[i].Materialize(frame, ref map, context);
-          list.Add(map);
+          Quantum.ScheduledBehaviour item = default;
+          this.ScheduledBehaviours[i].Materialize(frame, ref item, context);
+          list.Add(item);
         }
       }
       result.SpeedMultiplier = this.SpeedMultiplier;
@@ -280,9 +280,9 @@ namespace Quantum.Prototypes {
       } else {
         QList< Int32 > list = frame.AllocateList(out QListPtr<Int32> __UpdateExtraGroups, (Int32)(this.UpdateExtraGroups.Length)); result.UpdateExtraGroups = __UpdateExtraGroups;
         for (Int32 i = 0; i < this.UpdateExtraGroups.Length; ++i) {
-          Int32 map = default;
-          map = this.UpdateExtraGroups[i];
-          list.Add(map);
+          Int32 item = default;
+          item = this.UpdateExtraGroups[i];
+          list.Add(item);
         }
       }
       if (this.Values.Length == 0) {
@@ -396,9 +396,9 @@ namespace Quantum.Prototypes {
       } else {
         QList< Quantum.RuntimeStatusEffect > list = frame.AllocateList(out QListPtr<RuntimeStatusEffect> __ActiveStatusEffects, this.ActiveStatusEffects.Length); result.ActiveStatusEffects = __ActiveStatusEffects;
         for (Int32 i = 0; i < this.ActiveStatusEffects.Length; ++i) {
-          Quantum.RuntimeStatusEffect map = default;
-          this.ActiveStatusEffects[i].Materialize(frame, ref map, context);
-          list.Add(map);
+          Quantum.RuntimeStatusEffect item = default;
+          this.ActiveStatusEffects[i].Materialize(frame, ref item, context);
+          list.Add(item);
         }
       }
       // The owning entity is resolved after the effect list is built; neither step reads the
@@ -439,11 +439,11 @@ namespace Quantum.Prototypes {
       } else {
         QList< Quantum.StatusEffectAttributeModifier > list = frame.AllocateList(out QListPtr<StatusEffectAttributeModifier> __DamageModifiers, this.DamageModifiers.Length); result.DamageModifiers = __DamageModifiers;
         for (Int32 i = 0; i < this.DamageModifiers.Length; ++i) {
-          Quantum.StatusEffectAttributeModifier map = default;
+          Quantum.StatusEffectAttributeModifier item = default;
           // Modifiers keep designer order in the list, which matters if operations are applied in
           // sequence.
-          this.DamageModifiers[i].Materialize(frame, ref map, context);
-          list.Add(map);
+          this.DamageModifiers[i].Materialize(frame, ref item, context);
+          list.Add(item);
         }
       }
       PrototypeValidator.FindMapEntity(this.Entity, context, out result.Entity);
@@ -453,9 +453,9 @@ namespace Quantum.Prototypes {
       } else {
         QList< Quantum.StatusEffectAttributeModifier > list = frame.AllocateList(out QListPtr<StatusEffectAttributeModifier> __KnockbackModifiers, this.KnockbackModifiers.Length); result.KnockbackModifiers = __KnockbackModifiers;
         for (Int32 i = 0; i < this.KnockbackModifiers.Length; ++i) {
-          Quantum.StatusEffectAttributeModifier map = default;
-          this.KnockbackModifiers[i].Materialize(frame, ref map, context);
-          list.Add(map);
+          Quantum.StatusEffectAttributeModifier item = default;
+          this.KnockbackModifiers[i].Materialize(frame, ref item, context);
+          list.Add(item);
         }
       }
       result.OriginalScale = this.OriginalScale;
@@ -465,9 +465,9 @@ namespace Quantum.Prototypes {
       } else {
         QList< Quantum.StatusEffectAttributeModifier > list = frame.AllocateList(out QListPtr<StatusEffectAttributeModifier> __ScaleModifiers, this.ScaleModifiers.Length); result.ScaleModifiers = __ScaleModifiers;
         for (Int32 i = 0; i < this.ScaleModifiers.Length; ++i) {
-          Quantum.StatusEffectAttributeModifier map = default;
-          this.ScaleModifiers[i].Materialize(frame, ref map, context);
-          list.Add(map);
+          Quantum.StatusEffectAttributeModifier item = default;
+          this.ScaleModifiers[i].Materialize(frame, ref item, context);
+          list.Add(item);
         }
       }
     }
