@@ -225,7 +225,7 @@ namespace Quantum.Prototypes {
           var element = (Int32)default;
           // Each editor index is copied as a plain integer with no range check against the number
           // of viewers.
-          element = (Int32)this.ViewerIndexes[i];
+          element = this.ViewerIndexes[i];
           list.Add(element);
         }
         result.ViewerIndexes = list;
@@ -467,7 +467,7 @@ namespace Quantum.Prototypes {
         var list = frame.AllocateHashSet(out Quantum.Collections.QHashSetPtr<int> __SpawnAreasUsed, SpawnAreasUsed.Length); result.SpawnAreasUsed = __SpawnAreasUsed;
         for (int i = 0; i < SpawnAreasUsed.Length; ++i) {
           var element = (Int32)default;
-          element = (Int32)this.SpawnAreasUsed[i];
+          element = this.SpawnAreasUsed[i];
           list.Add(element);
         }
         result.SpawnAreasUsed = list;

@@ -236,7 +236,7 @@ namespace Quantum.Prototypes {
       } else {
         // Duplicate GUIDs in the designer array collapse into one entry here, so the set can end
         // up smaller than the capacity it was allocated with.
-        QHashSet< Quantum.AssetGuid > set = frame.AllocateHashSet(out QHashSetPtr<AssetGuid> __ExecutedBehaviours, (Int32)(this.ExecutedBehaviours.Length)); result.ExecutedBehaviours = __ExecutedBehaviours;
+        QHashSet< Quantum.AssetGuid > set = frame.AllocateHashSet(out QHashSetPtr<AssetGuid> __ExecutedBehaviours, this.ExecutedBehaviours.Length); result.ExecutedBehaviours = __ExecutedBehaviours;
         for (Int32 i = 0; i < this.ExecutedBehaviours.Length; ++i) {
           Quantum.AssetGuid item = default;
           item = this.ExecutedBehaviours[i];
@@ -246,7 +246,7 @@ namespace Quantum.Prototypes {
       if (this.FinishedBehaviours.Length == 0) {
         result.FinishedBehaviours = default;
       } else {
-        QHashSet< Quantum.AssetGuid > set = frame.AllocateHashSet(out QHashSetPtr<AssetGuid> __FinishedBehaviours, (Int32)(this.FinishedBehaviours.Length)); result.FinishedBehaviours = __FinishedBehaviours;
+        QHashSet< Quantum.AssetGuid > set = frame.AllocateHashSet(out QHashSetPtr<AssetGuid> __FinishedBehaviours, this.FinishedBehaviours.Length); result.FinishedBehaviours = __FinishedBehaviours;
         for (Int32 i = 0; i < this.FinishedBehaviours.Length; ++i) {
           Quantum.AssetGuid item = default;
           item = this.FinishedBehaviours[i];
@@ -260,7 +260,7 @@ namespace Quantum.Prototypes {
       if (this.ScheduledBehaviours.Length == 0) {
         result.ScheduledBehaviours = default;
       } else {
-        QList< Quantum.ScheduledBehaviour > list = frame.AllocateList(out QListPtr<ScheduledBehaviour> __ScheduledBehaviours, (Int32)(this.ScheduledBehaviours.Length)); result.ScheduledBehaviours = __ScheduledBehaviours;
+        QList< Quantum.ScheduledBehaviour > list = frame.AllocateList(out QListPtr<ScheduledBehaviour> __ScheduledBehaviours, this.ScheduledBehaviours.Length); result.ScheduledBehaviours = __ScheduledBehaviours;
         for (Int32 i = 0; i < this.ScheduledBehaviours.Length; ++i) {
           Quantum.ScheduledBehaviour item = default;
           this.ScheduledBehaviours[i].Materialize(frame, ref item, context);
@@ -278,7 +278,7 @@ namespace Quantum.Prototypes {
       if (this.UpdateExtraGroups.Length == 0) {
         result.UpdateExtraGroups = default;
       } else {
-        QList< Int32 > list = frame.AllocateList(out QListPtr<Int32> __UpdateExtraGroups, (Int32)(this.UpdateExtraGroups.Length)); result.UpdateExtraGroups = __UpdateExtraGroups;
+        QList< Int32 > list = frame.AllocateList(out QListPtr<Int32> __UpdateExtraGroups, this.UpdateExtraGroups.Length); result.UpdateExtraGroups = __UpdateExtraGroups;
         for (Int32 i = 0; i < this.UpdateExtraGroups.Length; ++i) {
           Int32 item = default;
           item = this.UpdateExtraGroups[i];
@@ -290,7 +290,7 @@ namespace Quantum.Prototypes {
       } else {
         // The dictionary is sized to the entry count; duplicate keys that are rejected leave it
         // with fewer entries than that capacity.
-        QDictionary< Quantum.QString128, Photon.Deterministic.FP > dictionary = frame.AllocateDictionary(out QDictionaryPtr<QString128, FP> __Values, (Int32)(this.Values.Length)); result.Values = __Values;
+        QDictionary< Quantum.QString128, Photon.Deterministic.FP > dictionary = frame.AllocateDictionary(out QDictionaryPtr<QString128, FP> __Values, this.Values.Length); result.Values = __Values;
         for (Int32 i = 0; i < this.Values.Length; ++i) {
           Quantum.QString128 key = default;
           Photon.Deterministic.FP value = default;
