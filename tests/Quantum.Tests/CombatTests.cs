@@ -27,8 +27,8 @@ namespace Quantum.Tests {
     }
 
     /// <summary>
-    /// The charge multiplier scales BaseKnockback; it used to be applied after the knockback was
-    /// computed, so a charged smash launched no faster than an uncharged one.
+    /// The charge multiplier scales BaseKnockback before the knockback is computed, so a charged
+    /// smash launches faster than an uncharged one.
     /// </summary>
     [Fact]
     public void ChargedSmashLaunchesFasterThanUncharged() {

@@ -32,8 +32,8 @@ namespace Quantum.Tests {
     }
 
     /// <summary>
-    /// Laser_Behaviour keeps the rotation in degrees (wrapped to [0, 360)); it used to start it from
-    /// InitialRotation converted to radians, so a laser set to 90 started near 1.6.
+    /// Laser_Behaviour keeps the rotation in degrees (wrapped to [0, 360)) and starts it at
+    /// InitialRotation as given, so a laser set to 90 starts at 90.
     /// </summary>
     [Fact]
     public void LaserStartsAtItsInitialRotationInDegrees() {
@@ -45,8 +45,8 @@ namespace Quantum.Tests {
     }
 
     /// <summary>
-    /// The laser redirects the thrown fireball at 25 + 5 = 30 (its maximum is 40): Redirect_Behaviour
-    /// used to add the initial speed again in the cap test, so the first redirect already gave 40.
+    /// The laser redirects the thrown fireball at 25 + 5 = 30, under its maximum of 40:
+    /// Redirect_Behaviour compares only the new speed against the cap.
     /// </summary>
     [Fact]
     public void RedirectedFireBallGetsInitialSpeedPlusOneIncrease() {

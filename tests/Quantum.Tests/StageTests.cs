@@ -33,9 +33,9 @@ namespace Quantum.Tests {
     }
 
     /// <summary>
-    /// The random point was drawn from 0..total, so a zero-weight first element won whenever the
-    /// point was 0 (seeds 0 and 3 here): with the switch's weights set to 0 (reward 10) and 1
-    /// (reward 50), reward 10 must never be picked.
+    /// The random point is drawn from 1..total, so a zero-weight element is never picked: with
+    /// the switch's weights set to 0 (reward 10) and 1 (reward 50), reward 10 never comes up
+    /// (seeds 0 to 3).
     /// </summary>
     [Fact]
     public void ZeroWeightElementIsNeverPicked() {
