@@ -9,7 +9,7 @@ namespace Quantum.Core
   {
     protected override TaskHandle Schedule(Frame f, TaskHandle taskHandle)
     {
-      // This uses the 2D culling path; the 3D system below uses Schedule3D instead.
+      // This uses the 2D culling path; CullingSystem3D uses Schedule3D instead.
       return f.Context.Culling.Schedule2D(f, taskHandle);
     }
   }
