@@ -408,9 +408,9 @@ namespace Quantum.Runner {
           Console.WriteLine($"t={tick} {data.EntityName.Value} {entity} pos={transform->Position}{velocity}{value}{grab}{rotation} visible={gameEntity->Visible}");
         }
       }
-      // Stage elements and the runners' animation layers, printed when what their states change
-      // (state, edge, motion, AI volume, visibility; blend, weights, sub-animation, speeds, tints,
-      // shake, objects, slots) differs from the last print.
+      // Stage elements and the runners' animation layers: each one's line (state, edge, motion,
+      // AI volume, visibility; blend, weights, sub-animation, speeds, tints, shake, objects, slots)
+      // is printed the first time and then only when it differs from the last line printed for it.
       var stage = frame.Filter<GameEntity, Transform2D>();
       while (stage.NextUnsafe(out var entity, out var gameEntity, out var transform)) {
         var text = "";
