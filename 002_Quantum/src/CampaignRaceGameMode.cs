@@ -137,10 +137,8 @@ namespace Quantum {
 
 			EntityRef winnerCharacter = GetWinnerCharacter(frame);
 
-			// If the winner has no PlayerStats, playerStats is only read below when
-			// hasPlayerStats is set.
-			bool hasPlayerStats = EntityUtils.TryGetPlayerStats(frame, winnerCharacter, out PlayerStats* playerStats);
-			if (hasPlayerStats) {
+			// If the winner has no PlayerStats, playerStats stays null below.
+			if (EntityUtils.TryGetPlayerStats(frame, winnerCharacter, out PlayerStats* playerStats)) {
 				playerStats->RoundsWon++;
 			}
 
@@ -155,7 +153,7 @@ namespace Quantum {
 
 			if (RaceGameMode.TryFindRaceModeManager(frame, out RaceGameModeManager* raceGameModeManager)) {
 				// > Config Next State Behaviour
-				if (hasPlayerStats && playerStats->RoundsWon >= frame.RuntimeConfig.MatchRules.RoundsAmount) {
+				if (playerStats != null && playerStats->RoundsWon >= frame.RuntimeConfig.MatchRules.RoundsAmount) {
 
 					// When the bot wins the match, the chapter restarts with the timer reset; only
 					// a human win goes to the finish screen.
@@ -183,7 +181,7 @@ namespace Quantum {
 					raceGameModeManager->CurrentState = RaceState.RoundWait;
 					raceGameModeManager->CurrentCountdown = WaitTimeBetweenRounds;
 					GeneralCharacterEvents.OnRoundVictory(frame, winnerCharacter);
-					frame.Events.ShowRaceRoundEndMessage(winnerCharacter, hasPlayerStats ? playerStats->RoundsWon : default);
+					frame.Events.ShowRaceRoundEndMessage(winnerCharacter, playerStats != null ? playerStats->RoundsWon : default);
 				}
 			}
 

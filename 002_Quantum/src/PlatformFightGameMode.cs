@@ -382,8 +382,7 @@ namespace Quantum
             EntityRef winnerCharacter = GetWinnerCharacter(frame);
 
             PlayerStats* playerStats;
-            bool hasWinnerStats = EntityUtils.TryGetPlayerStats(frame, winnerCharacter, out playerStats);
-            if (hasWinnerStats)
+            if (EntityUtils.TryGetPlayerStats(frame, winnerCharacter, out playerStats))
             {
                 // Only a winner with PlayerStats gets a round added.
                 playerStats->RoundsWon++;
@@ -402,7 +401,7 @@ namespace Quantum
             if (TryFindGameModeManager(frame, out gameModeManager))
             {
                 // Only a winner with PlayerStats can reach the rounds needed to win the match.
-                if (hasWinnerStats && playerStats->RoundsWon >= frame.RuntimeConfig.MatchRules.RoundsAmount)
+                if (playerStats != null && playerStats->RoundsWon >= frame.RuntimeConfig.MatchRules.RoundsAmount)
                 {
                     gameModeManager->CurrentState = PlatformFightState.RaceFinished;
                     gameModeManager->CurrentCountdown = WaitTimeToReturnToMainMenu;
@@ -415,7 +414,7 @@ namespace Quantum
                     gameModeManager->CurrentState = PlatformFightState.RoundWait;
                     gameModeManager->CurrentCountdown = WaitTimeBetweenRounds;
                     GeneralCharacterEvents.OnRoundVictory(frame, winnerCharacter);
-                    frame.Events.ShowRaceRoundEndMessage(winnerCharacter, hasWinnerStats ? playerStats->RoundsWon : default);
+                    frame.Events.ShowRaceRoundEndMessage(winnerCharacter, playerStats != null ? playerStats->RoundsWon : default);
                 }
             }
         }
