@@ -191,8 +191,8 @@ namespace Quantum.Core {
       while (ierror > 0) {
         int i = x + z * _contextData._broadphaseData3D._gridSize;
 
-        // Cells outside the grid are skipped instead of indexed. The walk still counts them toward
-        // ierror.
+        // Cells outside the grid are skipped instead of indexed. The walk still steps over them and
+        // counts them toward ierror.
         if (i >= 0 && i < _contextData._broadphaseData3D.BroadphaseCells.Length) {
           var cell = _contextData._broadphaseData3D.BroadphaseCells[i];
           var dynamicSize = _contextData._broadphaseData3D._broadphaseCellsDynamicCount[i];
@@ -218,17 +218,17 @@ namespace Quantum.Core {
               }
             }
           }
+        }
 
-          // Steps across whichever cell boundary the line reaches first. This visits every cell
-          // the segment touches.
-          if (error > 0) {
-            z = z + stepY;
-            error -= differenceXAbs;
-          }
-          else {
-            x = x + stepX;
-            error += differenceYAbs;
-          }
+        // Steps across whichever cell boundary the line reaches first, inside the grid or not. This
+        // visits every cell the segment touches.
+        if (error > 0) {
+          z = z + stepY;
+          error -= differenceXAbs;
+        }
+        else {
+          x = x + stepX;
+          error += differenceYAbs;
         }
 
         --ierror;
