@@ -34,12 +34,12 @@ namespace Quantum {
     }
 
     public override AssetObject LoadResource(AssetResource resource, bool mainThread) {
-      // The state is set to LOADED before Loaded runs, so another thread can get the asset while
-      // Loaded is still executing. Threads that lose the transition yield and check again.
+      // The state is set to LOADED only after Loaded has run, so another thread never gets the asset
+      // while Loaded is still executing. Threads that lose the transition yield and check again.
       while (resource.State.Value != AssetResource.STATE_IS_LOADED) {
         if (resource.TryTransition(AssetResource.STATE_IS_LOADING)) {
-          resource.State.Exchange(AssetResource.STATE_IS_LOADED);
           resource.Asset.Loaded(this, _allocator);
+          resource.State.Exchange(AssetResource.STATE_IS_LOADED);
         } else {
           Thread.Yield();
         }
