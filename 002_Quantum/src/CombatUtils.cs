@@ -268,7 +268,7 @@ namespace Quantum {
       FPVector2 diff = hitBoxPosition - victimPos;
       if (hitBoxHorizontalBehaviour == HitBoxSpecialBehaviour.Attract) {
         return FPMath.Sign(diff.X);
-      } else if (hitBoxHorizontalBehaviour == HitBoxSpecialBehaviour.Attract) {
+      } else if (hitBoxHorizontalBehaviour == HitBoxSpecialBehaviour.Repel) {
         return -FPMath.Sign(diff.X);
       }
       return FP._0;
