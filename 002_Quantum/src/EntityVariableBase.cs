@@ -68,6 +68,9 @@ namespace Quantum
 
 			switch ((ComponentSource)Source) {
 				case ComponentSource.Transform:
+					if (targetEntity.Transform == null) {
+						return;
+					}
 					switch ((TransformVariable)SourceVariableIndex) {
 						// Position is changed through a teleport rather than a direct write, and
 						// the other axis is kept as it is. Only one coordinate changes per call.
