@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Photon.Deterministic;
 using Quantum;
@@ -179,6 +180,23 @@ namespace Quantum.Tests {
       Assert.Equal(new FPVector2(4, -2), position.Position);
       Assert.Equal(-1, position.Direction);
       Assert.IsType<CommandTogglePause>(got.Commands[1]);
+    }
+
+    /// <summary>
+    /// A Transform variable whose target has no Transform2D reads as 0, and setting it neither
+    /// throws nor adds a transform, for a position and a rotation field alike.
+    /// </summary>
+    [Fact]
+    public void SettingATransformVariableOnAnEntityWithoutATransformLeavesItUnchanged() {
+      using var t = new TestFrame();
+      var f = t.Frame;
+      var data = CachedEntityData.Create(f, f.Create());
+      foreach (var field in new[] { TransformVariable.PositionX, TransformVariable.RotationDegrees }) {
+        var variable = new EntityVariable { TargetEntity = BehaviourTargetEntity.Self, Source = (Int32)ComponentSource.Transform, SourceVariableIndex = (Int32)field };
+        variable.SetValue(f, data, 7);
+        Assert.Equal(FP._0, variable.GetValue(f, data));
+        Assert.False(f.Has<Transform2D>(data.Entity));
+      }
     }
 
     static TestFrame RunnerFrame() {
