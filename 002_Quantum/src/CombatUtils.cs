@@ -112,7 +112,7 @@ namespace Quantum {
       hitFromOwner = false;
       sameTeam = false;
       facingDirection = 1;
-      if (target.Combat->HasIntangibility()) { return false; }
+      if (target.Combat == null || target.Combat->HasIntangibility()) { return false; }
       if (check.GameEntity == null || target.GameEntity == null) { return false; }
       EntityRef target_OwnerEntity;
       // For characters the owner is the entity itself; for other entities it is the GameEntity

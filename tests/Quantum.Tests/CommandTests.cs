@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -40,6 +41,24 @@ namespace Quantum.Tests {
       Assert.Contains("t=664 event NotifyRaceEnd", output);
       Assert.Contains("t=844 event NotifyMatchFinished", output);
       Assert.Matches(@"t=860 \[Player: None\] E\.00049\.001 .* roundsWon=2 rank=1 alive=True", output);
+    }
+
+    /// <summary>
+    /// CommandAttackEntity on a target without Combat (the map's item box E.00022.001) does nothing,
+    /// and the next command of the same tick still runs.
+    /// </summary>
+    [Fact]
+    public void AttackOnAnEntityWithoutCombatDoesNothingAndTheTickGoesOn() {
+      var script = Path.GetTempFileName();
+      File.WriteAllLines(script, new[] {
+        "190 0 CommandEquipItem EntityRef=E.00046.001 ItemHash=Rocket",
+        "200 0 CommandAttackEntity AttackHash=Rocket InstigatorRef=E.00046.001 TargetRef=E.00022.001",
+        "200 1 CommandChangeEnergyBarAmount Entity=E.00046.001 EnergyAmountToChange=40 Operation=Add",
+      });
+      var output = RunnerTests.Run("--mode", "Race", "--players", "2", "--frames", "201", "--input", script);
+      File.Delete(script);
+      Assert.DoesNotContain("EXCEPTION", output);
+      Assert.Contains("t=201 event OnEnergyBarUpdate Entity=E.00046.001 EnergyAmount=40", output);
     }
   }
 }
