@@ -284,6 +284,40 @@ namespace Quantum.Tests {
       Assert.Equal(1, calls);
     }
 
+    // static resources
+
+    sealed class SlowAsset : AssetObject {
+      public readonly ManualResetEventSlim Entered = new ManualResetEventSlim(), Release = new ManualResetEventSlim();
+      public volatile Boolean Done;
+
+      public override void Loaded(IResourceManager resourceManager, Native.Allocator allocator) {
+        Entered.Set();
+        Release.Wait(10000);
+        Done = true;
+      }
+    }
+
+    /// <summary>
+    /// While one thread is inside an asset's Loaded, a second thread finding the same asset waits
+    /// until Loaded has run, and then gets the loaded asset.
+    /// </summary>
+    [Fact]
+    public void ASecondLoadOfAStaticResourceWaitsUntilItsLoadedHasRun() {
+      var asset = new SlowAsset { Guid = new AssetGuid(5) };
+      var db = new AssetDB(new ResourceManagerStatic(new[] { asset }, new Native.HeapAllocator()));
+      var first = new Thread(() => db.FindAsset(asset.Guid, false));
+      first.Start();
+      Assert.True(asset.Entered.Wait(10000), "Loaded never runs");
+      var doneWhenReturned = false;
+      var second = new Thread(() => doneWhenReturned = db.FindAsset<SlowAsset>(asset.Guid, false).Done);
+      second.Start();
+      var returnedEarly = second.Join(100);
+      asset.Release.Set();
+      Assert.True(first.Join(10000) && second.Join(10000), "a load hangs");
+      Assert.False(returnedEarly, "the second load returned while Loaded was still running");
+      Assert.True(doneWhenReturned);
+    }
+
     // prediction culling
 
     [Fact]
